@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Generic;
+using RemoteServer.Extensibility;
+using RemoteServer.Extensibility.Actions;
+
+namespace Browsers {
+  /// <summary>
+  /// Registers the class as a remote with a display name, a description and an icon image name.
+  /// </summary>
+  [Remote("Firefox", "Mozilla Firefox browser remote.", "Zenvodor", "Standard.Browsers.firefox.png")]
+  public class FireFox : RemoteBase {
+    /// <summary>
+    /// OnAction starts this path when it receives "launch".
+    /// </summary>
+    [Setting("Launch Path")]
+    public static string Path;
+    public static KeySeq KeyScrollUp;
+    public static KeySeq KeyScrollDown;
+    public static KeySeq KeyRefresh;
+    public static KeySeq KeyBack;
+    public static KeySeq KeyFor;
+    public static KeySeq KeyZNormal;
+    public static KeySeq KeyHome;
+    public static KeySeq KeySearch;
+    public static KeySeq KeyZIn;
+    public static KeySeq KeyZOut;
+    public static KeySeq KeyPrevTab;
+    public static KeySeq KeyNextTab;
+    public static KeySeq KeyNewTab;
+    public static KeySeq KeyAdd;
+    public static KeySeq KeyCloseTab;
+    [Setting("Switch to")]
+    public static bool SwitchTo = false;
+
+    public override rLayout GetLayout() {
+      rLayout ret = new rLayout();
+
+      ret.OnLaunch = "launch";
+      ret.OnVolumeDown = "scroll down";
+      ret.OnVolumeUp = "scroll up";
+      // Tints this remote red. The Chrome remote sets no colour.
+      ret.Color = "red";
+
+      // Five columns of three buttons. The layout is the same as the other browser remotes apart
+      // from the colour.
+      ret.Default = new rControl() {
+        Type = (SByte)rControlType.StackPanelH,
+        Children = new rControl[] {
+          new rControl() {
+            Type = (SByte)rControlType.StackPanelV,
+            Children = new rControl[] {
+              new rControl() {
+                // Each OnClick value is a lower-case action name that OnAction's switch matches.
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.NavBack,
+                OnClick = "back"
+              },
+              new rControl() {
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.CloseTab,
+                OnClick = "close tab"
+              },
+              new rControl() {
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.NavNext,
+                OnClick = "forward"
+              }
+            }
+          },
+          new rControl() {
+            Type = (SByte)rControlType.StackPanelV,
+            Children = new rControl[] {
+              new rControl() {
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.NextTab,
+                OnClick = "next tab"
+              },
+              new rControl() {
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.NewTab,
+                OnClick = "new tab"
+              },
+              new rControl() {
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.PreviousTab,
+                OnClick = "previous tab"
+              }
+            }
+          },
+          new rControl() {
+            Type = (SByte)rControlType.StackPanelV,
+            Children = new rControl[] {
+              new rControl() {
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.WebAddress,
+                OnClick = "address"
+              },
+              new rControl() {
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.Home,
+                OnClick = "home"
+              },
+              new rControl() {
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.Search,
+                OnClick = "search"
+              }
+            }
+          },
+          new rControl() {
+            Type = (SByte)rControlType.StackPanelV,
+            Children = new rControl[] {
+              new rControl() {
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.ZoomOut,
+                OnClick = "zoom out"
+              },
+              new rControl() {
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.ZoomDefault,
+                OnClick = "zoom normal"
+              },
+              new rControl() {
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.ZoomIn,
+                OnClick = "zoom in"
+              }
+            }
+          },
+          new rControl() {
+            Type = (SByte)rControlType.StackPanelV,
+            Children = new rControl[] {
+              new rControl() {
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.ArrowDown,
+                OnClick = "scroll down"
+              },
+              new rControl() {
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.Refresh,
+                OnClick = "refresh"
+              },
+              new rControl() {
+                Type = (SByte)rControlType.Button,
+                Icon = (SByte)rControlIcon.ArrowUp,
+                OnClick = "scroll up"
+              }
+            }
+          }
+        }
+      };
+
+      // Listed in title case. OnAction lowercases the name, so "Zoom In" here and "zoom in" from a
+      // button reach the same case.
+      ret.Actions = new List<rAction>();
+      ret.Actions.Add("Back");
+      ret.Actions.Add("Close Tab");
+      ret.Actions.Add("Forward");
+      ret.Actions.Add("Next Tab");
+      ret.Actions.Add("Previous Tab");
+      ret.Actions.Add("New Tab");
+      ret.Actions.Add("Address");
+      ret.Actions.Add("Home");
+      ret.Actions.Add("Search");
+      ret.Actions.Add("Zoom In");
+      ret.Actions.Add("Zoom Out");
+      ret.Actions.Add("Zoom Normal");
+      ret.Actions.Add("Scroll Down");
+      ret.Actions.Add("Scroll Up");
+      ret.Actions.Add("Refresh");
+      ret.Actions.Add("Launch");
+
+      return ret;
+    }
+
+    /// <summary>
+    /// action must not be null, because ToLower is called on it before any check.
+    /// </summary>
+    public override object OnAction(string action, rExtras extras) {
+      // Launch is handled before the focus switch, so starting the browser never waits on an
+      // existing window and sends no keystroke.
+      if(action.ToLower() == "launch") {
+        TaskActions.Start(Path);
+        return null;
+      }
+
+      // The browser is brought to the front before the keystroke is sent. Without this, the keys
+      // land in whatever window has focus.
+      if(SwitchTo) {
+        TaskActions.SwitchToWait("firefox");
+      }
+
+      // An unknown action matches no case and sends nothing. The browser has still been focused if
+      // SwitchTo is on.
+      switch(action.ToLower()) {
+        case "back":
+          KeyboardActions.KeyStroke(KeyBack);
+          break;
+        case "forward":
+          KeyboardActions.KeyStroke(KeyFor);
+          break;
+        case "close tab":
+          KeyboardActions.KeyStroke(KeyCloseTab);
+          break;
+        case "new tab":
+          KeyboardActions.KeyStroke(KeyNewTab);
+          break;
+        case "next tab":
+          KeyboardActions.KeyStroke(KeyNextTab);
+          break;
+        case "previous tab":
+          KeyboardActions.KeyStroke(KeyPrevTab);
+          break;
+        case "address":
+          KeyboardActions.KeyStroke(KeyAdd);
+          // After opening the address bar, the host is asked to show the remote's keyboard so the
+          // user can type a URL.
+          base.Host.RunAction(this, "@keyboard");
+          break;
+        case "home":
+          KeyboardActions.KeyStroke(KeyHome);
+          break;
+        case "search":
+          KeyboardActions.KeyStroke(KeySearch);
+          // Search likewise opens the remote's keyboard so the user can type a query.
+          base.Host.RunAction(this, "@keyboard");
+          break;
+        case "zoom out":
+          KeyboardActions.KeyStroke(KeyZOut);
+          break;
+        case "zoom normal":
+          KeyboardActions.KeyStroke(KeyZNormal);
+          break;
+        case "zoom in":
+          KeyboardActions.KeyStroke(KeyZIn);
+          break;
+        case "refresh":
+          KeyboardActions.KeyStroke(KeyRefresh);
+          break;
+        case "scroll up":
+          KeyboardActions.KeyStroke(KeyScrollUp);
+          break;
+        case "scroll down":
+          KeyboardActions.KeyStroke(KeyScrollDown);
+          break;
+      }
+
+      // Every action returns null. Nothing is reported back to the remote.
+      return null;
+    }
+  }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using RemoteServer.Extensibility.Actions;
+using RemoteServer.Extensibility.Client;
+using System.Threading;
+using RemoteServer.Extensibility;
+
+namespace Browsers
+{
+    [Remote("Google Music", "Google Music remote.", "Unified Intents", "Standard.GoogleMusic.Icon.png")]
+    public class GoogleMusic : RemoteBase
+    {
+        public override rLayout GetLayout()
+        {
+            rLayout layout = new rLayout();
+
+            layout.OnLaunch = "launch";
+            layout.OnVolumeDown = "volume down";
+            layout.OnVolumeUp = "volume up";
+
+            // Every button's OnClick name also appears in Actions below, which lists further names
+            // that have no button.
+            layout.Default = new rControl
+            {
+                Type = 20,
+                Children = new[] {
+
+                    new rControl { Type = 21, Weight = 0, Children = new [] {
+                        new rControl { Type = 4, ID="info" }
+                    } },
+
+                    new rControl { Type = 21, Children = new[] {
+                        new rControl { Type = 12, Icon = 13, OnClick = "volume down" },
+                        new rControl { Type = 12, Icon = 43, OnClick = "search" },
+                        new rControl { Type = 12, Icon = 12, OnClick = "volume up" },
+                    }
+                    },
+
+                    new rControl { Type = 21, Children = new[] {
+                                        new rControl { Type = 12, Icon = 10, OnClick = "seek backward" },
+                                        new rControl { Type = 12, Icon = 22, OnClick = "up" },
+                                        new rControl { Type = 12, Icon = 9, OnClick = "seek forward" }
+                                    }
+                    },
+
+                    new rControl { Type = 21, Children = new[] {
+                        new rControl { Type = 12, Icon = 8, OnClick = "previous" },
+                        new rControl { Type = 12, Icon = 21, OnClick = "select" },
+                        new rControl { Type = 12, Icon = 7, OnClick = "next" }
+                    }
+                    },
+
+                    new rControl { Type = 21, Children = new[] {
+                        new rControl { Type = 12, Icon = 47, OnClick = "thumbs down" },
+                        new rControl { Type = 12, Icon = 59, OnClick = "down" },
+                        new rControl { Type = 12, Icon = 46, OnClick = "thumbs up" }
+                    }
+                    },
+
+                    new rControl { Type = 21, Children = new[] {
+                        new rControl { Type = 12, Icon = 62, OnClick = "repeat" },
+                        new rControl { Type = 12, Icon = 30, OnClick = "play pause" },
+                        new rControl { Type = 12, Icon = 63, OnClick = "shuffle" }
+                    }
+                    }
+                
+                
+                }
+
+            };
+
+            layout.Actions = new List<rAction>();
+            layout.Actions.AddRange(new rAction[] {
+                "launch", "close",
+                "play pause", "previous", "next", "seek forward", "seek backward",
+                "search", "up", "down", "instant",
+                "shuffle", "repeat",
+                "select", "home", "volume down", "volume up",
+                "thumbs down", "thumbs up"
+            });
+
+            return layout;
+        }
+
+        public override void OnActivated()
+        {
+            // Replaces the state with a single notice asking the user to keep the player focused;
+            // no controller or last-seen info is set up here.
+            base.ChangeState(new rControl[] { new rControl { Type = 9, Text = "Ensure that Google Music has focus!" } });
+        }
+
+        public override void OnPollStatus()
+        {
+            // Every task is checked on each poll, so when several windows match, each pushes in
+            // turn and the last one listed wins.
+            foreach (WinTask task in TaskActions.GetTasks())
+            {
+                string title = task.Title;
+
+                // Contains is a case-sensitive ordinal match, so only titles with exactly this
+                // casing update the label.
+                if (title.Contains("Google Play Music"))
+                {
+                    // Pushed on every matching poll, not only when the title changes, so the
+                    // device is refreshed once a second while the page is open.
+                    base.ChangeState(new rControl[] { new rControl { ID = "info", Text = title } });
+                }
+            }
+
+            // One scan per second keeps the full task enumeration infrequent.
+            Thread.Sleep(1000);
+        }
+    }
+}

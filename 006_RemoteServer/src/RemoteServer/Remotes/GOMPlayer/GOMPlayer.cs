@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using RemoteServer.Extensibility;
+using RemoteServer.Extensibility.Actions;
+using RemoteServer.Extensibility.Client;
+using System.Threading;
+using System.IO;
+using System.Net.Sockets;
+
+namespace RemoteServer.Remotes.GOMPlayer
+{
+    [Remote("GOM Player", "GOM Player remote control.", "Zenvodor", "Standard.GOMPlayer.Icon.png")]
+    public class GOMPlayer : RemoteBase
+    {
+        [Setting("The Path to GOMPlayer executable.", false)]
+        public static string ExePath = @"C:\\Program Files (x86)\\GRETECH\\GomPlayer\\GOM.EXE";
+
+        /// <summary>
+        /// Created fresh in OnActivated; GetState and OnPollStatus dereference it, so both rely on
+        /// activation having run first.
+        /// </summary>
+        private GOMPlayerController winamp;
+        /// <summary>
+        /// Last info pushed to the device; null means nothing has been pushed since activation.
+        /// </summary>
+        private GOMPlayerInfo lastInfo;
+
+        /// <summary>
+        /// Starts the executable at ExePath as the setting currently holds it.
+        /// </summary>
+        protected void OnLaunch()
+        {
+            TaskActions.Start(ExePath);
+        }
+
+        public override rLayout GetLayout()
+        {
+            rLayout layout = new rLayout();
+
+            layout.OnLaunch = "launch";
+            layout.OnPause = "play pause";
+            layout.OnResume = "play pause";
+
+            layout.OnVolumeDown = "volume down";
+            layout.OnVolumeUp = "volume up";
+
+            // The "info" label starts as "[Not Playing]", the same text GetInfo substitutes for an
+            // empty window title, so the first real push looks unchanged until a title appears.
+            layout.Default = new rControl { Type = 20, Children = new[] {
+                new rControl { Type = 21, Children = new[] {
+                        new rControl { ID = "info", Type = 4, TextAlign = 17, Text = "[Not Playing]" }
+                    }
+                },
+                new rControl { Type = 21, Children = new[] {
+                        new rControl { Type = 12, Icon = 13, OnClick = "volume down" },
+                        new rControl { Type = 12, Icon = 14, OnClick = "volume mute" },
+                        new rControl { Type = 12, Icon = 12, OnClick = "volume up" },
+                    }
+                },
+                new rControl { Type = 21, Children = new[] {
+                    new rControl { Type = 12, Text = "-10s", OnClick = "back" },
+                    new rControl { Type = 12, Text = "Subtitles", OnClick = "subs" },
+                    new rControl { Type = 12, Text = "+10s", OnClick = "forward" }
+                }
+},
+                new rControl { Type = 21, Children = new[] {
+                    new rControl { Type = 12, Icon = 8, OnClick = "previous" },
+                    new rControl { Type = 12, Icon = 17, OnClick = "fullscreen" },
+                    new rControl { Type = 12, Icon = 7, OnClick = "next" }
+                }
+}
+
+,
+new rControl { Type = 21, Children = new[] {
+                    new rControl { Type = 12, Icon = 6, OnClick = "stop" },
+                    new rControl { Type = 12, Icon = 24, OnClick = "restart" },
+                    new rControl { Type = 12, ID="p", Icon = 30, OnClick = "play pause" }
+                }
+}
+
+
+                
+            } };
+
+            layout.Actions = new List<rAction>();
+            // These names are title-cased while the buttons use lower case; OnAction lowercases
+            // before matching, so both reach the same case.
+            layout.Actions.AddRange(new rAction[] { "Volume Down", "Volume Mute", "Volume Up", "Previous", "Next", "Stop", "Play Pause", "Launch" , "Back", "Forward", "Subs", "Fullscreen", "Restart" });
+
+            return layout;
+        }
+
+        public override rLayout GetState()
+        {
+            GOMPlayerInfo info = winamp.GetInfo();
+
+            rLayout layout = new rLayout();
+            layout.Controls = new List<rControl>();
+            layout.Controls.Add(new rControl { ID = "info", Text = info.Content });
+
+            return layout;
+        }
+
+        public override object OnAction(string action, rExtras extras)
+        {
+            // Unrecognised actions fall through the switch and are ignored, and null is returned
+            // for every action.
+            switch (action.ToLower())
+            {
+                case "launch":
+                    OnLaunch();
+                    break;
+                case "play pause":
+                    winamp.PlayPause();
+                    break;
+                case "stop":
+                    winamp.Stop();
+                    break;
+                case "volume down":
+                    winamp.VolumeDown();
+                    break;
+                case "volume up":
+                    winamp.VolumeUp();
+                    break;
+                case "volume mute":
+                    winamp.VolumeMute();
+                    break;
+                case "next":
+                    winamp.Next();
+                    break;
+                case "previous":
+                    winamp.Previous();
+                    break;
+                case "back":
+                    // Commands without a named controller method pass their command id straight
+                    // through Send.
+                    winamp.Send(32776);
+                    break;
+                case "forward":
+                    winamp.Send(32777);
+                    break;
+                case "fullscreen":
+                    winamp.Send(33108);
+                    break;
+                case "restart":
+                    winamp.Send(32784);
+                    break;
+                case "subs":
+                    winamp.Send(32809);
+                    break;
+            }
+
+            return null;
+        }
+
+        public override void OnActivated()
+        {
+            winamp = new GOMPlayerController();
+            // Clearing this makes the next poll push state even if the title matches what an
+            // earlier activation last saw.
+            lastInfo = null;
+
+            base.OnActivated();
+        }
+
+        public override void OnPollStatus()
+        {
+            var info = winamp.GetInfo();
+
+            if (info != null)
+            {
+                // Push only when title or state changed, so the device is not refreshed on every
+                // tick.
+                if (lastInfo == null || !info.Equals(lastInfo))
+                {
+                    ChangeState();
+                    lastInfo = info;
+                }
+            }
+
+            // Caps polling at roughly two window-title reads per second.
+            Thread.Sleep(500);
+        }
+    }
+}

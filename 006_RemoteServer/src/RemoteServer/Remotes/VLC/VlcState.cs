@@ -1,0 +1,12 @@
+using Microsoft.Win32;
+using RemoteServer.Extensibility;
+using RemoteServer.Extensibility.Actions;
+using RemoteServer.Extensibility.Exceptions;
+
+namespace RemoteServer.Remotes.VLC
+{
+	/// <summary>
+	/// There is no unknown state, so every player condition must map to one of these three.
+	/// </summary>
+	public enum VlcState { Playing, Paused, Stopped }
+}

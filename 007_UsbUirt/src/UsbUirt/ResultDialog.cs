@@ -1,0 +1,9 @@
+using System.Windows.Forms;
+
+namespace UsbUirt
+{
+    public partial class ResultDialog : Form
+    {
+
+    }
+}

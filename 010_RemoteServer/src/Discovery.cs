@@ -1,0 +1,125 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Net;
+using System.Net.Sockets;
+using System.IO;
+using NLog;
+using System.Threading.Tasks;
+using System.Threading;
+using Utils;
+
+namespace RemoteServer
+{
+    class Discovery
+    {
+        private static Logger logger = LogManager.GetCurrentClassLogger();
+
+        private IPAddress ip;
+        private IPEndPoint ipep;
+        private UdpClient udp;
+        private UdpClient udp2;
+        private Timer timer;
+
+        public Discovery()
+        {
+        }
+
+        public void Start()
+        {
+            logger.Info("Starting discovery service");
+
+            try
+            {
+                ip = IPAddress.Parse("224.237.248.237");
+                ipep = new IPEndPoint(ip, 64555);
+                udp = new UdpClient(64555);
+                // 50 is the multicast time-to-live, limiting how many router hops the beacon may
+                // cross.
+                udp.JoinMulticastGroup(ip, 50);
+                udp2 = new UdpClient(64556);
+                udp2.JoinMulticastGroup(ip, 50);
+                Task.Factory.StartNew(() =>
+                {
+                    while(true)
+                    {
+                        // Drains datagrams on 64556 and discards them; this also overwrites ipep
+                        // with the sender's endpoint, which changes where the beacon loop sends
+                        // next.
+                        udp2.Receive(ref ipep);
+                    }
+                });
+                Task.Factory.StartNew(() => {
+                    while (true)
+                    {
+                        // Sends the fixed four-byte beacon to the group every second; this loop
+                        // and the receive loop never exit, so Stop does not end them.
+                        udp.Send(new byte[] { 0, 1, 2, 3}, 4, ipep);
+                        Thread.Sleep(1000);
+                    }
+                });
+            }
+            catch (Exception e)
+            {
+                logger.WarnException("Could not start discovery service", e);
+            }
+        }
+
+        public void Stop()
+        {
+            if (udp != null)
+            {
+                if (timer != null)
+                {
+                    // -1 for both arguments disables the timer; timer is never assigned in Start,
+                    // so this only matters if it is set elsewhere.
+                    timer.Change(-1, -1);
+                }
+                try
+                {
+                    udp.Close();
+                }
+                catch
+                {
+                }
+            }
+        }
+
+        private byte[] GetResponse()
+        {
+            using (MemoryStream ms = new MemoryStream())
+            {
+                using (BinaryWriter writer = new BinaryWriter(ms, UTF8Encoding.UTF8))
+                {
+                    // Unlike the broadcast reply, these strings carry BinaryWriter's length prefix
+                    // rather than a zero terminator.
+                    writer.Write(Utility.GetFQDN());
+                    writer.Write(MainSettings.TcpPort.ToString());
+                    writer.Write(MainSettings.EnablePassword);
+                    writer.Write(MainSettings.DefaultMac);
+
+                    return ms.ToArray();
+                }
+            }
+        }
+
+        private void OnTimeout(object state)
+        {
+            logger.Trace("Sending discovery beacon");
+            if (udp != null)
+            {
+                byte[] buffer = GetResponse();
+                try
+                {
+                    udp.Send(buffer, buffer.Length, ipep);
+                }
+                catch
+                {
+                }
+            }
+            // One-shot reschedule: a period of 0 means the next beacon is queued only after this
+            // one finishes.
+            timer.Change(1000, 0);
+        }
+    }
+}

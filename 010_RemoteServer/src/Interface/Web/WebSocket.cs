@@ -1,0 +1,164 @@
+using NLog;
+using System;
+using System.Net.Sockets;
+using System.Text;
+using RemoteServer.Sockets.Raw;
+using RemoteServer.Interface;
+
+namespace RemoteServer.Interface.Web
+{
+    internal class WebSocket
+    {
+        public event Func<WebSocket, WebRequest, WebResponse> Received;
+        public event Action<WebSocket> Disconnected;
+        private SocketEx client;
+        private String buffer;
+
+        public WebSocket(SocketEx client)
+        {
+            this.client = client;
+            this.client.Received += OnReceived;
+            this.client.Disconnected += OnDisconnected;
+            this.buffer = "";
+        }
+
+        public SocketEx Client
+        {
+            get
+            {
+                return client;
+            }
+        }
+
+        private void OnDisconnected(SocketEx client, IDisconnectReason reason)
+        {
+            this.Disconnected(this);
+        }
+
+        public void Start()
+        {
+            client.Start();
+        }
+
+        public void Stop(IDisconnectReason reason)
+        {
+            client.Stop(reason);
+        }
+
+        private enum RequestParseState
+        {
+            Request,
+            Headers,
+            Body,
+        }
+
+        private void OnReceived(SocketEx client, Byte[] data)
+        {
+            buffer += Encoding.UTF8.GetString(data);
+            string[] headerLines = buffer.Split(new string[] { "\r\n" }, System.StringSplitOptions.None);
+            WebRequest req = new WebRequest();
+            WebSocket.RequestParseState state = WebSocket.RequestParseState.Request;
+            foreach (string it in headerLines)
+            {
+                switch (state)
+                {
+                    case WebSocket.RequestParseState.Request:
+                        // Request
+                        string[] requestSplit = it.Split(new char[] { ' ' });
+                        req.Method = requestSplit[0].Trim();
+                        req.URL = requestSplit[1].Trim();
+                        int i = req.URL.IndexOf('?');
+                        if (i > -1)
+                        {
+                            req.Path = req.URL.Substring(0, i);
+                            string query = req.URL.Substring(i + 1);
+                            string[] queries = query.Split(new char[] { '&' });
+                            foreach (string q in queries)
+                            {
+                                i = q.IndexOf('=');
+                                if (i > -1)
+                                {
+                                    string qn = q.Substring(0, i);
+                                    string qv = q.Substring(i + 1);
+
+                                    if (req.Query.ContainsKey(qn))
+                                    {
+                                        req.Query[qn] = qv;
+                                    }
+                                    else
+                                    {
+                                        req.Query.Add(qn, qv);
+                                    }
+                                }
+                            }
+                        }
+                        else
+                        {
+                            req.Path = req.URL;
+                        }
+                        req.Version = requestSplit[2].Trim();
+                        state = WebSocket.RequestParseState.Headers;
+                        break;
+                    case WebSocket.RequestParseState.Headers:
+                        // Headers
+                        if (it == "")
+                        {
+                            state = WebSocket.RequestParseState.Body;
+                        }
+                        else
+                        {
+                            // Split on first ':'
+                            int index = it.IndexOf(':');
+                            string key = it.Substring(0, index).Trim().ToLower();
+                            string value = it.Substring(index + 1).Trim();
+                            req.Headers.Add(key, value);
+                        }
+                        break;
+                    case WebSocket.RequestParseState.Body:
+                        // Body
+                        if (String.IsNullOrEmpty(req.Body))
+                        {
+                            req.Body += it;
+                        }
+                        else
+                        {
+                            req.Body += "\r\n" + it;
+                        }
+                        break;
+                }
+            }
+
+            if (req.Headers.ContainsKey("content-length"))
+            {
+                int expectedLength = int.Parse(req.Headers["content-length"]);
+                if (req.Body.Length != expectedLength)
+                {
+                    // We don't have the whole body yet, so just skip
+                    // and return so we can wait for more data.
+                    return;
+                }
+            }
+
+            // We reset the buffer
+            buffer = "";
+
+            WebResponse res = this.Received(this, req);
+            res.Headers.Add("content-length", res.Body != null ? res.Body.Length.ToString() : "0");
+            res.Headers.Add("connection", "close");
+            res.Headers.Add("pragma", "no-cache");
+            res.Headers.Add("cache-control", "no-cache");
+            res.Headers.Add("expires", "-1");
+            var sb = new StringBuilder();
+            sb.AppendLine(res.Version + " " + res.Code + " " + res.CodeName);
+            foreach (var kvp in res.Headers)
+            {
+                sb.AppendLine(kvp.Key.ToLower() + ": " + kvp.Value);
+            }
+            sb.AppendLine();
+            this.client.Send(Encoding.UTF8.GetBytes(sb.ToString()));
+            this.client.Send(res.Body);
+
+            this.client.Stop(IDisconnectReason.Stopped);
+        }
+    }
+}

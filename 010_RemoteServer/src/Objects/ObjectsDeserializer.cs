@@ -1,0 +1,86 @@
+using NLog;
+using System;
+using System.Collections;
+using System.Reflection;
+
+namespace RemoteServer.Objects
+{
+    public class ObjectsDeserializer
+    {
+        private static Logger logger = LogManager.GetCurrentClassLogger();
+        private IReader reader;
+
+        public ObjectsDeserializer(IReader reader)
+        {
+            this.reader = reader;
+        }
+
+        public T Deserialize<T>()
+        {
+            ReaderElement root = this.reader.Read();
+            return (T)this.ConvertElementToObject(root, typeof(T));
+        }
+
+        private object ConvertElementToObject(ReaderElement e, Type t)
+        {
+            object v = Activator.CreateInstance(t);
+
+            foreach (ReaderElement child in e.Children)
+            {
+                FieldInfo field = null;
+                try
+                {
+                    field = t.GetField(child.Name);
+                }
+                catch (Exception)
+                {
+                }
+
+                if (field == null)
+                {
+                    logger.Trace("Missing field '" + child.Name + "'");
+                    continue;
+                }
+
+                switch (child.Type)
+                {
+                    case ReaderTypes.Int:
+                    case ReaderTypes.String:
+                    case ReaderTypes.Bool:
+                    case ReaderTypes.Binary:
+                    case ReaderTypes.Byte:
+                    case ReaderTypes.Number:
+                        field.SetValue(v, child.Value);
+                        break;
+
+                    case ReaderTypes.Dictionary:
+                        field.SetValue(v, ConvertElementToObject(child, field.FieldType));
+                        break;
+
+                    case ReaderTypes.Array:
+                        if (field.FieldType.IsArray)
+                        {
+                            Type type = field.FieldType.GetElementType();
+                            Array array = Array.CreateInstance(type, child.Children.Length);
+                            for (int i = 0; i < child.Children.Length; i++)
+                            {
+                                array.SetValue(this.ConvertElementToObject(child.Children[i], type), i);
+                            }
+                            field.SetValue(v, array);
+                        }
+                        else
+                        {
+                            IList list = (IList)Activator.CreateInstance(field.FieldType);
+                            foreach (ReaderElement c in child.Children)
+                            {
+                                list.Add(ConvertElementToObject(c, field.FieldType.GetGenericArguments()[0]));
+                            }
+                            field.SetValue(v, list);
+                        }
+                        break;
+                }
+            }
+            return v;
+        }
+    }
+}
