@@ -631,7 +631,7 @@ namespace RemoteServer
             return remotes;
         }
 
-        private List<RemoteInfo> GetRemoteInfos()
+        private List<Remote> GetRemoteInfos()
         {
             var remotes = Providers.Remotes.Where(r => r.Enabled).ToList();
             remotes = remotes.OrderBy(e => e.Attribute.Name).ToList();

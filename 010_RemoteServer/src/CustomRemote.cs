@@ -836,11 +836,11 @@ namespace RemoteServer
 			switch (s.ToLower())
 			{
 				case "left":
-					return rAlign.Left;
+					return rTextAlign.Left;
 				case "center":
-					return rAlign.Center;
+					return rTextAlign.Center;
 				case "right":
-					return rAlign.Right;
+					return rTextAlign.Right;
 			}
 			return null;
 		}

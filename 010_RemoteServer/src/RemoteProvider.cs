@@ -261,6 +261,7 @@ namespace RemoteServer
                             Name = attribute.Name,
                             Description = attribute.Description,
                             Author = attribute.Author,
+                            Attribute = attribute,
                             Object = type,
                             Settings = GetRemoteSettings(type),
                             Guid = GenerateGuid(id),
@@ -309,6 +310,7 @@ namespace RemoteServer
                 Name = attribute.Name,
                 Description = attribute.Description,
                 Author = attribute.Author,
+                Attribute = attribute,
                 Object = remote,
                 Settings = GetRemoteSettings(remote),
                 Guid = GenerateGuid(id),
@@ -342,6 +344,7 @@ namespace RemoteServer
                 Name = attribute.Name,
                 Description = attribute.Description,
                 Author = attribute.Author,
+                Attribute = attribute,
                 Object = remote,
                 Settings = GetRemoteSettings(remote),
                 Guid = GenerateGuid(id),
@@ -529,6 +532,14 @@ namespace RemoteServer
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// Creates an instance of a registered remote (null when there is none)
+        /// </summary>
+        public IRemote Create(string id)
+        {
+            return GetRemoteInstance(id);
         }
 
         public static IRemote GetRemoteInstance(string id)

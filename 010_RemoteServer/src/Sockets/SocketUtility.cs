@@ -6,6 +6,8 @@ using System.Linq;
 
 namespace RemoteServer.Sockets
 {
+    using BinaryObjects = RemoteServer.Objects.Binary.BinaryObjects;
+
     public static class SocketUtility
     {
         private static Logger logger = LogManager.GetCurrentClassLogger();

@@ -1,0 +1,83 @@
+namespace RemoteServer.Extensibility
+{
+    /// <summary>
+    /// Control types. The numbers are those the remotes write raw (Label 4, Button 12, Grid 20, Row 21).
+    /// </summary>
+    public static class rControlType
+    {
+        public const sbyte Custom = 0;
+        public const sbyte Space = 1;
+        public const sbyte ListItem = 2;
+        public const sbyte Label = 4;
+        public const sbyte Toggle = 5;
+        public const sbyte Slider = 6;
+        public const sbyte TextBox = 7;
+        public const sbyte List = 8;
+        public const sbyte Text = 9;
+        public const sbyte Touch = 10;
+        public const sbyte Tabs = 11;
+        public const sbyte Button = 12;
+        public const sbyte Grid = 20;
+        public const sbyte Row = 21;
+    }
+
+    /// <summary>
+    /// Text alignment, as gravity flags (Center 17, as the remotes write raw).
+    /// </summary>
+    public static class rTextAlign
+    {
+        public const sbyte Left = 3;
+        public const sbyte Right = 5;
+        public const sbyte Center = 17;
+    }
+
+    public static class rScroll
+    {
+        public const sbyte None = 0;
+        public const sbyte Vertical = 1;
+        public const sbyte Horizontal = 2;
+        public const sbyte Both = 3;
+    }
+
+    public static class rOrientation
+    {
+        public const sbyte Portrait = 0;
+        public const sbyte Landscape = 1;
+    }
+
+    public static class rVisiblity
+    {
+        public const sbyte Visible = 0;
+        public const sbyte Invisible = 1;
+        public const sbyte Gone = 2;
+    }
+
+    /// <summary>
+    /// Icons. The numbers are those the remotes write raw (Next 7, VolumeUp 12, PlayPause 30, ...).
+    /// </summary>
+    public static class rIcon
+    {
+        public const sbyte Play = 1;
+        public const sbyte Pause = 2;
+        public const sbyte Stop = 6;
+        public const sbyte Next = 7;
+        public const sbyte Previous = 8;
+        public const sbyte FastForward = 9;
+        public const sbyte Rewind = 10;
+        public const sbyte VolumeUp = 12;
+        public const sbyte VolumeDown = 13;
+        public const sbyte VolumeMute = 14;
+        public const sbyte Fullscreen = 17;
+        public const sbyte Left = 19;
+        public const sbyte Right = 20;
+        public const sbyte Select = 21;
+        public const sbyte Up = 22;
+        public const sbyte PlayPause = 30;
+        public const sbyte Search = 43;
+        public const sbyte ThumbsUp = 46;
+        public const sbyte ThumbsDown = 47;
+        public const sbyte Down = 59;
+        public const sbyte Repeat = 62;
+        public const sbyte Shuffle = 63;
+    }
+}

@@ -1,0 +1,8 @@
+// Namespaces that files import but that hold nothing in this program.
+namespace RemoteServer.Objects.Hashing { }
+namespace RemoteServer.Remotes.Clients.Bluetooth { }
+namespace RemoteServer.Remotes.Keyboard { }
+namespace RemoteServer.Remotes.Mouse { }
+namespace RemoteServer.Remotes.Volume { }
+namespace RemoteServer.Security { }
+namespace RemoteServer.Updates { }

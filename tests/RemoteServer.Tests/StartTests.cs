@@ -1,0 +1,68 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Client;
+using Xunit;
+
+namespace RemoteServer.Tests
+{
+    public class StartTests
+    {
+        /// <summary>
+        /// Starts RemoteServer.exe with HOME in a new folder holding a settings file, until its log
+        /// shows the line wanted.
+        /// </summary>
+        public static Process StartServer(string settings, string until, StringBuilder log)
+        {
+            var home = Path.Combine(Path.GetTempPath(), "rs-" + Guid.NewGuid().ToString("N"));
+            var data = Directory.CreateDirectory(Path.Combine(home, ".config", "RemoteServer")).FullName;
+            File.WriteAllText(Path.Combine(data, "Settings.xml"), "<ArrayOfSetting2>" + settings + "</ArrayOfSetting2>");
+            var info = new ProcessStartInfo("mono", "RemoteServer.exe")
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            info.EnvironmentVariables["HOME"] = home;
+            var process = Process.Start(info);
+            var seen = new ManualResetEvent(false);
+            process.OutputDataReceived += (s, e) =>
+            {
+                lock (log) log.AppendLine(e.Data);
+                if (e.Data != null && e.Data.Contains(until)) seen.Set();
+            };
+            process.BeginOutputReadLine();
+            seen.WaitOne(20000);
+            return process;
+        }
+
+        public static string Setting(string key, object value)
+        {
+            return "<Setting2><Key>" + key + "</Key><Value>" + value + "</Value></Setting2>";
+        }
+
+        [Fact]
+        public void ServerStartsListensOnTheSetPortAndRegistersTheRemotesFolder()
+        {
+            var port = ServerFixture.FreePort();
+            var log = new StringBuilder();
+            using (var process = StartServer(Setting("TcpPort", port) + Setting("TcpAddress", "127.0.0.1"), "Started TcpServer", log))
+            {
+                try
+                {
+                    Assert.Contains("Registered remote: Custom.Example", log.ToString());
+                    using (var client = new ProtocolClient("127.0.0.1", port))
+                    {
+                        Assert.Equal(1, client.Handshake().Version);
+                    }
+                }
+                finally
+                {
+                    process.Kill();
+                }
+            }
+        }
+    }
+}
