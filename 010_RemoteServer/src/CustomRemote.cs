@@ -584,6 +584,12 @@ namespace RemoteServer
 					this.SetVariable(varName, varValue);
 					return null;
 			}
+			if (this.Host == null)
+			{
+				// The init chain runs inside Load, before a host is set: only "#set" can run there.
+				this.Error("No host yet to run action: " + action.Name);
+				return null;
+			}
 			object res = this.Host.RunAction(this, this.ExpandExtras(action));
 			if (res != null)
 			{

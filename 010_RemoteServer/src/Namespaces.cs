@@ -6,3 +6,9 @@ namespace RemoteServer.Remotes.Mouse { }
 namespace RemoteServer.Remotes.Volume { }
 namespace RemoteServer.Security { }
 namespace RemoteServer.Updates { }
+namespace RemoteServer.Extensibility.Automate { }
+namespace RemoteServer.Extensibility.Client { }
+namespace RemoteServer.Extensibility.Exceptions { }
+namespace RemoteServer.Extensibility.Extensions { }
+namespace RemoteServer.Extensibility.Monitoring { }
+namespace RemoteServer.Servers.Media { }

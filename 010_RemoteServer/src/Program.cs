@@ -33,6 +33,7 @@ namespace RemoteServer
             };
             exit.WaitOne();
             server.Stop();
+            Providers.Remotes.SaveAllSettings();
         }
 
         /// <summary>

@@ -608,6 +608,7 @@ namespace RemoteServer
                 var name = remote.ID + "_" + setting.Key;
                 // GetQualified returns the default value when the key is missing.
                 setting.Value = Providers.Settings.GetQualified(name, setting.DefaultValue);
+                setting.Field.SetValue(null, setting.Value);
             }
         }
 
@@ -631,6 +632,7 @@ namespace RemoteServer
             foreach (var setting in remote.Settings)
             {
                 var name = remote.ID + "_" + setting.Key;
+                setting.Value = setting.Field.GetValue(null);
 
                 // The != comparison is between object references, so a boxed value type that is
                 // equal to the default is still saved. A value put back to its default is not

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using RemoteServer.Extensibility;
 
 namespace RemoteServer
 {
@@ -87,6 +88,10 @@ namespace RemoteServer
                     return setting.Value;
                 }
                 var type = def.GetType();
+                if (def is StringEnum)
+                {
+                    return ((StringEnum)def).Parse(setting.Value);
+                }
                 if (type.IsEnum)
                 {
                     return Enum.Parse(type, setting.Value, true);
@@ -123,7 +128,7 @@ namespace RemoteServer
             if (value is int) return SettingType2.Int;
             if (value is bool) return SettingType2.Bool;
             if (value is string) return SettingType2.String;
-            if (value is Enum) return SettingType2.Enum;
+            if (value is Enum || value is StringEnum) return SettingType2.Enum;
             return value == null ? SettingType2.None : SettingType2.Keys;
         }
 

@@ -144,7 +144,7 @@ namespace Client
                         var kv = extra.Split(new[] { '=' }, 2);
                         action = kv.Length == 2 ? action.Put(kv[0], kv[1]) : action.Put(extra);
                     }
-                    this.Send(new rPacket { Action = PacketAction.Action, ID = arg, Run = action });
+                    this.Send(new rPacket { Action = PacketAction.Action, ID = arg == "" ? null : arg, Run = action });
                     return null;
                 case "wait":
                     Thread.Sleep(int.Parse(arg));
