@@ -39,35 +39,35 @@ namespace Tasks
                 OnLaunch = "launch",
                 Default = new rControl
                 {
-                    Type = ControlType.Tab,
+                    Type = rControlType.Tab,
                     Children = new[] {
                         new rControl {
-                            Type = ControlType.Row, Weight = 0,
+                            Type = rControlType.Row, Weight = 0,
                             Children = new[] {
                                 new rControl {
                                     // GetState overwrites the checked state of "t" and "p" from
                                     // ShowAll.
-                                    ID = "t", Type = ControlType.Radio, Checked = true,
+                                    ID = "t", Type = rControlType.Radio, Checked = true,
                                     Text = "Tasks", OnClick = "tasks"
                                 },
                                 new rControl {
-                                    ID = "p", Type = ControlType.Radio,
+                                    ID = "p", Type = rControlType.Radio,
                                     Text = "Processes", OnClick = "processes"
                                 }
                             }
                         },
                         new rControl {
-                            Type = ControlType.Row,
+                            Type = rControlType.Row,
                             Children = new[] {
                                 new rControl {
                                     // Tap and long-press send "item" and "item_long". The row
                                     // index arrives in the "item" extra.
-                                    ID = "lst", Type = ControlType.List, OnItem = "item", OnLong="item_long",
+                                    ID = "lst", Type = rControlType.List, OnItem = "item", OnLong="item_long",
                                     Children = new[] {
                                         new rControl {
                                             // A placeholder row that stays until the first
                                             // GetState replaces the children.
-                                            Type = ControlType.ListItem,
+                                            Type = rControlType.ListItem,
                                             Text = "Loading..."
                                         }
                                     }
@@ -107,7 +107,7 @@ namespace Tasks
                 // ShowProcessName is set.
                 var control = new rControl
                 {
-                    Type = ControlType.ListItem,
+                    Type = rControlType.ListItem,
                     Text = item.Title + (ShowProcessName ? "\n" + item.ProcessName : "")
                 };
 
@@ -120,7 +120,7 @@ namespace Tasks
                         control.Image = Utility.GetImageBytes(item.Icon);
                     }
                     else
-                        control.Icon = Icon.Apps;
+                        control.Icon = rIcon.Apps;
                 }
 
                 items.Add(control);
@@ -191,13 +191,13 @@ namespace Tasks
             details.Controls.Add(new rControl
             {
                 ID = "sub",
-                Type = ControlType.Popup,
+                Type = rControlType.Popup,
                 Title = "Task",
                 OnItem = "details",
                 Children = new[] { 
-                    new rControl { Type = ControlType.ListItem, Text = "Details" },
-                    new rControl { Type = ControlType.ListItem, Text = "Switch To" },
-                    new rControl { Type = ControlType.ListItem, Text = "Kill" }
+                    new rControl { Type = rControlType.ListItem, Text = "Details" },
+                    new rControl { Type = rControlType.ListItem, Text = "Switch To" },
+                    new rControl { Type = rControlType.ListItem, Text = "Kill" }
                 }
             });
             ChangeState(details);
@@ -230,9 +230,9 @@ namespace Tasks
             var details = new rControl
             {
                 ID = "details",
-                Type = ControlType.Popup,
+                Type = rControlType.Popup,
                 Title = "Details",
-                Children = new[] { new rControl { Type = ControlType.NegOrPosButton, Text = "OK", Sign = PositiveOrNegative.Positive } }
+                Children = new[] { new rControl { Type = rControlType.NegOrPosButton, Text = "OK", Sign = rSign.Positive } }
             };
 
             Process process = Process.GetProcessById(item.ProcessID);

@@ -17,8 +17,22 @@ namespace RemoteServer.Extensibility
         public const sbyte Touch = 10;
         public const sbyte Tabs = 11;
         public const sbyte Button = 12;
+        public const sbyte Column = 13;
+        public const sbyte Tab = 14;
+        public const sbyte Radio = 15;
+        public const sbyte Popup = 16;
+        public const sbyte NegOrPosButton = 17;
         public const sbyte Grid = 20;
         public const sbyte Row = 21;
+    }
+
+    /// <summary>
+    /// The sign of a button that confirms or cancels.
+    /// </summary>
+    public static class rSign
+    {
+        public const sbyte Negative = 0;
+        public const sbyte Positive = 1;
     }
 
     /// <summary>
@@ -59,6 +73,9 @@ namespace RemoteServer.Extensibility
     {
         public const sbyte Play = 1;
         public const sbyte Pause = 2;
+        public const sbyte Back = 3;
+        public const sbyte Apps = 4;
+        public const sbyte Record = 5;
         public const sbyte Stop = 6;
         public const sbyte Next = 7;
         public const sbyte Previous = 8;
@@ -71,6 +88,9 @@ namespace RemoteServer.Extensibility
         public const sbyte Left = 19;
         public const sbyte Right = 20;
         public const sbyte Select = 21;
+        public const sbyte Guide = 23;
+        public const sbyte ChannelPrevious = 25;
+        public const sbyte ChannelNext = 26;
         public const sbyte Up = 22;
         public const sbyte PlayPause = 30;
         public const sbyte Search = 43;

@@ -74,6 +74,22 @@ namespace RemoteServer.Extensibility
             return null;
         }
 
+        public static byte[] GetImageBytes(Icon icon)
+        {
+            using (var bitmap = icon.ToBitmap())
+            {
+                return ImageToByteArray(bitmap);
+            }
+        }
+
+        /// <summary>
+        /// The first child window of a class (IntPtr.Zero when there is none).
+        /// </summary>
+        public static IntPtr FindWindowByClassName(IntPtr parent, string windowClass)
+        {
+            return RemoteServer.Extensibility.Actions.Native.FindWindowEx(parent, IntPtr.Zero, windowClass, null);
+        }
+
         public static byte[] ImageToByteArray(Image image)
         {
             using (var stream = new MemoryStream())

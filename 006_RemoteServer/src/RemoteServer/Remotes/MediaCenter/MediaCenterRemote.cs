@@ -88,150 +88,150 @@ namespace RemoteServer.Remotes.MediaCenter
 
             layout.Default = new rControl()
             {
-                Type = rLayout.ControlType.Row,
+                Type = rControlType.Row,
                 Children = new rControl[] {
                     new rControl()
                     {
-                        Type = rLayout.ControlType.Column,
+                        Type = rControlType.Column,
                         Children = new rControl[] {
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.Volume2,
+                                Type = rControlType.Button,
+                                Icon = rIcon.VolumeDown,
                                 OnClick = "volume down"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.VolumeOff,
+                                Type = rControlType.Button,
+                                Icon = rIcon.VolumeMute,
                                 OnClick = "volume mute"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.Volume1,
+                                Type = rControlType.Button,
+                                Icon = rIcon.VolumeUp,
                                 OnClick = "volume up"
                             },   
                         }
                     },
                     new rControl()
                     {
-                        Type = rLayout.ControlType.Column,
+                        Type = rControlType.Column,
                         Children = new rControl[] {
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.Pause,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Pause,
                                 OnClick = "pause"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.ChevronUp,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Up,
                                 OnClick = "up"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.Play,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Play,
                                 OnClick = "play"
                             }
                         }
                     },            
                     new rControl()
                     {
-                        Type = rLayout.ControlType.Column,
+                        Type = rControlType.Column,
                         Children = new rControl[] {
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.ChevronLeft,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Left,
                                 OnClick = "left"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.Circle,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Select,
                                 OnClick = "select"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.ChevronRight,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Right,
                                 OnClick = "right"
                             }
                         }
                     },
                     new rControl()
                     {
-                        Type = rLayout.ControlType.Column,
+                        Type = rControlType.Column,
                         Children = new rControl[] {
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.Square,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Stop,
                                 OnClick = "stop"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.ChevronDown,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Down,
                                 OnClick = "down"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.Back,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Back,
                                 OnClick = "back"
                             }
                         }
                     },
                     new rControl()
                     {
-                        Type = rLayout.ControlType.Column,
+                        Type = rControlType.Column,
                         Children = new rControl[] {
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.SkipBack,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Previous,
                                 OnClick = "previous"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.TvFilled,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Guide,
                                 OnClick = "big green"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.SkipForward,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Next,
                                 OnClick = "next"
                             }
                         }
                     },
                     new rControl()
                     {
-                        Type = rLayout.ControlType.Column,
+                        Type = rControlType.Column,
                         Children = new rControl[] {
                             new rControl()
                             {
                                 // Mixed case is fine here, because OnAction lowercases the action
                                 // before matching.
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.ChannelPevious,
+                                Type = rControlType.Button,
+                                Icon = rIcon.ChannelPrevious,
                                 OnClick = "Previous Channel"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.RecordFilled,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Record,
                                 OnClick = "Record"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.ChannelNext,
+                                Type = rControlType.Button,
+                                Icon = rIcon.ChannelNext,
                                 OnClick = "Next Channel"
                             }
                         }

@@ -38,65 +38,65 @@ namespace RemoteServer.Remotes.WMP
 			// A vertical stack of rows. Each row is a horizontal box of two buttons.
 			layout.Default = new rControl()
 			{
-				Type = (sbyte)ControlType.VBox, Children = new rControl[]
+				Type = (sbyte)rControlType.Column, Children = new rControl[]
 				{
 					// Row 1.1
 					new rControl() {
-						Type = (sbyte)ControlType.HBox, Children = new rControl[] {
+						Type = (sbyte)rControlType.Row, Children = new rControl[] {
 							// Fullscreen
 							new rControl()
 							{
-								Type = (sbyte)ControlType.Button, Icon = (sbyte)Icon.Maximize, OnClick = "fullscreen"
+								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Fullscreen, OnClick = "fullscreen"
 							},
 							// Volume mute
 							new rControl()
 							{
-								Type = (sbyte)ControlType.Button, Icon = (sbyte)Icon.Ban, OnClick = "volume mute"
+								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeMute, OnClick = "volume mute"
 							},
 						}
 					},
 					// Row 1.2
 					new rControl() {
-						Type = (sbyte)ControlType.HBox, Children = new rControl[] {
+						Type = (sbyte)rControlType.Row, Children = new rControl[] {
 							// Volume down
 							new rControl()
 							{
-								Type = (sbyte)ControlType.Button, Icon = (sbyte)Icon.VolumeDown, OnClick = "volume down"
+								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeDown, OnClick = "volume down"
 							},
 							// Volume up
 							new rControl()
 							{
-								Type = (sbyte)ControlType.Button, Icon = (sbyte)Icon.VolumeUp, OnClick = "volume up"
+								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeUp, OnClick = "volume up"
 							},
 						}
 					},
 					// Row 2
 					new rControl() {
-						Type = (sbyte)ControlType.HBox, Children = new rControl[] {
+						Type = (sbyte)rControlType.Row, Children = new rControl[] {
 							// Previous
 							new rControl()
 							{
-								Type = (sbyte)ControlType.Button, Icon = (sbyte)Icon.Backward, OnClick = "previous"
+								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Previous, OnClick = "previous"
 							},
 							// Next
 							new rControl()
 							{
-								Type = (sbyte)ControlType.Button, Icon = (sbyte)Icon.Forward, OnClick = "next"
+								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Next, OnClick = "next"
 							},
 						}
 					},
 					// Row 3
 					new rControl() {
-						Type = (sbyte)ControlType.HBox, Children = new rControl[] {
+						Type = (sbyte)rControlType.Row, Children = new rControl[] {
 							// Stop
 							new rControl()
 							{
-								Type = (sbyte)ControlType.Button, Icon = (sbyte)Icon.Stop, OnClick = "stop"
+								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Stop, OnClick = "stop"
 							},
 							// Play/Pause
 							new rControl()
 							{
-								Type = (sbyte)ControlType.Button, Icon = (sbyte)Icon.PlayPause, OnClick = "play/pause"
+								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.PlayPause, OnClick = "play/pause"
 							},
 						}
 					}

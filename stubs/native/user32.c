@@ -1,0 +1,184 @@
+/* Stand-in for user32.dll (see desktop.h): windows from the list, and a log line for each injected key,
+ * window message, foreground switch, lock and log-off. */
+#include <stdarg.h>
+#include "desktop.h"
+
+static intptr_t foreground;
+static int toggled[256];
+
+static void log_line(const char *format, ...)
+{
+    const char *path = getenv("RS_DESKTOP_LOG");
+    FILE *file = path ? fopen(path, "a") : stderr;
+    va_list args;
+    if (!file)
+        return;
+    va_start(args, format);
+    vfprintf(file, format, args);
+    va_end(args);
+    fputc('\n', file);
+    if (file != stderr)
+        fclose(file);
+}
+
+/* The window of a handle, or NULL. */
+static window_t *get_window(window_t *windows, intptr_t handle)
+{
+    int count = read_windows(windows);
+    return handle >= 1 && handle <= count ? &windows[handle - 1] : NULL;
+}
+
+static intptr_t find_window(intptr_t after, const char *cls, const char *title)
+{
+    window_t windows[MAX_WINDOWS];
+    int count = read_windows(windows);
+    for (int i = (int)after; i < count; i++)
+    {
+        if ((!cls || !strcmp(cls, windows[i].cls)) && (!title || !strcmp(title, windows[i].title)))
+            return i + 1;
+    }
+    return 0;
+}
+
+intptr_t FindWindowA(const char *cls, const char *title)
+{
+    return find_window(0, cls, title);
+}
+
+/* The list has no child windows: the search runs over all windows after the one given. */
+intptr_t FindWindowExA(intptr_t parent, intptr_t after, const char *cls, const char *title)
+{
+    return find_window(after, cls, title);
+}
+
+intptr_t SendMessageA(intptr_t handle, int message, intptr_t wparam, intptr_t lparam)
+{
+    window_t windows[MAX_WINDOWS], *window = get_window(windows, handle);
+    if (!window)
+        return 0;
+    log_line("message %s %d %ld %ld", window->cls, message, (long)wparam, (long)lparam);
+    return 0;
+}
+
+int PostMessageA(intptr_t handle, int message, intptr_t wparam, intptr_t lparam)
+{
+    window_t windows[MAX_WINDOWS];
+    if (handle != 0xFFFF && !get_window(windows, handle))
+        return 0;
+    log_line("post %ld %d %ld %ld", (long)handle, message, (long)wparam, (long)lparam);
+    return 1;
+}
+
+int GetWindowTextA(intptr_t handle, char *text, int size)
+{
+    window_t windows[MAX_WINDOWS], *window = get_window(windows, handle);
+    if (!window || size <= 0)
+        return 0;
+    snprintf(text, size, "%s", window->title);
+    return (int)strlen(text);
+}
+
+int GetWindowTextLengthA(intptr_t handle)
+{
+    window_t windows[MAX_WINDOWS], *window = get_window(windows, handle);
+    return window ? (int)strlen(window->title) : 0;
+}
+
+int IsWindowVisible(intptr_t handle)
+{
+    window_t windows[MAX_WINDOWS];
+    return get_window(windows, handle) != NULL;
+}
+
+int EnumWindows(int (*callback)(intptr_t, intptr_t), intptr_t lparam)
+{
+    window_t windows[MAX_WINDOWS];
+    int count = read_windows(windows);
+    for (int i = 0; i < count; i++)
+    {
+        if (!callback(i + 1, lparam))
+            break;
+    }
+    return 1;
+}
+
+/* A window's process ID is 10000 plus its handle; kernel32's stand-in names that process. */
+uint32_t GetWindowThreadProcessId(intptr_t handle, uint32_t *process)
+{
+    window_t windows[MAX_WINDOWS];
+    if (!get_window(windows, handle))
+        return 0;
+    if (process)
+        *process = 10000 + (uint32_t)handle;
+    return 20000 + (uint32_t)handle;
+}
+
+int SetForegroundWindow(intptr_t handle)
+{
+    window_t windows[MAX_WINDOWS], *window = get_window(windows, handle);
+    if (!window)
+        return 0;
+    foreground = handle;
+    log_line("foreground %s %s", window->cls, window->title);
+    return 1;
+}
+
+intptr_t GetForegroundWindow(void)
+{
+    return foreground;
+}
+
+static const char *key_name(int key, char *buffer)
+{
+    static const struct { int key; const char *name; } names[] = {
+        {0x08, "BACK"}, {0x09, "TAB"}, {0x0D, "RETURN"}, {0x10, "SHIFT"}, {0x11, "CONTROL"}, {0x12, "MENU"},
+        {0x13, "PAUSE"}, {0x14, "CAPITAL"}, {0x1B, "ESCAPE"}, {0x20, "SPACE"}, {0x21, "PRIOR"}, {0x22, "NEXT"},
+        {0x23, "END"}, {0x24, "HOME"}, {0x25, "LEFT"}, {0x26, "UP"}, {0x27, "RIGHT"}, {0x28, "DOWN"},
+        {0x2D, "INSERT"}, {0x2E, "DELETE"}, {0x5B, "LWIN"}, {0x5C, "RWIN"}, {0x90, "NUMLOCK"}, {0x91, "SCROLL"},
+        {0xA0, "LSHIFT"}, {0xA1, "RSHIFT"}, {0xA2, "LCONTROL"}, {0xA3, "RCONTROL"}, {0xA4, "LMENU"},
+        {0xA5, "RMENU"}, {0xAD, "VOLUME_MUTE"}, {0xAE, "VOLUME_DOWN"}, {0xAF, "VOLUME_UP"},
+        {0xB0, "MEDIA_NEXT_TRACK"}, {0xB1, "MEDIA_PREV_TRACK"}, {0xB2, "MEDIA_STOP"},
+        {0xB3, "MEDIA_PLAY_PAUSE"}, {0xBB, "OEM_PLUS"}, {0xBD, "OEM_MINUS"}, {0xFA, "PLAY"},
+    };
+    for (size_t i = 0; i < sizeof names / sizeof names[0]; i++)
+    {
+        if (names[i].key == key)
+            return names[i].name;
+    }
+    if ((key >= '0' && key <= '9') || (key >= 'A' && key <= 'Z'))
+        sprintf(buffer, "%c", key);
+    else if (key >= 0x70 && key <= 0x87)
+        sprintf(buffer, "F%d", key - 0x6F);
+    else
+        sprintf(buffer, "0x%02X", key);
+    return buffer;
+}
+
+#define KEYEVENTF_KEYUP 2
+
+void keybd_event(uint8_t key, uint8_t scan, uint32_t flags, uintptr_t extra)
+{
+    char buffer[8];
+    int up = (flags & KEYEVENTF_KEYUP) != 0;
+    if (up)
+        toggled[key] = !toggled[key];
+    log_line("key VK_%s %s", key_name(key, buffer), up ? "up" : "down");
+}
+
+/* Toggle keys (caps lock...) keep their state between presses: the low bit tells it. */
+int16_t GetKeyState(int key)
+{
+    return key >= 0 && key < 256 ? (int16_t)toggled[key] : 0;
+}
+
+int LockWorkStation(void)
+{
+    log_line("lock");
+    return 1;
+}
+
+int ExitWindowsEx(uint32_t flags, uint32_t reason)
+{
+    log_line("exit-windows %u %u", flags, reason);
+    return 1;
+}
