@@ -40,6 +40,28 @@ namespace RemoteServer.Tests
         }
 
         [Fact]
+        public void BuiltInRemoteIsActivatedPolledRunsActionsAndStopsPollingWhenLeft()
+        {
+            Desktop.Set("GomPlayer1.x|clip.avi - GOM Player|gom");
+            using (var client = this.server.Connect())
+            {
+                client.Step("open:Zenvodor.GOM Player");
+                Assert.Equal("clip.avi - GOM Player", PushedControl(client.Receive()).Text);
+
+                client.Step("action::next");
+                Assert.Equal(new[] { "message GomPlayer1.x 273 32922 0" }, Desktop.Lines(1));
+
+                Desktop.Set("GomPlayer1.x|next.avi - GOM Player|gom");
+                Assert.Equal("next.avi - GOM Player", PushedControl(client.Receive()).Text);
+
+                client.Step("close");
+                client.Step("wait:700");
+                Desktop.Set("GomPlayer1.x|last.avi - GOM Player|gom");
+                Assert.Null(client.Receive(1500));
+            }
+        }
+
+        [Fact]
         public void UnknownRemotesAndActionsAreLoggedAndTheConnectionStaysUp()
         {
             using (var client = this.server.Connect())

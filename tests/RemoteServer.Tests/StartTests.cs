@@ -14,7 +14,7 @@ namespace RemoteServer.Tests
         /// Starts RemoteServer.exe with HOME in a new folder holding a settings file, until its log
         /// shows the line wanted.
         /// </summary>
-        public static Process StartServer(string settings, string until, StringBuilder log)
+        public static Process StartServer(string settings, string until, StringBuilder log, params string[] environment)
         {
             var home = Path.Combine(Path.GetTempPath(), "rs-" + Guid.NewGuid().ToString("N"));
             var data = Directory.CreateDirectory(Path.Combine(home, ".config", "RemoteServer")).FullName;
@@ -26,6 +26,10 @@ namespace RemoteServer.Tests
                 RedirectStandardOutput = true,
             };
             info.EnvironmentVariables["HOME"] = home;
+            for (int i = 0; i < environment.Length; i += 2)
+            {
+                info.EnvironmentVariables[environment[i]] = environment[i + 1];
+            }
             var process = Process.Start(info);
             var seen = new ManualResetEvent(false);
             process.OutputDataReceived += (s, e) =>
@@ -57,6 +61,35 @@ namespace RemoteServer.Tests
                     {
                         Assert.Equal(1, client.Handshake().Version);
                     }
+                }
+                finally
+                {
+                    process.Kill();
+                }
+            }
+        }
+
+        [Fact]
+        public void RemoteSettingsInTheSettingsFileReachTheRemote()
+        {
+            var port = ServerFixture.FreePort();
+            var windows = Path.GetTempFileName();
+            var desktop = Path.GetTempFileName();
+            File.WriteAllText(windows, "eHome Render Window\tWindows Media Center\tehshell\n");
+            var settings = Setting("TcpPort", port) + Setting("TcpAddress", "127.0.0.1") +
+                Setting("Zenvodor.Windows Media Center_KeyPlay", "ctrl+p") + Setting("Zenvodor.Windows Media Center_SwitchTo", "False");
+            using (var process = StartServer(settings, "Started TcpServer", new StringBuilder(), "RS_DESKTOP_WINDOWS", windows, "RS_DESKTOP_LOG", desktop))
+            {
+                try
+                {
+                    using (var client = new ProtocolClient("127.0.0.1", port))
+                    {
+                        client.Handshake();
+                        client.Authenticate();
+                        client.Step("action:Zenvodor.Windows Media Center:play");
+                        client.Step("hash");
+                    }
+                    Assert.Equal(new[] { "key VK_CONTROL down", "key VK_P down", "key VK_P up", "key VK_CONTROL up" }, File.ReadAllLines(desktop));
                 }
                 finally
                 {
