@@ -20,6 +20,7 @@ namespace RemoteServer
         private UdpClient udp;
         private UdpClient udp2;
         private Timer timer;
+        private volatile bool active;
 
         public Discovery()
         {
@@ -31,17 +32,23 @@ namespace RemoteServer
 
             try
             {
-                ip = IPAddress.Parse("224.237.248.237");
-                ipep = new IPEndPoint(ip, 64555);
+                // The beacon goes to the DiscoveryEndPoint setting (the multicast group by default).
+                var endPoint = MainSettings.DiscoveryEndPoint.Split(':');
+                ip = IPAddress.Parse(endPoint[0]);
+                ipep = new IPEndPoint(ip, int.Parse(endPoint[1]));
                 udp = new UdpClient(64555);
-                // 50 is the multicast time-to-live, limiting how many router hops the beacon may
-                // cross.
-                udp.JoinMulticastGroup(ip, 50);
                 udp2 = new UdpClient(64556);
-                udp2.JoinMulticastGroup(ip, 50);
+                if (ip.GetAddressBytes()[0] >= 224 && ip.GetAddressBytes()[0] <= 239)
+                {
+                    // 50 is the multicast time-to-live, limiting how many router hops the beacon may
+                    // cross.
+                    udp.JoinMulticastGroup(ip, 50);
+                    udp2.JoinMulticastGroup(ip, 50);
+                }
+                active = true;
                 Task.Factory.StartNew(() =>
                 {
-                    while(true)
+                    while(active)
                     {
                         // Drains datagrams on 64556 and discards them; this also overwrites ipep
                         // with the sender's endpoint, which changes where the beacon loop sends
@@ -50,10 +57,9 @@ namespace RemoteServer
                     }
                 });
                 Task.Factory.StartNew(() => {
-                    while (true)
+                    while (active)
                     {
-                        // Sends the fixed four-byte beacon to the group every second; this loop
-                        // and the receive loop never exit, so Stop does not end them.
+                        // Sends the fixed four-byte beacon to the group every second, until Stop.
                         udp.Send(new byte[] { 0, 1, 2, 3}, 4, ipep);
                         Thread.Sleep(1000);
                     }
@@ -67,6 +73,7 @@ namespace RemoteServer
 
         public void Stop()
         {
+            active = false;
             if (udp != null)
             {
                 if (timer != null)
@@ -78,6 +85,7 @@ namespace RemoteServer
                 try
                 {
                     udp.Close();
+                    udp2.Close();
                 }
                 catch
                 {

@@ -372,6 +372,22 @@ namespace RemoteServer
 
         #endregion
 
+        #region discovery settings
+
+        public static string DiscoveryEndPoint
+        {
+            get
+            {
+                return Settings.GetString("DiscoveryEndPoint", "224.237.248.237:64555");
+            }
+            set
+            {
+                Settings.PutString("DiscoveryEndPoint", value);
+            }
+        }
+
+        #endregion
+
         #endregion
     }
 }

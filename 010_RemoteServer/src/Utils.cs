@@ -1,22 +1,24 @@
 using System.Net;
-using System.Net.NetworkInformation;
 
 namespace Utils
 {
     public static class Utility
     {
         /// <summary>
-        /// This host's fully qualified name: the host name, with the domain when there is one.
+        /// This host's fully qualified name, as the resolver gives it (the host name when it
+        /// gives none).
         /// </summary>
         public static string GetFQDN()
         {
-            var domain = IPGlobalProperties.GetIPGlobalProperties().DomainName;
             var host = Dns.GetHostName();
-            if (!string.IsNullOrEmpty(domain) && !host.EndsWith("." + domain))
+            try
             {
-                host += "." + domain;
+                return Dns.GetHostEntry(host).HostName;
             }
-            return host;
+            catch (System.Net.Sockets.SocketException)
+            {
+                return host;
+            }
         }
     }
 }

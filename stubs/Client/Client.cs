@@ -20,12 +20,17 @@ namespace Client
         private BlockingCollection<rPacket> received = new BlockingCollection<rPacket>();
         private bool encrypt;
         private string nonce;
+        private string session;
+        private UdpClient udp;
 
         public bool Echo { get; set; }
         public bool Closed { get; private set; }
 
+        private string host;
+
         public ProtocolClient(string host, int port)
         {
+            this.host = host;
             this.tcp = new TcpClient(host, port);
             this.stream = this.tcp.GetStream();
             new Thread(this.ReadLoop) { IsBackground = true }.Start();
@@ -60,8 +65,14 @@ namespace Client
         public void Send(rPacket packet)
         {
             packet.Source = packet.Source ?? "client";
+            packet.Session = packet.Session ?? (this.udp != null ? this.session : null);
             var data = SocketUtility.PacketToBytes(packet, this.encrypt);
             var frame = SocketUtility.EnsureNetworkByteOrder(BitConverter.GetBytes(data.Length)).Concat(data).ToArray();
+            if (this.udp != null)
+            {
+                this.udp.Send(frame, frame.Length);
+                return;
+            }
             this.stream.Write(frame, 0, frame.Length);
         }
 
@@ -84,6 +95,7 @@ namespace Client
         {
             var reply = this.Request(new rPacket { Action = PacketAction.Handshake, Version = code });
             this.nonce = reply == null ? null : reply.Password;
+            this.session = reply == null ? null : reply.Session;
             return reply;
         }
 
@@ -108,7 +120,8 @@ namespace Client
         }
 
         /// <summary>
-        /// Runs "action:REMOTE:NAME[:extra...]" style steps; an extra "key=value" is named.
+        /// Runs "action:REMOTE:NAME[:extra...]" style steps; an extra "key=value" is named. After
+        /// "udp:PORT" the packets go as datagrams to that port, with the Session of the handshake.
         /// </summary>
         public rPacket Step(string step)
         {
@@ -146,6 +159,9 @@ namespace Client
                     }
                     this.Send(new rPacket { Action = PacketAction.Action, ID = arg == "" ? null : arg, Run = action });
                     return null;
+                case "udp":
+                    this.udp = new UdpClient(this.host, int.Parse(arg));
+                    return null;
                 case "wait":
                     Thread.Sleep(int.Parse(arg));
                     return null;
@@ -171,7 +187,7 @@ namespace Client
         {
             if (args.Length < 3)
             {
-                Console.WriteLine("usage: Client.exe HOST PORT STEP... (handshake[:CODE] auth[:PASSWORD] remotes[:HASH] layout:ID[:HASH] hash sync update:true|false open:ID close action:ID:NAME[:EXTRA...] wait:MS)");
+                Console.WriteLine("usage: Client.exe HOST PORT STEP... (handshake[:CODE] auth[:PASSWORD] remotes[:HASH] layout:ID[:HASH] hash sync update:true|false open:ID close action:ID:NAME[:EXTRA...] udp:PORT wait:MS)");
                 return 2;
             }
             using (var client = new ProtocolClient(args[0], int.Parse(args[1])) { Echo = true })

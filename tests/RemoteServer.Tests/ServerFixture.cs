@@ -18,6 +18,9 @@ namespace RemoteServer.Tests
         private static Server server;
 
         public int Port { get; private set; }
+        public static int UdpPort { get; private set; }
+        public static int WebPort { get; private set; }
+        public static int BeaconPort { get; private set; }
 
         public ServerFixture()
         {
@@ -27,8 +30,12 @@ namespace RemoteServer.Tests
                 this.Port = FreePort();
                 MainSettings.TcpPort = this.Port;
                 MainSettings.TcpAddress = "127.0.0.1";
-                MainSettings.UdpEnabled = false;
-                MainSettings.BluetoothEnabled = false;
+                MainSettings.UdpPort = UdpPort = FreePort();
+                MainSettings.WebEnabled = true;
+                MainSettings.WebAddress = "127.0.0.1";
+                MainSettings.WebPort = WebPort = FreePort();
+                BeaconPort = FreePort();
+                MainSettings.DiscoveryEndPoint = "127.0.0.1:" + BeaconPort;
                 Program.RegisterRemotes();
                 server = new Server();
                 server.Start();

@@ -18,6 +18,7 @@ namespace RemoteServer.Tests
         {
             var home = Path.Combine(Path.GetTempPath(), "rs-" + Guid.NewGuid().ToString("N"));
             var data = Directory.CreateDirectory(Path.Combine(home, ".config", "RemoteServer")).FullName;
+            settings += Setting("UdpPort", ServerFixture.FreePort()) + Setting("DiscoveryEndPoint", "127.0.0.1:" + ServerFixture.FreePort());
             File.WriteAllText(Path.Combine(data, "Settings.xml"), "<ArrayOfSetting2>" + settings + "</ArrayOfSetting2>");
             var info = new ProcessStartInfo("mono", "RemoteServer.exe")
             {
@@ -48,15 +49,16 @@ namespace RemoteServer.Tests
         }
 
         [Fact]
-        public void ServerStartsListensOnTheSetPortAndRegistersTheRemotesFolder()
+        public void ServerStartsListensOnTheSetPortAndRegistersTheRemotesFolderWithoutABluetoothAdapter()
         {
             var port = ServerFixture.FreePort();
             var log = new StringBuilder();
-            using (var process = StartServer(Setting("TcpPort", port) + Setting("TcpAddress", "127.0.0.1"), "Started TcpServer", log))
+            using (var process = StartServer(Setting("TcpPort", port) + Setting("TcpAddress", "127.0.0.1"), "Starting discovery service", log))
             {
                 try
                 {
                     Assert.Contains("Registered remote: Custom.Example", log.ToString());
+                    Assert.Contains("Could not start Bluetooth listener", log.ToString());
                     using (var client = new ProtocolClient("127.0.0.1", port))
                     {
                         Assert.Equal(1, client.Handshake().Version);
@@ -78,7 +80,7 @@ namespace RemoteServer.Tests
             File.WriteAllText(windows, "eHome Render Window\tWindows Media Center\tehshell\n");
             var settings = Setting("TcpPort", port) + Setting("TcpAddress", "127.0.0.1") +
                 Setting("Zenvodor.Windows Media Center_KeyPlay", "ctrl+p") + Setting("Zenvodor.Windows Media Center_SwitchTo", "False");
-            using (var process = StartServer(settings, "Started TcpServer", new StringBuilder(), "RS_DESKTOP_WINDOWS", windows, "RS_DESKTOP_LOG", desktop))
+            using (var process = StartServer(settings, "Starting discovery service", new StringBuilder(), "RS_DESKTOP_WINDOWS", windows, "RS_DESKTOP_LOG", desktop))
             {
                 try
                 {

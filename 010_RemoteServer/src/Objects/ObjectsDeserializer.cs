@@ -45,11 +45,15 @@ namespace RemoteServer.Objects
                 switch (child.Type)
                 {
                     case ReaderTypes.Int:
+                    case ReaderTypes.Number:
+                        // A JSON number carries no type of its own: it takes the field's (sbyte, int...).
+                        field.SetValue(v, Convert.ChangeType(child.Value, Nullable.GetUnderlyingType(field.FieldType) ?? field.FieldType));
+                        break;
+
                     case ReaderTypes.String:
                     case ReaderTypes.Bool:
                     case ReaderTypes.Binary:
                     case ReaderTypes.Byte:
-                    case ReaderTypes.Number:
                         field.SetValue(v, child.Value);
                         break;
 

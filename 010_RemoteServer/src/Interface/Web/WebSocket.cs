@@ -155,8 +155,10 @@ namespace RemoteServer.Interface.Web
                 sb.AppendLine(kvp.Key.ToLower() + ": " + kvp.Value);
             }
             sb.AppendLine();
-            this.client.Send(Encoding.UTF8.GetBytes(sb.ToString()));
-            this.client.Send(res.Body);
+            // Written before Stop closes the socket (an asynchronous send would be cut off).
+            var header = Encoding.UTF8.GetBytes(sb.ToString());
+            this.client.Stream.Write(header, 0, header.Length);
+            this.client.Stream.Write(res.Body, 0, res.Body.Length);
 
             this.client.Stop(IDisconnectReason.Stopped);
         }

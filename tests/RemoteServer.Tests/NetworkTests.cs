@@ -1,0 +1,87 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using RemoteServer.Extensibility;
+using RemoteServer.Objects.JSON;
+using Xunit;
+
+namespace RemoteServer.Tests
+{
+    public class NetworkTests : IClassFixture<ServerFixture>
+    {
+        private ServerFixture server;
+
+        public NetworkTests(ServerFixture server)
+        {
+            this.server = server;
+            MainSettings.EnablePassword = false;
+        }
+
+        [Fact]
+        public void DatagramRunsTheActionOfTheTcpSessionItNames()
+        {
+            using (var client = this.server.Connect())
+            {
+                client.Step("open:Custom.Example");
+                client.Step("udp:" + ServerFixture.UdpPort);
+                client.Send(new rPacket { Action = PacketAction.Action, Run = "hello", Session = "no such session" });
+                client.Step("action::hello");
+                var pushed = client.Receive();
+                Assert.Equal("Hello from Example", pushed.Layout.Controls.Single().Text);
+                Assert.Null(client.Receive(1000));
+            }
+        }
+
+        private static rPacket Post(rPacket packet)
+        {
+            using (var web = new System.Net.WebClient())
+            {
+                var json = web.UploadString("http://127.0.0.1:" + ServerFixture.WebPort + "/", JsonObjects.ToJson(packet, true, false));
+                return JsonObjects.FromJson<rPacket>(json);
+            }
+        }
+
+        [Fact]
+        public void WebRequestsCarryPacketsAsJson()
+        {
+            var handshake = Post(new rPacket { Action = PacketAction.Handshake, Version = Version.HandshakeCode, Source = "web" });
+            Assert.Equal(1, handshake.Version);
+            var session = handshake.Session;
+            Assert.Equal(AuthType.OK, Post(new rPacket { Action = PacketAction.Authenticate, Session = session, Source = "web" }).Security);
+            Assert.Contains(Post(new rPacket { Action = PacketAction.Remotes, Session = session }).Remotes.Remotes, r => r.ID == "Custom.Example");
+            var layout = Post(new rPacket { Action = PacketAction.Layout, Session = session, ID = "nothing" });
+            Assert.Equal("nothing", layout.ID);
+            Assert.Null(layout.Layout);
+            Post(new rPacket { Action = PacketAction.Action, Session = session, Source = "web", ID = "Custom.Example", Run = "hello" });
+            Assert.Equal(0, Post(new rPacket { Action = PacketAction.Handshake, Version = 5 }).Version);
+        }
+
+        [Fact]
+        public void BroadcastRequestGetsTheHostNameAndPorts()
+        {
+            var request = Enumerable.Repeat(new byte[] { 0x36, 0x4E, 0x20, 0x54, 0x7C, 0x2D, 0x41, 0x72, 0x2D, 0x41 }, 3).SelectMany(b => b).ToArray();
+            using (var udp = new UdpClient("127.0.0.1", 9511))
+            {
+                udp.Client.ReceiveTimeout = 3000;
+                udp.Send(request, request.Length);
+                var endPoint = new IPEndPoint(IPAddress.Any, 0);
+                var fields = Encoding.UTF8.GetString(udp.Receive(ref endPoint).Skip(30).ToArray()).Split('\0');
+                Assert.Equal(Utils.Utility.GetFQDN(), fields[0]);
+                Assert.Equal(this.server.Port.ToString(), fields[1]);
+            }
+        }
+
+        [Fact]
+        public void BeaconReachesTheListenerOfTheSetEndPoint()
+        {
+            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, ServerFixture.BeaconPort)))
+            {
+                udp.Client.ReceiveTimeout = 3000;
+                var endPoint = new IPEndPoint(IPAddress.Any, 0);
+                Assert.Equal(new byte[] { 0, 1, 2, 3 }, udp.Receive(ref endPoint));
+            }
+        }
+    }
+}
