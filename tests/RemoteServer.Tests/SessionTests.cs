@@ -22,7 +22,7 @@ namespace RemoteServer.Tests
         }
 
         [Fact]
-        public void CustomRemoteButtonsPushControlUpdatesAndRunAnotherRemotesAction()
+        public void CustomRemoteButtonsPushControlUpdatesRunAnotherRemotesActionAndHandOnClientActions()
         {
             using (var client = this.server.Connect())
             {
@@ -36,6 +36,11 @@ namespace RemoteServer.Tests
                 var relayed = client.Receive();
                 Assert.Equal("Custom.Notice", relayed.ID);
                 Assert.Equal("relayed by Example", PushedControl(relayed).Text);
+
+                client.Step("action::keyboard");
+                var handed = client.Receive();
+                Assert.Equal(PacketAction.Action, handed.Action);
+                Assert.Equal("@keyboard", handed.Run.Name);
             }
         }
 
