@@ -67,6 +67,19 @@ namespace RemoteServer.Extensibility
         {
         }
 
+        /// <summary>
+        /// A value of the settings store, by key.
+        /// </summary>
+        protected string GetString(string key, string def)
+        {
+            return Settings.GetString(key, def);
+        }
+
+        protected void PutString(string key, string value)
+        {
+            Settings.PutString(key, value);
+        }
+
         protected void ChangeState()
         {
             this.ChangeState(this.GetState());
