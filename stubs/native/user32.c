@@ -60,15 +60,6 @@ intptr_t SendMessageA(intptr_t handle, int message, intptr_t wparam, intptr_t lp
     return 0;
 }
 
-int PostMessageA(intptr_t handle, int message, intptr_t wparam, intptr_t lparam)
-{
-    window_t windows[MAX_WINDOWS];
-    if (handle != 0xFFFF && !get_window(windows, handle))
-        return 0;
-    log_line("post %ld %d %ld %ld", (long)handle, message, (long)wparam, (long)lparam);
-    return 1;
-}
-
 int GetWindowTextA(intptr_t handle, char *text, int size)
 {
     window_t windows[MAX_WINDOWS], *window = get_window(windows, handle);

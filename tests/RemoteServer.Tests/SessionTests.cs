@@ -60,7 +60,7 @@ namespace RemoteServer.Tests
                 Assert.Equal("next.avi - GOM Player", PushedControl(client.Receive()).Text);
 
                 client.Step("close");
-                client.Step("wait:700");
+                client.Step("wait:1000");
                 Desktop.Set("GomPlayer1.x|last.avi - GOM Player|gom");
                 Assert.Null(client.Receive(1500));
             }

@@ -67,6 +67,7 @@ namespace RemoteServer.Tests
                 finally
                 {
                     process.Kill();
+                    process.WaitForExit();
                 }
             }
         }
@@ -96,6 +97,7 @@ namespace RemoteServer.Tests
                 finally
                 {
                     process.Kill();
+                    process.WaitForExit();
                 }
             }
         }
