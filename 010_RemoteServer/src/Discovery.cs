@@ -38,7 +38,8 @@ namespace RemoteServer
                 ipep = new IPEndPoint(ip, int.Parse(endPoint[1]));
                 udp = new UdpClient(64555);
                 udp2 = new UdpClient(64556);
-                if (ip.GetAddressBytes()[0] >= 224 && ip.GetAddressBytes()[0] <= 239)
+                var first = ip.GetAddressBytes()[0];
+                if (first >= 224 && first <= 239)
                 {
                     // 50 is the multicast time-to-live, limiting how many router hops the beacon may
                     // cross.

@@ -17,7 +17,6 @@ namespace RemoteServer
         private string id;
         private Dictionary<string, IRemote> remotes = new Dictionary<string, IRemote>(StringComparer.OrdinalIgnoreCase);
         private IRemote active;
-        private Thread poller;
 
         public Session(Connection connection, string id)
         {
@@ -108,7 +107,7 @@ namespace RemoteServer
             this.active = remote;
             this.Try(remote, "OnActivated", remote.OnActivated);
 
-            this.poller = new Thread(() =>
+            var poller = new Thread(() =>
             {
                 while (this.active == remote)
                 {
@@ -116,8 +115,8 @@ namespace RemoteServer
                     Thread.Sleep(100);
                 }
             });
-            this.poller.IsBackground = true;
-            this.poller.Start();
+            poller.IsBackground = true;
+            poller.Start();
         }
 
         private void Deactivate()

@@ -62,10 +62,7 @@ namespace RemoteServer.Extensibility
                 var property = typeof(SystemIcons).GetProperty(name);
                 if (property != null)
                 {
-                    using (var bitmap = ((Icon)property.GetValue(null, null)).ToBitmap())
-                    {
-                        return ImageToByteArray(bitmap);
-                    }
+                    return GetImageBytes((Icon)property.GetValue(null, null));
                 }
             }
             catch
