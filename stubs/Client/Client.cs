@@ -20,6 +20,7 @@ namespace Client
         private BlockingCollection<rPacket> received = new BlockingCollection<rPacket>();
         private bool encrypt;
         private string nonce;
+        private string password;
         private string session;
         private UdpClient udp;
 
@@ -44,7 +45,12 @@ namespace Client
                 while (true)
                 {
                     var length = BitConverter.ToInt32(SocketUtility.FromNetworkByteOrder(reader.ReadBytes(4)), 0);
-                    var packet = SocketUtility.BytesToPacket(reader.ReadBytes(length));
+                    var data = reader.ReadBytes(length);
+                    if (data[0] == 1)
+                    {
+                        Settings.PutString("Password", this.password);
+                    }
+                    var packet = SocketUtility.BytesToPacket(data);
                     if (this.Echo)
                     {
                         Console.WriteLine("< " + JsonObjects.ToJson(packet, true, true));
@@ -100,11 +106,13 @@ namespace Client
         }
 
         /// <summary>
-        /// Sends the SHA-256 of nonce + password; an Encrypt answer turns encryption on both ways
-        /// (keyed, like the server, from the Password setting).
+        /// Sends the SHA-256 of nonce + password; an Encrypt answer, which already comes encrypted,
+        /// turns encryption on both ways (keyed, like the server, from the password sent; the key is
+        /// put in the Password setting when the first encrypted packet comes).
         /// </summary>
         public rPacket Authenticate(string password = "")
         {
+            this.password = password;
             var reply = this.Request(new rPacket
             {
                 Action = PacketAction.Authenticate,
@@ -112,10 +120,6 @@ namespace Client
                 Capabilities = new rCapabilities { Actions = true, Grid = true, Sync = true }
             });
             this.encrypt = reply != null && reply.Security == AuthType.Encrypt;
-            if (this.encrypt)
-            {
-                Settings.PutString("Password", password);
-            }
             return reply;
         }
 

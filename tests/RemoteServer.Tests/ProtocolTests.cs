@@ -1,3 +1,6 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using RemoteServer.Extensibility;
 using Xunit;
@@ -63,11 +66,21 @@ namespace RemoteServer.Tests
             MainSettings.EnablePassword = true;
             MainSettings.EnableEncryption = true;
             MainSettings.Password = "secret";
-            using (var client = this.server.Connect(false))
+            // The client app in its own process, with its own (empty) settings, as the README runs it.
+            var info = new ProcessStartInfo("mono", "Client.exe 127.0.0.1 " + this.server.Port + " handshake auth:secret remotes open:Custom.Example action::hello close")
             {
-                client.Handshake();
-                Assert.Equal(AuthType.Encrypt, client.Authenticate("secret").Security);
-                Assert.NotEmpty(client.Step("remotes").Remotes.Remotes);
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            info.EnvironmentVariables["HOME"] = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rs-" + Guid.NewGuid().ToString("N"))).FullName;
+            using (var process = Process.Start(info))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.Contains("\"Security\":1", output);
+                Assert.Contains("Custom.Example", output);
+                Assert.Contains("Hello from Example", output);
             }
         }
 
