@@ -173,3 +173,18 @@ int ExitWindowsEx(uint32_t flags, uint32_t reason)
     log_line("exit-windows %u %u", flags, reason);
     return 1;
 }
+
+#define HWND_BROADCAST 0xFFFF
+
+/* A posted message is logged like a sent one; HWND_BROADCAST posts it to every listed window. */
+int PostMessageA(int handle, uint32_t message, int wparam, int lparam)
+{
+    window_t windows[MAX_WINDOWS];
+    int count = read_windows(windows);
+    for (int i = 0; i < count; i++)
+    {
+        if (handle == HWND_BROADCAST || handle == i + 1)
+            log_line("post %s %u %d %d", windows[i].cls, message, wparam, lparam);
+    }
+    return handle == HWND_BROADCAST || (handle >= 1 && handle <= count);
+}

@@ -99,5 +99,7 @@ namespace RemoteServer.Extensibility
         public const sbyte Down = 59;
         public const sbyte Repeat = 62;
         public const sbyte Shuffle = 63;
+        public const sbyte Forward = 11;
+        public const sbyte Home = 15;
     }
 }

@@ -33,43 +33,43 @@ namespace Standard.JRiverMediaCentre
 
             layout.Default = new rControl
             {
-                Type = rc.CONTROLLER,
+                Type = rControlType.Grid,
                 Children = new []
                 {
                     new rControl
                     {
-                        Type = rc.LINEAR,
+                        Type = rControlType.Row,
                         Children = new rControl[]
                         {
-                            new rControl { Type = rc.IMAGEBUTTON, Icon=icon.SKIP_BACKWARD, OnClick = "previous" },
-                            new rControl { Type = rc.IMAGEBUTTON, Icon=icon.SKIP_FORWARD, OnClick = "next" }
+                            new rControl { Type = rControlType.Button, Icon=rIcon.Previous, OnClick = "previous" },
+                            new rControl { Type = rControlType.Button, Icon=rIcon.Next, OnClick = "next" }
                         }
                     },
                     new rControl
                     {
-                        Type = rc.LINEAR,
+                        Type = rControlType.Row,
                         Children = new rControl[]
                         {
-                            new rControl { Type = rc.IMAGEBUTTON, Icon=icon.FAST_REWIND, OnClick = "rewind" },
-                            new rControl { Type = rc.IMAGEBUTTON, Icon=icon.FAST_FORWARD, OnClick = "fast forward" }
+                            new rControl { Type = rControlType.Button, Icon=rIcon.Rewind, OnClick = "rewind" },
+                            new rControl { Type = rControlType.Button, Icon=rIcon.FastForward, OnClick = "fast forward" }
                         }
                     },
                     new rControl
                     {
-                        Type = rc.LINEAR,
+                        Type = rControlType.Row,
                         Children = new rControl[]
                         {
-                            new rControl { Type = rc.IMAGEBUTTON, Icon=icon.HOME, OnClick = "home" },
-                            new rControl { Type = rc.IMAGEBUTTON, Icon=icon.FULLSCREEN, OnClick = "fullscreen" }
+                            new rControl { Type = rControlType.Button, Icon=rIcon.Home, OnClick = "home" },
+                            new rControl { Type = rControlType.Button, Icon=rIcon.Fullscreen, OnClick = "fullscreen" }
                         }
                     },
                     new rControl
                     {
-                        Type = rc.LINEAR,
+                        Type = rControlType.Row,
                         Children = new rControl[]
                         {
-                            new rControl { Type = rc.IMAGEBUTTON, Icon=icon.STOP, OnClick = "stop" },
-                            new rControl { Type = rc.IMAGEBUTTON, Icon=icon.PLAY, OnClick = "play/pause" }
+                            new rControl { Type = rControlType.Button, Icon=rIcon.Stop, OnClick = "stop" },
+                            new rControl { Type = rControlType.Button, Icon=rIcon.Play, OnClick = "play/pause" }
                         }
                     },
                 }
@@ -167,17 +167,17 @@ namespace Standard.Monitor
             rLayout layout = new rLayout();
             layout.Default = new rControl
             {
-                Type = rc.CONTROLLER,
+                Type = rControlType.Grid,
                 Children = new[]
                 {
-                    new rControl { Type = rc.LINEAR, Children = new rControl[] {
-                        new rControl { Type = rc.BUTTON, Text="Turn On", Color="green", OnClick="turn on" }
+                    new rControl { Type = rControlType.Row, Children = new rControl[] {
+                        new rControl { Type = rControlType.Button, Text="Turn On", Color="green", OnClick="turn on" }
                     } },
-                    new rControl { Type = rc.LINEAR, Children = new rControl[] {
-                        new rControl { Type = rc.BUTTON, Text="Turn Off", Color="red", OnClick="turn off" }
+                    new rControl { Type = rControlType.Row, Children = new rControl[] {
+                        new rControl { Type = rControlType.Button, Text="Turn Off", Color="red", OnClick="turn off" }
                     } },
-                    new rControl { Type = rc.LINEAR, Children = new rControl[] {
-                        new rControl { Type = rc.BUTTON, Text="Standby", OnClick="low power" }
+                    new rControl { Type = rControlType.Row, Children = new rControl[] {
+                        new rControl { Type = rControlType.Button, Text="Standby", OnClick="low power" }
                     } }
                 }
             };

@@ -172,11 +172,11 @@ namespace Standard.MediaPlayerClassic
 
             layout.Default = new rControl()
             {
-                Type = rLayout.ControlType.Row,
+                Type = rControlType.Row,
                 Children = new rControl[] {
                     new rControl()
                     {
-                        Type = rLayout.ControlType.Column,
+                        Type = rControlType.Column,
                         Weight = 0,
                         Children = new rControl[] {
                             new rControl()
@@ -184,14 +184,14 @@ namespace Standard.MediaPlayerClassic
                                 // GetState updates this control and "vol" by ID, so renaming
                                 // either here stops it being refreshed.
                                 ID = "info",
-                                Type = rLayout.ControlType.Label,
-                                TextAlign = rLayout.Align.Center
+                                Type = rControlType.Label,
+                                TextAlign = rTextAlign.Center
                             }
                         }
                     },
                     new rControl()
                     {
-                        Type = rLayout.ControlType.Column,
+                        Type = rControlType.Column,
                         Weight = 0,
                         Children = new rControl[] {
                             new rControl()
@@ -199,7 +199,7 @@ namespace Standard.MediaPlayerClassic
                                 // Releasing the slider sends "vol_stop". The 0..100 position is
                                 // written to the player's trackbar with no scaling.
                                 ID = "vol",
-                                Type = rLayout.ControlType.Slider,
+                                Type = rControlType.Slider,
                                 Text = "Volume",
                                 Progress = 50,
                                 ProgressMax = 100,
@@ -209,114 +209,114 @@ namespace Standard.MediaPlayerClassic
                     },
                     new rControl()
                     {
-                        Type = rLayout.ControlType.Column,
+                        Type = rControlType.Column,
                         Children = new rControl[] {
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.Square,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Stop,
                                 OnClick = "stop"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.ChevronUp,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Up,
                                 OnClick = "up"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.PlayPause,
+                                Type = rControlType.Button,
+                                Icon = rIcon.PlayPause,
                                 OnClick = "play/pause"
                             }
                         }
                     },
                     new rControl()
                     {
-                        Type = rLayout.ControlType.Column,
+                        Type = rControlType.Column,
                         Children = new rControl[] {
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.ChevronLeft,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Left,
                                 OnClick = "left"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.Circle,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Select,
                                 OnClick = "select"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.ChevronRight,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Right,
                                 OnClick = "right"
                             }
                         }
                     },
                     new rControl()
                     {
-                        Type = rLayout.ControlType.Column,
+                        Type = rControlType.Column,
                         Children = new rControl[] {
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.SkipBack,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Previous,
                                 OnClick = "previous"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.ChevronDown,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Down,
                                 OnClick = "down"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.SkipForward,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Next,
                                 OnClick = "next"
                             }
                         }
                     },
                     new rControl()
                     {
-                        Type = rLayout.ControlType.Column,
+                        Type = rControlType.Column,
                         Children = new rControl[] {
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.Rewind,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Rewind,
                                 OnClick = "rewind"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.Back,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Back,
                                 OnClick = "back"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.FastForward,
+                                Type = rControlType.Button,
+                                Icon = rIcon.FastForward,
                                 OnClick = "fast forward"
                             }
                         }
                     },  
                     new rControl()
                     {
-                        Type = rLayout.ControlType.Column,
+                        Type = rControlType.Column,
                         Children = new rControl[] {
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.Home,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Home,
                                 OnClick = "home"
                             },
                             new rControl()
                             {
-                                Type = rLayout.ControlType.Button,
-                                Icon = rLayout.Icon.Fullscreen,
+                                Type = rControlType.Button,
+                                Icon = rIcon.Fullscreen,
                                 OnClick = "fullscreen"
                             }
                         }

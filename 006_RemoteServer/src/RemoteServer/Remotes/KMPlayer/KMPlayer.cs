@@ -85,6 +85,36 @@ new rControl { Type = 21, Children = new[] {
             return layout;
         }
 
+        public override object OnAction(string action, rExtras extras)
+        {
+            switch (action.ToLower())
+            {
+                case "launch":
+                    OnLaunch();
+                    break;
+                case "play pause":
+                    winamp.PlayPause();
+                    break;
+                case "stop":
+                    winamp.Stop();
+                    break;
+                case "volume down":
+                    winamp.VolumeDown();
+                    break;
+                case "volume up":
+                    winamp.VolumeUp();
+                    break;
+                case "next":
+                    winamp.Next();
+                    break;
+                case "previous":
+                    winamp.Previous();
+                    break;
+            }
+
+            return null;
+        }
+
         public override void OnActivated()
         {
             winamp = new KMPlayerController();

@@ -180,7 +180,7 @@ namespace RemoteServer.Remotes.WMP
 				Default = new rControl
 				{
                     ID = "tabs",
-					Type = (sbyte)rType.TABS,
+					Type = (sbyte)rControlType.Tabs,
 					OnChange = "refresh",
 					Children = new rControl[]
 					{
@@ -202,19 +202,19 @@ namespace RemoteServer.Remotes.WMP
 									Children = new rControl[]
 									{
                                         new rControl() { Type = BSP_Skins,  Icon = BSP_FS_Switch, OnClick = "frew"},
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.BACK, OnClick = "rew"},
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.FORWARD, OnClick = "forw"},
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.FAST_FORWARD, OnClick = "fforw"},
+                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.Back, OnClick = "rew"},
+                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.Forward, OnClick = "forw"},
+                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.FastForward, OnClick = "fforw"},
 
 									}
 								},
 								new rControl(){ Type = BSP_Pause,
 									Children = new rControl[]
 									{
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.PREVIOUS,  OnClick = "previous"},
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.STOP,  OnClick = "stop"},
+                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.Previous,  OnClick = "previous"},
+                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.Stop,  OnClick = "stop"},
                                         new rControl() { Type = BSP_Skins,  Icon = BSP_NextCD,  OnClick = "play pause"},
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.NEXT,  OnClick = "next"},
+                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.Next,  OnClick = "next"},
 									}
 								},
 								new rControl(){ Type = BSP_Pause,
@@ -263,9 +263,9 @@ namespace RemoteServer.Remotes.WMP
 								new rControl(){ Type = BSP_Pause,
 									Children = new rControl[]
 									{
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.PREVIOUS,  OnClick = "previous chapter"},
+                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.Previous,  OnClick = "previous chapter"},
                                         new rControl() { Type = BSP_Skins,  Text = "Chapter", OnClick = "chapter"},
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.NEXT,  OnClick = "next chapter"},
+                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.Next,  OnClick = "next chapter"},
 									}
 								}
 							}
