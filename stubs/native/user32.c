@@ -51,11 +51,15 @@ intptr_t FindWindowExA(intptr_t parent, intptr_t after, const char *cls, const c
     return find_window(after, cls, title);
 }
 
+static intptr_t trackbar_message(intptr_t handle, int message, intptr_t wparam, intptr_t lparam);
+
 intptr_t SendMessageA(intptr_t handle, int message, intptr_t wparam, intptr_t lparam)
 {
     window_t windows[MAX_WINDOWS], *window = get_window(windows, handle);
     if (!window)
         return 0;
+    if (!strcmp(window->cls, "msctls_trackbar32"))
+        return trackbar_message(handle, message, wparam, lparam);
     log_line("message %s %d %ld %ld", window->cls, message, (long)wparam, (long)lparam);
     return 0;
 }
@@ -187,4 +191,19 @@ int PostMessageA(int handle, uint32_t message, int wparam, int lparam)
             log_line("post %s %u %d %d", windows[i].cls, message, wparam, lparam);
     }
     return handle == HWND_BROADCAST || (handle >= 1 && handle <= count);
+}
+
+#define TBM_GETPOS 0x0400
+#define TBM_SETPOS 0x0405
+
+/* A trackbar window keeps its position: TBM_SETPOS sets it (and is logged), TBM_GETPOS reads it. */
+static intptr_t trackbar_message(intptr_t handle, int message, intptr_t wparam, intptr_t lparam)
+{
+    static intptr_t positions[MAX_WINDOWS + 1];
+    if (message == TBM_SETPOS)
+    {
+        positions[handle] = lparam;
+        log_line("message msctls_trackbar32 %d %ld %ld", message, (long)wparam, (long)lparam);
+    }
+    return message == TBM_GETPOS ? positions[handle] : 0;
 }
