@@ -26,7 +26,7 @@ namespace RemoteServer.Tests
         {
             using (var client = this.server.Connect())
             {
-                client.Step("open:example");
+                client.Step("open:Custom.Example");
                 client.Step("action::hello");
                 var hello = client.Receive();
                 Assert.Equal("Hello from Example", PushedControl(hello).Text);
