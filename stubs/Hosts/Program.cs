@@ -27,12 +27,16 @@ namespace Hosts
             return 0;
         }
 
-        public static readonly string[] Names = { };
+        public static readonly string[] Names = { "vlc", "plex" };
 
         public static HttpHost Create(string name)
         {
             switch (name)
             {
+                case "vlc":
+                    return new VlcHost();
+                case "plex":
+                    return new PlexHost();
                 default:
                     return null;
             }

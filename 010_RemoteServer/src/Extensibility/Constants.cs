@@ -24,6 +24,7 @@ namespace RemoteServer.Extensibility
         public const sbyte NegOrPosButton = 17;
         public const sbyte Grid = 20;
         public const sbyte Row = 21;
+        public const sbyte Status = 18;
     }
 
     /// <summary>
@@ -99,5 +100,6 @@ namespace RemoteServer.Extensibility
         public const sbyte Down = 59;
         public const sbyte Repeat = 62;
         public const sbyte Shuffle = 63;
+        public const sbyte Home = 27;
     }
 }

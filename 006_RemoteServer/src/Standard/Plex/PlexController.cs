@@ -9,12 +9,28 @@ using RemoteServer.Extensibility.Actions;
 namespace Standard.Plex
 {
     /// <summary>
-    /// Plex remote driven by a keyboard-style layout. No OnAction is defined in this class; it
-    /// supplies only the layout.
+    /// Plex remote driven by keyboard shortcuts, pressed in the Plex window.
     /// </summary>
     [RemoteAttribute("Plex (Keyboard)", "Plex remote using keyboard shortcuts.", "Zenvodor", "Standard.Plex.Icon.png")]
     public class PlexKbRemote : RemoteBase
     {
+        [Setting("Key Up", false)]                             public static KeySeq     KeyUp = "UP";
+        [Setting("Key Down", false)]                           public static KeySeq     KeyDown = "DOWN";
+        [Setting("Key Left", false)]                           public static KeySeq     KeyLeft = "LEFT";
+        [Setting("Key Right", false)]                          public static KeySeq     KeyRight = "RIGHT";
+        [Setting("Key Page Up", false)]                        public static KeySeq     KeyPageUp = "PAGE_UP";
+        [Setting("Key Page Down", false)]                      public static KeySeq     KeyPageDown = "PAGE_DOWN";
+        [Setting("Key Select", false)]                         public static KeySeq     KeySelect = "ENTER";
+        [Setting("Key Back", false)]                           public static KeySeq     KeyBack = "ESC";
+        [Setting("Key Home", false)]                           public static KeySeq     KeyHome = "HOME";
+        [Setting("Key Play", false)]                           public static KeySeq     KeyPlay = "P";
+        [Setting("Key Play/Pause", false)]                     public static KeySeq     KeyPlayPause = "SPACE";
+        [Setting("Key Stop", false)]                           public static KeySeq     KeyStop = "X";
+        [Setting("Key Previous", false)]                       public static KeySeq     KeyPrevious = "OEM_COMMA";
+        [Setting("Key Next", false)]                           public static KeySeq     KeyNext = "OEM_PERIOD";
+        [Setting("Key Rewind", false)]                         public static KeySeq     KeyRewind = "R";
+        [Setting("Key Forward", false)]                        public static KeySeq     KeyForward = "F";
+
         public override rLayout GetLayout()
         {
             rLayout layout = new rLayout();
@@ -30,89 +46,89 @@ namespace Standard.Plex
             layout.Default = new rControl
             {
                 ID = "tabs",
-                Type = rc.TABS,
+                Type = rControlType.Tabs,
                 OnChange = "refresh",
                 Children = new []
                 {
                     new rControl
                     {
-                        Type = rc.TAB,
+                        Type = rControlType.Tab,
                         Text = "Main",
                         Children = new[]
                         {
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.BACK, OnClick = "back" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Color="grey", Icon=icon.UP, OnClick = "up" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.PLAY, OnClick = "play current" }
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Back, OnClick = "back" },
+                                    new rControl { Type = rControlType.Button, Color="grey", Icon=rIcon.Up, OnClick = "up" },
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Play, OnClick = "play current" }
                                 }
                             },
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Color="grey", Icon=icon.LEFT, OnClick = "left" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Color="grey", Icon=icon.ENTER, OnClick = "select" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Color="grey", Icon=icon.RIGHT, OnClick = "right" }
+                                    new rControl { Type = rControlType.Button, Color="grey", Icon=rIcon.Left, OnClick = "left" },
+                                    new rControl { Type = rControlType.Button, Color="grey", Icon=rIcon.Select, OnClick = "select" },
+                                    new rControl { Type = rControlType.Button, Color="grey", Icon=rIcon.Right, OnClick = "right" }
                                 }
                             },
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.SKIP_BACKWARD, OnClick = "previous" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Color="grey", Icon=icon.DOWN, OnClick = "down" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.SKIP_FORWARD, OnClick = "next" }
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Previous, OnClick = "previous" },
+                                    new rControl { Type = rControlType.Button, Color="grey", Icon=rIcon.Down, OnClick = "down" },
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Next, OnClick = "next" }
                                 }
                             },
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Text="", OnClick = "page up" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.HOME, OnClick = "home" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Text="", OnClick = "page down" }
+                                    new rControl { Type = rControlType.Button, Text="", OnClick = "page up" },
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Home, OnClick = "home" },
+                                    new rControl { Type = rControlType.Button, Text="", OnClick = "page down" }
                                 }
                             }
                         }
                     },
                     new rControl
                     {
-                        Type = rc.TAB,
+                        Type = rControlType.Tab,
                         Text = "Play",
                         Children = new[]
                         {
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new rControl[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.FAST_REWIND, OnClick = "rewind" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.FAST_FORWARD, OnClick = "forward" }
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Rewind, OnClick = "rewind" },
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.FastForward, OnClick = "forward" }
                                 }
                             },
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new rControl[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.SKIP_BACKWARD, OnClick = "previous" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.SKIP_FORWARD, OnClick = "next" }
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Previous, OnClick = "previous" },
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Next, OnClick = "next" }
                                 }
                             },
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new rControl[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.STOP, OnClick = "stop" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.PLAY, OnClick = "play pause" }
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Stop, OnClick = "stop" },
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Play, OnClick = "play pause" }
                                 }
                             }
                         }
@@ -125,6 +141,49 @@ namespace Standard.Plex
             layout.Actions.AddRange(new rAction[]{"Page Up", "Page Down", "Up", "Down", "Left", "Right", "Select", "Play Pause", "Launch", "Previous", "Next", "Back", "Home", "Rewind", "Forward", "Stop"});
 
             return layout;
+        }
+
+        /// <summary>
+        /// Launch starts Plex (either program, as PlexRemote does); every other action brings the window of a
+        /// running Plex forward and presses its key.
+        /// </summary>
+        public override object OnAction(string action, rExtras extras)
+        {
+            action = action.ToLower();
+            if (action == "launch")
+            {
+                try { TaskActions.Start(@"%programfiles(x86)%\Plex Home Theater\Plex Home Theater.exe"); } catch { }
+                try { TaskActions.Start(@"%programfiles(x86)%\Plex\Plex Media Center\Plex.exe"); } catch { }
+                return null;
+            }
+            foreach (string name in new[] { "Plex Home Theater", "Plex" })
+            {
+                if (TaskActions.GetTasksByProcessName(name).Length > 0)
+                {
+                    TaskActions.SwitchToWait(name);
+                    break;
+                }
+            }
+            switch (action)
+            {
+                case "up": KeyboardActions.KeyStroke(KeyUp); break;
+                case "down": KeyboardActions.KeyStroke(KeyDown); break;
+                case "left": KeyboardActions.KeyStroke(KeyLeft); break;
+                case "right": KeyboardActions.KeyStroke(KeyRight); break;
+                case "page up": KeyboardActions.KeyStroke(KeyPageUp); break;
+                case "page down": KeyboardActions.KeyStroke(KeyPageDown); break;
+                case "select": KeyboardActions.KeyStroke(KeySelect); break;
+                case "back": KeyboardActions.KeyStroke(KeyBack); break;
+                case "home": KeyboardActions.KeyStroke(KeyHome); break;
+                case "play": case "play current": KeyboardActions.KeyStroke(KeyPlay); break;
+                case "pause": case "play pause": KeyboardActions.KeyStroke(KeyPlayPause); break;
+                case "stop": KeyboardActions.KeyStroke(KeyStop); break;
+                case "previous": KeyboardActions.KeyStroke(KeyPrevious); break;
+                case "next": KeyboardActions.KeyStroke(KeyNext); break;
+                case "rewind": KeyboardActions.KeyStroke(KeyRewind); break;
+                case "forward": KeyboardActions.KeyStroke(KeyForward); break;
+            }
+            return null;
         }
     }
 
@@ -166,111 +225,111 @@ namespace Standard.Plex
             layout.Default = new rControl
             {
                 ID = "tabs",
-                Type = rc.TABS,
+                Type = rControlType.Tabs,
                 OnChange = "refresh",
                 Children = new[]
                 {
                     new rControl
                     {
-                        Type = rc.TAB,
+                        Type = rControlType.Tab,
                         Text = "Main",
                         Children = new[]
                         {
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Text="PgUp", OnClick = "page up" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Color="grey", Icon=icon.UP, OnClick = "up" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Text="PgDown", OnClick = "page down" }
+                                    new rControl { Type = rControlType.Button, Text="PgUp", OnClick = "page up" },
+                                    new rControl { Type = rControlType.Button, Color="grey", Icon=rIcon.Up, OnClick = "up" },
+                                    new rControl { Type = rControlType.Button, Text="PgDown", OnClick = "page down" }
                                 }
                             },
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Color="grey", Icon=icon.LEFT, OnClick = "left" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Color="grey", Icon=icon.ENTER, OnClick = "select" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Color="grey", Icon=icon.RIGHT, OnClick = "right" }
+                                    new rControl { Type = rControlType.Button, Color="grey", Icon=rIcon.Left, OnClick = "left" },
+                                    new rControl { Type = rControlType.Button, Color="grey", Icon=rIcon.Select, OnClick = "select" },
+                                    new rControl { Type = rControlType.Button, Color="grey", Icon=rIcon.Right, OnClick = "right" }
                                 }
                             },
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.SKIP_BACKWARD, OnClick = "previous" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Color="grey", Icon=icon.DOWN, OnClick = "down" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.SKIP_FORWARD, OnClick = "next" }
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Previous, OnClick = "previous" },
+                                    new rControl { Type = rControlType.Button, Color="grey", Icon=rIcon.Down, OnClick = "down" },
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Next, OnClick = "next" }
                                 }
                             },
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Text="Menu", OnClick = "menu" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.BACK, OnClick = "back" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Text="OSD", OnClick = "osd" }
+                                    new rControl { Type = rControlType.Button, Text="Menu", OnClick = "menu" },
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Back, OnClick = "back" },
+                                    new rControl { Type = rControlType.Button, Text="OSD", OnClick = "osd" }
                                 }
                             }
                         }
                     },
                     new rControl
                     {
-                        Type = rc.TAB,
+                        Type = rControlType.Tab,
                         Text = "Play",
                         Children = new[]
                         {
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Text="-15 sec", OnClick = "step back" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Text="+30 sec", OnClick = "step forward" }
+                                    new rControl { Type = rControlType.Button, Text="-15 sec", OnClick = "step back" },
+                                    new rControl { Type = rControlType.Button, Text="+30 sec", OnClick = "step forward" }
                                 }
                             },
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Text="-10 min", OnClick = "big step back" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Text="+10 min", OnClick = "big step forward" }
+                                    new rControl { Type = rControlType.Button, Text="-10 min", OnClick = "big step back" },
+                                    new rControl { Type = rControlType.Button, Text="+10 min", OnClick = "big step forward" }
                                 }
                             },
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new rControl[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.SKIP_BACKWARD, OnClick = "previous" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.SKIP_FORWARD, OnClick = "next" }
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Previous, OnClick = "previous" },
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Next, OnClick = "next" }
                                 }
                             },
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new rControl[]
                                 {
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.STOP, OnClick = "stop" },
-                                    new rControl { Type = rc.IMAGEBUTTON, Icon=icon.PLAY, OnClick = "play pause" }
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Stop, OnClick = "stop" },
+                                    new rControl { Type = rControlType.Button, Icon=rIcon.Play, OnClick = "play pause" }
                                 }
                             }
                         }
                     },
                     new rControl
                     {
-                        Type = rc.TAB,
+                        Type = rControlType.Tab,
                         Text = "Players",
                         Children = new[]
                         {
                             new rControl
                             {
-                                Type = rc.LINEAR,
+                                Type = rControlType.Row,
                                 Children = new rControl[]
                                 {
                                     new rControl
@@ -280,7 +339,7 @@ namespace Standard.Plex
                                         // list unfilled. OnAction reads the tapped position from
                                         // the extras key "index".
                                         ID = "players",
-                                        Type = rc.LISTVIEW,
+                                        Type = rControlType.List,
                                         OnItem = "select player"
                                     }
                                 }
@@ -378,7 +437,7 @@ namespace Standard.Plex
             if (Players.Count > index)
             {
                 // Update Status Text
-                ChangeState(new rControl { Type = rc.STATUS, Text = Names[index] });
+                ChangeState(new rControl { Type = rControlType.Status, Text = Names[index] });
 
                 Player = Players[index];
             }
@@ -422,14 +481,14 @@ namespace Standard.Plex
                         {
                             // Reached only while Player is empty. The first server sets Player, so
                             // later servers in the same loop are listed but not chosen.
-                            ChangeState(new rControl { Type = rc.STATUS, Text = name });
+                            ChangeState(new rControl { Type = rControlType.Status, Text = name });
                             Player = host;
                         }
 
                         // Add to menu
                         string t = name + "\n" + host;
                         // Name above host, e.g. "Den\nden-pc".
-                        players.Add(new rControl { Type = rc.ITEM, Text = t });
+                        players.Add(new rControl { Type = rControlType.ListItem, Text = t });
                         Players.Add(host);
                         Names.Add(name);
                     }
@@ -438,13 +497,13 @@ namespace Standard.Plex
                 {
                     // If parsing fails partway, entries already read stay in Players, Names and
                     // the menu, and this item is added after them.
-                    players.Add(new rControl { Type = rc.ITEM, Text = "Could not get players..." });
+                    players.Add(new rControl { Type = rControlType.ListItem, Text = "Could not get players..." });
                 }
             }
             else
             {
                 // send returned null, so the server could not be reached at all.
-                players.Add(new rControl { Type = rc.ITEM, Text = "Could not find server..." });
+                players.Add(new rControl { Type = rControlType.ListItem, Text = "Could not find server..." });
             }
 
             // Replaces the children of the "players" list with the items built above. Exactly one
@@ -463,12 +522,12 @@ namespace Standard.Plex
             {
                 ChangeState(new rControl
                 {
-                    Type = rc.ALERT,
+                    Type = rControlType.Popup,
                     Title = "Plex Connection",
                     Text = "A connection to Plex could not be established.We recommend using the latest version of Plex.\n\n1. Make sure Plex is running on your computer.\n\n2. Enable remote controlling in Preferences > System > Services > Allow control of Plex/HT via HTTP.\n\nYou may have to restart Plex after enabling the remote controlling for the changes to take effect.",
                     Children = new[]
                     {
-                        new rControl { Type = rc.BUTTON, Text="OK", }
+                        new rControl { Type = rControlType.Button, Text="OK", }
                     }
                 });
             }

@@ -56,30 +56,30 @@ namespace RemoteServer.Remotes.VLC
             layout.Default = new rControl
             {
                 ID = "tabs",
-                Type = ControlType.Tabs,
+                Type = rControlType.Tabs,
                 OnChange = "refresh",
                 Children = new[] {
                     new rControl
                     {
-                        Type = ControlType.Tab,
+                        Type = rControlType.Tab,
                         Text = "Player",
                         Children = new[] {
                             new rControl
                             {
-                                Type = ControlType.Row,
+                                Type = rControlType.Row,
                                 Weight = 0,
                                 Children = new[] {
                                     new rControl
                                     {
                                         ID = "title",
                                         Text = "Connecting...",
-                                        Type = ControlType.Text
+                                        Type = rControlType.Text
                                     }
                                 }
                             },
                             new rControl
                             {
-                                Type = ControlType.Row,
+                                Type = rControlType.Row,
                                 Weight = 0,
                                 Children = new[] {
                                     new rControl
@@ -88,7 +88,7 @@ namespace RemoteServer.Remotes.VLC
                                         // with the current time and total length.
                                         ID = "seek",
                                         Text = "Position",
-                                        Type = ControlType.Seek,
+                                        Type = rControlType.Slider,
                                         Progress = 0, ProgressMax = 100,
                                         OnStart = "pos_start",
                                         OnProgress = "pos_prog",
@@ -98,81 +98,81 @@ namespace RemoteServer.Remotes.VLC
                             },
                             new rControl
                             {
-                                Type = ControlType.Row,
+                                Type = rControlType.Row,
                                 Children = new[] {
-                                    new rControl { Type = ControlType.Button, Icon = Icon.VolumeDown, OnClick = "volume down" },
-                                    new rControl { Type = ControlType.Button, Icon = Icon.VolumeMute, OnClick = "volume mute" },
-                                    new rControl { Type = ControlType.Button, Icon = Icon.VolumeUp, OnClick = "volume up" }
+                                    new rControl { Type = rControlType.Button, Icon = rIcon.VolumeDown, OnClick = "volume down" },
+                                    new rControl { Type = rControlType.Button, Icon = rIcon.VolumeMute, OnClick = "volume mute" },
+                                    new rControl { Type = rControlType.Button, Icon = rIcon.VolumeUp, OnClick = "volume up" }
                                 }
                             },
                             new rControl
                             {
-                                Type = ControlType.Row,
+                                Type = rControlType.Row,
                                 Children = new[] {
-                                    new rControl { Type = ControlType.Button, Icon = Icon.Start, OnClick = "previous" },
-                                    new rControl { Type = ControlType.Button, Icon = Icon.Details, OnClick = "fullscreen" },
-                                    new rControl { Type = ControlType.Button, Icon = Icon.End, OnClick = "next" },
+                                    new rControl { Type = rControlType.Button, Icon = rIcon.Previous, OnClick = "previous" },
+                                    new rControl { Type = rControlType.Button, Icon = rIcon.Fullscreen, OnClick = "fullscreen" },
+                                    new rControl { Type = rControlType.Button, Icon = rIcon.Next, OnClick = "next" },
                                 }
                             },
                             new rControl
                             {
-                                Type = ControlType.Row,
+                                Type = rControlType.Row,
                                 Children = new[] {
-                                    new rControl { Type = ControlType.Button, Text = "-10s", OnClick = "Jump Back"},
-                                    new rControl { Type = ControlType.Button, Text = "+10s", OnClick = "Jump Forward" },
+                                    new rControl { Type = rControlType.Button, Text = "-10s", OnClick = "Jump Back"},
+                                    new rControl { Type = rControlType.Button, Text = "+10s", OnClick = "Jump Forward" },
 
                                 }
                             },
                             new rControl
                             {
-                                Type = ControlType.Row,
+                                Type = rControlType.Row,
                                 Children = new[] {
-                                    new rControl { Type = ControlType.Button, Icon = Icon.Stop, OnClick = "stop" },
-                                    new rControl { Type = ControlType.Button, Icon = Icon.Play, OnClick = "play/pause", ID = "p" }
+                                    new rControl { Type = rControlType.Button, Icon = rIcon.Stop, OnClick = "stop" },
+                                    new rControl { Type = rControlType.Button, Icon = rIcon.Play, OnClick = "play/pause", ID = "p" }
                               }
                             }
                         }
                     },
                     new rControl
                     {
-                        Type = ControlType.Tab,
+                        Type = rControlType.Tab,
                         Text = "Playlists",
                         Children = new[] {
                             new rControl
                             {
-                                Type = ControlType.Row,
+                                Type = rControlType.Row,
                                 Children = new[] {
                                     new rControl
                                     {
                                         // Rows come from GetPlaylist. A tapped row index points
                                         // into the playlist at the top of playlistlevel.
                                         ID = "playlists",
-                                        Type = ControlType.List,
+                                        Type = rControlType.List,
                                         OnItem = "playlists item"
                                     }
                                 }
                             },
                             new rControl
                             {
-                                Type = ControlType.Row,
+                                Type = rControlType.Row,
                                 Weight = 0,
                                 Children = new[] {
                                     new rControl
                                     {
-                                        Type = ControlType.Button,
-                                        Icon = Icon.Start,
+                                        Type = rControlType.Button,
+                                        Icon = rIcon.Previous,
                                         OnClick = "previous"
                                     },
                                     new rControl
                                     {
-                                        Type = ControlType.NegOrPosButton,
+                                        Type = rControlType.NegOrPosButton,
                                         Text = "Back",
                                         OnClick = "playlists back"
                                     },
                                     new rControl
                                     {
-                                        Type = ControlType.Button,
-                                        Icon = Icon.End,
+                                        Type = rControlType.Button,
+                                        Icon = rIcon.Next,
                                         OnClick = "next"
                                     }
                                 }
@@ -274,7 +274,7 @@ namespace RemoteServer.Remotes.VLC
             layout.Controls.Add(new rControl
             {
                 ID = "p",
-                Icon = (vlc.Status.State == VlcState.Playing ? Icon.Pause : Icon.Play)
+                Icon = (vlc.Status.State == VlcState.Playing ? rIcon.Pause : rIcon.Play)
             });
 
             layout.Controls.Add(new rControl
@@ -337,7 +337,7 @@ namespace RemoteServer.Remotes.VLC
             {
                 ChangeState(new[] {
                     new rControl {
-                        Type = ControlType.Popup,
+                        Type = rControlType.Popup,
                         Title = "VLC Connection",
                         Text = 
 @"A connection to VLC could not be established. We recommend VLC version 2.
@@ -352,7 +352,7 @@ namespace RemoteServer.Remotes.VLC
 
 You may have to restart VLC after enabling the web interface for the changes to take effect.",
                         Children = new[] {
-                            new rControl { Type = ControlType.NegOrPosButton, Text = "OK" }
+                            new rControl { Type = rControlType.NegOrPosButton, Text = "OK" }
                         }
                     }
                 });
@@ -403,7 +403,7 @@ You may have to restart VLC after enabling the web interface for the changes to 
             foreach (var item in pl.playlist)
             {
                 // Rows keep playlist order so that a tapped index maps back to the same entry.
-                items.Add(new rControl { Type = ControlType.ListItem, Text = item.name });
+                items.Add(new rControl { Type = rControlType.ListItem, Text = item.name });
             }
 
             return new rControl { ID = "playlists", Children = items.ToArray() };
