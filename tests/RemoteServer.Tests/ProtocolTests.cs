@@ -113,8 +113,8 @@ namespace RemoteServer.Tests
             {
                 var layout = client.Step("layout:custom.example").Layout;
                 Assert.Equal("status", layout.Default.Children[0].ID);
-                Assert.Equal(layout.Hash, client.Step("layout:EXAMPLE").Layout.Hash);
-                Assert.Null(client.Step("layout:EXAMPLE:" + layout.Hash).Layout);
+                Assert.Equal(layout.Hash, client.Step("layout:TOM.EXAMPLE").Layout.Hash);
+                Assert.Null(client.Step("layout:TOM.EXAMPLE:" + layout.Hash).Layout);
                 Assert.Null(client.Step("layout:nothing").Layout);
                 Assert.NotNull(client.Step("hash").Hash);
             }
