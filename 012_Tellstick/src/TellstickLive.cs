@@ -16,6 +16,12 @@ namespace Tellstick
 	public class TellstickLive: RemoteBase
 	{
 		/// <summary>
+		/// The Live API and its OAuth endpoints are reached under this address.
+		/// </summary>
+		[Setting("The Tellstick Live! API address.")]
+		public static string Address = "https://api.telldus.com";
+
+		/// <summary>
 		/// Built from the consumer credentials plus the token pair saved by PutString, and rebuilt
 		/// whenever a new token is stored.
 		/// </summary>
@@ -57,12 +63,12 @@ namespace Tellstick
 			{
 				layout.Default = new rControl()
 				{
-					Type = rControlType.VerticalStackLayout,
+					Type = rControlType.Grid,
 					Children = new rControl[]
 						{
 							new rControl()
 							{
-								Type = rControlType.HorizontalStackLayout,
+								Type = rControlType.Row,
 								Children = new rControl[]
                                 {
                                     new rControl()
@@ -75,12 +81,12 @@ namespace Tellstick
                                 }
 							},
 							
-							new rControl() { Type = rControlType.HorizontalStackLayout, 
+							new rControl() { Type = rControlType.Row, 
 								Children = new rControl[] { new rControl() { Type = rControlType.Button, Text = "Login", OnClick = "login" } } },
                                
                             new rControl()
                             {
-                                Type = rControlType.HorizontalStackLayout,
+                                Type = rControlType.Row,
                                 Children = new rControl[]
                                 {
                                     new rControl()
@@ -93,12 +99,12 @@ namespace Tellstick
                                 }
                             },
 
-                            new rControl() { Type = rControlType.HorizontalStackLayout, 
+                            new rControl() { Type = rControlType.Row, 
 								Children = new rControl[] { new rControl() { Type = rControlType.Button, Text = "Confirm", OnClick = "confirm" } } },
 
                             new rControl()
                             {
-                                Type = rControlType.HorizontalStackLayout,
+                                Type = rControlType.Row,
                                 Children = new rControl[]
                                 {
                                     new rControl()
@@ -123,18 +129,18 @@ namespace Tellstick
 				// Add global on/off buttons
 				controls.Add(new rControl()
 				{
-					Type = rControlType.HorizontalStackLayout,
+					Type = rControlType.Row,
 					Weight = 0,
 					Children = new rControl[]
                         {
                             new rControl()
                                 {
-                                    Type = rControlType.VerticalStackLayout,
+                                    Type = rControlType.Grid,
                                     Children = new rControl[]
                                         {
                                             new rControl()
                                                 {
-                                                    Type = rControlType.HorizontalStackLayout,
+                                                    Type = rControlType.Row,
                                                     Weight = 0,
                                                     Children = new rControl[]
                                                         {
@@ -180,7 +186,7 @@ namespace Tellstick
 
 				layout.Default = new rControl()
 				{
-					Type = rControlType.VerticalStackLayout,
+					Type = rControlType.Grid,
 					Scroll = rScroll.Vertical,
 					Children = controls.ToArray()
 				};
@@ -254,9 +260,9 @@ namespace Tellstick
 
 				// Requests an unauthorised token; the user approves it in the browser before
 				// "confirm" swaps it for an access token.
-				oauth.AcquireRequestToken("https://api.telldus.com/oauth/requestToken", "POST");
+				oauth.AcquireRequestToken(Address + "/oauth/requestToken", "POST");
 
-				string url = "https://api.telldus.com/oauth/authorize?oauth_token=" + oauth["token"];
+				string url = Address + "/oauth/authorize?oauth_token=" + oauth["token"];
 
 
 				// Opening a URL through Process.Start launches the default browser on the server
@@ -279,7 +285,7 @@ namespace Tellstick
 			{
 				try
 				{
-					oauth.AcquireAccessToken("https://api.telldus.com/oauth/accessToken", "POST", null);
+					oauth.AcquireAccessToken(Address + "/oauth/accessToken", "POST", null);
 
 					PutString("TellstickLive.Token", oauth["token"]);
 					PutString("TellstickLive.TokenSecret", oauth["token_secret"]);
@@ -315,7 +321,7 @@ namespace Tellstick
 			{
                 rControl dim = new rControl()
                     {
-                        Type = rControlType.HorizontalStackLayout,
+                        Type = rControlType.Row,
                         Weight = 0,
                         Children = new rControl[]
                         {
@@ -343,7 +349,7 @@ namespace Tellstick
 				// 3 is TURNON|TURNOFF (1+2), so this row has only on and off buttons.
 				rControl row1 = new rControl()
                     {
-                        Type = rControlType.HorizontalStackLayout,
+                        Type = rControlType.Row,
                         Weight = 0,
                         Children = new rControl[]
                         {
@@ -363,7 +369,7 @@ namespace Tellstick
             Remotedevices.Add(
                 new rControl()
                 {
-                    Type = rControlType.HorizontalStackLayout,
+                    Type = rControlType.Row,
                     Weight = 0,
                     Children = new rControl[] 
                     { 
@@ -378,7 +384,7 @@ namespace Tellstick
                 // sensor.id.
                 rControl row2 = new rControl()
                 {
-                    Type = rControlType.HorizontalStackLayout,
+                    Type = rControlType.Row,
                     Weight = 0,
                     Children = new rControl[] 
                     { 
@@ -473,11 +479,11 @@ namespace Tellstick
                     // branch below.
                     if (When[1].ToLower() == "on")
                     {
-                        TellstickController.Dim(id, 255);
+                        TellstickLiveController.Dim(id, 255, cd);
                     }
                     if (When[1].ToLower() == "off")
                     {
-                        TellstickController.Dim(id, 0);
+                        TellstickLiveController.Dim(id, 0, cd);
                     }
                     var dimLevel = 0;
                     if (Int32.TryParse(When[1], out dimLevel))
@@ -486,7 +492,7 @@ namespace Tellstick
                         // * 255 = 127.5, truncated to 127.
                         double dimPercentage = (double)(dimLevel / 100d);
                         double newDimLevel = (double)255 * dimPercentage;
-                        TellstickController.Dim(id, (int)newDimLevel);
+                        TellstickLiveController.Dim(id, (int)newDimLevel, cd);
                     }
                 }
 

@@ -34,7 +34,7 @@ namespace Tellstick
         /// </summary>
         public static string Action(int id, string Action, ConnectionDetails connection)
         {
-            return SendCommand("http://api.telldus.com/xml/device/" + Action + "?id=" + id, connection);
+            return SendCommand(TellstickLive.Address + "/xml/device/" + Action + "?id=" + id, connection);
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace Tellstick
         public static string Add(int clientID, string name, string protocol, string model, ConnectionDetails connection)
         {
             return SendCommand(
-                "http://api.telldus.com/xml/device/Add?clientId=" + clientID + "&name=" + name + "&protocol=" + protocol +
+                TellstickLive.Address + "/xml/device/Add?clientId=" + clientID + "&name=" + name + "&protocol=" + protocol +
                 "&model=" + model, connection);
         }
 
@@ -52,7 +52,7 @@ namespace Tellstick
         {
             return
                 SendCommand(
-                    "http://api.telldus.com/xml/device/command?id=" + id + "&method=" + method + "&value=" + value,
+                    TellstickLive.Address + "/xml/device/command?id=" + id + "&method=" + method + "&value=" + value,
                     connection);
         }
 
@@ -64,14 +64,14 @@ namespace Tellstick
         public static string Set(int id, string newvalue, string field, ConnectionDetails connection)
         {
             return SendCommand(
-                "http://api.telldus.com/xml/device/Set" + field + "?id=" + id + "&" + field + "=" + newvalue, connection);
+                TellstickLive.Address + "/xml/device/Set" + field + "?id=" + id + "&" + field + "=" + newvalue, connection);
         }
 
         public static string SetParameter(int id, string parameter, string value, ConnectionDetails connection)
         {
             return
                 SendCommand(
-                    "http://api.telldus.com/xml/device/SetParameter?id=" + id + "&parameter=" + parameter + "&value="
+                    TellstickLive.Address + "/xml/device/SetParameter?id=" + id + "&parameter=" + parameter + "&value="
                     + value, connection);
         }
 
@@ -87,14 +87,14 @@ namespace Tellstick
         {
             return
                 SendCommand(
-                    "http://api.telldus.com/xml/device/info?id=" + id + "&supportedMethods=" + supportedMethods + "&extra=" + extra, connection);
+                    TellstickLive.Address + "/xml/device/info?id=" + id + "&supportedMethods=" + supportedMethods + "&extra=" + extra, connection);
         }
 
         public static string ClientInfo(int id, string supportedMethods, string extra, ConnectionDetails connection)
         {
             return
                 SendCommand(
-                    "http://api.telldus.com/xml/client/info?id=" + id + "&supportedMethods=" + supportedMethods + "&extra=" + extra, connection);
+                    TellstickLive.Address + "/xml/client/info?id=" + id + "&supportedMethods=" + supportedMethods + "&extra=" + extra, connection);
         }
 
         /// <summary>
@@ -102,22 +102,22 @@ namespace Tellstick
         /// </summary>
         public static object ClientRegister(int id, string uuid, ConnectionDetails connection)
         {
-            return SendCommand("http://api.telldus.com/xml/client/register?id=" + id + "&uuid=" + uuid, connection);
+            return SendCommand(TellstickLive.Address + "/xml/client/register?id=" + id + "&uuid=" + uuid, connection);
         }
 
         public static string ClientRemove(int id, ConnectionDetails connection)
         {
-            return SendCommand("http://api.telldus.com/xml/client/remove?id=" + id, connection);
+            return SendCommand(TellstickLive.Address + "/xml/client/remove?id=" + id, connection);
         }
 
         public static string ClientSetName(int id, string name, ConnectionDetails connection)
         {
-            return SendCommand("http://api.telldus.com/xml/client/setname?id=" + id + "&name=" + name, connection);
+            return SendCommand(TellstickLive.Address + "/xml/client/setname?id=" + id + "&name=" + name, connection);
         }
 
         public static string ClientListXml(string extra, ConnectionDetails connection)
         {
-            return SendCommand("http://api.telldus.com/xml/clients/list?extra=" + extra, connection);
+            return SendCommand(TellstickLive.Address + "/xml/clients/list?extra=" + extra, connection);
         }
 
         /// <summary>
@@ -174,7 +174,7 @@ namespace Tellstick
         /// </summary>
         public static string DeviceListXml(string extra, string supportedMethods, ConnectionDetails connection)
         {
-            return SendCommand("http://api.telldus.com/xml/devices/list?extra=" + extra, connection);
+            return SendCommand(TellstickLive.Address + "/xml/devices/list?extra=" + extra, connection);
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace Tellstick
 
         public static string SchedulerJobListXml(ConnectionDetails connection)
         {
-            return SendCommand("http://api.telldus.com/xml/scheduler/jobList", connection);
+            return SendCommand(TellstickLive.Address + "/xml/scheduler/jobList", connection);
         }
 
         /// <summary>
@@ -272,7 +272,7 @@ namespace Tellstick
         /// </summary>
         public static string SchedulerJobInfo(string id, string field, ConnectionDetails connection)
         {
-            var strSchedulerJobInfoXml = SendCommand("http://api.telldus.com/xml/scheduler/jobInfo?id=" + id, connection);
+            var strSchedulerJobInfoXml = SendCommand(TellstickLive.Address + "/xml/scheduler/jobInfo?id=" + id, connection);
 
             var buffer = Encoding.UTF8.GetBytes(strSchedulerJobInfoXml);
             var ms = new MemoryStream(buffer);
@@ -303,7 +303,7 @@ namespace Tellstick
 
         public static string SchedulerRemoveJob(string id, ConnectionDetails connection)
         {
-            var strSchedulerJobRemoveResponse = SendCommand("http://api.telldus.com/xml/scheduler/removeJob?id=" + id, connection);
+            var strSchedulerJobRemoveResponse = SendCommand(TellstickLive.Address + "/xml/scheduler/removeJob?id=" + id, connection);
             return strSchedulerJobRemoveResponse;
         }
 
@@ -316,7 +316,7 @@ namespace Tellstick
             var strSchedulerSetJobResponse =
                 SendCommand(
                     String.Format(
-                        "http://api.telldus.com/xml/scheduler/setJob?id={0}&deviceId={1}&method={2}&methodValue={3}&type={4}&hour={5}&minute={6}&offset={7}&randomInterval={8}&retries={9}&retryInterval={10}&weekdays={11}",
+                        TellstickLive.Address + "/xml/scheduler/setJob?id={0}&deviceId={1}&method={2}&methodValue={3}&type={4}&hour={5}&minute={6}&offset={7}&randomInterval={8}&retries={9}&retryInterval={10}&weekdays={11}",
                         id, deviceid, method, methodvalue, type, hour, minute, offset, randominterval, retries,
                         retryinterval, weekdays), connection);
             return strSchedulerSetJobResponse;
@@ -330,7 +330,7 @@ namespace Tellstick
             {
                 return Action(deviceID, "TurnOff", connection);
             }
-            return SendCommand("http://api.telldus.com/xml/device/dim?id=" + deviceID + "&level=" + dimValue, connection);
+            return SendCommand(TellstickLive.Address + "/xml/device/dim?id=" + deviceID + "&level=" + dimValue, connection);
         }
 
         /// <summary>
@@ -345,11 +345,11 @@ namespace Tellstick
             {
                 if (on)
                 {
-                    TellstickLiveController.SendCommand("http://api.telldus.com/xml/device/turnOn?id=" + device.id, connection);
+                    TellstickLiveController.SendCommand(TellstickLive.Address + "/xml/device/turnOn?id=" + device.id, connection);
                 }
                 else
                 {
-                    TellstickLiveController.SendCommand("http://api.telldus.com/xml/device/turnOff?id=" + device.id, connection);
+                    TellstickLiveController.SendCommand(TellstickLive.Address + "/xml/device/turnOff?id=" + device.id, connection);
                 }
             }
         }
@@ -365,7 +365,7 @@ namespace Tellstick
         {
             var devices = new List<TellStickLiveDevice>();
             string strDevices =
-                SendCommand("http://api.telldus.com/xml/devices/list?supportedMethods=255", connection);
+                SendCommand(TellstickLive.Address + "/xml/devices/list?supportedMethods=255", connection);
             var buffer = Encoding.UTF8.GetBytes(strDevices);
             var ms = new MemoryStream(buffer);
             var doc = XDocument.Load(XmlReader.Create(ms, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
@@ -443,7 +443,7 @@ namespace Tellstick
         public static List<TellStickLiveClient> GetClients(ConnectionDetails connection)
         {
             var clients = new List<TellStickLiveClient>();
-            string strClients = SendCommand("http://api.telldus.com/xml/clients/list", connection);
+            string strClients = SendCommand(TellstickLive.Address + "/xml/clients/list", connection);
             var buffer = Encoding.UTF8.GetBytes(strClients);
             var ms = new MemoryStream(buffer);
             var doc = XDocument.Load(XmlReader.Create(ms, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
@@ -508,7 +508,7 @@ namespace Tellstick
         public static List<TellStickLiveSchedulerJob> GetSchedulerJobs(ConnectionDetails connection)
         {
             var schedulerJobs = new List<TellStickLiveSchedulerJob>();
-            string strJobList = SendCommand("http://api.telldus.com/xml/scheduler/jobList", connection);
+            string strJobList = SendCommand(TellstickLive.Address + "/xml/scheduler/jobList", connection);
             var buffer = Encoding.UTF8.GetBytes(strJobList);
             var ms = new MemoryStream(buffer);
             var doc = XDocument.Load(XmlReader.Create(ms, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
@@ -597,7 +597,7 @@ namespace Tellstick
         public static List<TellStickLiveSensor> GetSensors(ConnectionDetails connection)
         {
             var sensors = new List<TellStickLiveSensor>();
-            string strSensors = SendCommand("http://api.telldus.com/xml/sensors/list", connection);
+            string strSensors = SendCommand(TellstickLive.Address + "/xml/sensors/list", connection);
             var buffer = Encoding.UTF8.GetBytes(strSensors);
             var ms = new MemoryStream(buffer);
             var doc = XDocument.Load(XmlReader.Create(ms, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
@@ -654,7 +654,7 @@ namespace Tellstick
 
                     // SENSOR INFO FOR MORE VALUES!
                     string strSensorInfo =
-                        SendCommand("http://api.telldus.com/xml/sensor/info?id=" + tellStickLiveSensor.id, connection);
+                        SendCommand(TellstickLive.Address + "/xml/sensor/info?id=" + tellStickLiveSensor.id, connection);
 
                     var buffer2 = Encoding.UTF8.GetBytes(strSensorInfo);
                     var ms2 = new MemoryStream(buffer2);

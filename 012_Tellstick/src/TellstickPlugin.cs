@@ -62,25 +62,25 @@ namespace Tellstick
         {
             var row = new rControl
             {
-            Type = (sbyte)rControl.Types.ROW, // Row
+            Type = (sbyte)rControlType.Row, // Row
             Weight = 0, // Not nessesary to have a weight
             Children = new[]
                                    {
                                        new rControl
                                            {
-                                           Type = (sbyte)rControl.Types.GRID,
+                                           Type = (sbyte)rControlType.Grid,
                                            Weight = 0,
                                            Children = new[]
                                                           {
                                                               new rControl
                                                                   {
-                                                                  Type = (sbyte)rControl.Types.ROW,
+                                                                  Type = (sbyte)rControlType.Row,
                                                                   Weight = 0,
                                                                   Children = new[]
                                                                   {
                                                                       new rControl
                                                                           {
-                                                                              Type = (sbyte)rControl.Types.BUTTON,
+                                                                              Type = (sbyte)rControlType.Button,
                                                                               Text
                                                                                   =
                                                                                   "All On",
@@ -92,7 +92,7 @@ namespace Tellstick
                                                                           },
                                                                       new rControl
                                                                           {
-                                                                              Type = (sbyte)rControl.Types.BUTTON,
+                                                                              Type = (sbyte)rControlType.Button,
                                                                               Text
                                                                                   =
                                                                                   "All Off",
@@ -124,8 +124,8 @@ namespace Tellstick
 
             return new rLayout() { Default = new rControl()
             {
-                Type = (sbyte)rControl.Types.GRID, // Grid
-                Scroll = (sbyte)rControl.Scrolls.VERTICAL,
+                Type = (sbyte)rControlType.Grid, // Grid
+                Scroll = (sbyte)rScroll.Vertical,
                 Children = rows.ToArray()
             }};
         }
@@ -141,7 +141,7 @@ namespace Tellstick
             {
                 var rowDim = new rControl
                                  {
-                                     Type = (sbyte)rControl.Types.ROW,
+                                     Type = (sbyte)rControlType.Row,
                                      Weight = 0,
                                      Children = new[]
                                                     {
@@ -150,9 +150,8 @@ namespace Tellstick
                                                             Type
                                                                 = 
                                                                 (sbyte)
-                                                                rControl
-                                                                .Types
-                                                                .SEEKER,
+                                                                rControlType
+                                                                .Slider,
                                                             Text
                                                                 =
                                                                 device.
@@ -191,17 +190,17 @@ namespace Tellstick
                 {
                     var rowTurn = new rControl
                                       {
-                                          Type = (sbyte)rControl.Types.ROW,
+                                          Type = (sbyte)rControlType.Row,
                                           Weight = 0,
                                           Children = new[]
                                                          {
                                                              new rControl
                                                              {
-                                                                 Type = (sbyte)rControl.Types.LABEL, Text = device.Name, Weight = 3
+                                                                 Type = (sbyte)rControlType.Label, Text = device.Name, Weight = 3
                                                              },
                                                              new rControl
                                                                  {
-                                                                     Type = (sbyte)rControl.Types.BUTTON,
+                                                                     Type = (sbyte)rControlType.Button,
                                                                      Text = "On",
                                                                      OnClick =
                                                                          new rAction("turn on").Put
@@ -209,7 +208,7 @@ namespace Tellstick
                                                                  },
                                                              new rControl
                                                                  {
-                                                                     Type = (sbyte)rControl.Types.BUTTON,
+                                                                     Type = (sbyte)rControlType.Button,
                                                                      Text = "Off",
                                                                      OnClick =
                                                                          new rAction("turn off").Put

@@ -100,4 +100,17 @@ namespace RemoteServer.Extensibility
         public const sbyte Repeat = 62;
         public const sbyte Shuffle = 63;
     }
+
+    /// <summary>
+    /// Colours, by the names the remotes write raw ("green", "red", ...).
+    /// </summary>
+    public static class rColor
+    {
+        public const string soft = "soft";
+        public const string green = "green";
+        public const string red = "red";
+        public const string orange = "orange";
+        public const string blue = "blue";
+        public const string yellow = "yellow";
+    }
 }
