@@ -41,7 +41,11 @@ namespace Tellstick
 
 		public TellstickLive()
 		{
-			cd = new ConnectionDetails(null, null, null, null);
+			// A session's instance gets no GetLayout call, so its actions start from the stored token.
+			cd = new ConnectionDetails("YOUR_CONSUMER_KEY",
+				"YOUR_CONSUMER_SECRET",
+				GetString("TellstickLive.Token", null),
+				GetString("TellstickLive.TokenSecret", null));
 			devices = new List<TellStickLiveDevice>();
 			sensors = new List<TellStickLiveSensor>();
 			actions = new List<string>();

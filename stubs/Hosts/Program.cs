@@ -27,12 +27,14 @@ namespace Hosts
             return 0;
         }
 
-        public static readonly string[] Names = { };
+        public static readonly string[] Names = { "tellstick" };
 
         public static HttpHost Create(string name)
         {
             switch (name)
             {
+                case "tellstick":
+                    return new TellstickHost();
                 default:
                     return null;
             }
