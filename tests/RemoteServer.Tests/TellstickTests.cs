@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Hosts;
+using RemoteServer.Extensibility;
+using Tellstick;
+using Xunit;
+
+namespace RemoteServer.Tests
+{
+    public class TellstickTests : IClassFixture<ServerFixture>
+    {
+        private const string Local = "SamplePluginAuthor.Tellstick";
+        private const string Live = "UnifiedIntents.Tellstick Live!";
+        private static readonly string Devices = Path.GetTempFileName();
+        private static readonly string Log = Path.GetTempFileName();
+        private ServerFixture server;
+
+        [DllImport("libc")]
+        private static extern int setenv(string name, string value, int overwrite);
+
+        /// <summary>
+        /// The TelldusCore stand-in reads its variables from the native environment.
+        /// </summary>
+        static TellstickTests()
+        {
+            setenv("RS_TELLSTICK_DEVICES", Devices, 1);
+            setenv("RS_TELLSTICK_LOG", Log, 1);
+        }
+
+        public TellstickTests(ServerFixture server)
+        {
+            this.server = server;
+            MainSettings.EnablePassword = false;
+        }
+
+        private static string[] Lines(Func<string[]> read, int atLeast)
+        {
+            for (int i = 0; i < 40 && read().Length < atLeast; i++)
+            {
+                Thread.Sleep(50);
+            }
+            return read();
+        }
+
+        private static string[] Names(rLayout layout)
+        {
+            return layout.Default.Children.Skip(1).Select(row => row.Children[0].Text).ToArray();
+        }
+
+        [Fact]
+        public void TellstickShowsTheLibrarysDevicesAndSwitchesThemByButtonSliderAndSpokenName()
+        {
+            File.WriteAllText(Devices, "1\tLamp\tswitch\t3\toff\n2\tHall\tdimmer\t19\toff\n");
+            File.WriteAllText(Log, "");
+            using (var client = this.server.Connect())
+            {
+                var layout = client.Step("layout:" + Local).Layout;
+                Assert.Equal(new[] { "Lamp", "Hall" }, Names(layout));
+                Assert.Equal(rControlType.Slider, layout.Default.Children[2].Children[0].Type);
+
+                client.Step("open:" + Local);
+                client.Step("action::turn on:id=Lamp");
+                client.Step("action::dim:id=Hall:progress=200");
+                client.Step("action::Dim 50 Hall");
+                client.Step("action::all off");
+                Assert.Equal(new[] { "on 1 Lamp on", "dim 2 Hall 200", "dim 2 Hall 127", "off 1 Lamp off", "off 2 Hall off" },
+                    Lines(() => File.ReadAllLines(Log), 5));
+            }
+        }
+
+        [Fact]
+        public void TellstickLiveLogsInStoresTheTokenAndSwitchesItsDevicesInLaterSessions()
+        {
+            using (var host = new TellstickHost())
+            {
+                var port = ServerFixture.FreePort();
+                host.Start(port);
+                TellstickLive.Address = "http://127.0.0.1:" + port;
+                Settings.PutString("TellstickLive.Token", null);
+                Func<string[]> lines = () => { lock (host.Lines) { return host.Lines.ToArray(); } };
+                using (var client = this.server.Connect())
+                {
+                    Assert.Equal("login", client.Step("layout:" + Live).Layout.Default.Children[1].Children[0].OnClick.Name);
+                    client.Step("open:" + Live);
+                    client.Step("action::confirm");
+                    Assert.Equal("You must login first...", client.Receive().Layout.Controls[0].Text);
+
+                    // No browser opens under Mono, so login reports a failure, but keeps its request token.
+                    client.Step("action::login");
+                    client.Receive();
+                    client.Step("action::confirm");
+                    Assert.Equal("Login complete. Reload remote...", client.Receive().Layout.Controls[0].Text);
+                    Assert.Equal(new[] { "Lamp", "Hall", "Porch", "Garden - Home", "temp", "humidity" }, Names(client.Step("layout:" + Live).Layout));
+                }
+                using (var client = this.server.Connect())
+                {
+                    client.Step("open:" + Live);
+                    client.Step("action::Turn On Lamp");
+                    client.Step("action::Dim 50 Hall");
+                    var log = Lines(lines, 4);
+                    Assert.StartsWith("request token ", log[0]);
+                    Assert.StartsWith("access token ", log[1]);
+                    Assert.Equal(new[] { "turnon 1 Lamp on", "dim 2 Hall 127" }, log.Skip(2));
+                }
+            }
+        }
+    }
+}
