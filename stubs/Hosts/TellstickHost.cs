@@ -1,7 +1,8 @@
 // Stand-in for TellStick Live, the online service of the TellStick devices: the OAuth 1.0a token
 // endpoints, for any consumer, and the XML API calls of the Tellstick Live! remote, over devices and
 // sensors in memory that the calls change. The signatures are not checked (a consumer's secret is not
-// known here); an API call needs an access token that this host issued.
+// known here), a request token needs no visit to the authorize page before it is exchanged, and an
+// API call needs an access token that this host issued.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -35,8 +35,6 @@ namespace Tellstick.OAuth
         /// </summary>
         public void AcquireRequestToken(string uri, string method)
         {
-            this["token"] = null;
-            this["token_secret"] = null;
             this.AcquireToken(uri, method, new Dictionary<string, string> { { "oauth_callback", "oob" } });
         }
 
