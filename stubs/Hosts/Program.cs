@@ -27,7 +27,7 @@ namespace Hosts
             return 0;
         }
 
-        public static readonly string[] Names = { "vlc", "plex" };
+        public static readonly string[] Names = { "vlc", "plex", "tellstick" };
 
         public static HttpHost Create(string name)
         {
@@ -37,6 +37,8 @@ namespace Hosts
                     return new VlcHost();
                 case "plex":
                     return new PlexHost();
+                case "tellstick":
+                    return new TellstickHost();
                 default:
                     return null;
             }
