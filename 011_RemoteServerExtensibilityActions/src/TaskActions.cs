@@ -97,12 +97,19 @@ namespace RemoteServer.Extensibility.Actions
         {
             if (showAll)
             {
-                return Process.GetProcesses().Select(p => new WinTask
+                var processes = new List<WinTask>();
+                foreach (var p in Process.GetProcesses())
                 {
-                    Title = p.ProcessName,
-                    ProcessName = p.ProcessName,
-                    ProcessID = p.Id
-                }).OrderBy(t => t.ProcessName).ToArray();
+                    try
+                    {
+                        processes.Add(new WinTask { Title = p.ProcessName, ProcessName = p.ProcessName, ProcessID = p.Id });
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // It ended while the list was read.
+                    }
+                }
+                return processes.OrderBy(t => t.ProcessName).ToArray();
             }
 
             var tasks = new List<WinTask>();
