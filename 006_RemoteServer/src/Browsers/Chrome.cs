@@ -14,21 +14,21 @@ namespace Browsers {
     /// </summary>
     [Setting("Launch Path")]
     public static string Path;
-    public static KeySeq KeyScrollUp;
-    public static KeySeq KeyScrollDown;
-    public static KeySeq KeyRefresh;
-    public static KeySeq KeyBack;
-    public static KeySeq KeyFor;
-    public static KeySeq KeyZNormal;
-    public static KeySeq KeyHome;
-    public static KeySeq KeySearch;
-    public static KeySeq KeyZIn;
-    public static KeySeq KeyZOut;
-    public static KeySeq KeyPrevTab;
-    public static KeySeq KeyNextTab;
-    public static KeySeq KeyNewTab;
-    public static KeySeq KeyAdd;
-    public static KeySeq KeyCloseTab;
+    public static KeySeq KeyScrollUp = "ctrl+shift+up";
+    public static KeySeq KeyScrollDown = "ctrl+shift+down";
+    public static KeySeq KeyRefresh = "f5";
+    public static KeySeq KeyBack = "alt+left";
+    public static KeySeq KeyFor = "alt+right";
+    public static KeySeq KeyZNormal = "ctrl+0";
+    public static KeySeq KeyHome = "alt+home";
+    public static KeySeq KeySearch = "ctrl+k";
+    public static KeySeq KeyZIn = "ctrl+plus";
+    public static KeySeq KeyZOut = "ctrl+minus";
+    public static KeySeq KeyPrevTab = "ctrl+shift+tab";
+    public static KeySeq KeyNextTab = "ctrl+tab";
+    public static KeySeq KeyNewTab = "ctrl+t";
+    public static KeySeq KeyAdd = "ctrl+l";
+    public static KeySeq KeyCloseTab = "ctrl+f4";
     /// <summary>
     /// Off by default, so keystrokes go to whichever window has focus unless the user turns this
     /// on.
@@ -47,110 +47,110 @@ namespace Browsers {
 
       // A horizontal row of five vertical columns, each holding three buttons.
       ret.Default = new rControl() {
-        Type = (SByte)rControlType.StackPanelH,
+        Type = (SByte)rControlType.Row,
         Children = new rControl[] {
           new rControl() {
             // Back and forward sit at the ends of this column, with close tab between them.
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 // Each OnClick value is an action name from the list below, in lower case.
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NavBack,
+                Icon = (SByte)rIcon.Back,
                 OnClick = "back"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.CloseTab,
+                Icon = (SByte)rIcon.CloseTab,
                 OnClick = "close tab"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NavNext,
+                Icon = (SByte)rIcon.Forward,
                 OnClick = "forward"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 // Next tab is above previous tab, with new tab in the middle.
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NextTab,
+                Icon = (SByte)rIcon.NextTab,
                 OnClick = "next tab"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NewTab,
+                Icon = (SByte)rIcon.NewTab,
                 OnClick = "new tab"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.PreviousTab,
+                Icon = (SByte)rIcon.PreviousTab,
                 OnClick = "previous tab"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 // Address, home and search.
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.WebAddress,
+                Icon = (SByte)rIcon.WebAddress,
                 OnClick = "address"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.Home,
+                Icon = (SByte)rIcon.Home,
                 OnClick = "home"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.Search,
+                Icon = (SByte)rIcon.Search,
                 OnClick = "search"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 // Zoom out is on top and zoom in at the bottom, with reset between them.
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ZoomOut,
+                Icon = (SByte)rIcon.ZoomOut,
                 OnClick = "zoom out"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ZoomDefault,
+                Icon = (SByte)rIcon.ZoomNormal,
                 OnClick = "zoom normal"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ZoomIn,
+                Icon = (SByte)rIcon.ZoomIn,
                 OnClick = "zoom in"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 // Scroll down is placed above scroll up in this column.
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ArrowDown,
+                Icon = (SByte)rIcon.Down,
                 OnClick = "scroll down"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.Refresh,
+                Icon = (SByte)rIcon.Refresh,
                 OnClick = "refresh"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ArrowUp,
+                Icon = (SByte)rIcon.Up,
                 OnClick = "scroll up"
               }
             }
@@ -178,6 +178,68 @@ namespace Browsers {
       ret.Actions.Add("Launch");
 
       return ret;
+    }
+
+    public override object OnAction(string action, rExtras extras) {
+      if(action.ToLower() == "launch") {
+        TaskActions.Start(Path);
+        return null;
+      }
+
+      if(SwitchTo) {
+        TaskActions.SwitchToWait("chrome");
+      }
+
+      switch(action.ToLower()) {
+        case "back":
+          KeyboardActions.KeyStroke(KeyBack);
+          break;
+        case "forward":
+          KeyboardActions.KeyStroke(KeyFor);
+          break;
+        case "close tab":
+          KeyboardActions.KeyStroke(KeyCloseTab);
+          break;
+        case "new tab":
+          KeyboardActions.KeyStroke(KeyNewTab);
+          break;
+        case "next tab":
+          KeyboardActions.KeyStroke(KeyNextTab);
+          break;
+        case "previous tab":
+          KeyboardActions.KeyStroke(KeyPrevTab);
+          break;
+        case "address":
+          KeyboardActions.KeyStroke(KeyAdd);
+          base.Host.RunAction(this, "@keyboard");
+          break;
+        case "home":
+          KeyboardActions.KeyStroke(KeyHome);
+          break;
+        case "search":
+          KeyboardActions.KeyStroke(KeySearch);
+          base.Host.RunAction(this, "@keyboard");
+          break;
+        case "zoom out":
+          KeyboardActions.KeyStroke(KeyZOut);
+          break;
+        case "zoom normal":
+          KeyboardActions.KeyStroke(KeyZNormal);
+          break;
+        case "zoom in":
+          KeyboardActions.KeyStroke(KeyZIn);
+          break;
+        case "refresh":
+          KeyboardActions.KeyStroke(KeyRefresh);
+          break;
+        case "scroll up":
+          KeyboardActions.KeyStroke(KeyScrollUp);
+          break;
+        case "scroll down":
+          KeyboardActions.KeyStroke(KeyScrollDown);
+          break;
+      }
+      return null;
     }
   }
 }

@@ -14,21 +14,21 @@ namespace Browsers {
     /// </summary>
     [Setting("Launch Path")]
     public static string Path;
-    public static KeySeq KeyScrollUp;
-    public static KeySeq KeyScrollDown;
-    public static KeySeq KeyRefresh;
-    public static KeySeq KeyBack;
-    public static KeySeq KeyFor;
-    public static KeySeq KeyZNormal;
-    public static KeySeq KeyHome;
-    public static KeySeq KeySearch;
-    public static KeySeq KeyZIn;
-    public static KeySeq KeyZOut;
-    public static KeySeq KeyPrevTab;
-    public static KeySeq KeyNextTab;
-    public static KeySeq KeyNewTab;
-    public static KeySeq KeyAdd;
-    public static KeySeq KeyCloseTab;
+    public static KeySeq KeyScrollUp = "ctrl+shift+up";
+    public static KeySeq KeyScrollDown = "ctrl+shift+down";
+    public static KeySeq KeyRefresh = "f5";
+    public static KeySeq KeyBack = "alt+left";
+    public static KeySeq KeyFor = "alt+right";
+    public static KeySeq KeyZNormal = "ctrl+0";
+    public static KeySeq KeyHome = "alt+home";
+    public static KeySeq KeySearch = "ctrl+k";
+    public static KeySeq KeyZIn = "ctrl+plus";
+    public static KeySeq KeyZOut = "ctrl+minus";
+    public static KeySeq KeyPrevTab = "ctrl+shift+tab";
+    public static KeySeq KeyNextTab = "ctrl+tab";
+    public static KeySeq KeyNewTab = "ctrl+t";
+    public static KeySeq KeyAdd = "ctrl+l";
+    public static KeySeq KeyCloseTab = "ctrl+f4";
     [Setting("Switch to")]
     public static bool SwitchTo = false;
 
@@ -44,105 +44,105 @@ namespace Browsers {
       // Five columns of three buttons. The layout is the same as the other browser remotes apart
       // from the colour.
       ret.Default = new rControl() {
-        Type = (SByte)rControlType.StackPanelH,
+        Type = (SByte)rControlType.Row,
         Children = new rControl[] {
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 // Each OnClick value is a lower-case action name that OnAction's switch matches.
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NavBack,
+                Icon = (SByte)rIcon.Back,
                 OnClick = "back"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.CloseTab,
+                Icon = (SByte)rIcon.CloseTab,
                 OnClick = "close tab"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NavNext,
+                Icon = (SByte)rIcon.Forward,
                 OnClick = "forward"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NextTab,
+                Icon = (SByte)rIcon.NextTab,
                 OnClick = "next tab"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NewTab,
+                Icon = (SByte)rIcon.NewTab,
                 OnClick = "new tab"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.PreviousTab,
+                Icon = (SByte)rIcon.PreviousTab,
                 OnClick = "previous tab"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.WebAddress,
+                Icon = (SByte)rIcon.WebAddress,
                 OnClick = "address"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.Home,
+                Icon = (SByte)rIcon.Home,
                 OnClick = "home"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.Search,
+                Icon = (SByte)rIcon.Search,
                 OnClick = "search"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ZoomOut,
+                Icon = (SByte)rIcon.ZoomOut,
                 OnClick = "zoom out"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ZoomDefault,
+                Icon = (SByte)rIcon.ZoomNormal,
                 OnClick = "zoom normal"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ZoomIn,
+                Icon = (SByte)rIcon.ZoomIn,
                 OnClick = "zoom in"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ArrowDown,
+                Icon = (SByte)rIcon.Down,
                 OnClick = "scroll down"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.Refresh,
+                Icon = (SByte)rIcon.Refresh,
                 OnClick = "refresh"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ArrowUp,
+                Icon = (SByte)rIcon.Up,
                 OnClick = "scroll up"
               }
             }

@@ -71,105 +71,105 @@ namespace Browsers {
 
       // Five columns of three buttons, the same arrangement as the other browser remotes.
       ret.Default = new rControl() {
-        Type = (SByte)rControlType.StackPanelH,
+        Type = (SByte)rControlType.Row,
         Children = new rControl[] {
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 // Each OnClick value is a lower-case action name that OnAction's switch matches.
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NavBack,
+                Icon = (SByte)rIcon.Back,
                 OnClick = "back"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.CloseTab,
+                Icon = (SByte)rIcon.CloseTab,
                 OnClick = "close tab"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NavNext,
+                Icon = (SByte)rIcon.Forward,
                 OnClick = "forward"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NextTab,
+                Icon = (SByte)rIcon.NextTab,
                 OnClick = "next tab"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NewTab,
+                Icon = (SByte)rIcon.NewTab,
                 OnClick = "new tab"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.PreviousTab,
+                Icon = (SByte)rIcon.PreviousTab,
                 OnClick = "previous tab"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.WebAddress,
+                Icon = (SByte)rIcon.WebAddress,
                 OnClick = "address"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.Home,
+                Icon = (SByte)rIcon.Home,
                 OnClick = "home"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.Search,
+                Icon = (SByte)rIcon.Search,
                 OnClick = "search"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ZoomOut,
+                Icon = (SByte)rIcon.ZoomOut,
                 OnClick = "zoom out"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ZoomDefault,
+                Icon = (SByte)rIcon.ZoomNormal,
                 OnClick = "zoom normal"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ZoomIn,
+                Icon = (SByte)rIcon.ZoomIn,
                 OnClick = "zoom in"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ArrowDown,
+                Icon = (SByte)rIcon.Down,
                 OnClick = "scroll down"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.Refresh,
+                Icon = (SByte)rIcon.Refresh,
                 OnClick = "refresh"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ArrowUp,
+                Icon = (SByte)rIcon.Up,
                 OnClick = "scroll up"
               }
             }

@@ -75,47 +75,47 @@ namespace Browsers
 
                 Default = new rControl
                 {
-                    Type = (sbyte)rType.SIMPLE,
+                    Type = (sbyte)rControlType.Grid,
                     Children = new[]
                 {
-                    new rControl() { Type = (sbyte)rType.HORIZONTAL,
+                    new rControl() { Type = (sbyte)rControlType.Row,
                         Children = new[]
                         {
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.BACK, OnClick="back"},
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.DELETE, OnClick="close tab"},
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.FORWARD, OnClick="forward"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.Back, OnClick="back"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.CloseTab, OnClick="close tab"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.Forward, OnClick="forward"},
                         }
                     },
-                    new rControl() { Type = (sbyte)rType.HORIZONTAL,
+                    new rControl() { Type = (sbyte)rControlType.Row,
                         Children = new[]
                         {
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.PREVIOUS_CHAPTER, OnClick="previous tab"},
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.ADD, OnClick="new tab"},
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.NEXT_CHAPTER, OnClick="next tab"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.PreviousTab, OnClick="previous tab"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.NewTab, OnClick="new tab"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.NextTab, OnClick="next tab"},
                         }
                     },
-                    new rControl() { Type = (sbyte)rType.HORIZONTAL,
+                    new rControl() { Type = (sbyte)rControlType.Row,
                         Children = new[]
                         {
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.TEXT_DOCUMENT, OnClick="address"},
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.HOME, OnClick="home"},
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.MICROPHONE, OnClick="search"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.WebAddress, OnClick="address"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.Home, OnClick="home"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.Search, OnClick="search"},
                         }
                     },
-                    new rControl() { Type = (sbyte)rType.HORIZONTAL,
+                    new rControl() { Type = (sbyte)rControlType.Row,
                         Children = new[]
                         {
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.ZOOM_OUT, OnClick="zoom out"},
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.LOUDNESS, OnClick="zoom normal"},
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.ZOOM_IN, OnClick="zoom in"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.ZoomOut, OnClick="zoom out"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.ZoomNormal, OnClick="zoom normal"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.ZoomIn, OnClick="zoom in"},
                         }
                     },
-                    new rControl() { Type = (sbyte)rType.HORIZONTAL,
+                    new rControl() { Type = (sbyte)rControlType.Row,
                         Children = new[]
                         {
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.DOWN, OnClick="scroll down"},
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.REFRESH, OnClick="refresh"},
-                            new rControl(){Type= (sbyte)rType.BUTTON,  Icon = (sbyte)rIcon.UP, OnClick="scroll up"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.Down, OnClick="scroll down"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.Refresh, OnClick="refresh"},
+                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.Up, OnClick="scroll up"},
                         }
                     },
                 }

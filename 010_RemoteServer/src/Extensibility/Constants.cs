@@ -99,5 +99,16 @@ namespace RemoteServer.Extensibility
         public const sbyte Down = 59;
         public const sbyte Repeat = 62;
         public const sbyte Shuffle = 63;
+        public const sbyte Home = 64;
+        public const sbyte Refresh = 65;
+        public const sbyte Forward = 66;
+        public const sbyte ZoomIn = 67;
+        public const sbyte ZoomOut = 68;
+        public const sbyte ZoomNormal = 69;
+        public const sbyte NewTab = 70;
+        public const sbyte CloseTab = 71;
+        public const sbyte NextTab = 72;
+        public const sbyte PreviousTab = 73;
+        public const sbyte WebAddress = 74;
     }
 }

@@ -63,42 +63,42 @@ namespace Standard.SlideShow
 
             layout.Default = new rControl()
             {
-                Type = rControl.ROOT,
+                Type = rControlType.Grid,
                 Children = new rControl[]
                 {
                     new rControl() 
                     { 
-                        Type = rControl.HORIZONTAL, Children=new rControl[]
+                        Type = rControlType.Row, Children=new rControl[]
                         {
-                            new rControl() {ID="gt", Type = rControl.CHECKBOX, Text="Go To", OnClick="go to"}
+                            new rControl() {ID="gt", Type = rControlType.Toggle, Text="Go To", OnClick="go to"}
                         }
                     },
                 
                     new rControl() 
                     { 
-                        Type = rControl.HORIZONTAL, Children=new rControl[]
+                        Type = rControlType.Row, Children=new rControl[]
                         {
-                            new rControl() {ID="st", Type = rControl.CHECKBOX, Text="Start", OnClick= "start"},
-                            new rControl() {ID="fs", Type = rControl.CHECKBOX, Text="Fullscreen", OnClick="fullscreen"},
-                            new rControl() {ID="en", Type = rControl.CHECKBOX, Text="End", OnClick="end"}
+                            new rControl() {ID="st", Type = rControlType.Toggle, Text="Start", OnClick= "start"},
+                            new rControl() {ID="fs", Type = rControlType.Toggle, Text="Fullscreen", OnClick="fullscreen"},
+                            new rControl() {ID="en", Type = rControlType.Toggle, Text="End", OnClick="end"}
                         }
                     },
                 
                     new rControl() 
                     { 
-                        Type = rControl.HORIZONTAL,
+                        Type = rControlType.Row,
                         Children = new rControl[]
                         {
-                            new rControl() {ID="p", Type = rControl.CHECKBOX, Text="Prev", OnClick="previous"}
+                            new rControl() {ID="p", Type = rControlType.Toggle, Text="Prev", OnClick="previous"}
                         }
                     },
                 
                     new rControl() 
                     { 
-                        Type = rControl.HORIZONTAL,
+                        Type = rControlType.Row,
                         Children = new rControl[]
                         {
-                            new rControl() {ID="n", Type = rControl.CHECKBOX, Text="Next", OnClick="next"},
+                            new rControl() {ID="n", Type = rControlType.Toggle, Text="Next", OnClick="next"},
                         }
                     }
                 }
@@ -166,10 +166,10 @@ namespace Standard.SlideShow
         /// </summary>
         private void GetSlideNumber()
         {
-            var list = new rControl() { ID = "lst", Type = rControl.LIST, Title = "Enter slide number:", OnClick = "goto_item" };
+            var list = new rControl() { ID = "lst", Type = rControlType.List, Title = "Enter slide number:", OnClick = "goto_item" };
             list.Children = new[] {
                 new rControl(){
-                    Type=rControl.CHECKBOX, Text="OK", Sign=rControl.SIGN_NEXT, OnClick="goto_item"
+                    Type=rControlType.Toggle, Text="OK", Sign=rSign.Positive, OnClick="goto_item"
                 }
             };
             ChangeState(list);

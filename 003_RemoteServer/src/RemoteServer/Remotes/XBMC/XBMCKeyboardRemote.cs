@@ -92,46 +92,46 @@ namespace RemoteServer.Remotes.XBMC
                 OnVolumeDown = "volume down",
                 OnVolumeUp = "volume up",
 
-                Default = new rControl() { Type = (sbyte)rControlType.TabControl,
+                Default = new rControl() { Type = (sbyte)rControlType.Tabs,
                     Children = new rControl[]{
 
-                        new rControl(){Type = (sbyte)rControlType.Panel, 
+                        new rControl(){Type = (sbyte)rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.VolumeDown, OnClick = "volume down"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.VolumeMute, OnClick = "volume mute"},    
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.VolumeUp, OnClick = "volume up"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeDown, OnClick = "volume down"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeMute, OnClick = "volume mute"},    
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeUp, OnClick = "volume up"},
                             }
                         },
 
-                        new rControl(){Type = (sbyte)rControlType.Panel, 
+                        new rControl(){Type = (sbyte)rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.Stop, OnClick = "stop"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.ArrowUp, OnClick = "up"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.PlayPause, OnClick = "play/pause"}
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Stop, OnClick = "stop"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Up, OnClick = "up"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.PlayPause, OnClick = "play/pause"}
                             }
                         },
 
-                        new rControl(){Type = (sbyte)rControlType.Panel, 
+                        new rControl(){Type = (sbyte)rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.ArrowLeft, OnClick = "left"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.Select, OnClick = "select"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.ArrowRight, OnClick = "right"}
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Left, OnClick = "left"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Select, OnClick = "select"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Right, OnClick = "right"}
                             }
                         },
 
-                        new rControl(){Type = (sbyte)rControlType.Panel, 
+                        new rControl(){Type = (sbyte)rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.SkipPrevious, OnClick = "previous"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.ArrowDown, OnClick = "down"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.SkipNext, OnClick = "next"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Previous, OnClick = "previous"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Down, OnClick = "down"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Next, OnClick = "next"},
                             }
                         },
 
-                        new rControl(){Type = (sbyte)rControlType.Panel, 
+                        new rControl(){Type = (sbyte)rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.Rewind, OnClick = "rewind"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.Back, OnClick = "back"},    
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.FastForward, OnClick = "fast forward"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Rewind, OnClick = "rewind"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Back, OnClick = "back"},    
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.FastForward, OnClick = "fast forward"},
                             }
                         },
 

@@ -74,18 +74,18 @@ namespace RemoteServer.Remotes.Media
 
             layout.Default = new rControl()
             {
-                Type = rControl.ROOT,
+                Type = rControlType.Grid,
                 Children = new rControl[]
             { 
                 new rControl() 
                 { 
                     // Rows appear top to bottom in array order: volume, then track skip, then stop
                     // and play.
-                    Type=rControl.HORIZONTAL, Children = new rControl[]
+                    Type=rControlType.Row, Children = new rControl[]
                     {
-                        new rControl() {Type = rControl.BUTTON, Icon = rControl.ICON_VDOWN, OnClick="volume down"},
-                        new rControl() {Type = rControl.BUTTON, Icon = rControl.ICON_MUTE, OnClick = "volume mute"},
-                        new rControl() {Type = rControl.BUTTON, Icon = rControl.ICON_VUP, OnClick = "volume up"}
+                        new rControl() {Type = rControlType.Button, Icon = rIcon.VolumeDown, OnClick="volume down"},
+                        new rControl() {Type = rControlType.Button, Icon = rIcon.VolumeMute, OnClick = "volume mute"},
+                        new rControl() {Type = rControlType.Button, Icon = rIcon.VolumeUp, OnClick = "volume up"}
                     }
                 },
 
@@ -93,19 +93,19 @@ namespace RemoteServer.Remotes.Media
 
                 new rControl() 
                 { 
-                    Type=rControl.HORIZONTAL, Children = new rControl[]
+                    Type=rControlType.Row, Children = new rControl[]
                     {
-                        new rControl() {Type = rControl.BUTTON, Icon = rControl.ICON_PREVIOUS, OnClick = "previous"},
-                        new rControl() {Type = rControl.BUTTON, Icon = rControl.ICON_NEXT, OnClick="next"}
+                        new rControl() {Type = rControlType.Button, Icon = rIcon.Previous, OnClick = "previous"},
+                        new rControl() {Type = rControlType.Button, Icon = rIcon.Next, OnClick="next"}
                     }
                 },
 
                 new rControl() 
                 { 
-                    Type=rControl.HORIZONTAL, Children = new rControl[]
+                    Type=rControlType.Row, Children = new rControl[]
                     {
-                        new rControl() {Type = rControl.BUTTON, Icon = rControl.ICON_STOP, OnClick = "stop"},
-                        new rControl() {Type = rControl.BUTTON, Icon = rControl.ICON_PLAY_PAUSE, OnClick="play/pause"}
+                        new rControl() {Type = rControlType.Button, Icon = rIcon.Stop, OnClick = "stop"},
+                        new rControl() {Type = rControlType.Button, Icon = rIcon.PlayPause, OnClick="play/pause"}
                     }
                 }
             }

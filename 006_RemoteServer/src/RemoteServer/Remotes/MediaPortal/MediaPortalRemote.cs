@@ -156,7 +156,7 @@ namespace RemoteServer.Remotes.MediaPortal
         layout.OnVolumeDown = "volume down";
         layout.OnVolumeUp = "volume up";
         
-        layout.Default = new rControl() { Type = rControl.ROOT,
+        layout.Default = new rControl() { Type = rControlType.Grid,
             Children = new rControl[]
             { 
                 new rControl() 
@@ -164,50 +164,50 @@ namespace RemoteServer.Remotes.MediaPortal
                     // The volume slider starts at 50 on a 0 to 100 scale. OnVolumeChange treats 50
                     // as "no change", so changing Progress or ProgressMax here changes which
                     // positions mean up and down.
-                    Type = rControl.HORIZONTAL, Weight= rControl.WEIGHT_SMALL,
+                    Type = rControlType.Row, Weight= 0,
                         Children= new rControl[]
                         {
-                            new rControl() { ID="vol", Type = rControl.PROGRESS, Text="Volume", Progress = 50, ProgressMax = 100, OnStart="vol_start", OnProgress="vol_prog", OnStop="vol_stop"}
+                            new rControl() { ID="vol", Type = rControlType.Slider, Text="Volume", Progress = 50, ProgressMax = 100, OnStart="vol_start", OnProgress="vol_prog", OnStop="vol_stop"}
                         }
                 },
                 
-                new rControl() { Type=rControl.HORIZONTAL, Children = new rControl[]
+                new rControl() { Type=rControlType.Row, Children = new rControl[]
                     {
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_STOP, OnClick = "stop"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_UP, OnClick = "up"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_PLAY_PAUSE, OnClick = "play/pause"}
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Stop, OnClick = "stop"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Up, OnClick = "up"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.PlayPause, OnClick = "play/pause"}
                     }
                 },
                 
-                new rControl() { Type=rControl.HORIZONTAL, Children = new rControl[]
+                new rControl() { Type=rControlType.Row, Children = new rControl[]
                     {
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_LEFT, OnClick="left"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_SELECT, OnClick="select"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_RIGHT, OnClick="right"}
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Left, OnClick="left"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Select, OnClick="select"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Right, OnClick="right"}
                     }
                 },
                 
-                new rControl() { Type=rControl.HORIZONTAL, Children=new rControl[]
+                new rControl() { Type=rControlType.Row, Children=new rControl[]
                     {
-                        new rControl() { Type=rControl.BUTTON, Icon= rControl.ICON_PREVIOUS, OnClick = "previous"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_DOWN, OnClick = "down"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_NEXT, OnClick = "next"}
+                        new rControl() { Type=rControlType.Button, Icon= rIcon.Previous, OnClick = "previous"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Down, OnClick = "down"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Next, OnClick = "next"}
                     }
                 },
 
-                new rControl() { Type=rControl.HORIZONTAL, Children= new rControl[]
+                new rControl() { Type=rControlType.Row, Children= new rControl[]
                     {
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_REWIND, OnClick = "rewind"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_BACK, OnClick = "back"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_FORWARD, OnClick = "fast forward"}
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Rewind, OnClick = "rewind"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Back, OnClick = "back"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.FastForward, OnClick = "fast forward"}
                     }
                 },
                 
-                new rControl() { Type=rControl.HORIZONTAL, Children= new rControl[]
+                new rControl() { Type=rControlType.Row, Children= new rControl[]
                     {
-                        new rControl() { Type=rControl.BUTTON, Icon=rControl.ICON_HOME, OnClick="home"},
-                        new rControl() { Type=rControl.BUTTON, Text = "Info", OnClick="info"},
-                        new rControl() { Type=rControl.BUTTON, Icon=rControl.ICON_EXPAND, OnClick="fullscreen"}
+                        new rControl() { Type=rControlType.Button, Icon=rIcon.Home, OnClick="home"},
+                        new rControl() { Type=rControlType.Button, Text = "Info", OnClick="info"},
+                        new rControl() { Type=rControlType.Button, Icon=rIcon.Fullscreen, OnClick="fullscreen"}
                     }
                 }
             }

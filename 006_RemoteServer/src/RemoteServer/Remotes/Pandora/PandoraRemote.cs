@@ -11,7 +11,7 @@ namespace RemoteServer.Remotes.Pandora
         /// <summary>
         /// Only the exact value "Desktop" enables the window switch in OnAction.
         /// </summary>
-        [Setting("Desktop/Browser", false)]                    public static StringEnum Interface;
+        [Setting("Desktop/Browser", false)]                    public static StringEnum Interface = new StringEnum(0, new[] { "Desktop", "Browser" });
         [Setting("Key Play/Pause", false)]                     public static KeySeq     KeyPlayPause;
         [Setting("Key Next Track", false)]                     public static KeySeq     KeyNext;
         [Setting("Key Volume Down", false)]                    public static KeySeq     KeyVDown;
@@ -28,19 +28,19 @@ namespace RemoteServer.Remotes.Pandora
             layout.OnVolumeDown = "volume down";
             layout.OnVolumeUp = "volume up";
             layout.Default = new rControl {
-                Type = rGroup.Column,
+                Type = rControlType.Column,
                 Children = new[] {
-                    new rControl { Type = rGroup.Row, Children = new[] {
-                        new rControl { Type = rControlType.SmallButton, Icon=rIcon.VolumeDown, OnClick="volume down" },
-                        new rControl { Type = rControlType.SmallButton, Icon=rIcon.VolumeUp, OnClick="volume up" },
+                    new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { Type = rControlType.Button, Icon=rIcon.VolumeDown, OnClick="volume down" },
+                        new rControl { Type = rControlType.Button, Icon=rIcon.VolumeUp, OnClick="volume up" },
                     } },
-                    new rControl { Type = rGroup.Row, Children = new[] {
-                        new rControl { Type = rControlType.SmallButton, Icon=rIcon.ThumbsUp, OnClick="thumbs up" },
-                        new rControl { Type = rControlType.SmallButton, Icon=rIcon.ThumbsDown, OnClick="thumbs down" },
+                    new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { Type = rControlType.Button, Icon=rIcon.ThumbsUp, OnClick="thumbs up" },
+                        new rControl { Type = rControlType.Button, Icon=rIcon.ThumbsDown, OnClick="thumbs down" },
                     } },
-                    new rControl { Type = rGroup.Row, Children = new[] {
-                        new rControl { Type = rControlType.SmallButton, Icon=rIcon.Next, OnClick="next" },
-                        new rControl { Type = rControlType.SmallButton, Icon=rIcon.Play, OnClick="play/pause" },
+                    new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { Type = rControlType.Button, Icon=rIcon.Next, OnClick="next" },
+                        new rControl { Type = rControlType.Button, Icon=rIcon.Play, OnClick="play/pause" },
                     } },
                 },
             };

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using RemoteServer.Extensibility;
+using Actions = RemoteServer.Extensibility.Actions;
 
 namespace RemoteServer.Remotes.YouTube
 {
@@ -39,36 +40,36 @@ namespace RemoteServer.Remotes.YouTube
             // There are four rows: volume, seek, skip, then ESC with fullscreen and play/pause.
             layout.Default = new rControl()
             {
-                Type = rType.Layout,
+                Type = rControlType.Grid,
                 Children = new rControl[] {
-                    new rControl() {Type=rType.Horizontal,
+                    new rControl() {Type=rControlType.Row,
                         Children = new rControl[]
                         {
-                            new rControl(){ Type = rType.Button, Icon =rIcon.VolumeDown, OnClick="volume down"},
-                            new rControl(){ Type = rType.Button, Icon =rIcon.VolumeUp, OnClick="volume up"}
+                            new rControl(){ Type = rControlType.Button, Icon =rIcon.VolumeDown, OnClick="volume down"},
+                            new rControl(){ Type = rControlType.Button, Icon =rIcon.VolumeUp, OnClick="volume up"}
                         }
                     },
                 
-                    new rControl() {Type=rType.Horizontal,
+                    new rControl() {Type=rControlType.Row,
                         Children = new rControl[]
                         {
-                            new rControl(){ Type = rType.Button, Icon = rIcon.Rewind, OnClick="rewind"},
-                            new rControl(){ Type = rType.Button, Icon = rIcon.FastForward,OnClick="fast forward"}
+                            new rControl(){ Type = rControlType.Button, Icon = rIcon.Rewind, OnClick="rewind"},
+                            new rControl(){ Type = rControlType.Button, Icon = rIcon.FastForward,OnClick="fast forward"}
                         }
                     },
-                    new rControl() {Type=rType.Horizontal,
+                    new rControl() {Type=rControlType.Row,
                         Children = new rControl[]
                         {
-                            new rControl(){ Type = rType.Button, Icon = rIcon.SkipPrevious,OnClick="previous"},
-                            new rControl(){ Type = rType.Button, Icon = rIcon.SkipNext, OnClick="next"}
+                            new rControl(){ Type = rControlType.Button, Icon = rIcon.Previous,OnClick="previous"},
+                            new rControl(){ Type = rControlType.Button, Icon = rIcon.Next, OnClick="next"}
                         }
                     },
-                    new rControl() {Type=rType.Horizontal,
+                    new rControl() {Type=rControlType.Row,
                         Children = new rControl[]
                         {
-                            new rControl(){ Type = rType.Button, Text="ESC", OnClick="esc"},
-                            new rControl(){ Type = rType.Button, Icon = rIcon.Fullscreen, OnClick="fullscreen"},
-                            new rControl(){ Type=rType.Button, Icon=rIcon.PlayPause, OnClick="play/pause"}
+                            new rControl(){ Type = rControlType.Button, Text="ESC", OnClick="esc"},
+                            new rControl(){ Type = rControlType.Button, Icon = rIcon.Fullscreen, OnClick="fullscreen"},
+                            new rControl(){ Type=rControlType.Button, Icon=rIcon.PlayPause, OnClick="play/pause"}
                         }
                     }
                 }
@@ -85,9 +86,57 @@ namespace RemoteServer.Remotes.YouTube
             // On activation, a label asks the user to give YouTube focus.
             ChangeState(new rControl()
             {
-                Type = rType.Label,
+                Type = rControlType.Label,
                 Text = "Ensure that YouTube has focus!",
             });
+        }
+
+        public override object OnAction(string action, rExtras extras)
+        {
+            switch (action.ToLower())
+            {
+            case "launch":
+                Actions.TaskActions.Launch("http://www.youtube.com/");
+                break;
+
+            case "volume up":
+                Actions.KeyboardActions.KeyStroke(KeyVUp);
+                break;
+
+            case "volume down":
+                Actions.KeyboardActions.KeyStroke(KeyVDown);
+                break;
+
+            case "rewind":
+                Actions.KeyboardActions.KeyStroke(KeyRWD);
+                break;
+
+            case "fast forward":
+                Actions.KeyboardActions.KeyStroke(KeyFF);
+                break;
+
+            case "previous":
+                Actions.KeyboardActions.KeyStroke(KeyPrev);
+                break;
+
+            case "next":
+                Actions.KeyboardActions.KeyStroke(KeyNext);
+                break;
+
+            case "esc":
+                Actions.KeyboardActions.KeyStroke(Actions.VKC.VK_ESCAPE);
+                break;
+
+            case "fullscreen":
+                Actions.KeyboardActions.KeyStroke(KeyFullscreen);
+                break;
+
+            case "play pause": case "play/pause":
+                Actions.KeyboardActions.KeyStroke(KeyPlayPause);
+                break;
+            }
+
+            return null;
         }
 
 
