@@ -13,7 +13,7 @@ namespace Browsers {
     /// Exposed in the remote's settings under this label.
     /// </summary>
     [Setting("Launch Path")]
-    public static string Path;
+    public static string Path = "";
     public static KeySeq KeyScrollUp = "ctrl+shift+up";
     public static KeySeq KeyScrollDown = "ctrl+shift+down";
     public static KeySeq KeyRefresh = "f5";

@@ -13,7 +13,7 @@ namespace Browsers {
     /// OnAction starts this path when it receives "launch".
     /// </summary>
     [Setting("Launch Path")]
-    public static string Path;
+    public static string Path = "";
     public static KeySeq KeyScrollUp = "ctrl+shift+up";
     public static KeySeq KeyScrollDown = "ctrl+shift+down";
     public static KeySeq KeyRefresh = "f5";

@@ -13,46 +13,46 @@ namespace Browsers {
     /// OnAction starts this path when it receives "launch".
     /// </summary>
     [Setting("Launch Path")]
-    public static string Path;
+    public static string Path = "";
     /// <summary>
     /// Each key field below is a setting with its own label, so the user can rebind every action.
     /// </summary>
     [Setting("Key Scroll up")]
-    public static KeySeq KeyScrollUp;
+    public static KeySeq KeyScrollUp = "";
     [Setting("Key Scroll down")]
-    public static KeySeq KeyScrollDown;
+    public static KeySeq KeyScrollDown = "";
     [Setting("Key Refresh")]
-    public static KeySeq KeyRefresh;
+    public static KeySeq KeyRefresh = "";
     [Setting("Key Back")]
-    public static KeySeq KeyBack;
+    public static KeySeq KeyBack = "";
     /// <summary>
     /// The label says Forward, but the field is KeyFor. The "forward" action reads this field.
     /// </summary>
     [Setting("Key Forward")]
-    public static KeySeq KeyFor;
+    public static KeySeq KeyFor = "";
     [Setting("Key Zoom Normal")]
-    public static KeySeq KeyZNormal;
+    public static KeySeq KeyZNormal = "";
     [Setting("Key Home")]
-    public static KeySeq KeyHome;
+    public static KeySeq KeyHome = "";
     [Setting("Key Search")]
-    public static KeySeq KeySearch;
+    public static KeySeq KeySearch = "";
     [Setting("Key Zoom In")]
-    public static KeySeq KeyZIn;
+    public static KeySeq KeyZIn = "";
     [Setting("Key Zoom Out")]
-    public static KeySeq KeyZOut;
+    public static KeySeq KeyZOut = "";
     [Setting("Key Previous Tab")]
-    public static KeySeq KeyPrevTab;
+    public static KeySeq KeyPrevTab = "";
     [Setting("Key Next Tab")]
-    public static KeySeq KeyNextTab;
+    public static KeySeq KeyNextTab = "";
     [Setting("Key New Tab")]
-    public static KeySeq KeyNewTab;
+    public static KeySeq KeyNewTab = "";
     /// <summary>
     /// Sent by the "address" action.
     /// </summary>
     [Setting("Key Address")]
-    public static KeySeq KeyAdd;
+    public static KeySeq KeyAdd = "";
     [Setting("Key Close Tab")]
-    public static KeySeq KeyCloseTab;
+    public static KeySeq KeyCloseTab = "";
     /// <summary>
     /// Off by default, so keystrokes go to whichever window has focus unless the user turns this
     /// on.

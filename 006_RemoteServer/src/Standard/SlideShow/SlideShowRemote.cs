@@ -18,32 +18,32 @@ namespace Standard.SlideShow
         /// Gets the start key.
         /// </summary>
         [Setting("Shortcut key for starting the presentation.", IsOptional=false)]
-        public static KeySeq KeyStart;
+        public static KeySeq KeyStart = "";
 
 
         /// <summary>
         /// Gets the end key.
         /// </summary>
         [Setting("Shortcut key for ending the presentation.", IsOptional=false)]
-        public static KeySeq KeyEnd;
+        public static KeySeq KeyEnd = "";
 
         /// <summary>
         /// Gets the next key.
         /// </summary>
         [Setting("Shortcut key for next slide.", IsOptional=false)]
-        public static KeySeq KeyNext;
+        public static KeySeq KeyNext = "";
 
         /// <summary>
         /// Gets the previous key.
         /// </summary>
         [Setting("Shortcut key for previous slide.", IsOptional=false)]
-        public static KeySeq KeyPrevious;
+        public static KeySeq KeyPrevious = "";
 
         /// <summary>
         /// Gets the fullscreen key.
         /// </summary>
         [Setting("Shortcut key for toggling fullscreen.", IsOptional = false)]
-        public static KeySeq KeyFullscreen;
+        public static KeySeq KeyFullscreen = "";
         #endregion
 
         #region remote

@@ -18,56 +18,56 @@ namespace RemoteServer.Remotes.XBMC
         /// is pressed.
         /// </summary>
         [Setting("The Path to XMBC executable.")]
-        public static string ExePath;
+        public static string ExePath = "";
 
         /// <summary>
         /// Play, pause and play/pause all send this one sequence, so the remote cannot force a
         /// state, only toggle it.
         /// </summary>
         [Setting("Key Play/Pause")]
-        public static KeySeq KeyPlayPause;
+        public static KeySeq KeyPlayPause = "";
 
         [Setting("Key Stop")]
-        public static KeySeq KeyStop;
+        public static KeySeq KeyStop = "";
 
         [Setting("Key Next")]
-        public static KeySeq KeyNext;
+        public static KeySeq KeyNext = "";
 
         [Setting("Key Previous")]
-        public static KeySeq KeyPrev;
+        public static KeySeq KeyPrev = "";
 
         [Setting("Key Volume Up")]
-        public static KeySeq KeyVUp;
+        public static KeySeq KeyVUp = "";
 
         [Setting("Key Volume Down")]
-        public static KeySeq KeyVDown;
+        public static KeySeq KeyVDown = "";
 
         [Setting("Key Fast Forward")]
-        public static KeySeq KeyFF;
+        public static KeySeq KeyFF = "";
 
         [Setting("Key Rewind")]
-        public static KeySeq KeyREV;
+        public static KeySeq KeyREV = "";
 
         [Setting("Key Mute")]
-        public static KeySeq KeyMute;
+        public static KeySeq KeyMute = "";
 
         [Setting("Key Up")]
-        public static KeySeq KeyUp;
+        public static KeySeq KeyUp = "";
 
         [Setting("Key Down")]
-        public static KeySeq KeyDown;
+        public static KeySeq KeyDown = "";
 
         [Setting("Key Left")]
-        public static KeySeq KeyLeft;
+        public static KeySeq KeyLeft = "";
 
         [Setting("Key Right")]
-        public static KeySeq KeyRight;
+        public static KeySeq KeyRight = "";
 
         [Setting("Key Activate")]
-        public static KeySeq KeyEnter;
+        public static KeySeq KeyEnter = "";
 
         [Setting("Key Back")]
-        public static KeySeq KeyBack;
+        public static KeySeq KeyBack = "";
 
         /// <summary>
         /// When true, every action except launch first brings the "XBMC" window forward so the key

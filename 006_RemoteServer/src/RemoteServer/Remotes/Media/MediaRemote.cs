@@ -18,43 +18,43 @@ namespace RemoteServer.Remotes.Media
         /// Gets the key for toggling play/pause.
         /// </summary>
         [Setting("Key Play/Pause", IsOptional = false)]
-        public static KeySeq KeyPlayPause;
+        public static KeySeq KeyPlayPause = "";
 
         /// <summary>
         /// Gets the key for stopping playback.
         /// </summary>
         [Setting("Key Stop", IsOptional = false)]
-        public static KeySeq KeyStop;
+        public static KeySeq KeyStop = "";
 
         /// <summary>
         /// Gets the key for next track.
         /// </summary>
         [Setting("Key Next Track", IsOptional = false)]
-        public static KeySeq KeyNext;
+        public static KeySeq KeyNext = "";
 
         /// <summary>
         /// Gets the key for previous track.
         /// </summary>
         [Setting("Key Previous Track", IsOptional = false)]
-        public static KeySeq KeyPrev;
+        public static KeySeq KeyPrev = "";
 
         /// <summary>
         /// Gets the key for pressing volume down.
         /// </summary>
         [Setting("Key Volume Down", IsOptional = false)]
-        public static KeySeq KeyVDown;
+        public static KeySeq KeyVDown = "";
 
         /// <summary>
         /// Gets the key muting the volume.
         /// </summary>
         [Setting("Key Volume Mute", IsOptional = false)]
-        public static KeySeq KeyMute;
+        public static KeySeq KeyMute = "";
 
         /// <summary>
         /// Gets the key for pressing volume up.
         /// </summary>
         [Setting("Key Volume Up", IsOptional = false)]
-        public static KeySeq KeyVUp;
+        public static KeySeq KeyVUp = "";
 
         #endregion
 

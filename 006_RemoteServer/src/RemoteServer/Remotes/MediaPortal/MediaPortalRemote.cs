@@ -18,61 +18,61 @@ namespace RemoteServer.Remotes.MediaPortal
     /// Gets the executable location.
     /// </summary>
     [Setting("The Path to MediaPortal executable.", IsOptional=false)]
-    public static string ExePath;
+    public static string ExePath = "";
 
     /// <summary>
     /// Gets the key to toggle fullscreen
     /// </summary>
     [Setting("Key Toggle Fullscreen", IsOptional=false)]
-    public static KeySeq KeyFullscreen;
+    public static KeySeq KeyFullscreen = "";
     
     /// <summary>
     /// Gets the key to move up.
     /// </summary>
     [Setting("Key Up", IsOptional=false)]
-    public static KeySeq KeyUp;
+    public static KeySeq KeyUp = "";
 
     /// <summary>
     /// Gets the key to move down.
     /// </summary>
     [Setting("Key Down", IsOptional=false)]
-    public static KeySeq KeyDown;
+    public static KeySeq KeyDown = "";
 
     /// <summary>
     /// Gets the key to move left.
     /// </summary>
     [Setting("Key Left", IsOptional=false)]
-    public static KeySeq KeyLeft;
+    public static KeySeq KeyLeft = "";
 
     /// <summary>
     /// Gets the key to move right.
     /// </summary>
     [Setting("Key Right", IsOptional=false)]
-    public static KeySeq KeyRight;
+    public static KeySeq KeyRight = "";
 
     /// <summary>
     /// Gets the key to select.
     /// </summary>
     [Setting("Key Select", IsOptional=false)]
-    public static KeySeq KeySelect;
+    public static KeySeq KeySelect = "";
 
     /// <summary>
     /// Gets the key to cancel.
     /// </summary>
     [Setting("Key Back", IsOptional=false)]
-    public static KeySeq KeyBack;
+    public static KeySeq KeyBack = "";
 
     /// <summary>
     /// Gets the key to goto next track/page.
     /// </summary>
     [Setting("Key Next", IsOptional=false)]
-    public static KeySeq KeyNext;
+    public static KeySeq KeyNext = "";
 
     /// <summary>
     /// Gets the key to goto previous track/page.
     /// </summary>
     [Setting("Key Previous", IsOptional=false)]
-    public static KeySeq KeyPrevious;
+    public static KeySeq KeyPrevious = "";
 
 
 
@@ -80,25 +80,25 @@ namespace RemoteServer.Remotes.MediaPortal
     /// Gets the key for toggling play/pause.
     /// </summary>
     [Setting("Key Play/Pause", IsOptional=false)]
-    public static KeySeq KeyPlayPause;
+    public static KeySeq KeyPlayPause = "";
 
     /// <summary>
     /// Gets the key for stopping playback.
     /// </summary>
     [Setting("Key Stop", IsOptional=false)]
-    public static KeySeq KeyStop;
+    public static KeySeq KeyStop = "";
 
     /// <summary>
     /// Gets the key for fast forwarding playback.
     /// </summary>
     [Setting("Key Fast Forward", IsOptional=false)]
-    public static KeySeq KeyFastForward;
+    public static KeySeq KeyFastForward = "";
 
     /// <summary>
     /// Gets the key for rewinding playback.
     /// </summary>
     [Setting("Key Remind", IsOptional=false)]
-    public static KeySeq KeyRewind;
+    public static KeySeq KeyRewind = "";
 
 
 
@@ -106,13 +106,13 @@ namespace RemoteServer.Remotes.MediaPortal
     /// Gets the key to bring up the start menu.
     /// </summary>
     [Setting("Key Home Screen", IsOptional=false)]
-    public static KeySeq KeyHome;
+    public static KeySeq KeyHome = "";
 
     /// <summary>
     /// Gets the key to bring up detailed info.
     /// </summary>
     [Setting("Key Info", IsOptional=false)]
-    public static KeySeq KeyInfo;
+    public static KeySeq KeyInfo = "";
 
 
 
@@ -120,13 +120,13 @@ namespace RemoteServer.Remotes.MediaPortal
     /// Gets the key for pressing volume up.
     /// </summary>
     [Setting("Key Volume Up", IsOptional = false)]
-    public static KeySeq KeyVUp;
+    public static KeySeq KeyVUp = "";
 
     /// <summary>
     /// Gets the key for pressing volume down.
     /// </summary>
     [Setting("Key Volume Down", IsOptional = false)]
-    public static KeySeq KeyVDown;
+    public static KeySeq KeyVDown = "";
 
 
     

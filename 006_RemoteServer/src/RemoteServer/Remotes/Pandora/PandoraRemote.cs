@@ -12,12 +12,12 @@ namespace RemoteServer.Remotes.Pandora
         /// Only the exact value "Desktop" enables the window switch in OnAction.
         /// </summary>
         [Setting("Desktop/Browser", false)]                    public static StringEnum Interface = new StringEnum(0, new[] { "Desktop", "Browser" });
-        [Setting("Key Play/Pause", false)]                     public static KeySeq     KeyPlayPause;
-        [Setting("Key Next Track", false)]                     public static KeySeq     KeyNext;
-        [Setting("Key Volume Down", false)]                    public static KeySeq     KeyVDown;
-        [Setting("Key Volume Up", false)]                      public static KeySeq     KeyVUp;
-        [Setting("Thumbs Up", false)]                          public static KeySeq     ThumbUp;
-        [Setting("Thumbs Down", false)]                        public static KeySeq     ThumbDown;
+        [Setting("Key Play/Pause", false)]                     public static KeySeq     KeyPlayPause = "";
+        [Setting("Key Next Track", false)]                     public static KeySeq     KeyNext = "";
+        [Setting("Key Volume Down", false)]                    public static KeySeq     KeyVDown = "";
+        [Setting("Key Volume Up", false)]                      public static KeySeq     KeyVUp = "";
+        [Setting("Thumbs Up", false)]                          public static KeySeq     ThumbUp = "";
+        [Setting("Thumbs Down", false)]                        public static KeySeq     ThumbDown = "";
         [Setting("Switch to", false)]                          public static bool       SwitchTo;
 
         public override rLayout GetLayout()

@@ -8,25 +8,25 @@ namespace RemoteServer.Remotes.YouTube
     public class YouTubeRemote : RemoteBase
     {
         [Setting("Key Play/Pause", false)]
-        public static KeySeq KeyPlayPause;
+        public static KeySeq KeyPlayPause = "";
         [Setting("Key Fullscreen", false)]
-        public static KeySeq KeyFullscreen;
+        public static KeySeq KeyFullscreen = "";
         [Setting("Key Next Track", false)]
-        public static KeySeq KeyNext;
+        public static KeySeq KeyNext = "";
         public static KeySeq KeyNext2;
         [Setting("Key Previous Track", false)]
-        public static KeySeq KeyPrev;
+        public static KeySeq KeyPrev = "";
         public static KeySeq KeyPrev2;
         [Setting("Key Fast Forward", false)]
-        public static KeySeq KeyFF;
+        public static KeySeq KeyFF = "";
         [Setting("Key Rewind", false)]
-        public static KeySeq KeyRWD;
+        public static KeySeq KeyRWD = "";
 
 
         [Setting("Key Volume Down", false)]
-        public static KeySeq KeyVDown;
+        public static KeySeq KeyVDown = "";
         [Setting("Key Volume Up", false)]
-        public static KeySeq KeyVUp;
+        public static KeySeq KeyVUp = "";
 
         public override rLayout GetLayout()
         {
