@@ -13,46 +13,46 @@ namespace Browsers {
     /// OnAction starts this path when it receives "launch".
     /// </summary>
     [Setting("Launch Path")]
-    public static string Path;
+    public static string Path = "";
     /// <summary>
     /// Each key field below is a setting with its own label, so the user can rebind every action.
     /// </summary>
     [Setting("Key Scroll up")]
-    public static KeySeq KeyScrollUp;
+    public static KeySeq KeyScrollUp = "";
     [Setting("Key Scroll down")]
-    public static KeySeq KeyScrollDown;
+    public static KeySeq KeyScrollDown = "";
     [Setting("Key Refresh")]
-    public static KeySeq KeyRefresh;
+    public static KeySeq KeyRefresh = "";
     [Setting("Key Back")]
-    public static KeySeq KeyBack;
+    public static KeySeq KeyBack = "";
     /// <summary>
     /// The label says Forward, but the field is KeyFor. The "forward" action reads this field.
     /// </summary>
     [Setting("Key Forward")]
-    public static KeySeq KeyFor;
+    public static KeySeq KeyFor = "";
     [Setting("Key Zoom Normal")]
-    public static KeySeq KeyZNormal;
+    public static KeySeq KeyZNormal = "";
     [Setting("Key Home")]
-    public static KeySeq KeyHome;
+    public static KeySeq KeyHome = "";
     [Setting("Key Search")]
-    public static KeySeq KeySearch;
+    public static KeySeq KeySearch = "";
     [Setting("Key Zoom In")]
-    public static KeySeq KeyZIn;
+    public static KeySeq KeyZIn = "";
     [Setting("Key Zoom Out")]
-    public static KeySeq KeyZOut;
+    public static KeySeq KeyZOut = "";
     [Setting("Key Previous Tab")]
-    public static KeySeq KeyPrevTab;
+    public static KeySeq KeyPrevTab = "";
     [Setting("Key Next Tab")]
-    public static KeySeq KeyNextTab;
+    public static KeySeq KeyNextTab = "";
     [Setting("Key New Tab")]
-    public static KeySeq KeyNewTab;
+    public static KeySeq KeyNewTab = "";
     /// <summary>
     /// Sent by the "address" action.
     /// </summary>
     [Setting("Key Address")]
-    public static KeySeq KeyAdd;
+    public static KeySeq KeyAdd = "";
     [Setting("Key Close Tab")]
-    public static KeySeq KeyCloseTab;
+    public static KeySeq KeyCloseTab = "";
     /// <summary>
     /// Off by default, so keystrokes go to whichever window has focus unless the user turns this
     /// on.
@@ -71,105 +71,105 @@ namespace Browsers {
 
       // Five columns of three buttons, the same arrangement as the other browser remotes.
       ret.Default = new rControl() {
-        Type = (SByte)rControlType.StackPanelH,
+        Type = (SByte)rControlType.Row,
         Children = new rControl[] {
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 // Each OnClick value is a lower-case action name that OnAction's switch matches.
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NavBack,
+                Icon = (SByte)rIcon.Back,
                 OnClick = "back"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.CloseTab,
+                Icon = (SByte)rIcon.CloseTab,
                 OnClick = "close tab"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NavNext,
+                Icon = (SByte)rIcon.Forward,
                 OnClick = "forward"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NextTab,
+                Icon = (SByte)rIcon.NextTab,
                 OnClick = "next tab"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.NewTab,
+                Icon = (SByte)rIcon.NewTab,
                 OnClick = "new tab"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.PreviousTab,
+                Icon = (SByte)rIcon.PreviousTab,
                 OnClick = "previous tab"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.WebAddress,
+                Icon = (SByte)rIcon.WebAddress,
                 OnClick = "address"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.Home,
+                Icon = (SByte)rIcon.Home,
                 OnClick = "home"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.Search,
+                Icon = (SByte)rIcon.Search,
                 OnClick = "search"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ZoomOut,
+                Icon = (SByte)rIcon.ZoomOut,
                 OnClick = "zoom out"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ZoomDefault,
+                Icon = (SByte)rIcon.ZoomNormal,
                 OnClick = "zoom normal"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ZoomIn,
+                Icon = (SByte)rIcon.ZoomIn,
                 OnClick = "zoom in"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.StackPanelV,
+            Type = (SByte)rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ArrowDown,
+                Icon = (SByte)rIcon.Down,
                 OnClick = "scroll down"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.Refresh,
+                Icon = (SByte)rIcon.Refresh,
                 OnClick = "refresh"
               },
               new rControl() {
                 Type = (SByte)rControlType.Button,
-                Icon = (SByte)rControlIcon.ArrowUp,
+                Icon = (SByte)rIcon.Up,
                 OnClick = "scroll up"
               }
             }

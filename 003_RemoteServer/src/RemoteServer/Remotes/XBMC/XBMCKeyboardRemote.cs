@@ -18,56 +18,56 @@ namespace RemoteServer.Remotes.XBMC
         /// is pressed.
         /// </summary>
         [Setting("The Path to XMBC executable.")]
-        public static string ExePath;
+        public static string ExePath = "";
 
         /// <summary>
         /// Play, pause and play/pause all send this one sequence, so the remote cannot force a
         /// state, only toggle it.
         /// </summary>
         [Setting("Key Play/Pause")]
-        public static KeySeq KeyPlayPause;
+        public static KeySeq KeyPlayPause = "";
 
         [Setting("Key Stop")]
-        public static KeySeq KeyStop;
+        public static KeySeq KeyStop = "";
 
         [Setting("Key Next")]
-        public static KeySeq KeyNext;
+        public static KeySeq KeyNext = "";
 
         [Setting("Key Previous")]
-        public static KeySeq KeyPrev;
+        public static KeySeq KeyPrev = "";
 
         [Setting("Key Volume Up")]
-        public static KeySeq KeyVUp;
+        public static KeySeq KeyVUp = "";
 
         [Setting("Key Volume Down")]
-        public static KeySeq KeyVDown;
+        public static KeySeq KeyVDown = "";
 
         [Setting("Key Fast Forward")]
-        public static KeySeq KeyFF;
+        public static KeySeq KeyFF = "";
 
         [Setting("Key Rewind")]
-        public static KeySeq KeyREV;
+        public static KeySeq KeyREV = "";
 
         [Setting("Key Mute")]
-        public static KeySeq KeyMute;
+        public static KeySeq KeyMute = "";
 
         [Setting("Key Up")]
-        public static KeySeq KeyUp;
+        public static KeySeq KeyUp = "";
 
         [Setting("Key Down")]
-        public static KeySeq KeyDown;
+        public static KeySeq KeyDown = "";
 
         [Setting("Key Left")]
-        public static KeySeq KeyLeft;
+        public static KeySeq KeyLeft = "";
 
         [Setting("Key Right")]
-        public static KeySeq KeyRight;
+        public static KeySeq KeyRight = "";
 
         [Setting("Key Activate")]
-        public static KeySeq KeyEnter;
+        public static KeySeq KeyEnter = "";
 
         [Setting("Key Back")]
-        public static KeySeq KeyBack;
+        public static KeySeq KeyBack = "";
 
         /// <summary>
         /// When true, every action except launch first brings the "XBMC" window forward so the key
@@ -92,46 +92,46 @@ namespace RemoteServer.Remotes.XBMC
                 OnVolumeDown = "volume down",
                 OnVolumeUp = "volume up",
 
-                Default = new rControl() { Type = (sbyte)rControlType.TabControl,
+                Default = new rControl() { Type = (sbyte)rControlType.Tabs,
                     Children = new rControl[]{
 
-                        new rControl(){Type = (sbyte)rControlType.Panel, 
+                        new rControl(){Type = (sbyte)rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.VolumeDown, OnClick = "volume down"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.VolumeMute, OnClick = "volume mute"},    
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.VolumeUp, OnClick = "volume up"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeDown, OnClick = "volume down"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeMute, OnClick = "volume mute"},    
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeUp, OnClick = "volume up"},
                             }
                         },
 
-                        new rControl(){Type = (sbyte)rControlType.Panel, 
+                        new rControl(){Type = (sbyte)rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.Stop, OnClick = "stop"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.ArrowUp, OnClick = "up"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.PlayPause, OnClick = "play/pause"}
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Stop, OnClick = "stop"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Up, OnClick = "up"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.PlayPause, OnClick = "play/pause"}
                             }
                         },
 
-                        new rControl(){Type = (sbyte)rControlType.Panel, 
+                        new rControl(){Type = (sbyte)rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.ArrowLeft, OnClick = "left"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.Select, OnClick = "select"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.ArrowRight, OnClick = "right"}
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Left, OnClick = "left"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Select, OnClick = "select"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Right, OnClick = "right"}
                             }
                         },
 
-                        new rControl(){Type = (sbyte)rControlType.Panel, 
+                        new rControl(){Type = (sbyte)rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.SkipPrevious, OnClick = "previous"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.ArrowDown, OnClick = "down"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.SkipNext, OnClick = "next"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Previous, OnClick = "previous"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Down, OnClick = "down"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Next, OnClick = "next"},
                             }
                         },
 
-                        new rControl(){Type = (sbyte)rControlType.Panel, 
+                        new rControl(){Type = (sbyte)rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.Rewind, OnClick = "rewind"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.Back, OnClick = "back"},    
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rControlIcon.FastForward, OnClick = "fast forward"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Rewind, OnClick = "rewind"},
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Back, OnClick = "back"},    
+                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.FastForward, OnClick = "fast forward"},
                             }
                         },
 

@@ -18,61 +18,61 @@ namespace RemoteServer.Remotes.MediaPortal
     /// Gets the executable location.
     /// </summary>
     [Setting("The Path to MediaPortal executable.", IsOptional=false)]
-    public static string ExePath;
+    public static string ExePath = "";
 
     /// <summary>
     /// Gets the key to toggle fullscreen
     /// </summary>
     [Setting("Key Toggle Fullscreen", IsOptional=false)]
-    public static KeySeq KeyFullscreen;
+    public static KeySeq KeyFullscreen = "";
     
     /// <summary>
     /// Gets the key to move up.
     /// </summary>
     [Setting("Key Up", IsOptional=false)]
-    public static KeySeq KeyUp;
+    public static KeySeq KeyUp = "";
 
     /// <summary>
     /// Gets the key to move down.
     /// </summary>
     [Setting("Key Down", IsOptional=false)]
-    public static KeySeq KeyDown;
+    public static KeySeq KeyDown = "";
 
     /// <summary>
     /// Gets the key to move left.
     /// </summary>
     [Setting("Key Left", IsOptional=false)]
-    public static KeySeq KeyLeft;
+    public static KeySeq KeyLeft = "";
 
     /// <summary>
     /// Gets the key to move right.
     /// </summary>
     [Setting("Key Right", IsOptional=false)]
-    public static KeySeq KeyRight;
+    public static KeySeq KeyRight = "";
 
     /// <summary>
     /// Gets the key to select.
     /// </summary>
     [Setting("Key Select", IsOptional=false)]
-    public static KeySeq KeySelect;
+    public static KeySeq KeySelect = "";
 
     /// <summary>
     /// Gets the key to cancel.
     /// </summary>
     [Setting("Key Back", IsOptional=false)]
-    public static KeySeq KeyBack;
+    public static KeySeq KeyBack = "";
 
     /// <summary>
     /// Gets the key to goto next track/page.
     /// </summary>
     [Setting("Key Next", IsOptional=false)]
-    public static KeySeq KeyNext;
+    public static KeySeq KeyNext = "";
 
     /// <summary>
     /// Gets the key to goto previous track/page.
     /// </summary>
     [Setting("Key Previous", IsOptional=false)]
-    public static KeySeq KeyPrevious;
+    public static KeySeq KeyPrevious = "";
 
 
 
@@ -80,25 +80,25 @@ namespace RemoteServer.Remotes.MediaPortal
     /// Gets the key for toggling play/pause.
     /// </summary>
     [Setting("Key Play/Pause", IsOptional=false)]
-    public static KeySeq KeyPlayPause;
+    public static KeySeq KeyPlayPause = "";
 
     /// <summary>
     /// Gets the key for stopping playback.
     /// </summary>
     [Setting("Key Stop", IsOptional=false)]
-    public static KeySeq KeyStop;
+    public static KeySeq KeyStop = "";
 
     /// <summary>
     /// Gets the key for fast forwarding playback.
     /// </summary>
     [Setting("Key Fast Forward", IsOptional=false)]
-    public static KeySeq KeyFastForward;
+    public static KeySeq KeyFastForward = "";
 
     /// <summary>
     /// Gets the key for rewinding playback.
     /// </summary>
     [Setting("Key Remind", IsOptional=false)]
-    public static KeySeq KeyRewind;
+    public static KeySeq KeyRewind = "";
 
 
 
@@ -106,13 +106,13 @@ namespace RemoteServer.Remotes.MediaPortal
     /// Gets the key to bring up the start menu.
     /// </summary>
     [Setting("Key Home Screen", IsOptional=false)]
-    public static KeySeq KeyHome;
+    public static KeySeq KeyHome = "";
 
     /// <summary>
     /// Gets the key to bring up detailed info.
     /// </summary>
     [Setting("Key Info", IsOptional=false)]
-    public static KeySeq KeyInfo;
+    public static KeySeq KeyInfo = "";
 
 
 
@@ -120,13 +120,13 @@ namespace RemoteServer.Remotes.MediaPortal
     /// Gets the key for pressing volume up.
     /// </summary>
     [Setting("Key Volume Up", IsOptional = false)]
-    public static KeySeq KeyVUp;
+    public static KeySeq KeyVUp = "";
 
     /// <summary>
     /// Gets the key for pressing volume down.
     /// </summary>
     [Setting("Key Volume Down", IsOptional = false)]
-    public static KeySeq KeyVDown;
+    public static KeySeq KeyVDown = "";
 
 
     
@@ -156,7 +156,7 @@ namespace RemoteServer.Remotes.MediaPortal
         layout.OnVolumeDown = "volume down";
         layout.OnVolumeUp = "volume up";
         
-        layout.Default = new rControl() { Type = rControl.ROOT,
+        layout.Default = new rControl() { Type = rControlType.Grid,
             Children = new rControl[]
             { 
                 new rControl() 
@@ -164,50 +164,50 @@ namespace RemoteServer.Remotes.MediaPortal
                     // The volume slider starts at 50 on a 0 to 100 scale. OnVolumeChange treats 50
                     // as "no change", so changing Progress or ProgressMax here changes which
                     // positions mean up and down.
-                    Type = rControl.HORIZONTAL, Weight= rControl.WEIGHT_SMALL,
+                    Type = rControlType.Row, Weight= 0,
                         Children= new rControl[]
                         {
-                            new rControl() { ID="vol", Type = rControl.PROGRESS, Text="Volume", Progress = 50, ProgressMax = 100, OnStart="vol_start", OnProgress="vol_prog", OnStop="vol_stop"}
+                            new rControl() { ID="vol", Type = rControlType.Slider, Text="Volume", Progress = 50, ProgressMax = 100, OnStart="vol_start", OnProgress="vol_prog", OnStop="vol_stop"}
                         }
                 },
                 
-                new rControl() { Type=rControl.HORIZONTAL, Children = new rControl[]
+                new rControl() { Type=rControlType.Row, Children = new rControl[]
                     {
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_STOP, OnClick = "stop"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_UP, OnClick = "up"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_PLAY_PAUSE, OnClick = "play/pause"}
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Stop, OnClick = "stop"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Up, OnClick = "up"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.PlayPause, OnClick = "play/pause"}
                     }
                 },
                 
-                new rControl() { Type=rControl.HORIZONTAL, Children = new rControl[]
+                new rControl() { Type=rControlType.Row, Children = new rControl[]
                     {
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_LEFT, OnClick="left"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_SELECT, OnClick="select"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_RIGHT, OnClick="right"}
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Left, OnClick="left"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Select, OnClick="select"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Right, OnClick="right"}
                     }
                 },
                 
-                new rControl() { Type=rControl.HORIZONTAL, Children=new rControl[]
+                new rControl() { Type=rControlType.Row, Children=new rControl[]
                     {
-                        new rControl() { Type=rControl.BUTTON, Icon= rControl.ICON_PREVIOUS, OnClick = "previous"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_DOWN, OnClick = "down"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_NEXT, OnClick = "next"}
+                        new rControl() { Type=rControlType.Button, Icon= rIcon.Previous, OnClick = "previous"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Down, OnClick = "down"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Next, OnClick = "next"}
                     }
                 },
 
-                new rControl() { Type=rControl.HORIZONTAL, Children= new rControl[]
+                new rControl() { Type=rControlType.Row, Children= new rControl[]
                     {
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_REWIND, OnClick = "rewind"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_BACK, OnClick = "back"},
-                        new rControl() { Type=rControl.BUTTON, Icon = rControl.ICON_FORWARD, OnClick = "fast forward"}
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Rewind, OnClick = "rewind"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.Back, OnClick = "back"},
+                        new rControl() { Type=rControlType.Button, Icon = rIcon.FastForward, OnClick = "fast forward"}
                     }
                 },
                 
-                new rControl() { Type=rControl.HORIZONTAL, Children= new rControl[]
+                new rControl() { Type=rControlType.Row, Children= new rControl[]
                     {
-                        new rControl() { Type=rControl.BUTTON, Icon=rControl.ICON_HOME, OnClick="home"},
-                        new rControl() { Type=rControl.BUTTON, Text = "Info", OnClick="info"},
-                        new rControl() { Type=rControl.BUTTON, Icon=rControl.ICON_EXPAND, OnClick="fullscreen"}
+                        new rControl() { Type=rControlType.Button, Icon=rIcon.Home, OnClick="home"},
+                        new rControl() { Type=rControlType.Button, Text = "Info", OnClick="info"},
+                        new rControl() { Type=rControlType.Button, Icon=rIcon.Fullscreen, OnClick="fullscreen"}
                     }
                 }
             }
