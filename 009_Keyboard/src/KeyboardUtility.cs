@@ -103,7 +103,7 @@ namespace Keyboard
                 Type = (sbyte)rControlType.Grid,
                 ID = id,
                 Children = rows.ToArray(),
-                Visibility = (sbyte)rControlVisibility.Visible,
+                Visibility = (sbyte)rVisiblity.Visible,
                 Text = id
             };
             return new KeyboardLayout(grid, id);

@@ -80,6 +80,22 @@ namespace RemoteServer.Extensibility.Actions.HID {
         }
 
         /// <summary>
+        /// Sends a joystick report with these values, as HidRemote calls it. The report carries
+        /// neither the hat nor the rotation.
+        /// </summary>
+        public bool UpdateJoystick(ushort buttons, byte hat, byte x, byte y, byte rx, byte ry, sbyte throttle) {
+            var r = new HidJoystickReport();
+
+            r.ReportID    = HidReportID.Joystick;
+            r.XValue      = (sbyte)x;
+            r.YValue      = (sbyte)y;
+            r.Throttle    = throttle;
+            r.Buttons     = buttons;
+
+            return this.UpdateControl(r);
+        }
+
+        /// <summary>
         /// Mouse Changed Event.
         /// </summary>
         private void OnMouseChanged() {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 namespace RemoteServer.Extensibility.Actions
 {
@@ -104,6 +105,20 @@ namespace RemoteServer.Extensibility.Actions
             foreach (var key in keys.Reverse())
             {
                 Native.keybd_event((byte)key, 0, Native.KEYEVENTF_KEYUP, UIntPtr.Zero);
+            }
+        }
+
+        /// <summary>
+        /// Types the text as characters, whatever keys the keyboard layout has for them.
+        /// </summary>
+        public static void Type(string text)
+        {
+            foreach (char c in text)
+            {
+                var down = new Native.INPUT() { type = Native.INPUT_KEYBOARD, ki = new Native.KEYBDINPUT() { wScan = c, dwFlags = Native.KEYEVENTF_UNICODE } };
+                var up = down;
+                up.ki.dwFlags |= Native.KEYEVENTF_KEYUP;
+                Native.SendInput(2, new[] { down, up }, Marshal.SizeOf(typeof(Native.INPUT)));
             }
         }
     }

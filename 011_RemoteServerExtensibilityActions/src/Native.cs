@@ -7,7 +7,7 @@ namespace RemoteServer.Extensibility.Actions
     /// <summary>
     /// The Windows calls (user32, kernel32) that the actions and the remotes make.
     /// </summary>
-    public static class Native
+    public static partial class Native
     {
         public const uint KEYEVENTF_KEYUP = 2;
         public const uint PROCESS_QUERY_LIMITED_INFORMATION = 0x1000;

@@ -38,3 +38,21 @@ static int read_windows(window_t *windows)
     fclose(file);
     return count;
 }
+
+#include <stdarg.h>
+
+/* Writes one line to the desktop log (the HID device's stand-in and kernel32 log there too). */
+static inline void desktop_log(const char *format, ...)
+{
+    const char *path = getenv("RS_DESKTOP_LOG");
+    FILE *file = path ? fopen(path, "a") : stderr;
+    va_list args;
+    if (!file)
+        return;
+    va_start(args, format);
+    vfprintf(file, format, args);
+    va_end(args);
+    fputc('\n', file);
+    if (file != stderr)
+        fclose(file);
+}

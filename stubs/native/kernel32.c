@@ -24,3 +24,22 @@ int CloseHandle(intptr_t handle)
 {
     return 1;
 }
+
+/* The HID device's collections (see setupapi.c and hid.c) are the only files that open. */
+intptr_t CreateFileA(const char *name, uint32_t access, uint32_t share, void *security, uint32_t disposition, uint32_t flags, intptr_t template)
+{
+    const char *collection = strstr(name, "&col0");
+    if (strncmp(name, "\\\\?\\hid#vid_ff00&pid_ff00&", 26) || !collection || collection[5] < '1' || collection[5] > '2')
+        return -1;
+    return 0x4800 + collection[5] - '0';
+}
+
+int WriteFile(intptr_t handle, const uint8_t *buffer, uint32_t length, uint32_t *written, void *overlapped)
+{
+    if (handle != 0x4801 && handle != 0x4802)
+        return 0;
+    desktop_log("hid write %u bytes, report %d", length, length > 3 ? buffer[3] : 0);
+    if (written)
+        *written = length;
+    return 1;
+}

@@ -173,3 +173,94 @@ int ExitWindowsEx(uint32_t flags, uint32_t reason)
     log_line("exit-windows %u %u", flags, reason);
     return 1;
 }
+
+/* The keyboard is a US one: its rows of keys as typed plain and with shift, and each row's first
+ * scan code; the keys beside the letters and digits have these virtual keys. */
+static const char *us_plain[] = { "1234567890-=", "qwertyuiop[]", "asdfghjkl;'`", "\\zxcvbnm,./", " " };
+static const char *us_shifted[] = { "!@#$%^&*()_+", "QWERTYUIOP{}", "ASDFGHJKL:\"~", "|ZXCVBNM<>?", " " };
+static const int us_scan[] = { 0x02, 0x10, 0x1E, 0x2B, 0x39 };
+static const char oem_chars[] = "-=[]\\;'`,./";
+static const uint8_t oem_keys[] = { 0xBD, 0xBB, 0xDB, 0xDD, 0xDC, 0xBA, 0xDE, 0xC0, 0xBC, 0xBE, 0xBF };
+
+static int us_key(char plain)
+{
+    const char *oem = strchr(oem_chars, plain);
+    return plain >= 'a' && plain <= 'z' ? plain - 'a' + 'A' : oem ? oem_keys[oem - oem_chars] : plain;
+}
+
+/* The virtual key of a character, with shift (0x100) when it needs it; -1 when no key types it. */
+int16_t VkKeyScanExW(uint16_t ch, intptr_t layout)
+{
+    for (int row = 0; ch > 0 && ch < 128 && row < 5; row++)
+    {
+        const char *plain = strchr(us_plain[row], ch), *shifted = strchr(us_shifted[row], ch);
+        if (plain)
+            return (int16_t)us_key(*plain);
+        if (shifted)
+            return (int16_t)(0x100 | us_key(us_plain[row][shifted - us_shifted[row]]));
+    }
+    return -1;
+}
+
+/* Only MAPVK_VK_TO_VSC (0): the scan code of a virtual key, 0 when the keyboard has none. */
+uint32_t MapVirtualKeyExW(uint32_t code, uint32_t type, intptr_t layout)
+{
+    for (int row = 0; type == 0 && row < 5; row++)
+    {
+        for (const char *key = us_plain[row]; *key; key++)
+        {
+            if (us_key(*key) == (int)code)
+                return (uint32_t)(us_scan[row] + (key - us_plain[row]));
+        }
+    }
+    return 0;
+}
+
+/* Nothing moves the cursor on this desktop: it stays at the origin. */
+int GetCursorPos(int32_t *point)
+{
+    point[0] = 0;
+    point[1] = 0;
+    return 1;
+}
+
+typedef struct
+{
+    uint32_t type;
+    struct
+    {
+        uint16_t vk, scan;
+        uint32_t flags, time;
+        uintptr_t extra;
+        uint32_t padding[2];
+    } ki;
+} input_t;
+
+#define KEYEVENTF_UNICODE 4
+
+/* Keyboard inputs only: a key as keybd_event takes it, or a character (KEYEVENTF_UNICODE). */
+uint32_t SendInput(uint32_t count, const input_t *inputs, int size)
+{
+    uint32_t sent = 0;
+    if (size != (int)sizeof(input_t))
+        return 0;
+    for (; sent < count && inputs[sent].type == 1; sent++)
+    {
+        const input_t *input = &inputs[sent];
+        unsigned c = input->ki.scan;
+        char text[4] = { 0 };
+        if (!(input->ki.flags & KEYEVENTF_UNICODE))
+        {
+            keybd_event((uint8_t)input->ki.vk, (uint8_t)input->ki.scan, input->ki.flags, input->ki.extra);
+            continue;
+        }
+        if (c < 0x80)
+            text[0] = (char)c;
+        else if (c < 0x800)
+            text[0] = (char)(0xC0 | c >> 6), text[1] = (char)(0x80 | (c & 0x3F));
+        else
+            text[0] = (char)(0xE0 | c >> 12), text[1] = (char)(0x80 | (c >> 6 & 0x3F)), text[2] = (char)(0x80 | (c & 0x3F));
+        log_line("char %s %s", text, input->ki.flags & KEYEVENTF_KEYUP ? "up" : "down");
+    }
+    return sent;
+}

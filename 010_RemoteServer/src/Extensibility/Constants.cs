@@ -99,5 +99,10 @@ namespace RemoteServer.Extensibility
         public const sbyte Down = 59;
         public const sbyte Repeat = 62;
         public const sbyte Shuffle = 63;
+        public const sbyte Backspace = 11;
+        public const sbyte DPad_Up = 15;
+        public const sbyte DPad_Down = 16;
+        public const sbyte DPad_Left = 18;
+        public const sbyte DPad_Right = 27;
     }
 }
