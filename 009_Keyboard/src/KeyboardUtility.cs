@@ -144,9 +144,9 @@ namespace Keyboard
         {
             try
             {
-                // "VK_A" parses only if VKC has a member named exactly VK_A. Enum.Parse is
-                // case-sensitive here, and any failure yields null.
-                string keyString = key.Replace("{", "").Replace("}", "");
+                // "VK_A" parses only if VKC has a member named exactly VK_A; "{F1}" is read as
+                // VK_F1. Enum.Parse is case-sensitive here, and any failure yields null.
+                string keyString = key.Replace("{", "VK_").Replace("}", "");
                 var returnKey = Enum.Parse(typeof(VKC), keyString);
                 return (VKC)returnKey;
             }

@@ -52,6 +52,16 @@ namespace RemoteServer
                     this.Deactivate();
                     break;
 
+                case PacketAction.State:
+                    // The client fetches the open remote's state (a keyboard's Caps Lock, after a
+                    // tab switch).
+                    var active = this.active;
+                    if (active != null)
+                    {
+                        this.Try(active, "GetState", () => this.OnStateChanged(active, active.GetState() ?? new rLayout()));
+                    }
+                    break;
+
                 case PacketAction.Action:
                     var remote = packet.ID != null ? this.GetRemote(packet.ID) : this.active;
                     if (packet.Run == null || remote == null)
