@@ -1,6 +1,8 @@
 /* Stand-in for hid.dll and the HID device: one device, vendor and product ID FF00, whose two
  * collections setupapi.c lists and kernel32's CreateFile opens (handles 0x4801 and 0x4802). Each
  * output report it is handed is written, decoded, as one line to the desktop log (see desktop.h). */
+/* Of the desktop header, only desktop_log is used here. */
+#pragma GCC diagnostic ignored "-Wunused-function"
 #include "desktop.h"
 
 static int is_device(intptr_t handle)
