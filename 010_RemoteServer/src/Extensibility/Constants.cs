@@ -111,6 +111,11 @@ namespace RemoteServer.Extensibility
         public const sbyte NextTab = 72;
         public const sbyte PreviousTab = 73;
         public const sbyte WebAddress = 74;
+        public const sbyte Backspace = 16;
+        public const sbyte DPad_Up = 18;
+        public const sbyte DPad_Down = 24;
+        public const sbyte DPad_Left = 27;
+        public const sbyte DPad_Right = 28;
     }
 
     /// <summary>
