@@ -40,39 +40,39 @@ namespace Standard.Spotify
             // match the IDs used there.
             layout.Default = new rControl
             {
-                Type = ControlType.Tab,
+                Type = rControlType.Tab,
                 Children = new[] { new rControl
                         {
-                            Type = ControlType.Row, Children = new[] {
+                            Type = rControlType.Row, Children = new[] {
                                 new rControl {
-                                    Type = ControlType.Text, ID = "info",
-                                    TextAlign = ControlGravity.Center
+                                    Type = rControlType.Text, ID = "info",
+                                    TextAlign = rTextAlign.Center
                                 }
                             }
                         },
                         new rControl
                         {
-                            Type = ControlType.Row, 
+                            Type = rControlType.Row, 
                             Children = new[] {
-                                new rControl { Type = ControlType.Button, Icon = Icon.VolumeDown, OnClick = "volume down" },
-                                new rControl { Type = ControlType.Button, Icon = Icon.VolumeMute, OnClick = "volume mute" },
-                                new rControl { Type = ControlType.Button, Icon = Icon.VolumeUp, OnClick = "volume up" }
+                                new rControl { Type = rControlType.Button, Icon = rIcon.VolumeDown, OnClick = "volume down" },
+                                new rControl { Type = rControlType.Button, Icon = rIcon.VolumeMute, OnClick = "volume mute" },
+                                new rControl { Type = rControlType.Button, Icon = rIcon.VolumeUp, OnClick = "volume up" }
                             }
                         },
                         new rControl
                         {
-                            Type = ControlType.Row,
+                            Type = rControlType.Row,
                             Children = new[] {
-                                new rControl { Type = ControlType.Button, Icon = Icon.Start, OnClick = "previous" },
-                                new rControl { Type = ControlType.Button, Icon = Icon.End, OnClick = "next" },
+                                new rControl { Type = rControlType.Button, Icon = rIcon.Previous, OnClick = "previous" },
+                                new rControl { Type = rControlType.Button, Icon = rIcon.Next, OnClick = "next" },
                             }
                         },
                         new rControl
                         {
-                            Type = ControlType.Row,
+                            Type = rControlType.Row,
                             Children = new[] {
-                                new rControl { Type = ControlType.Button, Icon = Icon.Stop, OnClick = "stop" },
-                                new rControl { Type = ControlType.Button, Icon = Icon.Play, OnClick = "play/pause", ID = "p" }
+                                new rControl { Type = rControlType.Button, Icon = rIcon.Stop, OnClick = "stop" },
+                                new rControl { Type = rControlType.Button, Icon = rIcon.Play, OnClick = "play/pause", ID = "p" }
                             }
                         }
                 }
@@ -98,7 +98,7 @@ namespace Standard.Spotify
 
         public override rLayout GetState()
         {
-            SpotifyInfo info = spotify.GetInfo();
+            SpotifyInfo info = spotify.GetInfo() ?? new SpotifyInfo();
 
             rLayout state = new rLayout();
             state.Controls = new List<rControl>();
@@ -119,9 +119,55 @@ namespace Standard.Spotify
             state.Controls.Add(new rControl
             {
                 ID = "p",
-                Icon = (info.IsPlaying ? Icon.Pause : Icon.Play)
+                Icon = (info.IsPlaying ? rIcon.Pause : rIcon.Play)
             });
             return state;
+        }
+
+        public override object OnAction(string action, rExtras extras)
+        {
+            switch (action.ToLower())
+            {
+                case "launch":
+                    try
+                    {
+                        TaskActions.Start(ExePath);
+                    }
+                    catch
+                    {
+                        TaskActions.Start(OldPath);
+                    }
+                    break;
+                case "play":
+                    spotify.Play();
+                    break;
+                case "pause":
+                    spotify.Pause();
+                    break;
+                case "play pause":
+                case "play/pause":
+                    spotify.PlayPause();
+                    break;
+                case "volume down":
+                    spotify.VolumeDown();
+                    break;
+                case "volume up":
+                    spotify.VolumeUp();
+                    break;
+                case "volume mute":
+                    spotify.Mute();
+                    break;
+                case "next":
+                    spotify.Next();
+                    break;
+                case "previous":
+                    spotify.Previous();
+                    break;
+                case "stop":
+                    spotify.Stop();
+                    break;
+            }
+            return null;
         }
 
         /// <summary>
