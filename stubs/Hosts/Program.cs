@@ -27,12 +27,14 @@ namespace Hosts
             return 0;
         }
 
-        public static readonly string[] Names = { };
+        public static readonly string[] Names = { "spotify" };
 
         public static HttpHost Create(string name)
         {
             switch (name)
             {
+                case "spotify":
+                    return new SpotifyHost();
                 default:
                     return null;
             }

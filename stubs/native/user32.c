@@ -173,3 +173,15 @@ int ExitWindowsEx(uint32_t flags, uint32_t reason)
     log_line("exit-windows %u %u", flags, reason);
     return 1;
 }
+
+/* The list gives no sizes: every window's client area is 1000 by 600. */
+int GetClientRect(intptr_t handle, int32_t *rect)
+{
+    window_t windows[MAX_WINDOWS];
+    if (!get_window(windows, handle))
+        return 0;
+    rect[0] = rect[1] = 0;
+    rect[2] = 1000;
+    rect[3] = 600;
+    return 1;
+}

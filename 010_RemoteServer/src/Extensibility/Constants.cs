@@ -24,6 +24,10 @@ namespace RemoteServer.Extensibility
         public const sbyte NegOrPosButton = 17;
         public const sbyte Grid = 20;
         public const sbyte Row = 21;
+        /// <summary>
+        /// An image that is replaced as it changes (Spotify Advanced's cover art).
+        /// </summary>
+        public const sbyte Switch = 3;
     }
 
     /// <summary>

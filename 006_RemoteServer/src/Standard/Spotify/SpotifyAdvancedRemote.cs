@@ -29,6 +29,18 @@ namespace Standard.Spotify
 		/// Fallback location for the executable. Launch tries it only when starting ExePath throws.
 		/// </summary>
 		private static string OldPath = @"%programfiles(x86)%\Spotify\spotify.exe";
+		/// <summary>
+		/// The web addresses SpotifyLocalApi and SpotifyController reach: the local helper ({0} is
+		/// the host it is reached on), its token, the cover art and the search and lookup service.
+		/// </summary>
+		[SettingAttribute("The address of Spotify's local helper ({0}: its host).")]
+		public static string LocalApiAddress = "https://{0}:4370/";
+		[SettingAttribute("The address that gives the local helper's token.")]
+		public static string TokenAddress = "https://open.spotify.com/token";
+		[SettingAttribute("The address that gives an album's cover art.")]
+		public static string CoverAddress = "https://embed.spotify.com/oembed/";
+		[SettingAttribute("The address of the search and lookup service.")]
+		public static string LookupAddress = "http://ws.spotify.com/";
 
 		private SpotifyController spotify;
 
@@ -110,7 +122,7 @@ namespace Standard.Spotify
 								{
 									new rControl
 					                {
-										Type = rControlType.Group,
+										Type = rControlType.Row,
 										Weight = 0,
                                         Children = new rControl[]
                                         {
@@ -119,13 +131,13 @@ namespace Standard.Spotify
                                                 ID = "info",
                                                 Type = rControlType.Text,
                                                 Text = "Connecting...",
-                                                TextAlign = rTextAlign.Middle
+                                                TextAlign = rTextAlign.Center
                                             }
                                         }
 					                },
 					                new rControl
 					                {
-										Type = rControlType.Group,
+										Type = rControlType.Row,
                                         Children = new rControl[]
                                         {
                                             new rControl
@@ -137,7 +149,7 @@ namespace Standard.Spotify
 					                },
 					                new rControl
 					                {
-										Type = rControlType.Group,
+										Type = rControlType.Row,
 										Weight = 0,
                                         Children = new rControl[]
                                         {
@@ -147,7 +159,7 @@ namespace Standard.Spotify
                                                 // computed in OnPollStatus. OnAction applies the
                                                 // value through vol_stop when the drag ends.
                                                 ID = "vol",
-                                                Type = rControlType.Progress,
+                                                Type = rControlType.Slider,
                                                 Text = "Volume",
                                                 ProgressMax = 100,
                                                 Progress = 0,
@@ -158,7 +170,7 @@ namespace Standard.Spotify
 					                },
 					                new rControl
 					                {
-										Type = rControlType.Group,
+										Type = rControlType.Row,
 										Weight = 0,
                                         Children = new rControl[]
                                         {
@@ -167,7 +179,7 @@ namespace Standard.Spotify
                                                 // Position is a percentage of the track length, not
                                                 // seconds.
                                                 ID = "pos",
-                                                Type = rControlType.Progress,
+                                                Type = rControlType.Slider,
                                                 Text = "Position",
                                                 ProgressMax = 100,
                                                 Progress = 0,
@@ -178,7 +190,7 @@ namespace Standard.Spotify
 					                },
 									new rControl
 					                {
-										Type = rControlType.Group,
+										Type = rControlType.Row,
 										Weight = 0,
                                         Children = new rControl[]
                                         {
@@ -210,7 +222,7 @@ namespace Standard.Spotify
 					                },
                                     new rControl
 					                {
-										Type = rControlType.Group,
+										Type = rControlType.Row,
 										Weight = 0,
                                         Children = new rControl[]
                                         {
@@ -238,7 +250,7 @@ namespace Standard.Spotify
 								{
 									new rControl
 					                {
-										Type = rControlType.Group,
+										Type = rControlType.Row,
 										Children = new rControl[]
                                         {
                                             new rControl
@@ -253,7 +265,7 @@ namespace Standard.Spotify
 					                },
 									new rControl
 					                {
-										Type = rControlType.Group,
+										Type = rControlType.Row,
 										Weight = 0,
 										Children = new rControl[]
                                         {
@@ -287,7 +299,7 @@ namespace Standard.Spotify
 								{
 									new rControl
 					                {
-										Type = rControlType.Group,
+										Type = rControlType.Row,
 										Weight = 0,
 										Children = new rControl[]
 										{
@@ -312,7 +324,7 @@ namespace Standard.Spotify
 					                },
 									new rControl
 					                {
-										Type = rControlType.Group,
+										Type = rControlType.Row,
 										Children = new rControl[]
 										{
 											new rControl
@@ -834,7 +846,7 @@ namespace Standard.Spotify
 					{
 						children.Add(new rControl
 						{
-							Type = rControlType.Item,
+							Type = rControlType.ListItem,
 							Text = user
 						});
 					}
@@ -845,7 +857,7 @@ namespace Standard.Spotify
 					{
 						children.Add(new rControl
 						{
-							Type = rControlType.Item,
+							Type = rControlType.ListItem,
 							Text = playlist.Name
 						});
 					}
@@ -857,7 +869,7 @@ namespace Standard.Spotify
 					{
 						children.Add(new rControl
 						{
-							Type = rControlType.Item,
+							Type = rControlType.ListItem,
 							Text = track.Name + "\n" + track.Artist
 						});
 					}
@@ -1084,7 +1096,7 @@ namespace Standard.Spotify
 					{
 						new rControl
 						{
-							Type = rControlType.Item,
+							Type = rControlType.ListItem,
 							Text = "Searching..."
 						}
 					}
@@ -1096,7 +1108,7 @@ namespace Standard.Spotify
 					{
 						new rControl
 						{
-							Type = rControlType.Item,
+							Type = rControlType.ListItem,
 							Text = "Searching..."
 						}
 					}
@@ -1108,7 +1120,7 @@ namespace Standard.Spotify
 					{
 						new rControl
 						{
-							Type = rControlType.Item,
+							Type = rControlType.ListItem,
 							Text = "Searching..."
 						}
 					}
@@ -1140,7 +1152,7 @@ namespace Standard.Spotify
 				{
 					controls.Add(new rControl
 					{
-						Type = rControlType.Item,
+						Type = rControlType.ListItem,
 						Text = album.Name
 					});
 				}
@@ -1163,7 +1175,7 @@ namespace Standard.Spotify
 				{
 					controls.Add(new rControl
 					{
-						Type = rControlType.Item,
+						Type = rControlType.ListItem,
 						Text = artist.Name
 					});
 				}
@@ -1186,7 +1198,7 @@ namespace Standard.Spotify
 				{
 					controls.Add(new rControl
 					{
-						Type = rControlType.Item,
+						Type = rControlType.ListItem,
 						Text = track.Name
 					});
 				}
