@@ -27,7 +27,7 @@ namespace Hosts
             return 0;
         }
 
-        public static readonly string[] Names = { "vlc", "plex", "tellstick" };
+        public static readonly string[] Names = { "vlc", "plex", "tellstick", "spotify" };
 
         public static HttpHost Create(string name)
         {
@@ -39,6 +39,8 @@ namespace Hosts
                     return new PlexHost();
                 case "tellstick":
                     return new TellstickHost();
+                case "spotify":
+                    return new SpotifyHost();
                 default:
                     return null;
             }

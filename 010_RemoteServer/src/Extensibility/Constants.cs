@@ -25,6 +25,10 @@ namespace RemoteServer.Extensibility
         public const sbyte Grid = 20;
         public const sbyte Row = 21;
         public const sbyte Status = 18;
+        /// <summary>
+        /// An image that is replaced as it changes (Spotify Advanced's cover art).
+        /// </summary>
+        public const sbyte Switch = 3;
     }
 
     /// <summary>
