@@ -66,7 +66,7 @@ namespace Drarotec
             get
             {
                 if ((client != null) && client.Connected)
-                    return client.RemoteEndPoint.Address.ToString();
+                    return ((BluetoothEndPoint)client.Client.RemoteEndPoint).Address.ToString();
                 return "Not Connected";
             }
         }

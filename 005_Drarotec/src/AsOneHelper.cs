@@ -72,7 +72,7 @@ namespace Drarotec
                                 new rControl
                                 {
                                     Type = rControlType.Label,
-                                    TextAlign = rTextAlign.MiddleCenter,
+                                    TextAlign = rTextAlign.Center,
                                     Text = "Welcome to the AsONE helper remote. This remote will help you "
                                         + "learn codes for your custom remotes. Once learning is complete, "
                                         + "the code will be shown on your computer screen for easy access. For "
@@ -89,7 +89,7 @@ namespace Drarotec
                                 {
                                     ID = "status",
                                     Type = rControlType.Label,
-                                    TextAlign = rTextAlign.MiddleCenter,
+                                    TextAlign = rTextAlign.Center,
                                     Text = ""
                                 }
                             }

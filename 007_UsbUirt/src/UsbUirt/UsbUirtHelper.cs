@@ -47,18 +47,18 @@ namespace UsbUirt
             {
                 Default = new rControl
                 {
-                    Type = rControl.ControlTypes.Panel,
+                    Type = rControlType.Grid,
                     Children = new rControl[]
                     {
                         new rControl
                         {
-                            Type = rControl.ControlTypes.Container,
+                            Type = rControlType.Row,
                             Children = new rControl[]
                             {
                                 new rControl
                                 {
-                                    Type = rControl.ControlTypes.Label, 
-                                    TextAlign = rControl.ControlAlign.MiddleCenter, 
+                                    Type = rControlType.Label, 
+                                    TextAlign = rTextAlign.Center, 
                                     Text="Welcome to the USB-UIRT helper remote. This remote will help you learn codes for your custom remotes. Once learning is complete, the code will be shown on your computer screen for easy access. For more information about USB-UIRT, please visit www.usbuirt.com."
                                 }
                             }
@@ -66,24 +66,24 @@ namespace UsbUirt
 
                         new rControl
                         {
-                            Type = rControl.ControlTypes.Container,
+                            Type = rControlType.Row,
                             Children = new rControl[]
                             {
                                 new rControl
                                 {
                                     // SetStatus targets this label by this ID.
-                                    ID ="status", Type = rControl.ControlTypes.Label, TextAlign = rControl.ControlAlign.MiddleCenter, Text = "Ready to learn"
+                                    ID ="status", Type = rControlType.Label, TextAlign = rTextAlign.Center, Text = "Ready to learn"
                                 }
                             }
                         },
                         new rControl
                         {
-                            Type = rControl.ControlTypes.Container,
+                            Type = rControlType.Row,
                             Children = new rControl[]
                             {
                                 new rControl
                                 {
-                                    Type = rControl.ControlTypes.Button, Text = "Press to start learning", OnClick = "learn"
+                                    Type = rControlType.Button, Text = "Press to start learning", OnClick = "learn"
                                 }
                             }
                         }
