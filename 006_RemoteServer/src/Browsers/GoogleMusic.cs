@@ -11,6 +11,21 @@ namespace Browsers
     [Remote("Google Music", "Google Music remote.", "Unified Intents", "Standard.GoogleMusic.Icon.png")]
     public class GoogleMusic : RemoteBase
     {
+        [Setting("The page that launch opens.")]
+        public static string Url = "https://play.google.com/music/listen";
+
+        /// <summary>
+        /// The page's own shortcut keys, by action.
+        /// </summary>
+        private static readonly Dictionary<string, KeySeq> Keys = new Dictionary<string, KeySeq>
+        {
+            { "play pause", "SPACE" }, { "next", "RIGHT" }, { "previous", "LEFT" },
+            { "seek forward", "shift+RIGHT" }, { "seek backward", "shift+LEFT" },
+            { "volume up", "PLUS" }, { "volume down", "MINUS" }, { "search", "OEM_2" },
+            { "shuffle", "S" }, { "repeat", "R" }, { "thumbs up", "alt+PLUS" }, { "thumbs down", "alt+MINUS" },
+            { "up", "UP" }, { "down", "DOWN" }, { "select", "ENTER" }, { "home", "HOME" }, { "close", "ctrl+W" }
+        };
+
         public override rLayout GetLayout()
         {
             rLayout layout = new rLayout();
@@ -110,6 +125,37 @@ namespace Browsers
 
             // One scan per second keeps the full task enumeration infrequent.
             Thread.Sleep(1000);
+        }
+
+        /// <summary>
+        /// Launch opens the page; the other actions bring its browser window forward and press the
+        /// page's key. Names match in any case; "instant" has no key and only switches.
+        /// </summary>
+        public override object OnAction(string action, rExtras extras)
+        {
+            var name = action.ToLower();
+            if (name == "launch")
+            {
+                TaskActions.Launch(Url);
+                return null;
+            }
+
+            var task = TaskActions.GetTasks().FirstOrDefault(t => t.Title.Contains("Google Play Music"));
+            if (task != null)
+            {
+                TaskActions.SwitchTo(task.Handle);
+            }
+
+            KeySeq keys;
+            if (Keys.TryGetValue(name, out keys))
+            {
+                KeyboardActions.KeyStroke(keys);
+            }
+            if (name == "search")
+            {
+                this.Host.RunAction(this, "@keyboard");
+            }
+            return null;
         }
     }
 }

@@ -99,5 +99,12 @@ namespace RemoteServer.Extensibility
         public const sbyte Down = 59;
         public const sbyte Repeat = 62;
         public const sbyte Shuffle = 63;
+        public const sbyte Home = 64;
+        public const sbyte Folder = 75;
+        public const sbyte FolderUp = 76;
+        public const sbyte File = 77;
+        public const sbyte Disk = 78;
+        public const sbyte Heart = 79;
+        public const sbyte Location = 80;
     }
 }

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 
 using rA = RemoteServer.Extensibility.rAction;
 using rC = RemoteServer.Extensibility.rControl;
-using rE = RemoteServer.Extensibility.rControl.rControlType;
 
 namespace RemoteServer.Remotes.Explorer
 {
@@ -45,49 +44,49 @@ namespace RemoteServer.Remotes.Explorer
 
       layout.Default = new rC()
       {
-        Type = rE.TYPE_SET,
+        Type = rControlType.Grid,
         Children = new rC[]
         {
           new rC()
           {
-            Type = rE.TYPE_ROW, Weight = 0,
+            Type = rControlType.Row, Weight = 0,
             Children = new rC[]
             {
               new rC()
               {
-                Type = rE.TYPE_BUTTON, Icon = rE.ICON_ARROW_LEFT, OnClick = "back"
+                Type = rControlType.Button, Icon = rIcon.Left, OnClick = "back"
               },
               new rC()
               {
-                Type = rE.TYPE_BUTTON, Icon = rE.ICON_FOLDER_UP, OnClick = "goto"
+                Type = rControlType.Button, Icon = rIcon.FolderUp, OnClick = "goto"
               },
               new rC()
               {
-                Type = rE.TYPE_BUTTON, Icon = rE.ICON_CHEVRON_UP, OnClick = "up"
+                Type = rControlType.Button, Icon = rIcon.Up, OnClick = "up"
               },
               new rC()
               {
-                Type = rE.TYPE_BUTTON, Icon = rE.ICON_HOME, OnClick = "home"
+                Type = rControlType.Button, Icon = rIcon.Home, OnClick = "home"
               },
               new rC()
               {
-                Type = rE.TYPE_BUTTON, Icon = rE.ICON_LOCATION, OnClick = "refresh"
+                Type = rControlType.Button, Icon = rIcon.Location, OnClick = "refresh"
               }
             }
           },
           new rC()
           {
-            Type = rE.TYPE_ROW,
+            Type = rControlType.Row,
             Children = new rC[]
             {
               new rC()
               {
-                ID = "lst", Type = rE.TYPE_LIST, OnItem = "item", OnLong = "long",
+                ID = "lst", Type = rControlType.List, OnItem = "item", OnLong = "long",
                 Children = new rC[]
                 {
                   new rC()
                   {
-                    Type = rE.TYPE_LABEL, Text = "Loading..."
+                    Type = rControlType.Label, Text = "Loading..."
                   }
                 }
               }
@@ -109,7 +108,7 @@ namespace RemoteServer.Remotes.Explorer
 
       foreach (ExplorerItem i in controller.Current)
       {
-        rC button = new rC() { Type = rE.TYPE_LABEL, Text = i.Name };
+        rC button = new rC() { Type = rControlType.Label, Text = i.Name };
         if (ShowIcons)
           button.Icon = i.Icon;
         buttons.Add(button);
@@ -241,27 +240,28 @@ namespace RemoteServer.Remotes.Explorer
               if (fileToMove != null)
               {
                 if (File.Exists(path))
-                  path = path.Remove(path.LastIndexOf("\\"));
+                  path = path.Remove(path.LastIndexOf(Path.DirectorySeparatorChar));
 
-                File.Move(fileToMove, path + fileToMove.Substring(fileToMove.LastIndexOf("\\")));
+                File.Move(fileToMove, path + fileToMove.Substring(fileToMove.LastIndexOf(Path.DirectorySeparatorChar)));
                 fileToMove = null;
               }
               else if (fileToCopy != null)
               {
                 if (File.Exists(path))
-                  path = path.Remove(path.LastIndexOf("\\"));
+                  path = path.Remove(path.LastIndexOf(Path.DirectorySeparatorChar));
 
-                File.Copy(fileToCopy, path + fileToCopy.Substring(fileToCopy.LastIndexOf("\\")));
+                File.Copy(fileToCopy, path + fileToCopy.Substring(fileToCopy.LastIndexOf(Path.DirectorySeparatorChar)));
                 fileToCopy = null;
               }
 
+              controller.Refresh();
               ChangeState();
             }
             catch (Exception ex)
             {
               ChangeState(new rC()
               {
-                Type = rE.TYPE_NOTIFICATION,
+                Type = rControlType.Text,
                 Text = ex.Message
               });
             }
@@ -273,13 +273,14 @@ namespace RemoteServer.Remotes.Explorer
             try
             {
               File.Delete(path);
+              controller.Refresh();
               ChangeState();
             }
             catch (Exception ex)
             {
               ChangeState(new rC()
               {
-                Type = rE.TYPE_NOTIFICATION,
+                Type = rControlType.Text,
                 Text = ex.Message
               });
             }
@@ -302,34 +303,34 @@ namespace RemoteServer.Remotes.Explorer
       rC dialog = new rC()
       {
         ID = "dialog",
-        Type = rE.TYPE_DIALOG,
+        Type = rControlType.Popup,
         Title = (folder ? "Folder" : "File"),
         OnItem = "dialog",
         Children = new rC[]
         {
           new rC()
           {
-            Type = rE.TYPE_LABEL, Text = "Details"
+            Type = rControlType.Label, Text = "Details"
           },
           new rC()
           {
-            Type = rE.TYPE_LABEL, Text = "Open"
+            Type = rControlType.Label, Text = "Open"
           },
           new rC()
           {
-            Type = rE.TYPE_LABEL, Text = "Copy"
+            Type = rControlType.Label, Text = "Copy"
           },
           new rC()
           {
-            Type = rE.TYPE_LABEL, Text = "Cut"
+            Type = rControlType.Label, Text = "Cut"
           },
           new rC()
           {
-            Type = rE.TYPE_LABEL, Text = "Paste"
+            Type = rControlType.Label, Text = "Paste"
           },
           new rC()
           {
-            Type = rE.TYPE_LABEL, Text = "Delete"
+            Type = rControlType.Label, Text = "Delete"
           }
         }
       };
@@ -342,18 +343,18 @@ namespace RemoteServer.Remotes.Explorer
       rC dialog = new rC()
       {
         ID = "goto",
-        Type = rE.TYPE_TEXT_INPUT,
+        Type = rControlType.TextBox,
         Title = "Goto",
         OnClick = "goto_ok",
         Children = new rC[]
         {
           new rC()
           {
-            Type = rE.TYPE_BUTTON, Text = "OK", Sign = 1, OnClick = "goto_ok"
+            Type = rControlType.Button, Text = "OK", Sign = 1, OnClick = "goto_ok"
           },
           new rC()
           {
-            Type = rE.TYPE_BUTTON, Text = "Cancel", Sign = -1
+            Type = rControlType.Button, Text = "Cancel", Sign = -1
           }
         }
       };
@@ -366,13 +367,13 @@ namespace RemoteServer.Remotes.Explorer
       rC dialog = new rC()
       {
         ID = "details",
-        Type = rE.TYPE_DIALOG,
+        Type = rControlType.Popup,
         Title = "Details",
         Children = new rC[]
         {
           new rC()
           {
-            Type = rE.TYPE_BUTTON, Text = "OK", Sign = 1
+            Type = rControlType.Button, Text = "OK", Sign = 1
           }
         }
       };
@@ -409,7 +410,7 @@ namespace RemoteServer.Remotes.Explorer
       {
         new rC()
         {
-          Type = rE.TYPE_LABEL, Text = "Loading..."
+          Type = rControlType.Label, Text = "Loading..."
         }
       };
 
@@ -418,7 +419,7 @@ namespace RemoteServer.Remotes.Explorer
 
     private bool controller_OpenFile(FileInfo arg)
     {
-      ChangeState(new rC() { Type = rE.TYPE_NOTIFICATION, Text = "Opening " + arg.Name + "..." });
+      ChangeState(new rC() { Type = rControlType.Text, Text = "Opening " + arg.Name + "..." });
       return true;
     }
 

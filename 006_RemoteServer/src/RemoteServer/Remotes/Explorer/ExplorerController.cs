@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 
-using rE = RemoteServer.Extensibility.rControl.rControlType;
+using RemoteServer.Extensibility;
 
 namespace RemoteServer.Remotes.Explorer
 {
@@ -117,7 +117,7 @@ namespace RemoteServer.Remotes.Explorer
                 string name = String.IsNullOrEmpty(drive.VolumeLabel) ? "Local Disk" : drive.VolumeLabel;
                 string d = drive.Name.Length >= 2 ? drive.Name.Substring(0, 2) : drive.Name;
                 string path = drive.RootDirectory.FullName;
-                items.Add(new ExplorerItem(name + " (" + d + ")", path, rE.ICON_DISK));
+                items.Add(new ExplorerItem(name + " (" + d + ")", path, rIcon.Disk));
               }
             }
             catch { }
@@ -126,8 +126,8 @@ namespace RemoteServer.Remotes.Explorer
 
         if (FileManagerRemote.ShowFavorites)
         {
-          items.Add(new ExplorerItem("Desktop", Environment.GetFolderPath(Environment.SpecialFolder.Desktop), rE.ICON_HEART));
-          items.Add(new ExplorerItem("Personal", Environment.GetFolderPath(Environment.SpecialFolder.Personal), rE.ICON_HEART));
+          items.Add(new ExplorerItem("Desktop", Environment.GetFolderPath(Environment.SpecialFolder.Desktop), rIcon.Heart));
+          items.Add(new ExplorerItem("Personal", Environment.GetFolderPath(Environment.SpecialFolder.Personal), rIcon.Heart));
 
           foreach (string f in FileManagerRemote.Favorites.Split(';'))
           {
@@ -136,12 +136,12 @@ namespace RemoteServer.Remotes.Explorer
             if (options.Length == 2)
             {
               if (Directory.Exists(options[1]))
-                items.Add(new ExplorerItem(options[0], options[1], rE.ICON_HEART));
+                items.Add(new ExplorerItem(options[0], options[1], rIcon.Heart));
             }
             else if (options.Length == 1)
             {
               if (Directory.Exists(options[0]))
-                items.Add(new ExplorerItem(new DirectoryInfo(options[0]).Name, options[0], rE.ICON_HEART));
+                items.Add(new ExplorerItem(new DirectoryInfo(options[0]).Name, options[0], rIcon.Heart));
             }
           }
         }
@@ -182,7 +182,7 @@ namespace RemoteServer.Remotes.Explorer
 
         foreach (DirectoryInfo directory in info.GetDirectories().OrderBy(x => x.Name))
           if(ValidAttributes(directory.Attributes))
-            items.Add(new ExplorerItem(directory.Name + "/", directory.FullName, rE.ICON_FOLDER));
+            items.Add(new ExplorerItem(directory.Name + "/", directory.FullName, rIcon.Folder));
         foreach (FileInfo file in info.GetFiles().OrderBy(x => x.Name))
         {
           if (ValidAttributes(file.Attributes))
@@ -197,7 +197,7 @@ namespace RemoteServer.Remotes.Explorer
                 name = name.Remove(i);
             }
 
-            items.Add(new ExplorerItem(name, file.FullName, rE.ICON_FILE));
+            items.Add(new ExplorerItem(name, file.FullName, rIcon.File));
           }
         }
       }

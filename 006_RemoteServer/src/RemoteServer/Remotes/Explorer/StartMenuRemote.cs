@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 
 using rC = RemoteServer.Extensibility.rControl;
-using rE = RemoteServer.Extensibility.rControl.rControlType;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -30,6 +29,8 @@ namespace RemoteServer.Remotes.Explorer
       roots.Add(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu));
       roots.Add(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu).Replace(Environment.UserName, "Default"));
       roots.Add(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft\\Internet Explorer\\Quick Launch\\User Pinned\\StartMenu"));
+      // A special folder the system lacks comes as "" (Mono has no start menu): leave it out.
+      roots.RemoveAll(String.IsNullOrEmpty);
     }
 
     private string GetSpecialFolderPath(int csidl)
@@ -56,7 +57,7 @@ namespace RemoteServer.Remotes.Explorer
         {
           foreach (DirectoryInfo d in directory.GetDirectories())
           {
-            ExplorerItem dir = new ExplorerItem(d.Name, null, rE.ICON_FOLDER);
+            ExplorerItem dir = new ExplorerItem(d.Name, null, rIcon.Folder);
 
             if (!dirs.Contains(dir) && IsVisible(d))
               dirs.Add(dir);
@@ -64,7 +65,7 @@ namespace RemoteServer.Remotes.Explorer
 
           foreach (FileInfo f in directory.GetFiles())
           {
-            ExplorerItem file = new ExplorerItem(Path.GetFileNameWithoutExtension(f.Name), f.FullName, rE.ICON_FILE);
+            ExplorerItem file = new ExplorerItem(Path.GetFileNameWithoutExtension(f.Name), f.FullName, rIcon.File);
 
             if (!files.Contains(file) && IsVisible(f))
               files.Add(file);
@@ -96,41 +97,41 @@ namespace RemoteServer.Remotes.Explorer
         OnLaunch = "launch",
         Default = new rC()
         {
-          Type = rE.TYPE_SET,
+          Type = rControlType.Grid,
           Children = new rC[]
           {
             new rC()
             {
-              Type = rE.TYPE_ROW, Weight = 0,
+              Type = rControlType.Row, Weight = 0,
               Children = new rC[]
               {
                 new rC()
                 {
-                  Type = rE.TYPE_BUTTON, Icon = rE.ICON_ARROW_LEFT, OnClick = "back"
+                  Type = rControlType.Button, Icon = rIcon.Left, OnClick = "back"
                 },
                 new rC()
                 {
-                  Type = rE.TYPE_BUTTON, Icon = rE.ICON_HOME, OnClick = "home"
+                  Type = rControlType.Button, Icon = rIcon.Home, OnClick = "home"
                 },
                 new rC()
                 {
-                  Type = rE.TYPE_BUTTON, Icon = rE.ICON_LOCATION, OnClick = "refresh"
+                  Type = rControlType.Button, Icon = rIcon.Location, OnClick = "refresh"
                 }
               }
             },
             new rC()
             {
-              Type = rE.TYPE_ROW,
+              Type = rControlType.Row,
               Children = new rC[]
               {
                 new rC()
                 {
-                  ID = "lst", Type = rE.TYPE_LIST, OnItem = "item", OnLong = "long",
+                  ID = "lst", Type = rControlType.List, OnItem = "item", OnLong = "long",
                   Children = new rC[]
                   {
                     new rC()
                     {
-                      Type = rE.TYPE_LABEL, Text = "Loading"
+                      Type = rControlType.Label, Text = "Loading"
                     }
                   }
                 }
@@ -148,9 +149,9 @@ namespace RemoteServer.Remotes.Explorer
       foreach (ExplorerItem item in GetItems())
       {
         if (item.Path == null)
-          buttons.Add(new rC() { Type = rE.TYPE_LABEL, Text = item.Name + "\n" + "Folder", Icon = item.Icon });
+          buttons.Add(new rC() { Type = rControlType.Label, Text = item.Name + "\n" + "Folder", Icon = item.Icon });
         else
-          buttons.Add(new rC() { Type = rE.TYPE_LABEL, Text = item.Name + "\n" + "Program", Icon = item.Icon });
+          buttons.Add(new rC() { Type = rControlType.Label, Text = item.Name + "\n" + "Program", Icon = item.Icon });
       }
 
       rC list = new rC() { ID = "lst" };

@@ -51,46 +51,46 @@ namespace RemoteServer.Remotes.Power
 
             layout.Default = new rControl()
             {
-                Type = rControl.ROOT,
+                Type = rControlType.Grid,
                 Children = new rControl[]
                 { 
                     new rControl() 
                     { 
-                        Type = rControl.HORIZONTAL, 
+                        Type = rControlType.Row, 
                         Children=new[]
                         {
-                            new rControl() { Type = rControl.CHECKBOX, Text = "Restart", OnClick="restart", Color="red"},
-                            new rControl() { Type = rControl.CHECKBOX, Text = "Shutdown", OnClick="shutdown", Color="red"}
+                            new rControl() { Type = rControlType.Toggle, Text = "Restart", OnClick="restart", Color="red"},
+                            new rControl() { Type = rControlType.Toggle, Text = "Shutdown", OnClick="shutdown", Color="red"}
                         }
                     },
 
                     new rControl() 
                     { 
-                        Type = rControl.HORIZONTAL,
+                        Type = rControlType.Row,
                         Children = new[]
                         {
-                            new rControl() { Type = rControl.CHECKBOX, Text = "Log Off", OnClick="logoff"},
-                            new rControl() { Type = rControl.CHECKBOX, Text = "Lock", OnClick="lock"}
+                            new rControl() { Type = rControlType.Toggle, Text = "Log Off", OnClick="logoff"},
+                            new rControl() { Type = rControlType.Toggle, Text = "Lock", OnClick="lock"}
                         }
                     },
 
                     new rControl() 
                     { 
-                        Type = rControl.HORIZONTAL, 
+                        Type = rControlType.Row, 
                         Children=new[]
                         {
-                            new rControl() { Type = rControl.CHECKBOX, Text="Sleep", OnClick="sleep"},
-                            new rControl() { Type = rControl.CHECKBOX, Text="Wake On Lan", OnClick="@wol"}
+                            new rControl() { Type = rControlType.Toggle, Text="Sleep", OnClick="sleep"},
+                            new rControl() { Type = rControlType.Toggle, Text="Wake On Lan", OnClick="@wol"}
                         }
                     },
 
                     new rControl() 
                     { 
-                        Type = rControl.HORIZONTAL, 
+                        Type = rControlType.Row, 
                         Children=new[]
                         {
-                            new rControl() { Type = rControl.CHECKBOX, Text="Hibernate", OnClick="hibernate"},
-                            new rControl() { Type = rControl.CHECKBOX, Text="Abort", OnClick="abort"}
+                            new rControl() { Type = rControlType.Toggle, Text="Hibernate", OnClick="hibernate"},
+                            new rControl() { Type = rControlType.Toggle, Text="Abort", OnClick="abort"}
                         }
                     }
                 }
@@ -157,6 +157,8 @@ namespace RemoteServer.Remotes.Power
     /// </summary>
     class PowerController
     {
+        private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
+
         public void Lock()
         {
             Native.LockWorkStation();
@@ -173,12 +175,16 @@ namespace RemoteServer.Remotes.Power
         {
             // force is true, so programs are not asked before hibernating. disableWakeEvent is
             // false, so wake events stay enabled.
-            System.Windows.Forms.Application.SetSuspendState(System.Windows.Forms.PowerState.Hibernate, true, false);
+            // Mono's SetSuspendState is an empty stub that returns false: the result is logged.
+            var done = System.Windows.Forms.Application.SetSuspendState(System.Windows.Forms.PowerState.Hibernate, true, false);
+            logger.Info("SetSuspendState(Hibernate) returned " + done);
         }
 
         public void Sleep()
         {
-            System.Windows.Forms.Application.SetSuspendState(System.Windows.Forms.PowerState.Suspend, true, false);
+            // Mono's SetSuspendState is an empty stub that returns false: the result is logged.
+            var done = System.Windows.Forms.Application.SetSuspendState(System.Windows.Forms.PowerState.Suspend, true, false);
+            logger.Info("SetSuspendState(Suspend) returned " + done);
         }
 
         public void Restart()
