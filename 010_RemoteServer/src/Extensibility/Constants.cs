@@ -120,6 +120,12 @@ namespace RemoteServer.Extensibility
         public const sbyte DPad_Down = 24;
         public const sbyte DPad_Left = 27;
         public const sbyte DPad_Right = 28;
+        public const sbyte Folder = 75;
+        public const sbyte FolderUp = 76;
+        public const sbyte File = 77;
+        public const sbyte Disk = 78;
+        public const sbyte Heart = 79;
+        public const sbyte Location = 80;
     }
 
     /// <summary>
