@@ -27,12 +27,14 @@ namespace Hosts
             return 0;
         }
 
-        public static readonly string[] Names = { };
+        public static readonly string[] Names = { "xbmc" };
 
         public static HttpHost Create(string name)
         {
             switch (name)
             {
+                case "xbmc":
+                    return new XbmcHost();
                 default:
                     return null;
             }

@@ -80,9 +80,113 @@ namespace XBMC
                         Progress = xc.Volume
                     });
                 }
+
+                // "playlist" asks for the playlist dialog once, with the next state.
+                if (!isPlayer)
+                {
+                    isPlayer = true;
+                    var items = new List<RemoteServer.Extensibility.rControl>();
+                    foreach (XbmcJson.PlaylistItem item in xc.Playlist ?? new XbmcJson.PlaylistItem[0])
+                    {
+                        items.Add(new RemoteServer.Extensibility.rControl { Type = RemoteServer.Extensibility.rControlType.ListItem, Text = item.Label });
+                    }
+                    layout.Controls.Add(new RemoteServer.Extensibility.rControl
+                    {
+                        ID = "playlist",
+                        Type = RemoteServer.Extensibility.rControlType.Popup,
+                        Title = "Playlist",
+                        Children = items.ToArray()
+                    });
+                }
             }
 
             return layout;
+        }
+
+        /// <summary>
+        /// Carries out an action of the XBMC (Web) layout; the Actions list's title-cased names
+        /// are the same actions. Slider values come in the "progress" extra, in seconds for the
+        /// position.
+        /// </summary>
+        public void OnAction(string action, RemoteServer.Extensibility.rExtras extras)
+        {
+            if (action == "launch" || action == "Launch")
+            {
+                RemoteServer.Extensibility.Actions.TaskActions.Start(RemoteServer.Remotes.XBMC.XbmcBase.ExePath);
+            }
+            if (xc == null || !xc.IsConnected)
+            {
+                return;
+            }
+            int progress = extras.GetInt("progress", 0);
+            switch (action.ToLower())
+            {
+                case "play":
+                    if (!playing)
+                        xc.PlayPause();
+                    break;
+                case "pause":
+                    if (playing)
+                        xc.PlayPause();
+                    break;
+                case "play/pause":
+                case "play pause":
+                    xc.PlayPause();
+                    break;
+                case "stop":
+                    xc.Stop();
+                    break;
+                case "previous":
+                    xc.SkipPrevious();
+                    break;
+                case "next":
+                    xc.SkipNext();
+                    break;
+                case "rewind":
+                    xc.Rewind();
+                    break;
+                case "fast forward":
+                    xc.FastForward();
+                    break;
+                case "volume up":
+                    xc.VolumeUp();
+                    break;
+                case "volume down":
+                    xc.VolumeDown();
+                    break;
+                case "volume mute":
+                    xc.Mute();
+                    break;
+                case "up":
+                case "down":
+                case "left":
+                case "right":
+                case "select":
+                case "back":
+                    xc.Key(char.ToUpper(action[0]) + action.Substring(1).ToLower());
+                    break;
+                case "playlist":
+                    isPlayer = false;
+                    break;
+                case "pos_start":
+                    changingPos = true;
+                    seekTime = xc.Position;
+                    break;
+                case "pos_prog":
+                    seekTime = TimeSpan.FromSeconds(progress);
+                    break;
+                case "pos_stop":
+                    xc.Position = TimeSpan.FromSeconds(progress);
+                    changingPos = false;
+                    break;
+                case "vol_start":
+                    changingVol = true;
+                    break;
+                case "vol_stop":
+                    xc.Volume = progress;
+                    changingVol = false;
+                    break;
+            }
         }
 
         /// <summary>

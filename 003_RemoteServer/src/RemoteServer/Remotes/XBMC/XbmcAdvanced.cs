@@ -75,14 +75,14 @@ namespace RemoteServer.Remotes.XBMC
                 Default = new rControl
                 {
                     ID = "tabs",
-                    Type = (sbyte)rType.TabGroup,
+                    Type = rControlType.Tabs,
                     OnChange = "change",
                     Children = new[] 
                     {
                         //MAIN TAB
                         new rControl
                         {
-                            Type = (sbyte)rType.Tab,
+                            Type = rControlType.Tab,
                             Text = "Player",
                             Children = new[]
                             {
@@ -90,15 +90,15 @@ namespace RemoteServer.Remotes.XBMC
                                 {
                                     // Weight 0 keeps these panels at their natural height. The
                                     // button rows have no weight and share the remaining space.
-                                    Type = (sbyte)rType.Panel,
+                                    Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new[] 
                                     {
                                         new rControl 
                                         {
                                             ID = "tit",
-                                            Type = (sbyte)rType.Label,
-                                            TextAlign = (sbyte)rTextAlign.Center,
+                                            Type = rControlType.Label,
+                                            TextAlign = rTextAlign.Center,
                                             OnClick = "playlist",
                                             Text = "Not currently playing",
                                         }
@@ -106,7 +106,7 @@ namespace RemoteServer.Remotes.XBMC
                                 },
                                 new rControl
                                 {
-                                    Type = (sbyte)rType.Panel,
+                                    Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new[] 
                                     {
@@ -116,7 +116,7 @@ namespace RemoteServer.Remotes.XBMC
                                             // After that ProgressMax becomes the duration in
                                             // seconds.
                                             ID = "pos",
-                                            Type = (sbyte)rType.TrackBar,
+                                            Type = rControlType.Slider,
                                             ProgressMax = 100,
                                             Progress = 0,
                                             Text = "Position",
@@ -128,14 +128,14 @@ namespace RemoteServer.Remotes.XBMC
                                 },
                                 new rControl
                                 {
-                                    Type = (sbyte)rType.Panel,
+                                    Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new[] 
                                     {
                                         new rControl 
                                         {
                                             ID = "vol",
-                                            Type = (sbyte)rType.TrackBar,
+                                            Type = rControlType.Slider,
                                             ProgressMax = 100,
                                             Progress = 0,
                                             Text = "Volume",
@@ -147,7 +147,7 @@ namespace RemoteServer.Remotes.XBMC
                                 },
                                 new rControl
                     	        {   
-                    		        Type = (sbyte)rType.Panel,
+                    		        Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new[] 
                                     {
@@ -156,108 +156,108 @@ namespace RemoteServer.Remotes.XBMC
                                             // This placeholder stays until the first poll fills in
                                             // "position / duration".
                                             ID = "tim",
-                                            Type = (sbyte)rType.Label,
-                                            TextAlign = (sbyte)rTextAlign.Center,
+                                            Type = rControlType.Label,
+                                            TextAlign = rTextAlign.Center,
                                             Text = "NaN/NaN"
                                         }
                                     },
                     	        },
                                 new rControl
                     	        {   
-                    		        Type = (sbyte)rType.Panel,
+                    		        Type = rControlType.Row,
                                     Children = new[] 
                                     {
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.STOP,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Stop,
                                             OnClick = "stop"
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.UP,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Up,
                                             OnClick = "up"
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.PAUSE,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Pause,
                                             OnClick = "play/pause"
                                         }
                                     },
                     	        },
                                 new rControl
                     	        {   
-                    		        Type = (sbyte)rType.Panel,
+                    		        Type = rControlType.Row,
                                     Children = new[] 
                                     {
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.LEFT,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Left,
                                             OnClick = "left",
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.OK,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Select,
                                             OnClick = "select",
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.RIGHT,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Right,
                                             OnClick = "right",
                                         }
                                     },
                     	        },
                                 new rControl
                     	        {   
-                    		        Type = (sbyte)rType.Panel,
+                    		        Type = rControlType.Row,
                                     Children = new[] 
                                     {
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.PREVIOUS,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Previous,
                                             OnClick = "previous",
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.DOWN,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Down,
                                             OnClick = "down",
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.NEXT,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Next,
                                             OnClick = "next",
                                         }
                                     },
                     	        },
                                 new rControl
                     	        {   
-                    		        Type = (sbyte)rType.Panel,
+                    		        Type = rControlType.Row,
                                     Children = new[] 
                                     {
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.REWIND,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Rewind,
                                             OnClick = "rewind"
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.BACK,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Back,
                                             OnClick = "back",
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.FORWARD,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.FastForward,
                                             OnClick = "fast forward"
                                         }
                                     },
@@ -267,13 +267,13 @@ namespace RemoteServer.Remotes.XBMC
                         //MEDIA TAB
                         new rControl
                         {
-                            Type = (sbyte)rType.Tab,
+                            Type = rControlType.Tab,
                             Text = "Media",
                             Children = new[]
                             {
                                 new rControl
                                 {
-                                    Type = (sbyte)rType.Panel,
+                                    Type = rControlType.Row,
                                     Children = new[]
                                     {
                                         new rControl
@@ -282,20 +282,20 @@ namespace RemoteServer.Remotes.XBMC
                                             // GetState. They are shown in the same order, so an
                                             // item's index matches the controller's list.
                                             ID = "lst",
-                                            Type = (sbyte)rType.List,
+                                            Type = rControlType.List,
                                             OnItem = "list item"
                                         }
                                     }
                                 },
                                 new rControl
                                 {
-                                    Type = (sbyte)rType.Panel,
+                                    Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new[]
                                     {
                                         new rControl
                                         {
-                                            Type = (sbyte)rType.Button,
+                                            Type = rControlType.Button,
                                             Text = "Back",
                                             OnClick = "list back"
                                         }
@@ -328,7 +328,7 @@ namespace RemoteServer.Remotes.XBMC
                 {
                     listedItems.Add(new rControl
                     {
-                        Type = (sbyte)rType.ListItem,
+                        Type = rControlType.ListItem,
                         Text = listedItem.Text
                     });
                 }
@@ -456,14 +456,14 @@ namespace RemoteServer.Remotes.XBMC
             {
                 ChangeState(new[]{ new rControl
                 {
-                    Type = (sbyte)rType.InfoBox,
+                    Type = rControlType.Popup,
                     Title = "XBMC Connection",
                     Text = "A connection to XBMC could not be established. We recommend version 12.0.\n\n1. Make sure XBMC is running on your computer.\n\n2. Allow remote control on 'this system' in System > Remote control.\n\n3. Enable web server in System > Webserver.\n\n4. Unified Remote is pre-configured to use port 80 and no password.\n\n5. To change Unified Remote configuration open Server Settings > Remotes > XBMC > Configure.",
                     Children = new[] 
                     {
                         new rControl
                         {
-                            Type = (sbyte)rType.Button,
+                            Type = rControlType.Button,
                             Text = "OK",
                         }
                     }

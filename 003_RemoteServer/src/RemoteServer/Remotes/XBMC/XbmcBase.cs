@@ -65,12 +65,12 @@ namespace RemoteServer.Remotes.XBMC
                 OnLaunch = "launch",
                 Default = new rControl
                 {
-                    Type = rControlType.VBox,
+                    Type = rControlType.Column,
                     Children = new[]
                     {
-                        new rControl { Type = rControlType.HBox, Weight = 0, Children = new[] {
-                            new rControl { Type = rControlType.Pad, Text = "Back", OnClick = "back", } }, },
-                        new rControl { Type = rControlType.HBox, Children = new[] {
+                        new rControl { Type = rControlType.Row, Weight = 0, Children = new[] {
+                            new rControl { Type = rControlType.Button, Text = "Back", OnClick = "back", } }, },
+                        new rControl { Type = rControlType.Row, Children = new[] {
                             new rControl { ID = "lst", Type = rControlType.List, OnItem = "item"} }, },
                     },
                 },
@@ -105,7 +105,7 @@ namespace RemoteServer.Remotes.XBMC
                 base.ChangeState(new[]
                 {
                     new rControl {
-                        Type = rControlType.Dialog,
+                        Type = rControlType.Popup,
                         Title = "XBMC Connection",
                         Text = "A connection to XBMC could not be established. We recommend version 11.0.\n\n" +
                             "1. Make sure XBMC is running on your computer.\n\n" +
