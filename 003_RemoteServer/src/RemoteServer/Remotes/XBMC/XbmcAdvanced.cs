@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using RemoteServer.Extensibility;
+using RemoteServer.Extensibility.Actions;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 
@@ -486,6 +487,99 @@ namespace RemoteServer.Remotes.XBMC
 
             Thread.Sleep(500);
 
+        }
+
+        /// <summary>
+        /// Carries out an action of the layout, then pushes the whole state (player and list). The
+        /// d-pad goes as Input requests, or as arrow, Enter and Backspace keys when UseKeyboard is
+        /// set. Slider values come in the "progress" extra, list rows in "item".
+        /// </summary>
+        public override object OnAction(string action, rExtras extras)
+        {
+            if (action == "launch")
+            {
+                TaskActions.Start(ExePath);
+            }
+            if (xc == null || !xc.IsConnected)
+            {
+                return null;
+            }
+            int progress = extras.GetInt("progress", 0);
+            switch (action)
+            {
+                case "play/pause":
+                    xc.PlayPause();
+                    break;
+                case "stop":
+                    xc.Stop();
+                    break;
+                case "previous":
+                    xc.SkipPrevious();
+                    break;
+                case "next":
+                    xc.SkipNext();
+                    break;
+                case "rewind":
+                    xc.Rewind();
+                    break;
+                case "fast forward":
+                    xc.FastForward();
+                    break;
+                case "up":
+                case "down":
+                case "left":
+                case "right":
+                case "select":
+                case "back":
+                    if (UseKeyboard)
+                    {
+                        var keys = new Dictionary<string, VKC> { { "up", VKC.VK_UP }, { "down", VKC.VK_DOWN },
+                            { "left", VKC.VK_LEFT }, { "right", VKC.VK_RIGHT }, { "select", VKC.VK_RETURN }, { "back", VKC.VK_BACK } };
+                        KeyboardActions.KeyStroke(keys[action]);
+                    }
+                    else
+                    {
+                        xc.Key(char.ToUpper(action[0]) + action.Substring(1));
+                    }
+                    break;
+                case "pos_start":
+                    changingPos = true;
+                    seekTime = xc.Position;
+                    break;
+                case "pos_prog":
+                    seekTime = TimeSpan.FromSeconds(progress);
+                    break;
+                case "pos_stop":
+                    xc.Position = TimeSpan.FromSeconds(progress);
+                    changingPos = false;
+                    break;
+                case "vol_start":
+                    changingVol = true;
+                    break;
+                case "vol_prog":
+                    xc.Volume = progress;
+                    break;
+                case "vol_stop":
+                    xc.Volume = progress;
+                    changingVol = false;
+                    break;
+                case "list item":
+                    xc.ListItem(extras.GetInt("item", 0));
+                    break;
+                case "list back":
+                    xc.ListBack();
+                    break;
+                case "playlist":
+                    var items = new List<rControl>();
+                    foreach (XbmcJson.PlaylistItem item in xc.Playlist ?? new XbmcJson.PlaylistItem[0])
+                    {
+                        items.Add(new rControl { Type = rControlType.ListItem, Text = item.Label });
+                    }
+                    ChangeState(new rControl { ID = "playlist", Type = rControlType.Popup, Title = "Playlist", Children = items.ToArray() });
+                    return null;
+            }
+            ChangeState();
+            return null;
         }
 
 
