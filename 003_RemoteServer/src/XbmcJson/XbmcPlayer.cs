@@ -5,7 +5,8 @@ namespace XbmcJson
 {
     /// <summary>
     /// One player namespace of the interface: "AudioPlayer", "VideoPlayer", or "Player" for the
-    /// generic one. Which players are active is asked of "Player" in every case.
+    /// generic one. Which players are active is asked of "Player" in every case; only version 2
+    /// answers that with an object of flags, so on later versions neither reports active.
     /// </summary>
     public class XbmcPlayer
     {
@@ -31,7 +32,7 @@ namespace XbmcJson
         private bool IsActive(string player)
         {
             JToken players = this.client.Call("Player.GetActivePlayers");
-            return players != null && (bool?)players[player] == true;
+            return players is JObject && (bool?)players[player] == true;
         }
 
         public void PlayPause()
