@@ -27,7 +27,7 @@ namespace Hosts
             return 0;
         }
 
-        public static readonly string[] Names = { "vlc", "plex", "tellstick", "spotify" };
+        public static readonly string[] Names = { "vlc", "plex", "tellstick", "spotify", "xbmc" };
 
         public static HttpHost Create(string name)
         {
@@ -41,6 +41,8 @@ namespace Hosts
                     return new TellstickHost();
                 case "spotify":
                     return new SpotifyHost();
+                case "xbmc":
+                    return new XbmcHost();
                 default:
                     return null;
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using RemoteServer.Extensibility;
+using RemoteServer.Extensibility.Actions;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 
@@ -75,14 +76,14 @@ namespace RemoteServer.Remotes.XBMC
                 Default = new rControl
                 {
                     ID = "tabs",
-                    Type = (sbyte)rType.TabGroup,
+                    Type = rControlType.Tabs,
                     OnChange = "change",
                     Children = new[] 
                     {
                         //MAIN TAB
                         new rControl
                         {
-                            Type = (sbyte)rType.Tab,
+                            Type = rControlType.Tab,
                             Text = "Player",
                             Children = new[]
                             {
@@ -90,15 +91,15 @@ namespace RemoteServer.Remotes.XBMC
                                 {
                                     // Weight 0 keeps these panels at their natural height. The
                                     // button rows have no weight and share the remaining space.
-                                    Type = (sbyte)rType.Panel,
+                                    Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new[] 
                                     {
                                         new rControl 
                                         {
                                             ID = "tit",
-                                            Type = (sbyte)rType.Label,
-                                            TextAlign = (sbyte)rTextAlign.Center,
+                                            Type = rControlType.Label,
+                                            TextAlign = rTextAlign.Center,
                                             OnClick = "playlist",
                                             Text = "Not currently playing",
                                         }
@@ -106,7 +107,7 @@ namespace RemoteServer.Remotes.XBMC
                                 },
                                 new rControl
                                 {
-                                    Type = (sbyte)rType.Panel,
+                                    Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new[] 
                                     {
@@ -116,7 +117,7 @@ namespace RemoteServer.Remotes.XBMC
                                             // After that ProgressMax becomes the duration in
                                             // seconds.
                                             ID = "pos",
-                                            Type = (sbyte)rType.TrackBar,
+                                            Type = rControlType.Slider,
                                             ProgressMax = 100,
                                             Progress = 0,
                                             Text = "Position",
@@ -128,14 +129,14 @@ namespace RemoteServer.Remotes.XBMC
                                 },
                                 new rControl
                                 {
-                                    Type = (sbyte)rType.Panel,
+                                    Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new[] 
                                     {
                                         new rControl 
                                         {
                                             ID = "vol",
-                                            Type = (sbyte)rType.TrackBar,
+                                            Type = rControlType.Slider,
                                             ProgressMax = 100,
                                             Progress = 0,
                                             Text = "Volume",
@@ -147,7 +148,7 @@ namespace RemoteServer.Remotes.XBMC
                                 },
                                 new rControl
                     	        {   
-                    		        Type = (sbyte)rType.Panel,
+                    		        Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new[] 
                                     {
@@ -156,108 +157,108 @@ namespace RemoteServer.Remotes.XBMC
                                             // This placeholder stays until the first poll fills in
                                             // "position / duration".
                                             ID = "tim",
-                                            Type = (sbyte)rType.Label,
-                                            TextAlign = (sbyte)rTextAlign.Center,
+                                            Type = rControlType.Label,
+                                            TextAlign = rTextAlign.Center,
                                             Text = "NaN/NaN"
                                         }
                                     },
                     	        },
                                 new rControl
                     	        {   
-                    		        Type = (sbyte)rType.Panel,
+                    		        Type = rControlType.Row,
                                     Children = new[] 
                                     {
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.STOP,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Stop,
                                             OnClick = "stop"
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.UP,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Up,
                                             OnClick = "up"
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.PAUSE,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Pause,
                                             OnClick = "play/pause"
                                         }
                                     },
                     	        },
                                 new rControl
                     	        {   
-                    		        Type = (sbyte)rType.Panel,
+                    		        Type = rControlType.Row,
                                     Children = new[] 
                                     {
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.LEFT,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Left,
                                             OnClick = "left",
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.OK,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Select,
                                             OnClick = "select",
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.RIGHT,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Right,
                                             OnClick = "right",
                                         }
                                     },
                     	        },
                                 new rControl
                     	        {   
-                    		        Type = (sbyte)rType.Panel,
+                    		        Type = rControlType.Row,
                                     Children = new[] 
                                     {
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.PREVIOUS,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Previous,
                                             OnClick = "previous",
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.DOWN,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Down,
                                             OnClick = "down",
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.NEXT,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Next,
                                             OnClick = "next",
                                         }
                                     },
                     	        },
                                 new rControl
                     	        {   
-                    		        Type = (sbyte)rType.Panel,
+                    		        Type = rControlType.Row,
                                     Children = new[] 
                                     {
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.REWIND,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Rewind,
                                             OnClick = "rewind"
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.BACK,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Back,
                                             OnClick = "back",
                                         },
                                         new rControl 
                                         {
-                                            Type = (sbyte)rType.Button,
-                                            Icon = (sbyte)rIcon.FORWARD,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.FastForward,
                                             OnClick = "fast forward"
                                         }
                                     },
@@ -267,13 +268,13 @@ namespace RemoteServer.Remotes.XBMC
                         //MEDIA TAB
                         new rControl
                         {
-                            Type = (sbyte)rType.Tab,
+                            Type = rControlType.Tab,
                             Text = "Media",
                             Children = new[]
                             {
                                 new rControl
                                 {
-                                    Type = (sbyte)rType.Panel,
+                                    Type = rControlType.Row,
                                     Children = new[]
                                     {
                                         new rControl
@@ -282,20 +283,20 @@ namespace RemoteServer.Remotes.XBMC
                                             // GetState. They are shown in the same order, so an
                                             // item's index matches the controller's list.
                                             ID = "lst",
-                                            Type = (sbyte)rType.List,
+                                            Type = rControlType.List,
                                             OnItem = "list item"
                                         }
                                     }
                                 },
                                 new rControl
                                 {
-                                    Type = (sbyte)rType.Panel,
+                                    Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new[]
                                     {
                                         new rControl
                                         {
-                                            Type = (sbyte)rType.Button,
+                                            Type = rControlType.Button,
                                             Text = "Back",
                                             OnClick = "list back"
                                         }
@@ -328,7 +329,7 @@ namespace RemoteServer.Remotes.XBMC
                 {
                     listedItems.Add(new rControl
                     {
-                        Type = (sbyte)rType.ListItem,
+                        Type = rControlType.ListItem,
                         Text = listedItem.Text
                     });
                 }
@@ -456,14 +457,14 @@ namespace RemoteServer.Remotes.XBMC
             {
                 ChangeState(new[]{ new rControl
                 {
-                    Type = (sbyte)rType.InfoBox,
+                    Type = rControlType.Popup,
                     Title = "XBMC Connection",
                     Text = "A connection to XBMC could not be established. We recommend version 12.0.\n\n1. Make sure XBMC is running on your computer.\n\n2. Allow remote control on 'this system' in System > Remote control.\n\n3. Enable web server in System > Webserver.\n\n4. Unified Remote is pre-configured to use port 80 and no password.\n\n5. To change Unified Remote configuration open Server Settings > Remotes > XBMC > Configure.",
                     Children = new[] 
                     {
                         new rControl
                         {
-                            Type = (sbyte)rType.Button,
+                            Type = rControlType.Button,
                             Text = "OK",
                         }
                     }
@@ -486,6 +487,99 @@ namespace RemoteServer.Remotes.XBMC
 
             Thread.Sleep(500);
 
+        }
+
+        /// <summary>
+        /// Carries out an action of the layout, then pushes the whole state (player and list). The
+        /// d-pad goes as Input requests, or as arrow, Enter and Backspace keys when UseKeyboard is
+        /// set. Slider values come in the "progress" extra, list rows in "item".
+        /// </summary>
+        public override object OnAction(string action, rExtras extras)
+        {
+            if (action == "launch")
+            {
+                TaskActions.Start(ExePath);
+            }
+            if (xc == null || !xc.IsConnected)
+            {
+                return null;
+            }
+            int progress = extras.GetInt("progress", 0);
+            switch (action)
+            {
+                case "play/pause":
+                    xc.PlayPause();
+                    break;
+                case "stop":
+                    xc.Stop();
+                    break;
+                case "previous":
+                    xc.SkipPrevious();
+                    break;
+                case "next":
+                    xc.SkipNext();
+                    break;
+                case "rewind":
+                    xc.Rewind();
+                    break;
+                case "fast forward":
+                    xc.FastForward();
+                    break;
+                case "up":
+                case "down":
+                case "left":
+                case "right":
+                case "select":
+                case "back":
+                    if (UseKeyboard)
+                    {
+                        var keys = new Dictionary<string, VKC> { { "up", VKC.VK_UP }, { "down", VKC.VK_DOWN },
+                            { "left", VKC.VK_LEFT }, { "right", VKC.VK_RIGHT }, { "select", VKC.VK_RETURN }, { "back", VKC.VK_BACK } };
+                        KeyboardActions.KeyStroke(keys[action]);
+                    }
+                    else
+                    {
+                        xc.Key(char.ToUpper(action[0]) + action.Substring(1));
+                    }
+                    break;
+                case "pos_start":
+                    changingPos = true;
+                    seekTime = xc.Position;
+                    break;
+                case "pos_prog":
+                    seekTime = TimeSpan.FromSeconds(progress);
+                    break;
+                case "pos_stop":
+                    xc.Position = TimeSpan.FromSeconds(progress);
+                    changingPos = false;
+                    break;
+                case "vol_start":
+                    changingVol = true;
+                    break;
+                case "vol_prog":
+                    xc.Volume = progress;
+                    break;
+                case "vol_stop":
+                    xc.Volume = progress;
+                    changingVol = false;
+                    break;
+                case "list item":
+                    xc.ListItem(extras.GetInt("item", 0));
+                    break;
+                case "list back":
+                    xc.ListBack();
+                    break;
+                case "playlist":
+                    var items = new List<rControl>();
+                    foreach (XbmcJson.PlaylistItem item in xc.Playlist ?? new XbmcJson.PlaylistItem[0])
+                    {
+                        items.Add(new rControl { Type = rControlType.ListItem, Text = item.Label });
+                    }
+                    ChangeState(new rControl { ID = "playlist", Type = rControlType.Popup, Title = "Playlist", Children = items.ToArray() });
+                    return null;
+            }
+            ChangeState();
+            return null;
         }
 
 
