@@ -62,14 +62,20 @@ namespace RemoteServer.Tests
         public void BroadcastRequestGetsTheHostNameAndPorts()
         {
             var request = Enumerable.Repeat(new byte[] { 0x36, 0x4E, 0x20, 0x54, 0x7C, 0x2D, 0x41, 0x72, 0x2D, 0x41 }, 3).SelectMany(b => b).ToArray();
-            using (var udp = new UdpClient("127.0.0.1", 9511))
+            using (var udp = new UdpClient { EnableBroadcast = true })
             {
                 udp.Client.ReceiveTimeout = 3000;
-                udp.Send(request, request.Length);
+                // To the loopback broadcast address, as a client broadcasts it: every server of this
+                // machine on port 9511 hears it, and this one's answer is among the replies.
+                udp.Send(request, request.Length, new IPEndPoint(IPAddress.Parse("127.255.255.255"), 9511));
                 var endPoint = new IPEndPoint(IPAddress.Any, 0);
-                var fields = Encoding.UTF8.GetString(udp.Receive(ref endPoint).Skip(30).ToArray()).Split('\0');
+                string[] fields;
+                do
+                {
+                    fields = Encoding.UTF8.GetString(udp.Receive(ref endPoint).Skip(30).ToArray()).Split('\0');
+                }
+                while (fields[1] != this.server.Port.ToString());
                 Assert.Equal(Utils.Utility.GetFQDN(), fields[0]);
-                Assert.Equal(this.server.Port.ToString(), fields[1]);
             }
         }
 
