@@ -33,7 +33,7 @@ namespace RemoteServer.Remotes.MediaMonkey
             try
             {
                 // Connect to MediaMonkey Com object
-                sdb = (SDBApplication)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("148F7BB6-4943-4C53-8E30-0F9115D30283")));
+                sdb = new SDBApplication();
             }
             catch
             {
@@ -73,7 +73,7 @@ namespace RemoteServer.Remotes.MediaMonkey
 
                                 new rControl() // Player
                                 {
-                                    Type = (sbyte)rControlType.Card,
+                                    Type = (sbyte)rControlType.Row,
                                     Weight = 0,
                                     Children = new rControl[]
                                     {                                    
@@ -86,7 +86,7 @@ namespace RemoteServer.Remotes.MediaMonkey
                                             Type = (sbyte)rControlType.Label,
                                             Text = " ",
 
-                                            TextAlign = (sbyte)rControlTextAlign.Center,
+                                            TextAlign = (sbyte)rTextAlign.Center,
 
                                             OnClick = "connect"
                                         }
@@ -95,14 +95,14 @@ namespace RemoteServer.Remotes.MediaMonkey
 
                                 new rControl() // Volume
                                 {
-                                    Type = (sbyte)rControlType.Card,
+                                    Type = (sbyte)rControlType.Row,
                                     Weight = 0,
                                     Children = new rControl[]
                                     {
                                         new rControl() // Volume
                                         {
                                             ID = "vol",
-                                            Type = (sbyte)rControlType.ProgressBar,
+                                            Type = (sbyte)rControlType.Slider,
                                             Text = "Volume",
 
                                             ProgressMax = 100,
@@ -114,7 +114,7 @@ namespace RemoteServer.Remotes.MediaMonkey
 
                                 new rControl() // Position
                                 {
-                                    Type = (sbyte)rControlType.Card,
+                                    Type = (sbyte)rControlType.Row,
                                     Weight = 0,
                                     Children = new rControl[]
                                     {
@@ -124,7 +124,7 @@ namespace RemoteServer.Remotes.MediaMonkey
                                             // the finger is released, not on every step of the
                                             // drag.
                                             ID = "pos",
-                                            Type = (sbyte)rControlType.ProgressBar,
+                                            Type = (sbyte)rControlType.Slider,
                                             Text = "Position",
 
                                             ProgressMax = 100,
@@ -137,7 +137,7 @@ namespace RemoteServer.Remotes.MediaMonkey
 
                                 new rControl() // Buttons
                                 { 
-                                    Type = (sbyte)rControlType.Card,
+                                    Type = (sbyte)rControlType.Row,
                                     Children = new rControl[]
                                     {
                                         new rControl()
@@ -164,13 +164,13 @@ namespace RemoteServer.Remotes.MediaMonkey
 
                                 new rControl() // Buttons
                                 { 
-                                    Type = (sbyte)rControlType.Card,
+                                    Type = (sbyte)rControlType.Row,
                                     Children = new rControl[]
                                     {
                                         new rControl()
                                         {
                                             Type = (sbyte)rControlType.Button,
-                                            Icon = (sbyte)rIcon.RateDown,
+                                            Icon = (sbyte)rIcon.ThumbsDown,
                                             OnClick = "rate down"
                                         },
                                         new rControl()
@@ -182,7 +182,7 @@ namespace RemoteServer.Remotes.MediaMonkey
                                         new rControl()
                                         {
                                             Type = (sbyte)rControlType.Button,
-                                            Icon = (sbyte)rIcon.RateUp,
+                                            Icon = (sbyte)rIcon.ThumbsUp,
                                             OnClick = "rate up"
                                         }
                                     }
@@ -209,7 +209,7 @@ namespace RemoteServer.Remotes.MediaMonkey
                                     {
                                         new rControl()
                                         {
-                                            Type = (sbyte)rControlType.ListLabel,
+                                            Type = (sbyte)rControlType.ListItem,
                                             Text = "Loading"
                                         }
                                     }
@@ -334,7 +334,7 @@ namespace RemoteServer.Remotes.MediaMonkey
 
                 list.Add(new rControl()
                 {
-                    Type = (sbyte)rControlType.ListLabel,
+                    Type = (sbyte)rControlType.ListItem,
                     Text = (playing ? "> " : "") + item.Title + "\n" + item.ArtistName
                 });
             }
@@ -366,7 +366,7 @@ namespace RemoteServer.Remotes.MediaMonkey
                 case "connect":
                     // Clicking the info label retries the COM connection that OnActivated may have
                     // failed to make.
-                    sdb = (SDBApplication)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("148F7BB6-4943-4C53-8E30-0F9115D30283")));
+                    sdb = new SDBApplication();
                     break;
                 case "play":
                     sdb.Player.Play();
@@ -471,7 +471,7 @@ namespace RemoteServer.Remotes.MediaMonkey
                 var l = new rControl()
                 {
                     ID = "playlist",
-                    Type = (sbyte)rControlType.Dialog,
+                    Type = (sbyte)rControlType.Popup,
                     Title = "Current Playlist",
 
                     OnItem = "playlist_item",
@@ -482,7 +482,7 @@ namespace RemoteServer.Remotes.MediaMonkey
                 {
                     list.Add(new rControl()
                     {
-                        Type = (sbyte)rControlType.ListLabel,
+                        Type = (sbyte)rControlType.ListItem,
                         Text = cp[i].Title
                     });
                 }
@@ -494,7 +494,7 @@ namespace RemoteServer.Remotes.MediaMonkey
             {
                 return new rControl()
                 {
-                    Type = (sbyte)rControlType.Toast,
+                    Type = (sbyte)rControlType.Alert,
                     Text = "Playlist is empty..."
                 };
             }
@@ -507,7 +507,7 @@ namespace RemoteServer.Remotes.MediaMonkey
             var l = new rControl()
             {
                 ID = "playlistselect",
-                Type = (sbyte)rControlType.Dialog,
+                Type = (sbyte)rControlType.Popup,
                 Title = "Playlists",
 
                 OnItem = "playlists_item",
@@ -523,7 +523,7 @@ namespace RemoteServer.Remotes.MediaMonkey
 
                 list.Add(new rControl()
                 {
-                    Type = (sbyte)rControlType.ListLabel,
+                    Type = (sbyte)rControlType.ListItem,
                     Text = n
                 });
             }
@@ -537,7 +537,7 @@ namespace RemoteServer.Remotes.MediaMonkey
             var l = new rControl()
             {
                 ID = "rating",
-                Type = (sbyte)rControlType.Dialog,
+                Type = (sbyte)rControlType.Popup,
                 Title = "Rating",
 
                 OnItem = "rate_item",
@@ -549,7 +549,7 @@ namespace RemoteServer.Remotes.MediaMonkey
             {
                 list.Add(new rControl()
                 {
-                    Type = (sbyte)rControlType.ListLabel,
+                    Type = (sbyte)rControlType.ListItem,
                     Text = "Rating:" + i
                 });
             }

@@ -47,7 +47,7 @@ namespace PowerPoint
             l.Default = new rControl()
             {
                 ID = "tabs",
-                Type = rControlTypes.Tabs,
+                Type = rControlType.Tabs,
                 OnChange = "refresh",
                 Children = new rControl[]
                 {
@@ -55,13 +55,13 @@ namespace PowerPoint
                         {
                             // Tab 1: current slide title, elapsed time, transport buttons and
                             // notes.
-                            Type=rControlTypes.Panel,
+                            Type=rControlType.Tab,
                             Text="Presentation",
                             Children=new rControl[]
                             {
                                 new rControl()
                                 {
-                                    Type = rControlTypes.HorizontalPanel,
+                                    Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new rControl[]
                                     {
@@ -70,34 +70,34 @@ namespace PowerPoint
                                             // A single space rather than empty text keeps the
                                             // label present before the first status update.
                                             ID = "sl",
-                                            Type = rControlTypes.StaticText,
+                                            Type = rControlType.Label,
                                             Text = " "
                                         },
                                         new rControl()
                                         {
                                             ID = "ti",
-                                            Type = rControlTypes.StaticText,
+                                            Type = rControlType.Label,
                                             Text = " "
                                         }
                                     }
                                 },
                                 new rControl()
                                 {
-                                    Type = rControlTypes.HorizontalPanel,
+                                    Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new rControl[]
                                     {
-                                        new rControl() {Type = rControlTypes.Button,Text="Start", OnClick="start"},
-                                        new rControl() {Type = rControlTypes.Button,Text=" End ", OnClick="end"},
-                                        new rControl() {Type = rControlTypes.Button,Text="Black", OnClick="black"},
-                                        new rControl() {Type = rControlTypes.Button,Text="White", OnClick="white"},
-                                        new rControl() {Type = rControlTypes.Button,Text="Prev ", OnClick="previous"},
-                                        new rControl() {Type = rControlTypes.Button,Text="Next ", OnClick="next"},
+                                        new rControl() {Type = rControlType.Button,Text="Start", OnClick="start"},
+                                        new rControl() {Type = rControlType.Button,Text=" End ", OnClick="end"},
+                                        new rControl() {Type = rControlType.Button,Text="Black", OnClick="black"},
+                                        new rControl() {Type = rControlType.Button,Text="White", OnClick="white"},
+                                        new rControl() {Type = rControlType.Button,Text="Prev ", OnClick="previous"},
+                                        new rControl() {Type = rControlType.Button,Text="Next ", OnClick="next"},
                                     }
                                 },
                                 new rControl()
                                 {
-                                    Type = rControlTypes.HorizontalPanel,
+                                    Type = rControlType.Row,
                                     Children = new rControl[]
                                     {
                                         new rControl()
@@ -105,7 +105,7 @@ namespace PowerPoint
                                             // Tapping the notes area advances the slide, like the
                                             // Next button.
                                             ID="com",
-                                            Type = rControlTypes.StaticText,
+                                            Type = rControlType.Label,
                                             OnClick="next"
                                         }
                                     }
@@ -114,7 +114,7 @@ namespace PowerPoint
                         },
                     new rControl()
                         {
-                            Type=rControlTypes.Panel,
+                            Type=rControlType.Tab,
                             Text="Slides",
                             Children=new rControl[]
                             {
@@ -122,7 +122,7 @@ namespace PowerPoint
                                 {
                                     // Selecting an item raises the "slide" action with that item.
                                     ID="slides",
-                                    Type = rControlTypes.List,
+                                    Type = rControlType.List,
                                     OnItem = "slide"
                                 }
                             }
@@ -169,7 +169,7 @@ namespace PowerPoint
                 s.Controls.Add(new rControl() { ID = "com", Text = "<Comments>" });
                 // The exception message is passed through to the phone to show why the connection
                 // failed.
-                s.Controls.Add(new rControl() { Type = rControlTypes.Notice, Text = "Could not connect to PowerPoint (" + x.Message + ")" });
+                s.Controls.Add(new rControl() { Type = rControlType.Alert, Text = "Could not connect to PowerPoint (" + x.Message + ")" });
             }
             
 
@@ -184,11 +184,11 @@ namespace PowerPoint
             // Each entry is shown as "number. title", in slide order.
             for (int i = 0; i < ppi.GetSlideNames().Count(); i++)
             {
-                children.Add(new rControl() { Type = rControlTypes.Item, Text=ppi.GetSlideNames()[i]});
+                children.Add(new rControl() { Type = rControlType.ListItem, Text=ppi.GetSlideNames()[i]});
             }
 
             // "goto_item" is raised with the chosen entry.
-            l.Controls.Add(new rControl() { ID = "lst", Type = rControlTypes.ListDialog, Title = "Select Slide", Children = children.ToArray(), OnItem = "goto_item" });
+            l.Controls.Add(new rControl() { ID = "lst", Type = rControlType.Popup, Title = "Select Slide", Children = children.ToArray(), OnItem = "goto_item" });
             if (l.Controls.Count > 0)
                 ChangeState(l);
         }
@@ -201,13 +201,50 @@ namespace PowerPoint
             List<rControl> ch = new List<rControl>();
             for (int i = 0; i < ppi.GetSlideNames().Count(); i++)
             {
-                ch.Add(new rControl() { Type = rControlTypes.Item, Text = ppi.GetSlideNames()[i] });
+                ch.Add(new rControl() { Type = rControlType.ListItem, Text = ppi.GetSlideNames()[i] });
             }
             return new rControl()
             {
                 ID = "slides",
                 Children = ch.ToArray()
             };
+        }
+
+        public override object OnAction(string action, rExtras extras)
+        {
+            switch (action.ToLower())
+            {
+                case "launch":
+                    TaskActions.Start(PowerPointBase.ExePath);
+                    break;
+                case "start":
+                    ppi.GotoFirst();
+                    break;
+                case "end":
+                    ppi.GotoLast();
+                    break;
+                case "black":
+                    ppi.ToggleBlackScreen();
+                    break;
+                case "white":
+                    ppi.ToggleWhiteScreen();
+                    break;
+                case "previous":
+                    ppi.GotoPrevious();
+                    break;
+                case "next":
+                    ppi.GotoNext();
+                    break;
+                // The list items are in slide order from 0, the slides are counted from 1.
+                case "slide":
+                case "goto_item":
+                    ppi.Goto(extras.GetInt("item") + 1);
+                    break;
+                case "refresh":
+                    ChangeState(GetSlides());
+                    break;
+            }
+            return base.OnAction(action, extras);
         }
 
         public override void OnActivated()
@@ -283,37 +320,37 @@ namespace PowerPoint
 
             l.Default = new rControl()
             {
-                Type = rControlTypes.Panel,
+                Type = rControlType.Column,
                 Children = new rControl[]
                 {
                     new rControl()
                     {
-                        Type = rControlTypes.HorizontalPanel,
+                        Type = rControlType.Row,
                         Weight = 0,
                         Children = new rControl[]
                         {
-                            new rControl() {Type = rControlTypes.Button,OnClick="go to", Text="Go To"}
+                            new rControl() {Type = rControlType.Button,OnClick="go to", Text="Go To"}
                         }
                     },
                     new rControl()
                     {
-                        Type = rControlTypes.HorizontalPanel,
+                        Type = rControlType.Row,
                         Weight = 0,
                         Children = new rControl[]
                         {
-                            new rControl() {Type = rControlTypes.Button,OnClick="start", Text="Start"},
-                            new rControl() {Type = rControlTypes.Button,OnClick="end", Text="End"},
-                            new rControl() {Type = rControlTypes.Button,OnClick="black", Text="Black"},
-                            new rControl() {Type = rControlTypes.Button,OnClick="white", Text="White"},
+                            new rControl() {Type = rControlType.Button,OnClick="start", Text="Start"},
+                            new rControl() {Type = rControlType.Button,OnClick="end", Text="End"},
+                            new rControl() {Type = rControlType.Button,OnClick="black", Text="Black"},
+                            new rControl() {Type = rControlType.Button,OnClick="white", Text="White"},
                         }
                     },
                     new rControl()
                     {
-                        Type = rControlTypes.HorizontalPanel,
+                        Type = rControlType.Row,
                         Children = new rControl[]
                         {
-                            new rControl() {Type = rControlTypes.Button,OnClick="previous", Icon=rIcons.Previous},
-                            new rControl() {Type = rControlTypes.Button,OnClick="next", Icon=rIcons.Next}
+                            new rControl() {Type = rControlType.Button,OnClick="previous", Icon=rIcon.Previous},
+                            new rControl() {Type = rControlType.Button,OnClick="next", Icon=rIcon.Next}
                         }
                     }
                 }
@@ -359,9 +396,6 @@ namespace PowerPoint
                     KeyboardActions.KeyStroke(KeyNext);
                     break;
                 // Opens the number-entry dialog, whose result comes back as "goto_text".
-                case "go to":
-                    Goto();
-                    break;
                 case "goto_text":
                     // A missing "text" value arrives as an empty string.
                     GotoText(extras.GetStr("text",""));
@@ -381,16 +415,16 @@ namespace PowerPoint
                 new rControl()
                 {
                     ID = "lst",
-                    Type = rControlTypes.Input,
+                    Type = rControlType.TextBox,
                     Title = "Enter slide number:",
                     OnClick = "goto_text",
                     Children = new rControl[]
                     {
                         new rControl()
                         {
-                            Type=rControlTypes.Button,
+                            Type=rControlType.Button,
                             Text="OK",
-                            Sign=rSigns.Ok,
+                            Sign=rSign.Positive,
                             OnClick="goto_text"
                         }
                     }
@@ -413,10 +447,8 @@ namespace PowerPoint
         }
         public PowerPointController()
         {
-            // Creates the COM object from its class ID and casts it to the locally declared
-            // Application interface.
-            Type appPt = Type.GetTypeFromCLSID(new Guid("91493441-5A91-11CF-8700-00AA0060263B"));
-            app = (Microsoft.Office.Interop.PowerPoint.Application)Activator.CreateInstance(appPt);
+            // Creates the class that the Application interface names as its own (stubs/Com).
+            app = new Microsoft.Office.Interop.PowerPoint.Application();
         }
 
         /// <summary>

@@ -24,6 +24,7 @@ namespace RemoteServer.Extensibility
         public const sbyte NegOrPosButton = 17;
         public const sbyte Grid = 20;
         public const sbyte Row = 21;
+        public const sbyte Alert = 18;
     }
 
     /// <summary>

@@ -155,6 +155,34 @@ namespace RemoteServer.Remotes.iTunes {
             } catch (Exception) { }
         }
 
+        /// <summary>
+        /// The tracks of the current playlist in play order; empty when there is none.
+        /// </summary>
+        public List<IITTrack> GetTracks() {
+            List<IITTrack> tracks = new List<IITTrack>();
+            try {
+                foreach (IITTrack track in app.CurrentPlaylist.Tracks) tracks.Add(track);
+            } catch (Exception) { }
+            return tracks;
+        }
+
+        /// <summary>
+        /// Plays the track at this index of GetTracks' order; an index out of range does nothing.
+        /// </summary>
+        public void SetTrack(int i) {
+            List<IITTrack> tracks = GetTracks();
+            try { if (i >= 0 && i < tracks.Count) tracks[i].Play(); }
+            catch (Exception) { }
+        }
+
+        public void SetPlaylistItem(int i) {
+            SetTrack(i);
+        }
+
+        public string[] GetPlaylist() {
+            return GetTracks().Select(t => t.Name).ToArray();
+        }
+
         public bool IsCurrentPlaylist(IITPlaylist playlist) {
             try {
                 if (app.CurrentPlaylist != null)

@@ -38,42 +38,42 @@ namespace RemoteServer.Remotes.iTunes
                 OnLaunch = "launch", OnPause = "pause", OnResume = "resume", OnVolumeDown = "volume down", OnVolumeUp = "volume up",
                 Color = "blue",
                 Default = new rControl() {
-                    ID = "tabs", Type = rType.Tabbar, OnChange = "refresh",
+                    ID = "tabs", Type = rControlType.Tabs, OnChange = "refresh",
                     Children = new rControl[] {
-                        new rControl() { Type = rType.Tab, Text = "Player", Children = new rControl[] {
-                            new rControl() { Type = rType.Area, Weight = 0, Children = new rControl[] {
-                                new rControl() { ID = "info", Type = rType.Text, Text = " ", TextAlign = rTextAlign.Center }
+                        new rControl() { Type = rControlType.Tab, Text = "Player", Children = new rControl[] {
+                            new rControl() { Type = rControlType.Row, Weight = 0, Children = new rControl[] {
+                                new rControl() { ID = "info", Type = rControlType.Label, Text = " ", TextAlign = rTextAlign.Center }
                             } },
-                            new rControl() { Type = rType.Area, Weight = 0, Children = new rControl[] {
-                                new rControl() { ID = "vol", Text = "Volume", Type = rType.Progress, OnProgress = "vol_prog", ProgressMax = 100, Progress = 0 }
+                            new rControl() { Type = rControlType.Row, Weight = 0, Children = new rControl[] {
+                                new rControl() { ID = "vol", Text = "Volume", Type = rControlType.Slider, OnProgress = "vol_prog", ProgressMax = 100, Progress = 0 }
                             } },
-                            new rControl() { Type = rType.Area, Weight = 0, Children = new rControl[] {
-                                new rControl() { ID = "pos", Text = "Position", Type = rType.Progress, OnProgress = "pos_prog", ProgressMax = 100, Progress = 0 }
+                            new rControl() { Type = rControlType.Row, Weight = 0, Children = new rControl[] {
+                                new rControl() { ID = "pos", Text = "Position", Type = rControlType.Slider, OnProgress = "pos_prog", ProgressMax = 100, Progress = 0 }
                             } },
-                            new rControl() { Type = rType.Area, Children = new rControl[] {
-                                new rControl() { Type = rType.Button, OnClick = "previous", Icon = rIconType.Rewind },
-                                new rControl() { ID = "p", Type = rType.Button, OnClick = "play/pause", Icon = rIconType.Play },
-                                new rControl() { Type = rType.Button, OnClick = "next", Icon = rIconType.Forward }
+                            new rControl() { Type = rControlType.Row, Children = new rControl[] {
+                                new rControl() { Type = rControlType.Button, OnClick = "previous", Icon = rIcon.Rewind },
+                                new rControl() { ID = "p", Type = rControlType.Button, OnClick = "play/pause", Icon = rIcon.Play },
+                                new rControl() { Type = rControlType.Button, OnClick = "next", Icon = rIcon.FastForward }
                             } },
-                            new rControl() { Type = rType.Area, Children = new rControl[] {
-                                new rControl() { Type = rType.Button, OnClick = "rewind", Icon = rIconType.Chevronleft },
-                                new rControl() { Type = rType.Button, OnClick = "stop", Icon = rIconType.Stop },
-                                new rControl() { Type = rType.Button, OnClick = "fast forward", Icon = rIconType.Chevronright }
+                            new rControl() { Type = rControlType.Row, Children = new rControl[] {
+                                new rControl() { Type = rControlType.Button, OnClick = "rewind", Icon = rIcon.Left },
+                                new rControl() { Type = rControlType.Button, OnClick = "stop", Icon = rIcon.Stop },
+                                new rControl() { Type = rControlType.Button, OnClick = "fast forward", Icon = rIcon.Right }
                             } },
-                            new rControl() { Type = rType.Area, Children = new rControl[] {
-                                new rControl() { Type = rType.Button, OnClick = "volume down", Icon = rIconType.Uncheck },
-                                new rControl() { Type = rType.Button, OnClick = "volume mute", Icon = rIconType.Retweet },
-                                new rControl() { Type = rType.Button, OnClick = "volume up", Icon = rIconType.Plus }
+                            new rControl() { Type = rControlType.Row, Children = new rControl[] {
+                                new rControl() { Type = rControlType.Button, OnClick = "volume down", Icon = rIcon.VolumeDown },
+                                new rControl() { Type = rControlType.Button, OnClick = "volume mute", Icon = rIcon.VolumeMute },
+                                new rControl() { Type = rControlType.Button, OnClick = "volume up", Icon = rIcon.VolumeUp }
                             } },
                         } },
-                        new rControl() { Type = rType.Tab, Text = "Playlists", Children = new rControl[] {
-                            new rControl() { ID = "playlists", Type = rType.Group, OnItem = "playlist", Children = new rControl[] {
-                                new rControl() { Type = rType.Cell, Text = "Loading" }
+                        new rControl() { Type = rControlType.Tab, Text = "Playlists", Children = new rControl[] {
+                            new rControl() { ID = "playlists", Type = rControlType.List, OnItem = "playlist", Children = new rControl[] {
+                                new rControl() { Type = rControlType.ListItem, Text = "Loading" }
                             } }
                         } },
-                        new rControl() { Type = rType.Tab, Text = "Tracks", Children = new rControl[] {
-                            new rControl() { ID = "tracks", Type = rType.Group, OnItem = "track", Children = new rControl[] {
-                                new rControl() { Type = rType.Cell, Text = "Loading" }
+                        new rControl() { Type = rControlType.Tab, Text = "Tracks", Children = new rControl[] {
+                            new rControl() { ID = "tracks", Type = rControlType.List, OnItem = "track", Children = new rControl[] {
+                                new rControl() { Type = rControlType.ListItem, Text = "Loading" }
                             } }
                         } }
                     }
@@ -94,7 +94,7 @@ namespace RemoteServer.Remotes.iTunes
                 // Each call to GetState asks the player for a fresh state, so the values in one
                 // poll can come from slightly different moments.
                 if (info.Set(controller.GetState().Track)) state.Controls.Add(new rControl() { ID = "info", Text = info });
-                if (playing.Set(controller.GetState().State == ITPlayerState.ITPlayerStatePlaying)) state.Controls.Add(new rControl() { ID = "p", Icon = playing ? rIconType.Pause : rIconType.Play });
+                if (playing.Set(controller.GetState().State == ITPlayerState.ITPlayerStatePlaying)) state.Controls.Add(new rControl() { ID = "p", Icon = playing ? rIcon.Pause : rIcon.Play });
                 if (vol.Set(controller.GetState().Volume)) state.Controls.Add(new rControl() { ID = "vol", Progress = vol });
                 // A single bar uses one non-short-circuit operator so that both pos and max are
                 // always updated, even when the first one has already changed.
@@ -119,7 +119,7 @@ namespace RemoteServer.Remotes.iTunes
             List<rControl> tracks = new List<rControl>();
             foreach (IITTrack current in controller.GetTracks()) {
                 bool ct = controller.IsCurrentTrack(current);
-                tracks.Add(new rControl() { Type = rType.Cell, Text = (ct ? "> " : "") + current.Name + "\n" + current.Artist });
+                tracks.Add(new rControl() { Type = rControlType.ListItem, Text = (ct ? "> " : "") + current.Name + "\n" + current.Artist });
             }
             return new rControl() { ID = "tracks", Children = tracks.ToArray() };
         }
@@ -132,7 +132,7 @@ namespace RemoteServer.Remotes.iTunes
             List<rControl> playlists = new List<rControl>();
             foreach (IITPlaylist current in controller.GetPlaylists()) {
                 bool ct = controller.IsCurrentPlaylist(current);
-                playlists.Add(new rControl() { Type = rType.Cell, Text = (ct ? "> " : "") + current.Name + "\nTracks: " + current.Tracks.Count });
+                playlists.Add(new rControl() { Type = rControlType.ListItem, Text = (ct ? "> " : "") + current.Name + "\nTracks: " + current.Tracks.Count });
             }
             return new rControl() { ID = "playlists", Children = playlists.ToArray() };
         }
@@ -186,16 +186,16 @@ namespace RemoteServer.Remotes.iTunes
             if (controller.PlaylistAvailable) {
                 string[] playlist = controller.GetPlaylist();
                 if (playlist.Length > 0) {
-                    rControl list = new rControl() { ID = "playlist", Type = rType.Dialog, Title = "Current Playlist", OnItem = "list_item" };
+                    rControl list = new rControl() { ID = "playlist", Type = rControlType.Popup, Title = "Current Playlist", OnItem = "list_item" };
                     List<rControl> items = new List<rControl>();
                     foreach (string item in playlist)
-                        items.Add(new rControl() { Type = rType.Cell, Text = item });
+                        items.Add(new rControl() { Type = rControlType.ListItem, Text = item });
                     list.Children = items.ToArray();
                     return list;
                 }
-                return new rControl() { Type = rType.Alert, Text = "Playlist is empty..." };
+                return new rControl() { Type = rControlType.Alert, Text = "Playlist is empty..." };
             }
-            return new rControl() { Type = rType.Alert, Text = "Playlist not available..." }; 
+            return new rControl() { Type = rControlType.Alert, Text = "Playlist not available..." }; 
         }
     }
 
