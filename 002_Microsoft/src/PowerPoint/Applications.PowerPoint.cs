@@ -396,6 +396,9 @@ namespace PowerPoint
                     KeyboardActions.KeyStroke(KeyNext);
                     break;
                 // Opens the number-entry dialog, whose result comes back as "goto_text".
+                case "go to":
+                    Goto();
+                    break;
                 case "goto_text":
                     // A missing "text" value arrives as an empty string.
                     GotoText(extras.GetStr("text",""));
