@@ -134,7 +134,7 @@ namespace Stubs.Com
             this.playing = playing;
             this.paused = paused;
             var song = this.songs[index];
-            logger.Info("song {0}: {1} - {2} at {3}ms, {4}", index, song.Title, song.ArtistName, time, playing ? (paused ? "paused" : "playing") : "stopped");
+            logger.Info("song {0}: {1} - {2} at {3}ms, {4}", song.SongID, song.Title, song.ArtistName, time, playing ? (paused ? "paused" : "playing") : "stopped");
         }
 
         private class Song : SDBSongData
