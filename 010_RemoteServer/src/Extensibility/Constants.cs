@@ -29,6 +29,7 @@ namespace RemoteServer.Extensibility
         /// An image that is replaced as it changes (Spotify Advanced's cover art).
         /// </summary>
         public const sbyte Switch = 3;
+        public const sbyte Alert = 19;
     }
 
     /// <summary>
