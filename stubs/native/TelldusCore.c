@@ -3,10 +3,7 @@
  * stubs/tellstick.txt); methods is the sum of the method flags (turn on 1, turn off 2, dim 16), state
  * is "off", "on" or a dim level. Each command changes the device's state in that file and is written
  * as one line to the file named by RS_TELLSTICK_LOG (stderr when unset). */
-#include <stdarg.h>
-#include <stdio.h>
-#include <stdlib.h>
-#include <string.h>
+#include "desktop.h"
 
 #define MAX_DEVICES 64
 
@@ -56,17 +53,10 @@ static device_t *find_device(device_t *devices, int count, int id)
 
 static void log_line(const char *format, ...)
 {
-    const char *path = getenv("RS_TELLSTICK_LOG");
-    FILE *file = path ? fopen(path, "a") : stderr;
     va_list args;
-    if (!file)
-        return;
     va_start(args, format);
-    vfprintf(file, format, args);
+    log_to("RS_TELLSTICK_LOG", format, args);
     va_end(args);
-    fputc('\n', file);
-    if (file != stderr)
-        fclose(file);
 }
 
 /* Sends one command: the device must have the method; its new state is written back to the list. */

@@ -17,7 +17,7 @@ typedef struct
 } window_t;
 
 /* Reads the window list again on every call, so a test may change it between two actions. */
-static int read_windows(window_t *windows)
+static inline int read_windows(window_t *windows)
 {
     const char *path = getenv("RS_DESKTOP_WINDOWS");
     FILE *file = path ? fopen(path, "r") : NULL;
@@ -41,18 +41,24 @@ static int read_windows(window_t *windows)
 
 #include <stdarg.h>
 
-/* Writes one line to the desktop log (the HID device's stand-in and kernel32 log there too). */
-static inline void desktop_log(const char *format, ...)
+/* Writes one line to the log file named by the environment variable (stderr when it is unset). */
+static inline void log_to(const char *variable, const char *format, va_list args)
 {
-    const char *path = getenv("RS_DESKTOP_LOG");
+    const char *path = getenv(variable);
     FILE *file = path ? fopen(path, "a") : stderr;
-    va_list args;
     if (!file)
         return;
-    va_start(args, format);
     vfprintf(file, format, args);
-    va_end(args);
     fputc('\n', file);
     if (file != stderr)
         fclose(file);
+}
+
+/* Writes one line to the desktop log (the devices' stand-ins and kernel32 log there too). */
+static inline void desktop_log(const char *format, ...)
+{
+    va_list args;
+    va_start(args, format);
+    log_to("RS_DESKTOP_LOG", format, args);
+    va_end(args);
 }

@@ -1,25 +1,10 @@
 /* Stand-in for user32.dll (see desktop.h): windows from the list, and a log line for each injected key,
  * window message, foreground switch, lock and log-off. */
-#include <stdarg.h>
 #include "desktop.h"
 
 static intptr_t foreground;
 static int toggled[256];
 
-static void log_line(const char *format, ...)
-{
-    const char *path = getenv("RS_DESKTOP_LOG");
-    FILE *file = path ? fopen(path, "a") : stderr;
-    va_list args;
-    if (!file)
-        return;
-    va_start(args, format);
-    vfprintf(file, format, args);
-    va_end(args);
-    fputc('\n', file);
-    if (file != stderr)
-        fclose(file);
-}
 
 /* The window of a handle, or NULL. */
 static window_t *get_window(window_t *windows, intptr_t handle)
@@ -60,7 +45,7 @@ intptr_t SendMessageA(intptr_t handle, int message, intptr_t wparam, intptr_t lp
         return 0;
     if (!strcmp(window->cls, "msctls_trackbar32"))
         return trackbar_message(handle, message, wparam, lparam);
-    log_line("message %s %d %ld %ld", window->cls, message, (long)wparam, (long)lparam);
+    desktop_log("message %s %d %ld %ld", window->cls, message, (long)wparam, (long)lparam);
     return 0;
 }
 
@@ -114,7 +99,7 @@ int SetForegroundWindow(intptr_t handle)
     if (!window)
         return 0;
     foreground = handle;
-    log_line("foreground %s %s", window->cls, window->title);
+    desktop_log("foreground %s %s", window->cls, window->title);
     return 1;
 }
 
@@ -157,7 +142,7 @@ void keybd_event(uint8_t key, uint8_t scan, uint32_t flags, uintptr_t extra)
     int up = (flags & KEYEVENTF_KEYUP) != 0;
     if (up)
         toggled[key] = !toggled[key];
-    log_line("key VK_%s %s", key_name(key, buffer), up ? "up" : "down");
+    desktop_log("key VK_%s %s", key_name(key, buffer), up ? "up" : "down");
 }
 
 /* Toggle keys (caps lock...) keep their state between presses: the low bit tells it. */
@@ -168,13 +153,13 @@ int16_t GetKeyState(int key)
 
 int LockWorkStation(void)
 {
-    log_line("lock");
+    desktop_log("lock");
     return 1;
 }
 
 int ExitWindowsEx(uint32_t flags, uint32_t reason)
 {
-    log_line("exit-windows %u %u", flags, reason);
+    desktop_log("exit-windows %u %u", flags, reason);
     return 1;
 }
 
@@ -188,7 +173,7 @@ int PostMessageA(int handle, uint32_t message, int wparam, int lparam)
     for (int i = 0; i < count; i++)
     {
         if (handle == HWND_BROADCAST || handle == i + 1)
-            log_line("post %s %u %d %d", windows[i].cls, message, wparam, lparam);
+            desktop_log("post %s %u %d %d", windows[i].cls, message, wparam, lparam);
     }
     return handle == HWND_BROADCAST || (handle >= 1 && handle <= count);
 }
@@ -203,7 +188,7 @@ static intptr_t trackbar_message(intptr_t handle, int message, intptr_t wparam, 
     if (message == TBM_SETPOS)
     {
         positions[handle] = lparam;
-        log_line("message msctls_trackbar32 %d %ld %ld", message, (long)wparam, (long)lparam);
+        desktop_log("message msctls_trackbar32 %d %ld %ld", message, (long)wparam, (long)lparam);
     }
     return message == TBM_GETPOS ? positions[handle] : 0;
 }
@@ -294,7 +279,7 @@ uint32_t SendInput(uint32_t count, const input_t *inputs, int size)
             text[0] = (char)(0xC0 | c >> 6), text[1] = (char)(0x80 | (c & 0x3F));
         else
             text[0] = (char)(0xE0 | c >> 12), text[1] = (char)(0x80 | (c >> 6 & 0x3F)), text[2] = (char)(0x80 | (c & 0x3F));
-        log_line("char %s %s", text, input->ki.flags & KEYEVENTF_KEYUP ? "up" : "down");
+        desktop_log("char %s %s", text, input->ki.flags & KEYEVENTF_KEYUP ? "up" : "down");
     }
     return sent;
 }

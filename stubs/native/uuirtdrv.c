@@ -2,12 +2,8 @@
  * RS_UUIRT_DEVICE is set. Each code transmitted is written as one line to the desktop log (the file
  * named by RS_DESKTOP_LOG, stderr when unset); learning waits for a code to be transmitted (the
  * device's receiver sees its own transmitter), reports its progress and hands back the last code. */
-#include <stdarg.h>
-#include <stdint.h>
-#include <stdio.h>
-#include <stdlib.h>
-#include <string.h>
 #include <unistd.h>
+#include "desktop.h"
 
 #define DEVICE 0x5501
 
@@ -15,20 +11,6 @@ typedef void (*learn_callback)(uint32_t progress, uint32_t quality, uint32_t car
 
 static char last_code[4096];
 
-static void log_line(const char *format, ...)
-{
-    const char *path = getenv("RS_DESKTOP_LOG");
-    FILE *file = path ? fopen(path, "a") : stderr;
-    va_list args;
-    if (!file)
-        return;
-    va_start(args, format);
-    vfprintf(file, format, args);
-    va_end(args);
-    fputc('\n', file);
-    if (file != stderr)
-        fclose(file);
-}
 
 intptr_t UUIRTOpen(void)
 {
@@ -45,7 +27,7 @@ int UUIRTTransmitIR(intptr_t handle, const char *code, int format, int repeat, i
     if (handle != DEVICE || !code)
         return 0;
     snprintf(last_code, sizeof last_code, "%s", code);
-    log_line("uuirt transmit %s repeat %d %s", format == 0x10 ? "pronto" : "uuirt", repeat, code);
+    desktop_log("uuirt transmit %s repeat %d %s", format == 0x10 ? "pronto" : "uuirt", repeat, code);
     return 1;
 }
 
@@ -54,7 +36,7 @@ int UUIRTLearnIR(intptr_t handle, int format, char *code, learn_callback progres
     uint32_t percent;
     if (handle != DEVICE)
         return 0;
-    log_line("uuirt learn");
+    desktop_log("uuirt learn");
     while (!last_code[0])
     {
         if (abort && *abort)
