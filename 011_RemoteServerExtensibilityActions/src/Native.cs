@@ -5,7 +5,7 @@ using System.Text;
 namespace RemoteServer.Extensibility.Actions
 {
     /// <summary>
-    /// The Windows calls (user32, kernel32) that the actions and the remotes make.
+    /// The Windows calls (user32, kernel32, shell32) that the actions and the remotes make.
     /// </summary>
     public static partial class Native
     {
@@ -16,6 +16,11 @@ namespace RemoteServer.Extensibility.Actions
 
         [DllImport("user32.dll")]
         public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
+
+        public const int SW_SHOWNORMAL = 1;
+
+        [DllImport("shell32.dll")]
+        public static extern IntPtr ShellExecute(IntPtr hwnd, string lpOperation, string lpFile, string lpParameters, string lpDirectory, int nShowCmd);
 
         [DllImport("user32.dll")]
         public static extern IntPtr FindWindowEx(IntPtr hWndParent, IntPtr hWndChildAfter, string lpszClass, string lpszWindow);

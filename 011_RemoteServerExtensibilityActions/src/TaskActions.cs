@@ -37,11 +37,11 @@ namespace RemoteServer.Extensibility.Actions
         }
 
         /// <summary>
-        /// Opens an address with the program that handles it.
+        /// Opens an address with the program that handles it (the shell's "open").
         /// </summary>
         public static void Launch(string url)
         {
-            Process.Start(url);
+            Native.ShellExecute(IntPtr.Zero, "open", url, null, null, Native.SW_SHOWNORMAL);
         }
 
         public static void SwitchTo(IntPtr handle)

@@ -116,6 +116,10 @@ namespace RemoteServer.Tests
                 client.Step("action::thumbs up");
                 Assert.Equal(Keys("VK_OEM_PLUS"), Desktop.Lines(2));
                 PandoraRemote.Interface = PandoraRemote.Interface.Parse("Desktop");
+
+                File.WriteAllText(Desktop.Log, "");
+                client.Step("action::launch");
+                Assert.Equal(new[] { "foreground ApolloRuntimeContentWindow Pandora", "shell open http://www.pandora.com/" }, Desktop.Lines(2));
             }
         }
 
