@@ -271,7 +271,7 @@ namespace Tellstick
 
 				// Opening a URL through Process.Start launches the default browser on the server
 				// machine, not on the phone.
-				Process.Start(url);
+				RemoteServer.Extensibility.Actions.TaskActions.Launch(url);
 
 				ChangeState(new rControl[] { new rControl() { Type = rControlType.Label, Text = "Please login on your computer..." } });
 			}

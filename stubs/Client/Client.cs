@@ -154,6 +154,8 @@ namespace Client
                 case "close":
                     this.Send(new rPacket { Action = PacketAction.Close });
                     return null;
+                case "state":
+                    return this.Request(new rPacket { Action = PacketAction.State });
                 case "action":
                     var action = new rAction(parts[2]);
                     foreach (var extra in parts.Skip(3))
@@ -191,7 +193,7 @@ namespace Client
         {
             if (args.Length < 3)
             {
-                Console.WriteLine("usage: Client.exe HOST PORT STEP... (handshake[:CODE] auth[:PASSWORD] remotes[:HASH] layout:ID[:HASH] hash sync update:true|false open:ID close action:ID:NAME[:EXTRA...] udp:PORT wait:MS)");
+                Console.WriteLine("usage: Client.exe HOST PORT STEP... (handshake[:CODE] auth[:PASSWORD] remotes[:HASH] layout:ID[:HASH] hash sync update:true|false open:ID close state action:ID:NAME[:EXTRA...] udp:PORT wait:MS)");
                 return 2;
             }
             using (var client = new ProtocolClient(args[0], int.Parse(args[1])) { Echo = true })

@@ -64,13 +64,11 @@ namespace RemoteServer.Tests
                 client.Step("open:Zenvodor.Keyboard (Swedish)");
                 client.Step("action::{CAPITAL}");
                 client.Receive();
-                client.Send(new rPacket { Action = PacketAction.State });
-                Assert.Equal("{CAPITAL}", client.Receive().Layout.Controls.Single().ID);
+                Assert.Equal("{CAPITAL}", client.Step("state").Layout.Controls.Single().ID);
 
                 client.Step("action::{CAPITAL}");
                 client.Receive();
-                client.Send(new rPacket { Action = PacketAction.State });
-                Assert.Empty(client.Receive().Layout.Controls);
+                Assert.Empty(client.Step("state").Layout.Controls);
                 Assert.Equal(new[] { "key VK_CAPITAL down", "key VK_CAPITAL up", "key VK_CAPITAL down", "key VK_CAPITAL up" }, Desktop.Lines(4));
             }
         }

@@ -88,9 +88,10 @@ namespace RemoteServer.Tests
                     client.Step("action::confirm");
                     Assert.Equal("You must login first...", client.Receive().Layout.Controls[0].Text);
 
-                    // No browser opens under Mono, so login reports a failure, but keeps its request token.
+                    Desktop.Set();
                     client.Step("action::login");
-                    client.Receive();
+                    Assert.Equal("Please login on your computer...", client.Receive().Layout.Controls[0].Text);
+                    Assert.StartsWith("shell open http://127.0.0.1:" + port + "/oauth/authorize?oauth_token=", Desktop.Lines(1).Single());
                     client.Step("action::confirm");
                     Assert.Equal("Login complete. Reload remote...", client.Receive().Layout.Controls[0].Text);
                     Assert.Equal(new[] { "Lamp", "Hall", "Porch", "Garden - Home", "temp", "humidity" }, Names(client.Step("layout:" + Live).Layout));
@@ -100,6 +101,7 @@ namespace RemoteServer.Tests
                     client.Step("open:" + Live);
                     client.Step("action::Turn On Lamp");
                     client.Step("action::Dim 50 Hall");
+                    Assert.Contains(client.Step("state").Layout.Controls, c => c.ID.StartsWith("temp") && c.Text == "21.5");
                     var log = Lines(lines, 4);
                     Assert.StartsWith("request token ", log[0]);
                     Assert.StartsWith("access token ", log[1]);
