@@ -8,6 +8,8 @@
 #include <string.h>
 
 #define MAX_WINDOWS 64
+/* A window's process ID is this plus its handle: above Linux's largest pid_max, so no real process has it. */
+#define PROCESS_BASE 4194304
 
 typedef struct
 {

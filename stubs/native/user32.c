@@ -82,14 +82,14 @@ int EnumWindows(int (*callback)(intptr_t, intptr_t), intptr_t lparam)
     return 1;
 }
 
-/* A window's process ID is 10000 plus its handle; kernel32's stand-in names that process. */
+/* A window's process ID is PROCESS_BASE plus its handle; kernel32's stand-in names that process. */
 uint32_t GetWindowThreadProcessId(intptr_t handle, uint32_t *process)
 {
     window_t windows[MAX_WINDOWS];
     if (!get_window(windows, handle))
         return 0;
     if (process)
-        *process = 10000 + (uint32_t)handle;
+        *process = PROCESS_BASE + (uint32_t)handle;
     return 20000 + (uint32_t)handle;
 }
 

@@ -324,6 +324,14 @@ namespace RemoteServer.Remotes.WMP
                 case "rew": this.interop.Send(WM_BSP_CMD, BSP_Rew, 0); break;
                 case "forw": this.interop.Send(WM_BSP_CMD, BSP_Forw, 0); break;
                 case "fforw": this.interop.Send(WM_BSP_CMD, BSP_FastForw, 0); break;
+
+                // The DVD tab's buttons.
+                case "sub": this.interop.Send(WM_BSP_CMD, BSP_DVDSub, 0); break;
+                case "title": this.interop.Send(WM_BSP_CMD, BSP_DVDTitle, 0); break;
+                case "lang": this.interop.Send(WM_BSP_CMD, BSP_DVDLang, 0); break;
+                case "previous chapter": this.interop.Send(WM_BSP_CMD, BSP_PrevCh, 0); break;
+                case "chapter": this.interop.Send(WM_BSP_CMD, BSP_DVDChapter, 0); break;
+                case "next chapter": this.interop.Send(WM_BSP_CMD, BSP_NextCh, 0); break;
             }
 
 			return null;
