@@ -129,6 +129,8 @@ static const char *key_name(int key, char *buffer)
         sprintf(buffer, "%c", key);
     else if (key >= 0x70 && key <= 0x87)
         sprintf(buffer, "F%d", key - 0x6F);
+    else if (key >= 0x60 && key <= 0x69)
+        sprintf(buffer, "NUMPAD%d", key - 0x60);
     else
         sprintf(buffer, "0x%02X", key);
     return buffer;
