@@ -114,7 +114,9 @@ namespace Hosts
                     return new JObject { { "tvshows", this.shows } };
                 case "VideoLibrary.GetSeasons":
                     var seasons = this.Where(this.episodes, "tvshowid", args["tvshowid"]).Select(e => (int)e["season"]).Distinct();
-                    return new JObject { { "seasons", new JArray(seasons.Select(s => new JObject { { "season", s }, { "label", "Season " + s } })) } };
+                    // The season's number comes only when it is asked for.
+                    var numbered = args["fields"] != null && args["fields"].Any(f => (string)f == "season");
+                    return new JObject { { "seasons", new JArray(seasons.Select(s => numbered ? new JObject { { "season", s }, { "label", "Season " + s } } : new JObject { { "label", "Season " + s } })) } };
                 case "VideoLibrary.GetEpisodes":
                     var showEpisodes = this.Where(this.Where(this.episodes, "tvshowid", args["tvshowid"]), "season", args["season"]);
                     return new JObject { { "episodes", new JArray(showEpisodes) } };

@@ -24,7 +24,7 @@ namespace XbmcJson
 
         public List<Season> GetSeasonsAllFields(int show)
         {
-            return MediaItem.Items(this.client.Call("VideoLibrary.GetSeasons", new { tvshowid = show }), "seasons", t => new Season(t));
+            return MediaItem.Items(this.client.Call("VideoLibrary.GetSeasons", new { tvshowid = show, fields = new[] { "season" } }), "seasons", t => new Season(t));
         }
 
         public List<Episode> GetEpisodesAllFields(int show, int season)

@@ -121,6 +121,7 @@ namespace RemoteServer.Extensibility
         public const sbyte DPad_Down = 24;
         public const sbyte DPad_Left = 27;
         public const sbyte DPad_Right = 28;
+        public const sbyte Details = 29;
         public const sbyte Folder = 75;
         public const sbyte FolderUp = 76;
         public const sbyte File = 77;

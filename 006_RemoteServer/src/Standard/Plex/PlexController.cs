@@ -522,7 +522,7 @@ namespace Standard.Plex
             {
                 ChangeState(new rControl
                 {
-                    Type = rControlType.Popup,
+                    Type = rControlType.Alert,
                     Title = "Plex Connection",
                     Text = "A connection to Plex could not be established.We recommend using the latest version of Plex.\n\n1. Make sure Plex is running on your computer.\n\n2. Enable remote controlling in Preferences > System > Services > Allow control of Plex/HT via HTTP.\n\nYou may have to restart Plex after enabling the remote controlling for the changes to take effect.",
                     Children = new[]

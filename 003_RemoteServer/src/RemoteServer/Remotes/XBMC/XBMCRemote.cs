@@ -292,7 +292,7 @@ namespace RemoteServer.Remotes.XBMC
                     new RemoteServer.Extensibility.rControl
                     {
                         // The alert's only child is an OK button with no action attached.
-                        Type = RemoteServer.Extensibility.rControlType.Popup,
+                        Type = RemoteServer.Extensibility.rControlType.Alert,
                         Title = "XBMC Connection",
                         Text = "A connection to XBMC could not be established. We recommend version 11.0.\n\n1. Make sure XBMC is running on your computer.\n\n2. Allow control of XBMC via HTTP in XBMC > System > Network. Unified Remote is pre-configured to use port 8080 and no password.",
                         Children = new RemoteServer.Extensibility.rControl[]

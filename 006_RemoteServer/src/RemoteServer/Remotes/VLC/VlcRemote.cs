@@ -110,7 +110,7 @@ namespace RemoteServer.Remotes.VLC
                                 Type = rControlType.Row,
                                 Children = new[] {
                                     new rControl { Type = rControlType.Button, Icon = rIcon.Previous, OnClick = "previous" },
-                                    new rControl { Type = rControlType.Button, Icon = rIcon.Fullscreen, OnClick = "fullscreen" },
+                                    new rControl { Type = rControlType.Button, Icon = rIcon.Details, OnClick = "fullscreen" },
                                     new rControl { Type = rControlType.Button, Icon = rIcon.Next, OnClick = "next" },
                                 }
                             },
