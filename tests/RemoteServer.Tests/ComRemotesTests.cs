@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using System.Threading;
+using NLog;
+using NLog.Targets;
 using PowerPoint;
 using RemoteServer.Extensibility;
 using Xunit;
@@ -12,6 +15,27 @@ namespace RemoteServer.Tests
     public class ComRemotesTests : IClassFixture<ServerFixture>
     {
         private ServerFixture server;
+
+        /// <summary>
+        /// What the stand-ins log (the programs' changes that no pushed state shows).
+        /// </summary>
+        private static readonly MemoryTarget Log = new MemoryTarget { Layout = "${message}" };
+
+        static ComRemotesTests()
+        {
+            var config = LogManager.Configuration ?? new NLog.Config.LoggingConfiguration();
+            config.AddRule(LogLevel.Info, LogLevel.Fatal, Log, "Stubs.Com.*");
+            LogManager.Configuration = config;
+        }
+
+        private static void Logged(string line)
+        {
+            for (int i = 0; i < 40 && !Log.Logs.Contains(line); i++)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.Contains(line, Log.Logs);
+        }
 
         public ComRemotesTests(ServerFixture server)
         {
@@ -66,6 +90,7 @@ namespace RemoteServer.Tests
                 client.Step("action::next");
                 client.Step("action::rate up");
                 Pushed(client, "info", c => c.Text == "Coffee Steam - Mira Lane");
+                Logged("song 2 stored: Coffee Steam, rating 20");
 
                 client.Step("action::track:item=4");
                 var tracks = Pushed(client, "tracks", c => true);
@@ -83,6 +108,7 @@ namespace RemoteServer.Tests
                 client.Step("action::next");
                 Pushed(client, "sl", c => c.Text == "3. Results");
                 client.Step("action::black");
+                Logged("slide 3 of 4: Results, ppSlideShowBlackScreen");
                 client.Step("action::slide:item=3");
                 Pushed(client, "sl", c => c.Text == "4. Questions");
                 Pushed(client, "com", c => c.Text == "Thank everyone and take questions.");

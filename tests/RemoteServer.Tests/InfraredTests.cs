@@ -63,7 +63,7 @@ namespace RemoteServer.Tests
                     Enumerable.Range(0, 6).Select(i => Status(client.Receive())));
 
                 Form dialog = null;
-                for (int i = 0; i < 100 && dialog == null; i++)
+                for (int i = 0; i < 100 && (dialog == null || !dialog.IsHandleCreated); i++)
                 {
                     Thread.Sleep(50);
                     dialog = Application.OpenForms.OfType<UsbUirt.ResultDialog>().FirstOrDefault();

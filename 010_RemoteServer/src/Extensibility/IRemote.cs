@@ -80,9 +80,18 @@ namespace RemoteServer.Extensibility
             Settings.PutString(key, value);
         }
 
+        /// <summary>
+        /// Pushes the remote's state; polled remotes call this often, and a state in which no
+        /// control changed is not sent.
+        /// </summary>
         protected void ChangeState()
         {
-            this.ChangeState(this.GetState());
+            var state = this.GetState();
+            if (state != null && state.Default == null && state.Controls != null && state.Controls.Count == 0)
+            {
+                return;
+            }
+            this.ChangeState(state);
         }
 
         protected void ChangeState(params rControl[] controls)
