@@ -20,6 +20,12 @@ namespace RemoteServer.Tests
         [DllImport("libc")]
         private static extern int unsetenv(string name);
 
+        [DllImport("libX11.so.6")]
+        private static extern IntPtr XOpenDisplay(string name);
+
+        [DllImport("libX11.so.6")]
+        private static extern int XCloseDisplay(IntPtr display);
+
         public InfraredTests(ServerFixture server)
         {
             this.server = server;
@@ -62,20 +68,16 @@ namespace RemoteServer.Tests
                 Assert.Equal(new[] { "Waiting for signal...", "Learning 25%", "Learning 50%", "Learning 75%", "Learning 100%", "Learning complete" },
                     Enumerable.Range(0, 6).Select(i => Status(client.Receive())));
 
+                // The dialog runs its modal loop on the thread that learned; its text is read from here.
                 Form dialog = null;
-                for (int i = 0; i < 100 && (dialog == null || !dialog.IsHandleCreated); i++)
+                for (int i = 0; i < 400 && (dialog == null || !dialog.Visible); i++)
                 {
                     Thread.Sleep(50);
                     dialog = Application.OpenForms.OfType<UsbUirt.ResultDialog>().FirstOrDefault();
                 }
-                try
-                {
-                    Assert.Equal("R1234ABCD", dialog.Invoke(new Func<string>(() => dialog.Controls[0].Text)));
-                }
-                finally
-                {
-                    dialog.Invoke(new Action(dialog.Close));
-                }
+                var code = dialog.Controls[0].Text;
+                dialog.BeginInvoke(new Action(dialog.Close));
+                Assert.Equal("R1234ABCD", code);
             }
         }
 
@@ -118,6 +120,16 @@ namespace RemoteServer.Tests
                 var display = xvfb.StandardOutput.ReadLine().Split(' ');
                 setenv("DISPLAY", display[0], 1);
                 setenv("XAUTHORITY", display[1], 1);
+                // xvfb-run may start its command before the server answers: wait until it does.
+                for (int i = 0; i < 100; i++, Thread.Sleep(100))
+                {
+                    var connection = XOpenDisplay(display[0]);
+                    if (connection != IntPtr.Zero)
+                    {
+                        XCloseDisplay(connection);
+                        break;
+                    }
+                }
             }
         }
     }
