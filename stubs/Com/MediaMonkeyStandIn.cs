@@ -1,6 +1,7 @@
 // Stand-in for MediaMonkey's COM application object (MediaMonkeyInterop.SDBApplication): a small
 // player in memory whose now-playing list is the library in ComData.txt. The calls really change
 // the song, play and pause, volume, position and ratings; each change is logged. It has no SQL engine.
+// Every object attaches to the one running player, which keeps its state for the life of the server.
 using System;
 using System.Collections.Generic;
 using MediaMonkeyInterop;
@@ -10,17 +11,20 @@ namespace Stubs.Com
     public class MediaMonkeyStandIn : SDBApplication, SDBPlayer, SDBSongList, SDBDatabase
     {
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
-        private List<Song> songs = new List<Song>();
-        private int index, time;
-        private double volume = 0.5;
-        private bool playing, paused;
+        private static List<Song> songs;
+        private static int index, time;
+        private static double volume = 0.5;
+        private static bool playing, paused;
 
         public MediaMonkeyStandIn()
         {
+            if (songs != null)
+                return;
+            songs = new List<Song>();
             foreach (var record in ComData.Records())
             {
                 if (record[0] == "track")
-                    this.songs.Add(new Song(this.songs.Count + 1, record[1], record[2], int.Parse(record[3]) * 1000));
+                    songs.Add(new Song(songs.Count + 1, record[1], record[2], int.Parse(record[3]) * 1000));
             }
         }
 
@@ -41,7 +45,7 @@ namespace Stubs.Com
 
         public void Play()
         {
-            this.Set(this.index, this.time, true, false);
+            this.Set(index, time, true, false);
         }
 
         /// <summary>
@@ -49,53 +53,53 @@ namespace Stubs.Com
         /// </summary>
         public void Pause()
         {
-            this.Set(this.index, this.time, this.playing, this.playing && !this.paused);
+            this.Set(index, time, playing, playing && !paused);
         }
 
         public void Stop()
         {
-            this.Set(this.index, 0, false, false);
+            this.Set(index, 0, false, false);
         }
 
         public void Next()
         {
-            this.Set((this.index + 1) % this.songs.Count, 0, this.playing, this.paused);
+            this.Set((index + 1) % songs.Count, 0, playing, paused);
         }
 
         public void Previous()
         {
-            this.Set((this.index + this.songs.Count - 1) % this.songs.Count, 0, this.playing, this.paused);
+            this.Set((index + songs.Count - 1) % songs.Count, 0, playing, paused);
         }
 
         public bool isPlaying
         {
-            get { return this.playing; }
+            get { return playing; }
         }
 
         public bool isPaused
         {
-            get { return this.paused; }
+            get { return paused; }
         }
 
         public double Volume
         {
-            get { return this.volume; }
+            get { return volume; }
             set
             {
-                this.volume = Math.Max(0, Math.Min(1, value));
-                logger.Info("volume {0}", this.volume);
+                volume = Math.Max(0, Math.Min(1, value));
+                logger.Info("volume {0}", volume);
             }
         }
 
         public int PlaybackTime
         {
-            get { return this.time; }
-            set { this.Set(this.index, Math.Max(0, Math.Min(this.CurrentSongLength, value)), this.playing, this.paused); }
+            get { return time; }
+            set { this.Set(index, Math.Max(0, Math.Min(this.CurrentSongLength, value)), playing, paused); }
         }
 
         public int CurrentSongLength
         {
-            get { return this.songs[this.index].Length; }
+            get { return songs[index].Length; }
         }
 
         /// <summary>
@@ -103,13 +107,13 @@ namespace Stubs.Com
         /// </summary>
         public int CurrentSongIndex
         {
-            get { return this.index; }
+            get { return index; }
             set { this.Set(value, 0, true, false); }
         }
 
         public SDBSongData CurrentSong
         {
-            get { return this.songs[this.index]; }
+            get { return songs[index]; }
         }
 
         public SDBSongList CurrentPlaylist
@@ -119,21 +123,21 @@ namespace Stubs.Com
 
         public int Count
         {
-            get { return this.songs.Count; }
+            get { return songs.Count; }
         }
 
         public SDBSongData this[int index]
         {
-            get { return this.songs[index]; }
+            get { return songs[index]; }
         }
 
         private void Set(int index, int time, bool playing, bool paused)
         {
-            this.index = index;
-            this.time = time;
-            this.playing = playing;
-            this.paused = paused;
-            var song = this.songs[index];
+            var song = songs[index];
+            MediaMonkeyStandIn.index = index;
+            MediaMonkeyStandIn.time = time;
+            MediaMonkeyStandIn.playing = playing;
+            MediaMonkeyStandIn.paused = paused;
             logger.Info("song {0}: {1} - {2} at {3}ms, {4}", song.SongID, song.Title, song.ArtistName, time, playing ? (paused ? "paused" : "playing") : "stopped");
         }
 

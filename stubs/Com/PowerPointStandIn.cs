@@ -1,7 +1,8 @@
 // Stand-in for PowerPoint's COM application object (Microsoft.Office.Interop.PowerPoint.Application):
 // one presentation in memory, the slides of ComData.txt with their titles and notes, its slide show
 // running from slide 1. The calls really move the show and switch it between running, black and white;
-// each change is logged.
+// each change is logged. Every object attaches to the one running program, which keeps its show for
+// the life of the server.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,16 +16,19 @@ namespace Stubs.Com
     public class PowerPointStandIn : Application, Presentations, SlideShowWindows, Presentation, SlideShowWindow, SlideShowView
     {
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
-        private SlideList slides = new SlideList();
-        private int position = 1;
-        private PpSlideShowState state = PpSlideShowState.ppSlideShowRunning;
-        private Stopwatch shown = Stopwatch.StartNew(), slideShown = Stopwatch.StartNew();
-        private float slideOffset;
+        private static SlideList slides;
+        private static int position = 1;
+        private static PpSlideShowState state = PpSlideShowState.ppSlideShowRunning;
+        private static Stopwatch shown = Stopwatch.StartNew(), slideShown = Stopwatch.StartNew();
+        private static float slideOffset;
 
         public PowerPointStandIn()
         {
+            if (slides != null)
+                return;
+            slides = new SlideList();
             foreach (var record in ComData.Records().Where(r => r[0] == "slide"))
-                this.slides.Items.Add(new SlideItem(this.slides.Items.Count + 1, record[1], record[2]));
+                slides.Items.Add(new SlideItem(slides.Items.Count + 1, record[1], record[2]));
         }
 
         public Presentations Presentations
@@ -59,7 +63,7 @@ namespace Stubs.Com
 
         public Slides Slides
         {
-            get { return this.slides; }
+            get { return slides; }
         }
 
         public SlideShowWindow SlideShowWindow
@@ -79,24 +83,24 @@ namespace Stubs.Com
 
         public void Last()
         {
-            this.GotoSlide(this.slides.Count);
+            this.GotoSlide(slides.Count);
         }
 
         public void Next()
         {
-            this.GotoSlide(Math.Min(this.position + 1, this.slides.Count));
+            this.GotoSlide(Math.Min(position + 1, slides.Count));
         }
 
         public void Previous()
         {
-            this.GotoSlide(Math.Max(this.position - 1, 1));
+            this.GotoSlide(Math.Max(position - 1, 1));
         }
 
         public void GotoSlide(int Index, MsoTriState ResetSlide = MsoTriState.msoTrue)
         {
-            if (Index >= 1 && Index <= this.slides.Count)
+            if (Index >= 1 && Index <= slides.Count)
             {
-                this.position = Index;
+                position = Index;
                 this.SlideElapsedTime = 0;
             }
             this.Log();
@@ -104,37 +108,37 @@ namespace Stubs.Com
 
         public PpSlideShowState State
         {
-            get { return this.state; }
+            get { return state; }
             set
             {
-                this.state = value;
+                state = value;
                 this.Log();
             }
         }
 
         public float PresentationElapsedTime
         {
-            get { return (float)this.shown.Elapsed.TotalSeconds; }
+            get { return (float)shown.Elapsed.TotalSeconds; }
         }
 
         public float SlideElapsedTime
         {
-            get { return this.slideOffset + (float)this.slideShown.Elapsed.TotalSeconds; }
+            get { return slideOffset + (float)slideShown.Elapsed.TotalSeconds; }
             set
             {
-                this.slideOffset = value;
-                this.slideShown.Restart();
+                slideOffset = value;
+                slideShown.Restart();
             }
         }
 
         public int CurrentShowPosition
         {
-            get { return this.position; }
+            get { return position; }
         }
 
         private void Log()
         {
-            logger.Info("slide {0} of {1}: {2}, {3}", this.position, this.slides.Count, this.slides.Items[this.position - 1].Title.Text, this.state);
+            logger.Info("slide {0} of {1}: {2}, {3}", position, slides.Count, slides.Items[position - 1].Title.Text, state);
         }
 
         private class SlideList : Slides

@@ -1,8 +1,10 @@
 // Stand-in for iTunes' COM application object (iTunesInterop.iTunesApp): a small player in memory
 // over the library in ComData.txt (playlists of tracks). The calls really change what it plays, its
-// state, volume and position; each change is logged.
+// state, volume and position (which runs on while playing); each change is logged. Every object
+// attaches to the one running player, which keeps its state for the life of the server.
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using iTunesInterop;
 
@@ -11,32 +13,36 @@ namespace Stubs.Com
     public class iTunesStandIn : iTunesApp, IITSource, IITPlaylistCollection
     {
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
-        private List<Playlist> playlists = new List<Playlist>();
-        private Track track;
-        private int volume = 50, position;
-        private ITPlayerState state = ITPlayerState.ITPlayerStateStopped;
+        private static List<Playlist> playlists;
+        private static Track track;
+        private static int volume = 50, position;
+        private static ITPlayerState state = ITPlayerState.ITPlayerStateStopped;
+        private static Stopwatch clock = Stopwatch.StartNew();
 
         public iTunesStandIn()
         {
+            if (playlists != null)
+                return;
+            playlists = new List<Playlist>();
             int id = 0;
             foreach (var record in ComData.Records())
             {
                 if (record[0] == "playlist")
                 {
-                    this.playlists.Add(new Playlist(this, ++id, record[1]));
+                    playlists.Add(new Playlist(this, ++id, record[1]));
                 }
                 else if (record[0] == "track")
                 {
-                    var playlist = this.playlists.Last();
+                    var playlist = playlists.Last();
                     playlist.Items.Add(new Track(playlist, ++id, record[1], record[2], int.Parse(record[3])));
                 }
             }
-            this.track = this.playlists[0].Items[0];
+            track = playlists[0].Items[0];
         }
 
         public void PlayPause()
         {
-            if (this.state == ITPlayerState.ITPlayerStatePlaying)
+            if (state == ITPlayerState.ITPlayerStatePlaying)
                 this.Pause();
             else
                 this.Play();
@@ -44,7 +50,7 @@ namespace Stubs.Com
 
         public void Play()
         {
-            this.Set(this.track, this.position, ITPlayerState.ITPlayerStatePlaying);
+            this.Set(track, this.PlayerPosition, ITPlayerState.ITPlayerStatePlaying);
         }
 
         public void Resume()
@@ -54,12 +60,12 @@ namespace Stubs.Com
 
         public void Pause()
         {
-            this.Set(this.track, this.position, ITPlayerState.ITPlayerStateStopped);
+            this.Set(track, this.PlayerPosition, ITPlayerState.ITPlayerStateStopped);
         }
 
         public void Stop()
         {
-            this.Set(this.track, 0, ITPlayerState.ITPlayerStateStopped);
+            this.Set(track, 0, ITPlayerState.ITPlayerStateStopped);
         }
 
         public void NextTrack()
@@ -74,12 +80,12 @@ namespace Stubs.Com
 
         public void FastForward()
         {
-            this.Set(this.track, this.position, ITPlayerState.ITPlayerStateFastForward);
+            this.Set(track, this.PlayerPosition, ITPlayerState.ITPlayerStateFastForward);
         }
 
         public void Rewind()
         {
-            this.Set(this.track, this.position, ITPlayerState.ITPlayerStateRewind);
+            this.Set(track, this.PlayerPosition, ITPlayerState.ITPlayerStateRewind);
         }
 
         public void GotoMusicStoreHomePage()
@@ -95,33 +101,33 @@ namespace Stubs.Com
 
         public int SoundVolume
         {
-            get { return this.volume; }
+            get { return volume; }
             set
             {
-                this.volume = System.Math.Max(0, System.Math.Min(100, value));
-                logger.Info("volume {0}", this.volume);
+                volume = System.Math.Max(0, System.Math.Min(100, value));
+                logger.Info("volume {0}", volume);
             }
         }
 
         public int PlayerPosition
         {
-            get { return this.position; }
-            set { this.Set(this.track, System.Math.Max(0, System.Math.Min(this.track.Duration, value)), this.state); }
+            get { return System.Math.Min(track.Duration, position + (state == ITPlayerState.ITPlayerStatePlaying ? (int)clock.Elapsed.TotalSeconds : 0)); }
+            set { this.Set(track, System.Math.Max(0, System.Math.Min(track.Duration, value)), state); }
         }
 
         public ITPlayerState PlayerState
         {
-            get { return this.state; }
+            get { return state; }
         }
 
         public IITTrack CurrentTrack
         {
-            get { return this.track; }
+            get { return track; }
         }
 
         public IITPlaylist CurrentPlaylist
         {
-            get { return this.track.Playlist; }
+            get { return track.Playlist; }
         }
 
         public IITSource LibrarySource
@@ -136,20 +142,21 @@ namespace Stubs.Com
 
         public IEnumerator GetEnumerator()
         {
-            return this.playlists.GetEnumerator();
+            return playlists.GetEnumerator();
         }
 
         private void Move(int step)
         {
-            var items = this.track.Playlist.Items;
-            this.Set(items[(items.IndexOf(this.track) + step + items.Count) % items.Count], 0, this.state);
+            var items = track.Playlist.Items;
+            this.Set(items[(items.IndexOf(track) + step + items.Count) % items.Count], 0, state);
         }
 
         private void Set(Track track, int position, ITPlayerState state)
         {
-            this.track = track;
-            this.position = position;
-            this.state = state;
+            iTunesStandIn.track = track;
+            iTunesStandIn.position = position;
+            iTunesStandIn.state = state;
+            clock.Restart();
             logger.Info("{0}: {1} - {2} ({3}) at {4}s, {5}", track.Playlist.Name, track.Name, track.Artist, track.trackID, position, state);
         }
 

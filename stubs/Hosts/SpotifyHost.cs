@@ -4,6 +4,7 @@
 // a track really changes the status.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -36,6 +37,7 @@ namespace Hosts
         private List<Entry> entries = new List<Entry>();
         private Entry track;
         private bool playing = true;
+        private Stopwatch played = Stopwatch.StartNew();
         private string oauth = "oauth-" + Guid.NewGuid().ToString("N");
         private string csrf = "csrf-" + Guid.NewGuid().ToString("N");
 
@@ -130,6 +132,7 @@ namespace Hosts
                 this.Log("play " + entry.Name + " in " + context);
                 this.track = entry;
                 this.playing = true;
+                this.played.Restart();
             }
             Entry album = this.track.Parent;
             return new JObject
@@ -138,7 +141,7 @@ namespace Hosts
                 ["shuffle"] = false,
                 ["repeat"] = false,
                 ["volume"] = 0.5,
-                ["playing_position"] = 30.0,
+                ["playing_position"] = Math.Min(200, this.played.Elapsed.TotalSeconds),
                 ["track"] = new JObject
                 {
                     ["length"] = 200,

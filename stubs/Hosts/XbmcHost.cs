@@ -201,6 +201,7 @@ namespace Hosts
                     return new JObject { { "paused", this.paused }, { "playing", true } };
                 case "Stop":
                     this.kind = null;
+                    this.time = 0;
                     break;
                 case "SkipNext":
                 case "SkipPrevious":

@@ -77,6 +77,12 @@ namespace RemoteServer.Tests
                 client.Step("action::track:item=2");
                 var tracks = Pushed(client, "tracks", c => true);
                 Assert.Equal("> Night Train\nHarbor Lights", tracks.Children[2].Text);
+
+                // Opened again, the remote attaches to the same player, still on Night Train.
+                client.Step("close");
+                client.Step("open:Zenvodor.iTunes");
+                client.Step("action::next");
+                Pushed(client, "info", c => c.Text == "Last Call - Quiet Club");
             }
         }
 

@@ -141,6 +141,10 @@ namespace RemoteServer.Tests
                 client.Step("action::dialog:item=5");
                 Assert.Equal(new[] { "sub/" }, List(client));
                 Assert.False(File.Exists(Path.Combine(this.scratch, "a.txt")));
+
+                // The delete refreshed the folder without a step in the history: back leaves it.
+                client.Step("action::back");
+                Assert.DoesNotContain("sub/", List(client));
             }
         }
 

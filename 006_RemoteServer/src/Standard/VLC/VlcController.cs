@@ -70,7 +70,7 @@ namespace Standard.VLC
 
         /// <summary>
         /// Sends a command (none: only asks) with an optional argument to status.xml; the status
-        /// XML that VLC answers, or null when it does not answer.
+        /// XML that VLC answers (kept as Status), or null when it does not answer.
         /// </summary>
         public string Send(string command, string arg, string val)
         {
@@ -87,7 +87,9 @@ namespace Standard.VLC
             {
                 using (WebClient client = this.Client())
                 {
-                    return client.DownloadString(url);
+                    string xml = client.DownloadString(url);
+                    this.Status = VlcStatus.Parse(xml);
+                    return xml;
                 }
             }
             catch (Exception ex)
@@ -149,6 +151,10 @@ namespace Standard.VLC
         /// </summary>
         public void VolumeMute()
         {
+            if (this.Status == null)
+            {
+                this.Send(null, null, null);
+            }
             if (this.Status != null && this.Status.Volume > 0)
             {
                 this.unmuted = this.Status.Volume;

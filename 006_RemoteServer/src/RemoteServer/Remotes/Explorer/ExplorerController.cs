@@ -29,7 +29,7 @@ namespace RemoteServer.Remotes.Explorer
 
     public void Refresh()
     {
-      Navigate(currPath);
+      Navigate(currPath, true);
     }
 
     public void Navigate(int i)
