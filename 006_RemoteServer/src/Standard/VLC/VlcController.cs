@@ -107,7 +107,10 @@ namespace Standard.VLC
             string xml = this.Send(null, null, null);
             bool changed = xml != this.last;
             this.last = xml;
-            this.Status = xml == null ? null : VlcStatus.Parse(xml);
+            if (xml == null)
+            {
+                this.Status = null;
+            }
             return changed;
         }
 
