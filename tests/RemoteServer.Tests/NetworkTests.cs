@@ -25,6 +25,8 @@ namespace RemoteServer.Tests
             using (var client = this.server.Connect())
             {
                 client.Step("open:Custom.Example");
+                // Answered after the open is done, which a datagram could otherwise overtake.
+                client.Step("hash");
                 client.Step("udp:" + ServerFixture.UdpPort);
                 client.Send(new rPacket { Action = PacketAction.Action, Run = "hello", Session = "no such session" });
                 client.Step("action::hello");
