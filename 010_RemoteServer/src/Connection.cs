@@ -268,7 +268,7 @@ namespace RemoteServer
         {
             ConnectionResponse response = null;
 
-            this.ClientCapabilities = packet.Capabilities;
+            this.ClientCapabilities = packet.Capabilities ?? new rCapabilities();
 
             if (!MainSettings.EnablePassword)
             {

@@ -652,11 +652,10 @@ namespace RemoteServer
 			layout.Controls = new List<rControl>();
 			layout.Controls.Add(control);
 			
-			// The handler is read twice, so a remove on another thread between the check and the
-			// call can leave it null.
-			if (this.stateChanged != null)
+			var handler = this.stateChanged;
+			if (handler != null)
 			{
-				this.stateChanged(this, layout);
+				handler(this, layout);
 			}
 		}
 		
@@ -694,15 +693,16 @@ namespace RemoteServer
 				found = false;
 				// Names are tried longest first so that "$ab" is replaced before "$a" can eat its
 				// prefix. The loop repeats until a full pass finds nothing, so values that contain
-				// further "$name" tokens expand too; a value containing its own token never
-				// settles.
+				// further "$name" tokens expand too; a value containing its own token is put in
+				// once, as its token would come back with every pass.
 				foreach (KeyValuePair<string, object> kv in variables.Peek().OrderByDescending(e => e.Key.Length))
 				{
 					string name = "$" + kv.Key;
 					if (value.ContainsIgnoreCase(name))
 					{
-						found = true;
-						value = value.ReplaceIgnoreCase(name, kv.Value.ToString());
+						string replacement = kv.Value.ToString();
+						found = found || !replacement.ContainsIgnoreCase(name);
+						value = value.ReplaceIgnoreCase(name, replacement);
 					}
 				}
 			}
@@ -759,7 +759,10 @@ namespace RemoteServer
 				}
 				// Any failure, such as a file that is not an image, gives null so the caller falls
 				// back to a named icon.
-				return Utility.ImageToByteArray(Image.FromFile(file));
+				using (Image image = Image.FromFile(file))
+				{
+					return Utility.ImageToByteArray(image);
+				}
 			}
 			catch
 			{

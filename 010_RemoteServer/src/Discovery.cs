@@ -51,10 +51,10 @@ namespace RemoteServer
                 {
                     while(active)
                     {
-                        // Drains datagrams on 64556 and discards them; this also overwrites ipep
-                        // with the sender's endpoint, which changes where the beacon loop sends
-                        // next.
-                        udp2.Receive(ref ipep);
+                        // Drains datagrams on 64556 and discards them; the sender's endpoint goes
+                        // to a local, so the beacon keeps its destination.
+                        var sender = new IPEndPoint(IPAddress.Any, 0);
+                        udp2.Receive(ref sender);
                     }
                 });
                 Task.Factory.StartNew(() => {

@@ -60,20 +60,20 @@ namespace RemoteServer
             // value
             MethodInfo has = type.GetMethod("get_HasValue");
             MethodInfo val = type.GetMethod("get_Value");
-            MethodInfo hash = type.GetMethod("GetHashCode");
+            MethodInfo hash = Nullable.GetUnderlyingType(type).GetMethod("GetHashCode", Type.EmptyTypes);
             Label noValue = hasher.DefineLabel();
-            LocalBuilder obj = hasher.DeclareLocal(typeof(Int32));
+            LocalBuilder obj = hasher.DeclareLocal(Nullable.GetUnderlyingType(type));
 
             // Nullable is a struct, so its getters need the argument's address rather than its
-            // value.
-            hasher.Emit(OpCodes.Ldarga_S, 0);
+            // value (a byte operand, as the short form takes).
+            hasher.Emit(OpCodes.Ldarga_S, (byte)0);
             hasher.Emit(OpCodes.Call, has);
             hasher.Emit(OpCodes.Brfalse_S, noValue);
             hasher.Emit(OpCodes.Ldc_I4, 0x187);
-            hasher.Emit(OpCodes.Ldarga_S, 0);
+            hasher.Emit(OpCodes.Ldarga_S, (byte)0);
             hasher.Emit(OpCodes.Call, val);
             hasher.Emit(OpCodes.Stloc_0);
-            // GetHashCode here comes from the Nullable type and is called on the local's address.
+            // GetHashCode of the value's own type, called on the local's address.
             hasher.Emit(OpCodes.Ldloca, obj);
             hasher.Emit(OpCodes.Call, hash);
             hasher.Emit(OpCodes.Add);
@@ -95,12 +95,15 @@ namespace RemoteServer
             var hasher = method.GetILGenerator();
 
             // value
-            MethodInfo hash = type.GetMethod("GetHashCode");
+            MethodInfo hash = type.GetMethod("GetHashCode", Type.EmptyTypes);
             Label noValue = hasher.DefineLabel();
             hasher.Emit(OpCodes.Ldarg_0);
             hasher.Emit(OpCodes.Brfalse_S, noValue);
             hasher.Emit(OpCodes.Ldc_I4, 0x187);
-            hasher.Emit(OpCodes.Ldarg_0);
+            // Through the argument's address, constrained to its type: valid for a value type
+            // (int, bool...) as for a reference type (string).
+            hasher.Emit(OpCodes.Ldarga_S, (byte)0);
+            hasher.Emit(OpCodes.Constrained, type);
             hasher.Emit(OpCodes.Callvirt, hash);
             hasher.Emit(OpCodes.Add);
             hasher.Emit(OpCodes.Ret);
@@ -128,6 +131,9 @@ namespace RemoteServer
             hasher.Emit(OpCodes.Ceq);
             hasher.Emit(OpCodes.Brtrue, notEmpty);
 
+            // The 0 stays on the stack only for the null branch, so both reach the label with one
+            // value.
+            hasher.Emit(OpCodes.Pop);
             hasher.Emit(OpCodes.Ldc_I4_S, (sbyte)0x11);
             foreach (System.Reflection.FieldInfo field in type.GetFields())
             {

@@ -50,9 +50,8 @@ namespace RemoteServer
 		{
 			get
 			{
-				// The date part follows the current culture's short date format, so a new file
-				// starts each day.
-				return Program.GetDataFile("Logs", "Log_" + DateTime.Now.ToShortDateString() + ".txt");
+				// The date part has no path separator in any culture; a new file starts each day.
+				return Program.GetDataFile("Logs", "Log_" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt");
 			}
 		}
 
@@ -133,7 +132,11 @@ namespace RemoteServer
 			// Log to file..
 			try
 			{
-				File.AppendAllLines(Filename, new string[] { item.ToString() });
+				// One append at a time: two at once collide on the file.
+				lock (bufferLockObject)
+				{
+					File.AppendAllLines(Filename, new string[] { item.ToString() });
+				}
 			}
 			catch { }
 		}

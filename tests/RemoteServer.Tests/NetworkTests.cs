@@ -27,6 +27,12 @@ namespace RemoteServer.Tests
                 client.Step("open:Custom.Example");
                 // Answered after the open is done, which a datagram could otherwise overtake.
                 client.Step("hash");
+                using (var other = new UdpClient())
+                {
+                    // An empty and a short datagram of another sender stop nothing.
+                    other.Send(new byte[0], 0, "127.0.0.1", ServerFixture.UdpPort);
+                    other.Send(new byte[3], 3, "127.0.0.1", ServerFixture.UdpPort);
+                }
                 client.Step("udp:" + ServerFixture.UdpPort);
                 client.Send(new rPacket { Action = PacketAction.Action, Run = "hello", Session = "no such session" });
                 client.Step("action::hello");
@@ -38,7 +44,7 @@ namespace RemoteServer.Tests
 
         private static rPacket Post(rPacket packet)
         {
-            using (var web = new System.Net.WebClient())
+            using (var web = new System.Net.WebClient { Encoding = Encoding.UTF8 })
             {
                 var json = web.UploadString("http://127.0.0.1:" + ServerFixture.WebPort + "/", JsonObjects.ToJson(packet, true, false));
                 return JsonObjects.FromJson<rPacket>(json);
@@ -58,6 +64,40 @@ namespace RemoteServer.Tests
             Assert.Null(layout.Layout);
             Post(new rPacket { Action = PacketAction.Action, Session = session, Source = "web", ID = "Custom.Example", Run = "hello" });
             Assert.Equal(0, Post(new rPacket { Action = PacketAction.Handshake, Version = 5 }).Version);
+            // The body's length is counted in bytes.
+            Assert.Equal(PacketAction.Hash, Post(new rPacket { Action = PacketAction.Hash, Session = session, Source = "téléphone" }).Action);
+        }
+
+        [Fact]
+        public void WebRequestSentInPiecesOrWithALineThatIsNoHeaderIsAnswered()
+        {
+            var body = "{\"Action\":1,\"Version\":" + Version.HandshakeCode + "}";
+            var head = "Content-Length: " + body.Length + "\r\n\r\n";
+            Assert.StartsWith("HTTP/1.1 200", RawRequest("POST /", " HTTP/1.1\r\n" + head + body));
+            Assert.StartsWith("HTTP/1.1 200", RawRequest("POST / HTTP/1.1\r\nNo header here\r\n" + head + body));
+        }
+
+        private static string RawRequest(params string[] pieces)
+        {
+            using (var tcp = new TcpClient("127.0.0.1", ServerFixture.WebPort) { NoDelay = true })
+            {
+                tcp.ReceiveTimeout = 5000;
+                var stream = tcp.GetStream();
+                foreach (var piece in pieces)
+                {
+                    var bytes = Encoding.UTF8.GetBytes(piece);
+                    stream.Write(bytes, 0, bytes.Length);
+                    System.Threading.Thread.Sleep(300);
+                }
+                try
+                {
+                    return new System.IO.StreamReader(stream).ReadToEnd();
+                }
+                catch (System.IO.IOException)
+                {
+                    return "";
+                }
+            }
         }
 
         [Fact]
@@ -89,6 +129,17 @@ namespace RemoteServer.Tests
                 udp.Client.ReceiveTimeout = 3000;
                 var endPoint = new IPEndPoint(IPAddress.Any, 0);
                 Assert.Equal(new byte[] { 0, 1, 2, 3 }, udp.Receive(ref endPoint));
+                using (var other = new UdpClient())
+                {
+                    // A datagram to the discovery port does not turn the beacon to its sender.
+                    other.Send(new byte[] { 1 }, 1, "127.0.0.1", 64556);
+                    System.Threading.Thread.Sleep(1200);
+                    while (udp.Available > 0)
+                    {
+                        udp.Receive(ref endPoint);
+                    }
+                    Assert.Equal(new byte[] { 0, 1, 2, 3 }, udp.Receive(ref endPoint));
+                }
             }
         }
     }

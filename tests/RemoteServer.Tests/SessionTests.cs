@@ -31,6 +31,9 @@ namespace RemoteServer.Tests
                 var hello = client.Receive();
                 Assert.Equal("Hello from Example", PushedControl(hello).Text);
                 Assert.Equal("status", PushedControl(hello).ID);
+                // An extra holding its own variable's name is put in once.
+                client.Step("action::echo:$0 each");
+                Assert.Equal("$0 each", PushedControl(client.Receive()).Text);
 
                 client.Step("action:Custom.Example:relay");
                 var relayed = client.Receive();

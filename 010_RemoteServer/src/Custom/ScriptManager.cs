@@ -56,9 +56,12 @@ namespace RemoteServer.Custom
             parms.ReferencedAssemblies.Add("RemoteServer.Script.dll");
 
             CSharpCodeProvider cfp = new CSharpCodeProvider();
-            // Compile errors are not checked here, so a script that fails to compile surfaces when
-            // CompiledAssembly is read.
             CompilerResults r = cfp.CompileAssemblyFromSource(parms, script);
+            cfp.Dispose();
+            if (r.Errors.HasErrors)
+            {
+                throw new InvalidOperationException("Could not compile script: " + r.Errors[0]);
+            }
             Assembly a = r.CompiledAssembly;
 
             foreach (Type t in a.GetExportedTypes())
@@ -78,10 +81,10 @@ namespace RemoteServer.Custom
                         // GetHashCode, so those are registered as actions too.
                         foreach (var m in t.GetMethods())
                         {
-                            // Dictionary.Add throws on a repeated name, so overloaded script
-                            // methods, or the same name from a second Load, fail here.
+                            // A repeated name (an overload, or the same name from a second Load)
+                            // takes the later method.
                             if(m.Name != "Run")
-                                this.actions.Add(m.Name, m);
+                                this.actions[m.Name] = m;
                         }
                     }
                 }

@@ -23,6 +23,12 @@ namespace RemoteServer.Objects
 
         private object ConvertElementToObject(ReaderElement e, Type t)
         {
+            if (e.Type != ReaderTypes.Dictionary)
+            {
+                // An array element that is a plain value (an int, a string...) is that value.
+                return Convert.ChangeType(e.Value, Nullable.GetUnderlyingType(t) ?? t);
+            }
+
             object v = Activator.CreateInstance(t);
 
             foreach (ReaderElement child in e.Children)

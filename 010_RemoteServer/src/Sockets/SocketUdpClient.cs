@@ -58,6 +58,11 @@ namespace RemoteServer.Sockets
 
         public override void Send(IFrame frame)
         {
+            this.Send(frame, null);
+        }
+
+        private void Send(IFrame frame, IPEndPoint endpoint)
+        {
             if (this.active)
             {
                 var data = SocketUtility.PacketToBytes(frame.Packet, frame.Encryption);
@@ -65,7 +70,7 @@ namespace RemoteServer.Sockets
                 {
                     // Adds the 4-byte big-endian length prefix, matching the 4 bytes HandleReceive
                     // skips.
-                    this.BeginSend(this.framer.GetFrameBytes(data));
+                    this.BeginSend(this.framer.GetFrameBytes(data), endpoint);
                 }
                 else
                 {
@@ -106,16 +111,11 @@ namespace RemoteServer.Sockets
                     {
                         // Decoding runs on the thread pool so the next receive can be posted at
                         // once. Because of this, frames may be handled out of order.
-                        ThreadPool.QueueUserWorkItem(new WaitCallback(this.HandleReceive), receivedBytes);
+                        ThreadPool.QueueUserWorkItem(state => this.HandleReceive(receivedBytes, endpoint));
+                    }
 
-                        this.BeginReceive();
-                    }
-                    else
-                    {
-                        // An empty datagram is treated as the end of the session and stops the
-                        // client.
-                        this.Stop(IDisconnectReason.Stopped);
-                    }
+                    // An empty datagram is valid and ends nothing: the client serves every sender.
+                    this.BeginReceive();
                 }
                 catch (Exception ex)
                 {
@@ -125,16 +125,19 @@ namespace RemoteServer.Sockets
             }
         }
 
-        private void HandleReceive(object state)
+        private void HandleReceive(byte[] data, IPEndPoint sender)
         {
             if (this.active)
             {
                 try
                 {
-                    var data = (byte[])state;
-
-                    // The prefix is skipped without being checked against the datagram size. A
-                    // datagram under 4 bytes throws here and stops the client.
+                    // A datagram too short to hold a frame is one sender's fault: it is dropped,
+                    // and the client goes on serving the others.
+                    if (data.Length <= 4)
+                    {
+                        logger.Warn("Could not receive frame");
+                        return;
+                    }
                     var frameData = new byte[data.Length - 4];
                     Buffer.BlockCopy(data, 4, frameData, 0, frameData.Length);
 
@@ -147,7 +150,12 @@ namespace RemoteServer.Sockets
                             Length = frameData.Length,
                             Packet = packet
                         };
-                        this.OnFrameReceived(this, frame);
+                        // A reply goes back to the datagram's sender.
+                        var reply = this.OnFrameReceived(this, frame);
+                        if (reply != null)
+                        {
+                            this.Send(reply, sender);
+                        }
                     }
                     else
                     {
@@ -162,15 +170,15 @@ namespace RemoteServer.Sockets
             }
         }
 
-        private void BeginSend(byte[] data)
+        private void BeginSend(byte[] data, IPEndPoint endpoint)
         {
             if (this.active)
             {
                 try
                 {
-                    // Sends with no endpoint, so the UdpClient must already be connected to a peer
-                    // for this to succeed.
-                    this.client.BeginSend(data, data.Length, new AsyncCallback(this.EndSend), this.client);
+                    // To the given sender; with no endpoint the UdpClient must already be connected
+                    // to a peer for this to succeed.
+                    this.client.BeginSend(data, data.Length, endpoint, new AsyncCallback(this.EndSend), this.client);
                 }
                 catch (Exception ex)
                 {

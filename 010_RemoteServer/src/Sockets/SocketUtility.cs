@@ -52,7 +52,7 @@ namespace RemoteServer.Sockets
 
         /// <summary>
         /// Output is one flag byte (1 = encrypted, 0 = plain) followed by the body. Returns null
-        /// only when serialization fails.
+        /// when serialization or encryption fails.
         /// </summary>
         public static byte[] PacketToBytes(rPacket packet, bool encrypt)
         {
@@ -76,9 +76,9 @@ namespace RemoteServer.Sockets
                     }
                     catch (Exception ex)
                     {
-                        // When encryption throws, the plain bytes are sent but still flagged 1, so
-                        // the receiver will try to decrypt them.
+                        // Nothing is sent rather than the plain bytes flagged as encrypted.
                         logger.WarnException("Could not encrypt packet", ex);
+                        return null;
                     }
                 }
 

@@ -13,6 +13,7 @@ namespace RemoteServer.Interface.Web
         public event Action<WebSocket> Disconnected;
         private SocketEx client;
         private String buffer;
+        private Decoder decoder = Encoding.UTF8.GetDecoder();
 
         public WebSocket(SocketEx client)
         {
@@ -54,7 +55,10 @@ namespace RemoteServer.Interface.Web
 
         private void OnReceived(SocketEx client, Byte[] data)
         {
-            buffer += Encoding.UTF8.GetString(data);
+            // One decoder for the connection keeps a character split between two reads whole.
+            char[] chars = new char[this.decoder.GetCharCount(data, 0, data.Length)];
+            this.decoder.GetChars(data, 0, data.Length, chars, 0);
+            buffer += new string(chars);
             string[] headerLines = buffer.Split(new string[] { "\r\n" }, System.StringSplitOptions.None);
             WebRequest req = new WebRequest();
             WebSocket.RequestParseState state = WebSocket.RequestParseState.Request;
@@ -65,6 +69,11 @@ namespace RemoteServer.Interface.Web
                     case WebSocket.RequestParseState.Request:
                         // Request
                         string[] requestSplit = it.Split(new char[] { ' ' });
+                        if (requestSplit.Length < 3)
+                        {
+                            // Not a whole request line yet: wait for more data.
+                            return;
+                        }
                         req.Method = requestSplit[0].Trim();
                         req.URL = requestSplit[1].Trim();
                         int i = req.URL.IndexOf('?');
@@ -107,11 +116,14 @@ namespace RemoteServer.Interface.Web
                         }
                         else
                         {
-                            // Split on first ':'
+                            // Split on first ':'; a line without one is no header and is skipped.
                             int index = it.IndexOf(':');
-                            string key = it.Substring(0, index).Trim().ToLower();
-                            string value = it.Substring(index + 1).Trim();
-                            req.Headers.Add(key, value);
+                            if (index > -1)
+                            {
+                                string key = it.Substring(0, index).Trim().ToLower();
+                                string value = it.Substring(index + 1).Trim();
+                                req.Headers[key] = value;
+                            }
                         }
                         break;
                     case WebSocket.RequestParseState.Body:
@@ -131,7 +143,8 @@ namespace RemoteServer.Interface.Web
             if (req.Headers.ContainsKey("content-length"))
             {
                 int expectedLength = int.Parse(req.Headers["content-length"]);
-                if (req.Body.Length != expectedLength)
+                // The length counts bytes, not characters.
+                if (Encoding.UTF8.GetByteCount(req.Body) != expectedLength)
                 {
                     // We don't have the whole body yet, so just skip
                     // and return so we can wait for more data.

@@ -75,6 +75,7 @@ namespace RemoteServer.Sockets.Raw
                 {
                     logger.ErrorException("Could not start TCP listener", ex);
                 }
+                listener.Close();
                 return;
             }
             catch (Exception ex)
