@@ -292,30 +292,34 @@ namespace RemoteServer.Remotes.MediaMonkey
             {
 
                 // The fallback adds every control without checking Set, so the client receives a
-                // full state in this path.
+                // full state in this path. The player just failed, so nothing is asked of it: the
+                // position and volume are the last ones seen, and info and the play icon are
+                // recorded, so that the next good poll sends the song and icon again.
+                info.Set("[Not Running]");
+                playing.Set(false);
                 l.Controls.Add(new rControl()
                 {
                     ID = "info",
-                    Text = sdb.Player.CurrentSong.Title != null ? sdb.Player.CurrentSong.Title : "[Not Running]"
+                    Text = info
                 });
 
                 l.Controls.Add(new rControl()
                 {
                     ID = "pos",
-                    Progress = sdb.Player.PlaybackTime,
-                    ProgressMax = sdb.Player.CurrentSongLength,
+                    Progress = pos,
+                    ProgressMax = max,
                 });
 
                 l.Controls.Add(new rControl()
                 {
                     ID = "p",
-                    Icon = (sbyte)(sdb.Player.isPlaying && !sdb.Player.isPaused ? rIcon.Pause : rIcon.Play),
+                    Icon = (sbyte)rIcon.Play,
                 });
 
                 l.Controls.Add(new rControl()
                 {
                     ID = "vol",
-                    Progress = (int)(sdb.Player.Volume * 100)
+                    Progress = vol
                 });
             }
             return l;

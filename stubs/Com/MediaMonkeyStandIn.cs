@@ -2,8 +2,10 @@
 // player in memory whose now-playing list is the library in ComData.txt. The calls really change
 // the song, play and pause, volume, position and ratings; each change is logged. It has no SQL engine.
 // Every object attaches to the one running player, which keeps its state for the life of the server.
+// A test may close the program (Running), after which its player cannot be reached.
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using MediaMonkeyInterop;
 
 namespace Stubs.Com
@@ -15,6 +17,11 @@ namespace Stubs.Com
         private static int index, time;
         private static double volume = 0.5;
         private static bool playing, paused;
+
+        /// <summary>
+        /// Set to false, the program is closed: its player can no longer be reached.
+        /// </summary>
+        public static bool Running = true;
 
         public MediaMonkeyStandIn()
         {
@@ -30,7 +37,12 @@ namespace Stubs.Com
 
         public SDBPlayer Player
         {
-            get { return this; }
+            get
+            {
+                if (!Running)
+                    throw new COMException("The RPC server is unavailable.", unchecked((int)0x800706BA));
+                return this;
+            }
         }
 
         public SDBDatabase Database

@@ -105,6 +105,26 @@ namespace RemoteServer.Tests
         }
 
         [Fact]
+        public void MediaMonkeySaysNotRunningWhileThePlayerIsClosedAndTheSongOnceItIsBack()
+        {
+            using (var client = this.server.Connect())
+            {
+                client.Step("open:Zenvodor.MediaMonkey");
+                var song = Pushed(client, "info", c => true).Text;
+                Stubs.Com.MediaMonkeyStandIn.Running = false;
+                try
+                {
+                    Pushed(client, "info", c => c.Text == "[Not Running]");
+                }
+                finally
+                {
+                    Stubs.Com.MediaMonkeyStandIn.Running = true;
+                }
+                Pushed(client, "info", c => c.Text == song);
+            }
+        }
+
+        [Fact]
         public void PowerPointAdvancedMovesTheShowAndShowsTitleNotesAndSlides()
         {
             using (var client = this.server.Connect())
