@@ -230,6 +230,7 @@ namespace Drarotec
                 // checksum.
                 while (pending.Count >= 5) //Min Payload Size
                 {
+                    long start = ms.Position;
                     Frame frame = new Frame();
                     frame.Error = false;
                     frame.Header = br.ReadByte();
@@ -273,10 +274,12 @@ namespace Drarotec
                             break;
                     }
 
+                    // The checksum is the last byte of the declared length, whatever the command
+                    // read before it, so the reader stays aligned with the list trimmed below. A
+                    // declared length under the five framing bytes still moves the reader past them.
+                    ms.Position = start + Math.Max(frame.Length, (short)5) - 1;
                     frame.CRC = br.ReadByte();
 
-                    // Removing the frame length from the list keeps it aligned with the snapshot
-                    // reader when parsing consumed exactly that many bytes.
                     pending.RemoveRange(0, frame.Length);
                 }
             }
