@@ -132,9 +132,10 @@ namespace Drarotec
             {
                 SetStatus("Waiting for signal...");
                 // Clears the previous code in an open dialog so a stale result is not mistaken for
-                // the new one.
-                if (diag != null)
-                    diag.SetCode("");
+                // the new one. The field is read once, as the pool thread nulls it on closing.
+                ResultDialog open = diag;
+                if (open != null)
+                    open.SetCode("");
                 asOne.Learn();
             }
         }
@@ -155,7 +156,8 @@ namespace Drarotec
 
         void ShowCode(string code)
         {
-            if (diag == null)
+            ResultDialog open = diag;
+            if (open == null)
             {
                 diag = new ResultDialog(code);
                 // ShowDialog blocks this pool thread until the user closes the dialog.
@@ -164,7 +166,7 @@ namespace Drarotec
                 diag = null;
             }
             else
-                diag.SetCode(code);
+                open.SetCode(code);
         }
 
         void SetStatus(string s)
