@@ -31,7 +31,8 @@ namespace XbmcJson
             }
             // Reached only when the token is neither an array nor an object. With a debugger
             // attached this pauses here before the empty string is returned.
-            System.Diagnostics.Debugger.Break();
+            if (System.Diagnostics.Debugger.IsAttached)
+                System.Diagnostics.Debugger.Break();
             return "";
         }
     }
