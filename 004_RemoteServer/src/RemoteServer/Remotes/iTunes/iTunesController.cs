@@ -11,6 +11,10 @@ namespace RemoteServer.Remotes.iTunes {
     class iTunesController {
 
         iTunesApp app;
+        /// <summary>
+        /// The volume before muting, which unmuting restores.
+        /// </summary>
+        int unmutedVolume;
 
         public iTunesController() {
             app = new iTunesApp();
@@ -72,10 +76,12 @@ namespace RemoteServer.Remotes.iTunes {
         }
 
         public void ToggleMute() {
-            // This always sets the volume to 0 and never restores the earlier level, so pressing
-            // it again leaves the sound muted.
-            try { app.SoundVolume = 0; }
-            catch (Exception) { }
+            try {
+                if (app.SoundVolume > 0) {
+                    unmutedVolume = app.SoundVolume;
+                    app.SoundVolume = 0;
+                } else app.SoundVolume = unmutedVolume;
+            } catch (Exception) { }
         }
 
         public void SetVolume(int volume) {
