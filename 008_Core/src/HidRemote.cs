@@ -22,7 +22,7 @@ namespace Core
 
             l.Error = "Core HID service.";
             l.Actions = new List<rAction>();
-            l.Actions.AddRange(new rAction[]{ (rAction)"Joystick" });
+            l.Actions.AddRange(new rAction[]{ (rAction)"Joystick", (rAction)"Throttle" });
 
             return l;
         }
