@@ -112,6 +112,17 @@ namespace RemoteServer.Tests
         }
 
         [Fact]
+        public void VlcThatDoesNotAnswerHasNoPositionToJumpOrSeekFrom()
+        {
+            VlcRemote.BasePort = ServerFixture.FreePort();
+            var vlc = new VlcRemote();
+            vlc.OnActivated();
+            Assert.Null(vlc.OnAction("Jump Forward", rExtras.Empty));
+            Assert.Null(vlc.OnAction("Jump Back", rExtras.Empty));
+            Assert.Null(vlc.OnAction("pos_stop", rExtras.Empty));
+        }
+
+        [Fact]
         public void PlexListsPlayersAndSendsCommandsToTheChosenOne()
         {
             using (var host = new PlexHost())

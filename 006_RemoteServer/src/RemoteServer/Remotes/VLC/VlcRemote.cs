@@ -246,11 +246,14 @@ namespace RemoteServer.Remotes.VLC
                     PlaylistsItem(extras.GetInt("item", 0));
                     break;
                 case "jump forward":
-                    // Both jumps are passed the current time from the latest status.
-                    vlc.JumpForward(vlc.Status.Time);
+                    // Both jumps are passed the current time from the latest status; there is none
+                    // while VLC does not answer, and then there is nothing to jump.
+                    if (vlc.Status != null)
+                        vlc.JumpForward(vlc.Status.Time);
                     break;
                 case "jump back":
-                    vlc.JumpBack(vlc.Status.Time);
+                    if (vlc.Status != null)
+                        vlc.JumpBack(vlc.Status.Time);
                     break;
             }
             return null;
@@ -315,13 +318,17 @@ namespace RemoteServer.Remotes.VLC
         private void OnPosStop(int prog)
         {
             sliding = false;
-            double len = vlc.Status.Length;
+            double len = vlc.Status == null ? 0 : vlc.Status.Length;
             double val = prog;
 
             // Progress uses the same units as Length, because ProgressMax was set to Length. For
-            // example, a drop at 90 of 360 seeks to 25 percent.
-            int perc = (int)((val / len) * 100);
-            vlc.Seek(perc);
+            // example, a drop at 90 of 360 seeks to 25 percent. Without a length (VLC does not
+            // answer, or a live stream) there is no position to seek to.
+            if (len > 0)
+            {
+                int perc = (int)((val / len) * 100);
+                vlc.Seek(perc);
+            }
             ChangeState();
          }
 
