@@ -45,6 +45,9 @@ intptr_t SendMessageA(intptr_t handle, int message, intptr_t wparam, intptr_t lp
         return 0;
     if (!strcmp(window->cls, "msctls_trackbar32"))
         return trackbar_message(handle, message, wparam, lparam);
+    /* Winamp's IPC_ISPLAYING asks, and changes nothing: paused or stopped as the title says, as Winamp's does. */
+    if (message == 1024 && lparam == 104)
+        return strstr(window->title, "[Paused]") ? 3 : strstr(window->title, "[Stopped]") ? 0 : 1;
     desktop_log("message %s %d %ld %ld", window->cls, message, (long)wparam, (long)lparam);
     return 0;
 }

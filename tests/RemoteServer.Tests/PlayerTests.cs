@@ -66,6 +66,11 @@ namespace RemoteServer.Tests
                 client.Step("action::next");
                 client.Step("action::play pause");
                 Assert.Equal(new[] { "message Winamp v1.x 273 40048 0", "message Winamp v1.x 273 40046 0" }, Desktop.Lines(2));
+
+                // A stopped player is started, not paused.
+                Desktop.Set("Winamp v1.x|song.mp3 - KMPlayer [Stopped]|kmplayer");
+                client.Step("action::play pause");
+                Assert.Equal(new[] { "message Winamp v1.x 273 40045 0" }, Desktop.Lines(1));
             }
         }
 

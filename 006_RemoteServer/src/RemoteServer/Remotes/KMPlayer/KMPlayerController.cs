@@ -63,9 +63,8 @@ namespace RemoteServer.Remotes.KMPlayer
 
         public void PlayPause()
         {
-            // GetInfo always reports Playing, so this always takes the PauseUnpause path and Play
-            // is never reached from here.
-            if (GetInfo().State != KMPlayerState.Playing)
+            // A stopped player is started; a playing or paused one is toggled by PauseUnpause.
+            if (GetInfo().State == KMPlayerState.Stopped)
             {
                 Play();
                 return;
@@ -110,8 +109,9 @@ namespace RemoteServer.Remotes.KMPlayer
                 info.Content = "[Not Playing]";
             }
 
-            // Fixed state: equality checks and PlayPause see Playing whatever the window shows.
-            info.State = KMPlayerState.Playing;
+            // Winamp's IPC_ISPLAYING (WM_USER with 104) answers 1 playing, 3 paused, 0 stopped.
+            int playing = Native.SendMessage(interop.Handle, 1024, 0, 104);
+            info.State = playing == 1 ? KMPlayerState.Playing : playing == 3 ? KMPlayerState.Paused : KMPlayerState.Stopped;
             return info;
         }
     }
