@@ -29,11 +29,13 @@ namespace RemoteServer.Tests
                 client.Step("action::play");
                 client.Step("action::volume up");
                 client.Step("action::big green");
+                client.Step("action::resume");
                 Assert.Equal(new[] {
                     "foreground eHome Render Window Windows Media Center", "key VK_PLAY down", "key VK_PLAY up",
                     "foreground eHome Render Window Windows Media Center", "key VK_VOLUME_UP down", "key VK_VOLUME_UP up",
                     "foreground eHome Render Window Windows Media Center", "key VK_CONTROL down", "key VK_G down", "key VK_G up", "key VK_CONTROL up",
-                }, Desktop.Lines(11));
+                    "foreground eHome Render Window Windows Media Center", "key VK_PLAY down", "key VK_PLAY up",
+                }, Desktop.Lines(14));
             }
         }
 

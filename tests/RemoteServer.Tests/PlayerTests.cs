@@ -35,8 +35,8 @@ namespace RemoteServer.Tests
         public void BSPlayerSendsItsCommandCodes()
         {
             Desktop.Set("BSPlayer|clip.avi|bsplayer");
-            Assert.Equal(new[] { "message BSPlayer 1026 21 0", "message BSPlayer 1026 105 0", "message BSPlayer 1026 118 0" },
-                this.Run("Example Vendor.BSPlayer", "play pause", "fforw", "chapter"));
+            Assert.Equal(new[] { "message BSPlayer 1026 21 0", "message BSPlayer 1026 105 0", "message BSPlayer 1026 118 0", "message BSPlayer 1026 21 0" },
+                this.Run("Example Vendor.BSPlayer", "play pause", "fforw", "chapter", "pause"));
         }
 
         [Fact]

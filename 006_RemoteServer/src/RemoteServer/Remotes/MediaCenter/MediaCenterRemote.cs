@@ -301,6 +301,7 @@ namespace RemoteServer.Remotes.MediaCenter
                 case "next":
                     KeyboardActions.KeyStroke(KeyNext);
                     break;
+                case "resume":
                 case "play":
                     KeyboardActions.KeyStroke(KeyPlay);
                     break;

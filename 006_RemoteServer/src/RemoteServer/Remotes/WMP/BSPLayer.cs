@@ -303,6 +303,7 @@ namespace RemoteServer.Remotes.WMP
                 case "zoom in": this.interop.Send(WM_BSP_CMD, BSP_ZoomIn,0); break;
                 case "zoom out":this.interop.Send(WM_BSP_CMD, BSP_ZoomOut, 0); break;
                 case "zoom normal":this.interop.Send(WM_BSP_CMD, BSP_Zoom100, 0); break;
+                case "pause":
                 case "play pause":this.interop.Send(WM_BSP_CMD, BSP_Pause, 0); break;
                 case "fullscreen":this.interop.Send(WM_BSP_CMD, BSP_FS_Switch, 0); break;
                 case "volume up":this.interop.Send(WM_BSP_CMD, BSP_VolUp, 0); break;
