@@ -138,7 +138,8 @@ namespace RemoteServer.Tests
                 Assert.Equal("Bedroom", client.Receive().Layout.Controls.Single().Text);
                 client.Step("action::up");
                 client.Step("action::play");
-                Assert.Equal(new[] { "clients", "clients", "player bedroom navigation/moveUp (1)", "player bedroom playback/play (2)" }, Lines(host, 4));
+                client.Step("action::play pause");
+                Assert.Equal(new[] { "clients", "clients", "player bedroom navigation/moveUp (1)", "player bedroom playback/play (2)", "player bedroom playback/pause (3)" }, Lines(host, 5));
             }
         }
 

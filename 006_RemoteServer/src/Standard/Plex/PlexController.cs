@@ -375,8 +375,10 @@ namespace Standard.Plex
         {
             try
             {
-                WebClient client = new WebClient();
-                return client.DownloadString(url);
+                using (WebClient client = new WebClient())
+                {
+                    return client.DownloadString(url);
+                }
             } catch {
                 return null;
             }
@@ -409,7 +411,7 @@ namespace Standard.Plex
 
                         case "play": send("playback", "play"); break;
                         case "pause": send("playback", "pause"); break;
-                        case "play pause": send("playback", "play"); break;
+                        case "play pause": send("playback", "pause"); break;
                         case "stop": send("playback", "stop"); break;
                         case "big step back": send("playback", "bigStepBack"); break;
                         case "big step forward": send("playback", "bigStepForward"); break;
@@ -417,6 +419,8 @@ namespace Standard.Plex
                         case "step forward": send("playback", "stepForward"); break;
                         case "next": send("playback", "skipNext"); break;
                         case "previous": send("playback", "skipPrevious"); break;
+                        case "rewind": send("playback", "rewind"); break;
+                        case "forward": send("playback", "fastForward"); break;
                         
                         // Raised from the Players tab list, not from a button.
                         case "select player":
