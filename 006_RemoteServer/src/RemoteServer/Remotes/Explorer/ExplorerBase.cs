@@ -272,7 +272,10 @@ namespace RemoteServer.Remotes.Explorer
           {
             try
             {
-              File.Delete(path);
+              if (Directory.Exists(path))
+                Directory.Delete(path, true);
+              else
+                File.Delete(path);
               controller.Refresh();
               ChangeState();
             }

@@ -128,6 +128,12 @@ namespace RemoteServer.Remotes.MediaPortal
     [Setting("Key Volume Down", IsOptional = false)]
     public static KeySeq KeyVDown = "";
 
+    /// <summary>
+    /// Gets the key for taking a screenshot.
+    /// </summary>
+    [Setting("Key Screenshot", IsOptional = false)]
+    public static KeySeq KeyScreenshot = "";
+
 
     
 
@@ -337,6 +343,10 @@ namespace RemoteServer.Remotes.MediaPortal
 
             case "volume down":
                 KeyboardActions.KeyStroke(KeyVDown);
+                break;
+
+            case "screenshot":
+                KeyboardActions.KeyStroke(KeyScreenshot);
                 break;
 
             // All three slider events go to one handler. "vol_start" matches no case there, so it
