@@ -218,8 +218,10 @@ namespace Tasks
                     break;
                 case 2:
                     // GetProcessById throws ArgumentException if the process is no longer running.
-                    process = Process.GetProcessById(subTask.ProcessID);
-                    process.Kill();
+                    using (process = Process.GetProcessById(subTask.ProcessID))
+                    {
+                        process.Kill();
+                    }
                     ChangeState();
                     break;
             }
@@ -235,15 +237,19 @@ namespace Tasks
                 Children = new[] { new rControl { Type = rControlType.NegOrPosButton, Text = "OK", Sign = rSign.Positive } }
             };
 
-            Process process = Process.GetProcessById(item.ProcessID);
-            if (process.Id == item.ProcessID)
+            using (Process process = Process.GetProcessById(item.ProcessID))
             {
-                // Reads the private working set in bytes and shows it in KB. For example,
-                // 5,242,880 bytes shows as 5120kb.
-                var workingSetCounter = new PerformanceCounter("Process", "Working Set - Private", process.ProcessName);
-                details.Text = "Name: " + process.ProcessName + "\nTitle = " + item.Title + "\n" + "Memory: " + workingSetCounter.RawValue / 1024 + "kb" +
-                    "\nPID = " + item.ProcessID + "\nPriority: " + process.PriorityClass + "\nResponding: " + process.Responding + "\nThreads: " + process.Threads.Count;
-                return details;
+                if (process.Id == item.ProcessID)
+                {
+                    // Reads the private working set in bytes and shows it in KB. For example,
+                    // 5,242,880 bytes shows as 5120kb.
+                    using (var workingSetCounter = new PerformanceCounter("Process", "Working Set - Private", process.ProcessName))
+                    {
+                        details.Text = "Name: " + process.ProcessName + "\nTitle = " + item.Title + "\n" + "Memory: " + workingSetCounter.RawValue / 1024 + "kb" +
+                            "\nPID = " + item.ProcessID + "\nPriority: " + process.PriorityClass + "\nResponding: " + process.Responding + "\nThreads: " + process.Threads.Count;
+                    }
+                    return details;
+                }
             }
 
             details.Text = "No Details found";

@@ -892,17 +892,17 @@ namespace Standard.Spotify
 			string rawUriString = this.api.GetCoverArt(album);
 
 			// create a client to request the cover art.
-			WebClient coverClient = new WebClient();
-
+			using (WebClient coverClient = new WebClient())
 			// Get the cover art data and the bitmaps associated with it.
 			using (MemoryStream coverStream = new MemoryStream(coverClient.DownloadData(rawUriString)))
+			using (Image coverArtImage = Image.FromStream(coverStream))
+			using (Bitmap bitmap = new Bitmap(320, 320))
 			{
-				Image coverArtImage = Image.FromStream(coverStream);
-				Bitmap bitmap = new Bitmap(320, 320);
-
 				// Configure the resize action.
-				Graphics graphics = Graphics.FromImage(bitmap);
-				graphics.DrawImage(coverArtImage, 0, 0, 320, 320);
+				using (Graphics graphics = Graphics.FromImage(bitmap))
+				{
+					graphics.DrawImage(coverArtImage, 0, 0, 320, 320);
+				}
 
 				// Save and return the cover art image data.
 				using (MemoryStream outputStream = new MemoryStream())
