@@ -63,8 +63,7 @@ namespace RemoteServer.Remotes.KMPlayer
 
         public void PlayPause()
         {
-            // A stopped player is started; a playing or paused one is toggled by PauseUnpause.
-            if (GetInfo().State == KMPlayerState.Stopped)
+            if (GetInfo().State != KMPlayerState.Playing)
             {
                 Play();
                 return;
