@@ -39,11 +39,17 @@ namespace Tellstick
         [DllImportAttribute("TelldusCore.dll", EntryPoint = "tdGetNumberOfDevices")]
         private static extern int tdGetNumberOfDevices();
 
+        /// <summary>
+        /// The library owns the strings it returns: they are read with ReadString, which releases them.
+        /// </summary>
         [DllImportAttribute("TelldusCore.dll", EntryPoint = "tdGetName")]
-        private static extern string tdGetName(int intDeviceId);
+        private static extern IntPtr tdGetName(int intDeviceId);
 
         [DllImportAttribute("TelldusCore.dll", EntryPoint = "tdGetModel")]
-        private static extern string tdGetModel(int intDeviceId);
+        private static extern IntPtr tdGetModel(int intDeviceId);
+
+        [DllImportAttribute("TelldusCore.dll", EntryPoint = "tdReleaseString")]
+        private static extern void tdReleaseString(IntPtr stringToRelease);
 
         [DllImportAttribute("TelldusCore.dll", EntryPoint = "tdGetDeviceId")]
         private static extern int tdGetDeviceId(int intDeviceIndex);
@@ -53,6 +59,16 @@ namespace Tellstick
 
         [DllImportAttribute("TelldusCore.dll", EntryPoint = "tdMethods")]
         private static extern int tdMethods(int intDeviceId, int intMethodSupported);
+
+        /// <summary>
+        /// Copies a string the library returned and hands it back to the library's release call.
+        /// </summary>
+        private static string ReadString(IntPtr text)
+        {
+            string value = Marshal.PtrToStringAnsi(text);
+            tdReleaseString(text);
+            return value;
+        }
 
 
         /// <summary>
@@ -154,8 +170,8 @@ namespace Tellstick
                 try
                 {
                     int id = tdGetDeviceId(i);
-                    string name = tdGetName(id);
-                    string model = tdGetModel(id);
+                    string name = ReadString(tdGetName(id));
+                    string model = ReadString(tdGetModel(id));
 
                     // 19 asks about TURNON, TURNOFF and DIM together; the answer is tested against
                     // those same flags below.

@@ -2,7 +2,8 @@
  * "id<TAB>name<TAB>model<TAB>methods<TAB>state", in the file named by RS_TELLSTICK_DEVICES (an example:
  * stubs/tellstick.txt); methods is the sum of the method flags (turn on 1, turn off 2, dim 16), state
  * is "off", "on" or a dim level. Each command changes the device's state in that file and is written
- * as one line to the file named by RS_TELLSTICK_LOG (stderr when unset). */
+ * as one line to the file named by RS_TELLSTICK_LOG (stderr when unset). The names and models it
+ * returns are its own memory, which only tdReleaseString may free. */
 #include "desktop.h"
 
 #define MAX_DEVICES 64
@@ -114,19 +115,31 @@ int tdGetDeviceId(int index)
     return index >= 0 && index < count ? devices[index].id : -1;
 }
 
-/* The caller frees the returned text. */
+/* A returned text lies behind a header of the library's block, so free() on it fails. */
+static char *text(const char *value)
+{
+    char *block = calloc(1, 16 + strlen(value) + 1);
+    return strcpy(block + 16, value);
+}
+
+void tdReleaseString(char *string)
+{
+    if (string)
+        free(string - 16);
+}
+
 char *tdGetName(int id)
 {
     device_t devices[MAX_DEVICES];
     device_t *device = find_device(devices, read_devices(devices), id);
-    return strdup(device ? device->name : "");
+    return text(device ? device->name : "");
 }
 
 char *tdGetModel(int id)
 {
     device_t devices[MAX_DEVICES];
     device_t *device = find_device(devices, read_devices(devices), id);
-    return strdup(device ? device->model : "");
+    return text(device ? device->model : "");
 }
 
 int tdMethods(int id, int supported)

@@ -72,6 +72,13 @@ namespace RemoteServer.Tests
         }
 
         [Fact]
+        public void TellstickReadsNamesAndModelsTheLibraryOwns()
+        {
+            File.WriteAllText(Devices, "1\tLamp\tswitch\t3\toff\n2\tHall\tdimmer\t19\toff\n");
+            Assert.Equal(new[] { "Lamp switch", "Hall dimmer" }, TellstickController.GetDevices().Select(d => d.Name + " " + d.Model));
+        }
+
+        [Fact]
         public void TellstickLiveLogsInStoresTheTokenAndSwitchesItsDevicesInLaterSessions()
         {
             using (var host = new TellstickHost())
