@@ -19,20 +19,24 @@ namespace Tellstick
 		/// </summary>
 		public const int TELLSTICK_TURNOFF = 2;
 		public const int TELLSTICK_DIM = 16;
+		/// <summary>
+		/// A command's result on success; the library's error codes are negative.
+		/// </summary>
+		public const int TELLSTICK_SUCCESS = 0;
 
 
         /// <summary>
-        /// The native library is loaded by name at the first call, and each wrapper below catches
-        /// any failure.
+        /// The native library is loaded by name at the first call; a missing library and a command's
+        /// error both reach the caller as exceptions.
         /// </summary>
         [DllImportAttribute("TelldusCore.dll", EntryPoint = "tdTurnOn")]
-        private static extern bool tdTurnOn(int intDeviceId);
+        private static extern int tdTurnOn(int intDeviceId);
 
         [DllImportAttribute("TelldusCore.dll", EntryPoint = "tdTurnOff")]
-        private static extern bool tdTurnOff(int intDeviceId);
+        private static extern int tdTurnOff(int intDeviceId);
 
         [DllImportAttribute("TelldusCore.dll", EntryPoint = "tdDim")]
-        private static extern bool tdDim(int intDeviceId, int intDimLevel);
+        private static extern int tdDim(int intDeviceId, int intDimLevel);
 
 
 
@@ -70,6 +74,16 @@ namespace Tellstick
             return value;
         }
 
+        /// <summary>
+        /// Throws when the library answers a command with anything but success.
+        /// </summary>
+        private static void Check(int result, int deviceID, string command)
+        {
+            if (result != TELLSTICK_SUCCESS)
+            {
+                throw new InvalidOperationException("Tellstick " + command + " of device " + deviceID + " failed with error " + result);
+            }
+        }
 
         /// <summary>
         /// The tdTurnOn method will send a turn on command to the device specified by the deviceId value.
@@ -79,15 +93,7 @@ namespace Tellstick
         // tdMethods = 3 = tdTurnOn & tdTurnOff
         public static void TurnOn(int deviceID)
         {
-            // Failures, including a missing native library, are swallowed, and the native bool
-            // result is ignored, so the caller never learns whether the command worked.
-            try
-            {
-                tdTurnOn(deviceID);
-            }
-            catch (Exception ex)
-            {
-            }
+            Check(tdTurnOn(deviceID), deviceID, "turn on");
         }
 
         /// <summary>
@@ -97,14 +103,7 @@ namespace Tellstick
 
         public static void TurnOff(int deviceID)
         {
-            try
-            {
-                tdTurnOff(deviceID);
-            }
-            catch (Exception ex)
-            {
-            }
-                
+            Check(tdTurnOff(deviceID), deviceID, "turn off");
         }
 
 
@@ -124,13 +123,7 @@ namespace Tellstick
                 TurnOff(deviceID);
                 return;
             }
-            try
-            {
-                tdDim(deviceID, dimValue);
-            }
-            catch (Exception ex)
-            {
-            }
+            Check(tdDim(deviceID, dimValue), deviceID, "dim");
         }
 
 

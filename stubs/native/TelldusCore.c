@@ -2,8 +2,9 @@
  * "id<TAB>name<TAB>model<TAB>methods<TAB>state", in the file named by RS_TELLSTICK_DEVICES (an example:
  * stubs/tellstick.txt); methods is the sum of the method flags (turn on 1, turn off 2, dim 16), state
  * is "off", "on" or a dim level. Each command changes the device's state in that file and is written
- * as one line to the file named by RS_TELLSTICK_LOG (stderr when unset). The names and models it
- * returns are its own memory, which only tdReleaseString may free. */
+ * as one line to the file named by RS_TELLSTICK_LOG (stderr when unset); it returns TELLSTICK_SUCCESS
+ * (0), or -3 for no such device and -4 for a method the device lacks. The names and models it returns
+ * are its own memory, which only tdReleaseString may free. */
 #include "desktop.h"
 
 #define MAX_DEVICES 64
@@ -72,7 +73,7 @@ static int command(int id, int method, int level)
     if (!device || !(device->methods & method))
     {
         log_line("%s %d: no such device or method", names[method], id);
-        return 0;
+        return device ? -4 : -3;
     }
     if (method == 16)
         snprintf(device->state, sizeof device->state, "%d", level);
@@ -84,7 +85,7 @@ static int command(int id, int method, int level)
     if (file)
         fclose(file);
     log_line("%s %d %s %s", names[method], id, device->name, device->state);
-    return 1;
+    return 0;
 }
 
 int tdTurnOn(int id)

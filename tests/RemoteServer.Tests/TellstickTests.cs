@@ -79,6 +79,15 @@ namespace RemoteServer.Tests
         }
 
         [Fact]
+        public void TellstickCommandsTheLibraryRefusesThrow()
+        {
+            File.WriteAllText(Devices, "1\tLamp\tswitch\t3\toff\n");
+            Assert.Throws<InvalidOperationException>(() => TellstickController.TurnOn(3));
+            Assert.Throws<InvalidOperationException>(() => TellstickController.TurnOff(3));
+            Assert.Throws<InvalidOperationException>(() => TellstickController.Dim(1, 100));
+        }
+
+        [Fact]
         public void TellstickLiveLogsInStoresTheTokenAndSwitchesItsDevicesInLaterSessions()
         {
             using (var host = new TellstickHost())
