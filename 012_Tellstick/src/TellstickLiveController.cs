@@ -13,8 +13,8 @@ namespace Tellstick
 
     /// <summary>
     /// Static helpers that build request URLs for the online XML API and send each one as a signed
-    /// GET through SendCommand. Query values are concatenated into the URL as they are, without
-    /// escaping.
+    /// GET through SendCommand. Text values (names, settings) are escaped into the query; ids and
+    /// values chosen by the code are concatenated as they are.
     /// </summary>
     public class TellstickLiveController
     {
@@ -37,22 +37,18 @@ namespace Tellstick
             return SendCommand(TellstickLive.Address + "/xml/device/" + Action + "?id=" + id, connection);
         }
 
-        /// <summary>
-        /// Name, protocol and model are appended unescaped, so a space, '&amp;' or '#' in a name
-        /// would split or cut off the query.
-        /// </summary>
         public static string Add(int clientID, string name, string protocol, string model, ConnectionDetails connection)
         {
             return SendCommand(
-                TellstickLive.Address + "/xml/device/Add?clientId=" + clientID + "&name=" + name + "&protocol=" + protocol +
-                "&model=" + model, connection);
+                TellstickLive.Address + "/xml/device/Add?clientId=" + clientID + "&name=" + Uri.EscapeDataString(name) +
+                "&protocol=" + Uri.EscapeDataString(protocol) + "&model=" + Uri.EscapeDataString(model), connection);
         }
 
         public static string Command(int id, string method, string value, ConnectionDetails connection)
         {
             return
                 SendCommand(
-                    TellstickLive.Address + "/xml/device/command?id=" + id + "&method=" + method + "&value=" + value,
+                    TellstickLive.Address + "/xml/device/command?id=" + id + "&method=" + method + "&value=" + Uri.EscapeDataString(value ?? ""),
                     connection);
         }
 
@@ -64,15 +60,15 @@ namespace Tellstick
         public static string Set(int id, string newvalue, string field, ConnectionDetails connection)
         {
             return SendCommand(
-                TellstickLive.Address + "/xml/device/Set" + field + "?id=" + id + "&" + field + "=" + newvalue, connection);
+                TellstickLive.Address + "/xml/device/Set" + field + "?id=" + id + "&" + field + "=" + Uri.EscapeDataString(newvalue), connection);
         }
 
         public static string SetParameter(int id, string parameter, string value, ConnectionDetails connection)
         {
             return
                 SendCommand(
-                    TellstickLive.Address + "/xml/device/SetParameter?id=" + id + "&parameter=" + parameter + "&value="
-                    + value, connection);
+                    TellstickLive.Address + "/xml/device/SetParameter?id=" + id + "&parameter=" + Uri.EscapeDataString(parameter) + "&value="
+                    + Uri.EscapeDataString(value), connection);
         }
 
         #endregion
@@ -112,7 +108,7 @@ namespace Tellstick
 
         public static string ClientSetName(int id, string name, ConnectionDetails connection)
         {
-            return SendCommand(TellstickLive.Address + "/xml/client/setname?id=" + id + "&name=" + name, connection);
+            return SendCommand(TellstickLive.Address + "/xml/client/setname?id=" + id + "&name=" + Uri.EscapeDataString(name), connection);
         }
 
         public static string ClientListXml(string extra, ConnectionDetails connection)

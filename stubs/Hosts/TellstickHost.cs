@@ -1,6 +1,6 @@
 // Stand-in for TellStick Live, the online service of the TellStick devices: the OAuth 1.0a token
-// endpoints, for any consumer, and the XML API calls of the Tellstick Live! remote, over devices and
-// sensors in memory that the calls change. The signatures are not checked (a consumer's secret is not
+// endpoints, for any consumer, and the XML API calls of the Tellstick Live! remote (and of adding and
+// renaming a device), over devices and sensors in memory that the calls change. The signatures are not checked (a consumer's secret is not
 // known here), a request token needs no visit to the authorize page before it is exchanged, and an
 // API call needs an access token that this host issued.
 using System;
@@ -103,6 +103,17 @@ namespace Hosts
                     device.State = method;
                     device.Level = method == 16 ? int.Parse(request.QueryString["level"]) : method == 1 ? 255 : 0;
                     this.Log(path.Substring(12) + " " + id + " " + device.Name + " " + (method == 16 ? device.Level.ToString() : method == 1 ? "on" : "off"));
+                    this.Reply(context, "<device status=\"success\"/>");
+                    return;
+                case "/xml/device/add":
+                    device = new Device { Id = this.devices.Max(d => d.Id) + 1, Name = request.QueryString["name"], Methods = 3 };
+                    this.devices.Add(device);
+                    this.Log("add " + device.Id + " " + device.Name + " " + request.QueryString["protocol"] + " " + request.QueryString["model"]);
+                    this.Reply(context, "<device id=\"" + device.Id + "\"/>");
+                    return;
+                case "/xml/device/setname":
+                    device.Name = request.QueryString["name"];
+                    this.Log("setname " + id + " " + device.Name);
                     this.Reply(context, "<device status=\"success\"/>");
                     return;
                 default:

@@ -6,6 +6,7 @@ using System.Threading;
 using Hosts;
 using RemoteServer.Extensibility;
 using Tellstick;
+using Tellstick.OAuth;
 using Xunit;
 
 namespace RemoteServer.Tests
@@ -122,6 +123,28 @@ namespace RemoteServer.Tests
                     Assert.StartsWith("request token ", log[0]);
                     Assert.StartsWith("access token ", log[1]);
                     Assert.Equal(new[] { "turnon 1 Lamp on", "dim 2 Hall 127" }, log.Skip(2));
+                }
+            }
+        }
+
+        [Fact]
+        public void TellstickLiveSendsNamesWithSpacesAmpersandsAndHashesWhole()
+        {
+            using (var host = new TellstickHost())
+            {
+                var port = ServerFixture.FreePort();
+                host.Start(port);
+                TellstickLive.Address = "http://127.0.0.1:" + port;
+                var oauth = new Manager { ["consumer_key"] = "key", ["consumer_secret"] = "secret" };
+                oauth.AcquireRequestToken(TellstickLive.Address + "/oauth/requestToken", "POST");
+                oauth.AcquireAccessToken(TellstickLive.Address + "/oauth/accessToken", "POST", null);
+                var connection = new ConnectionDetails("key", "secret", oauth["token"], oauth["token_secret"]);
+
+                TellstickLiveController.Add(1, "Desk & Lamp #2", "arctech", "selflearning-switch", connection);
+                TellstickLiveController.Set(1, "Lamp & Shade #1", "Name", connection);
+                lock (host.Lines)
+                {
+                    Assert.Equal(new[] { "add 4 Desk & Lamp #2 arctech selflearning-switch", "setname 1 Lamp & Shade #1" }, host.Lines.Skip(2));
                 }
             }
         }
