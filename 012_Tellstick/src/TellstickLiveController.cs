@@ -498,8 +498,8 @@ namespace Tellstick
         }
 
         /// <summary>
-        /// A job with an empty or non-numeric value in any int field, such as methodValue, is left
-        /// out of the result entirely.
+        /// An empty methodValue, as on and off jobs have, reads as 0; a job with a non-numeric value
+        /// in any int field is left out of the result entirely.
         /// </summary>
         public static List<TellStickLiveSchedulerJob> GetSchedulerJobs(ConnectionDetails connection)
         {
@@ -540,7 +540,7 @@ namespace Tellstick
                                 break;
 
                             case "methodValue":
-                                tellStickLiveSchedulerJob.methodValue = int.Parse(attribute.Value);
+                                tellStickLiveSchedulerJob.methodValue = attribute.Value == "" ? 0 : int.Parse(attribute.Value);
                                 break;
 
                             case "minute":

@@ -1,6 +1,7 @@
 // Stand-in for TellStick Live, the online service of the TellStick devices: the OAuth 1.0a token
 // endpoints, for any consumer, and the XML API calls of the Tellstick Live! remote (and of adding and
-// renaming a device), over devices and sensors in memory that the calls change. The signatures are not checked (a consumer's secret is not
+// renaming a device, and a fixed list of two scheduled jobs), over devices and sensors in memory that
+// the calls change. The signatures are not checked (a consumer's secret is not
 // known here), a request token needs no visit to the authorize page before it is exchanged, and an
 // API call needs an access token that this host issued.
 using System;
@@ -89,6 +90,10 @@ namespace Hosts
                     this.Reply(context, new XElement("sensor", new XAttribute("id", id), new XAttribute("name", "Garden"),
                         new XElement("data", new XAttribute("name", "temp"), new XAttribute("value", "21.5")),
                         new XElement("data", new XAttribute("name", "humidity"), new XAttribute("value", "40"))).ToString());
+                    return;
+                case "/xml/scheduler/joblist":
+                    this.Reply(context, "<scheduler><job id=\"5\" deviceId=\"1\" method=\"1\" methodValue=\"\" type=\"time\" hour=\"7\" minute=\"0\"/>"
+                        + "<job id=\"6\" deviceId=\"2\" method=\"16\" methodValue=\"128\" type=\"time\" hour=\"22\" minute=\"30\"/></scheduler>");
                     return;
                 case "/xml/device/turnon":
                 case "/xml/device/turnoff":

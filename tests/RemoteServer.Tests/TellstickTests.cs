@@ -127,25 +127,42 @@ namespace RemoteServer.Tests
             }
         }
 
+        /// <summary>
+        /// Starts the Live stand-in, points the remote at it and gets an access token from it.
+        /// </summary>
+        private static ConnectionDetails Start(TellstickHost host)
+        {
+            var port = ServerFixture.FreePort();
+            host.Start(port);
+            TellstickLive.Address = "http://127.0.0.1:" + port;
+            var oauth = new Manager { ["consumer_key"] = "key", ["consumer_secret"] = "secret" };
+            oauth.AcquireRequestToken(TellstickLive.Address + "/oauth/requestToken", "POST");
+            oauth.AcquireAccessToken(TellstickLive.Address + "/oauth/accessToken", "POST", null);
+            return new ConnectionDetails("key", "secret", oauth["token"], oauth["token_secret"]);
+        }
+
         [Fact]
         public void TellstickLiveSendsNamesWithSpacesAmpersandsAndHashesWhole()
         {
             using (var host = new TellstickHost())
             {
-                var port = ServerFixture.FreePort();
-                host.Start(port);
-                TellstickLive.Address = "http://127.0.0.1:" + port;
-                var oauth = new Manager { ["consumer_key"] = "key", ["consumer_secret"] = "secret" };
-                oauth.AcquireRequestToken(TellstickLive.Address + "/oauth/requestToken", "POST");
-                oauth.AcquireAccessToken(TellstickLive.Address + "/oauth/accessToken", "POST", null);
-                var connection = new ConnectionDetails("key", "secret", oauth["token"], oauth["token_secret"]);
-
+                var connection = Start(host);
                 TellstickLiveController.Add(1, "Desk & Lamp #2", "arctech", "selflearning-switch", connection);
                 TellstickLiveController.Set(1, "Lamp & Shade #1", "Name", connection);
                 lock (host.Lines)
                 {
                     Assert.Equal(new[] { "add 4 Desk & Lamp #2 arctech selflearning-switch", "setname 1 Lamp & Shade #1" }, host.Lines.Skip(2));
                 }
+            }
+        }
+
+        [Fact]
+        public void TellstickLiveListsScheduledJobsWithoutAMethodValue()
+        {
+            using (var host = new TellstickHost())
+            {
+                Assert.Equal(new[] { "5 on at 7", "6 dim 128 at 22" }, TellstickLiveController.GetSchedulerJobs(Start(host))
+                    .Select(j => j.id + (j.method == 1 ? " on" : " dim " + j.methodValue) + " at " + j.hour));
             }
         }
     }
