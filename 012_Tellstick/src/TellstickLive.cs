@@ -169,7 +169,8 @@ namespace Tellstick
 				});
 
 				// Only devices reporting online == 1 get a row; any other value leaves the device
-				// out of the layout and the action list.
+				// out of the layout and the action list, which each build starts anew.
+				this.actions.Clear();
 				devices = TellstickLiveController.GetDevices(cd);
 				foreach (TellStickLiveDevice device in devices)
 				{

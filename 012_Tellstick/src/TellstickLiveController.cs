@@ -165,12 +165,9 @@ namespace Tellstick
             return string.Join("|", returnList.ToArray());
         }
 
-        /// <summary>
-        /// supportedMethods is accepted but not placed in the URL. Only extra reaches the request.
-        /// </summary>
         public static string DeviceListXml(string extra, string supportedMethods, ConnectionDetails connection)
         {
-            return SendCommand(TellstickLive.Address + "/xml/devices/list?extra=" + extra, connection);
+            return SendCommand(TellstickLive.Address + "/xml/devices/list?extra=" + extra + "&supportedMethods=" + supportedMethods, connection);
         }
 
         /// <summary>
