@@ -177,9 +177,8 @@ namespace Tellstick
 
                 Remotedevices.Add(rowDim);
 
-                // These strings are handled by DeviceAction, which splits on spaces and needs
-                // exactly three parts. A device name containing a space makes these actions do
-                // nothing.
+                // These strings are handled by DeviceAction, which splits them into the verb, the
+                // level and the device name, spaces in the name kept.
                 this.actions.Add("Dim off " + device.Name);
                 this.actions.Add("Dim on " + device.Name);
                 // The 50 is a percentage. DeviceAction scales it to (int)(50 / 100.0 * 255) = 127.
@@ -271,9 +270,9 @@ namespace Tellstick
         /// <param name="action">Action to take</param>
         private void DeviceAction(string action)
         {
-            // The expected form is "<Turn|Dim> <on|off|percent> <name>", so names with spaces fail
-            // the length check and are ignored.
-            var commands = action.Split(' ');
+            // The expected form is "<Turn|Dim> <on|off|percent> <name>"; the limit of 3 keeps spaces
+            // inside the name.
+            var commands = action.Split(new[] { ' ' }, 3);
             if (commands.Length == 3)
             {
                 int deviceID = this.GetDeviceId(commands[2]);

@@ -73,6 +73,19 @@ namespace RemoteServer.Tests
         }
 
         [Fact]
+        public void TellstickSwitchesADeviceWhoseNameHasSpacesBySpokenName()
+        {
+            File.WriteAllText(Devices, "1\tLiving room lamp\tswitch\t3\toff\n");
+            File.WriteAllText(Log, "");
+            using (var client = this.server.Connect())
+            {
+                client.Step("open:" + Local);
+                client.Step("action::Turn On Living room lamp");
+                Assert.Equal(new[] { "on 1 Living room lamp on" }, Lines(() => File.ReadAllLines(Log), 1));
+            }
+        }
+
+        [Fact]
         public void TellstickReadsNamesAndModelsTheLibraryOwns()
         {
             File.WriteAllText(Devices, "1\tLamp\tswitch\t3\toff\n2\tHall\tdimmer\t19\toff\n");
