@@ -13,8 +13,8 @@ namespace Tellstick
 
     /// <summary>
     /// Static helpers that build request URLs for the online XML API and send each one as a signed
-    /// GET through SendCommand. Query values are concatenated into the URL as they are, without
-    /// escaping.
+    /// GET through SendCommand. Text values (names, settings) are escaped into the query; ids and
+    /// values chosen by the code are concatenated as they are.
     /// </summary>
     public class TellstickLiveController
     {
@@ -37,22 +37,18 @@ namespace Tellstick
             return SendCommand(TellstickLive.Address + "/xml/device/" + Action + "?id=" + id, connection);
         }
 
-        /// <summary>
-        /// Name, protocol and model are appended unescaped, so a space, '&amp;' or '#' in a name
-        /// would split or cut off the query.
-        /// </summary>
         public static string Add(int clientID, string name, string protocol, string model, ConnectionDetails connection)
         {
             return SendCommand(
-                TellstickLive.Address + "/xml/device/Add?clientId=" + clientID + "&name=" + name + "&protocol=" + protocol +
-                "&model=" + model, connection);
+                TellstickLive.Address + "/xml/device/Add?clientId=" + clientID + "&name=" + Uri.EscapeDataString(name) +
+                "&protocol=" + Uri.EscapeDataString(protocol) + "&model=" + Uri.EscapeDataString(model), connection);
         }
 
         public static string Command(int id, string method, string value, ConnectionDetails connection)
         {
             return
                 SendCommand(
-                    TellstickLive.Address + "/xml/device/command?id=" + id + "&method=" + method + "&value=" + value,
+                    TellstickLive.Address + "/xml/device/command?id=" + id + "&method=" + method + "&value=" + Uri.EscapeDataString(value ?? ""),
                     connection);
         }
 
@@ -64,15 +60,15 @@ namespace Tellstick
         public static string Set(int id, string newvalue, string field, ConnectionDetails connection)
         {
             return SendCommand(
-                TellstickLive.Address + "/xml/device/Set" + field + "?id=" + id + "&" + field + "=" + newvalue, connection);
+                TellstickLive.Address + "/xml/device/Set" + field + "?id=" + id + "&" + field + "=" + Uri.EscapeDataString(newvalue), connection);
         }
 
         public static string SetParameter(int id, string parameter, string value, ConnectionDetails connection)
         {
             return
                 SendCommand(
-                    TellstickLive.Address + "/xml/device/SetParameter?id=" + id + "&parameter=" + parameter + "&value="
-                    + value, connection);
+                    TellstickLive.Address + "/xml/device/SetParameter?id=" + id + "&parameter=" + Uri.EscapeDataString(parameter) + "&value="
+                    + Uri.EscapeDataString(value), connection);
         }
 
         #endregion
@@ -112,7 +108,7 @@ namespace Tellstick
 
         public static string ClientSetName(int id, string name, ConnectionDetails connection)
         {
-            return SendCommand(TellstickLive.Address + "/xml/client/setname?id=" + id + "&name=" + name, connection);
+            return SendCommand(TellstickLive.Address + "/xml/client/setname?id=" + id + "&name=" + Uri.EscapeDataString(name), connection);
         }
 
         public static string ClientListXml(string extra, ConnectionDetails connection)
@@ -169,12 +165,9 @@ namespace Tellstick
             return string.Join("|", returnList.ToArray());
         }
 
-        /// <summary>
-        /// supportedMethods is accepted but not placed in the URL. Only extra reaches the request.
-        /// </summary>
         public static string DeviceListXml(string extra, string supportedMethods, ConnectionDetails connection)
         {
-            return SendCommand(TellstickLive.Address + "/xml/devices/list?extra=" + extra, connection);
+            return SendCommand(TellstickLive.Address + "/xml/devices/list?extra=" + extra + "&supportedMethods=" + supportedMethods, connection);
         }
 
         /// <summary>
@@ -502,8 +495,8 @@ namespace Tellstick
         }
 
         /// <summary>
-        /// A job with an empty or non-numeric value in any int field, such as methodValue, is left
-        /// out of the result entirely.
+        /// An empty methodValue, as on and off jobs have, reads as 0; a job with a non-numeric value
+        /// in any int field is left out of the result entirely.
         /// </summary>
         public static List<TellStickLiveSchedulerJob> GetSchedulerJobs(ConnectionDetails connection)
         {
@@ -544,7 +537,7 @@ namespace Tellstick
                                 break;
 
                             case "methodValue":
-                                tellStickLiveSchedulerJob.methodValue = int.Parse(attribute.Value);
+                                tellStickLiveSchedulerJob.methodValue = attribute.Value == "" ? 0 : int.Parse(attribute.Value);
                                 break;
 
                             case "minute":

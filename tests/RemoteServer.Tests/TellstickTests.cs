@@ -6,6 +6,7 @@ using System.Threading;
 using Hosts;
 using RemoteServer.Extensibility;
 using Tellstick;
+using Tellstick.OAuth;
 using Xunit;
 
 namespace RemoteServer.Tests
@@ -72,6 +73,35 @@ namespace RemoteServer.Tests
         }
 
         [Fact]
+        public void TellstickSwitchesADeviceWhoseNameHasSpacesBySpokenName()
+        {
+            File.WriteAllText(Devices, "1\tLiving room lamp\tswitch\t3\toff\n");
+            File.WriteAllText(Log, "");
+            using (var client = this.server.Connect())
+            {
+                client.Step("open:" + Local);
+                client.Step("action::Turn On Living room lamp");
+                Assert.Equal(new[] { "on 1 Living room lamp on" }, Lines(() => File.ReadAllLines(Log), 1));
+            }
+        }
+
+        [Fact]
+        public void TellstickReadsNamesAndModelsTheLibraryOwns()
+        {
+            File.WriteAllText(Devices, "1\tLamp\tswitch\t3\toff\n2\tHall\tdimmer\t19\toff\n");
+            Assert.Equal(new[] { "Lamp switch", "Hall dimmer" }, TellstickController.GetDevices().Select(d => d.Name + " " + d.Model));
+        }
+
+        [Fact]
+        public void TellstickCommandsTheLibraryRefusesThrow()
+        {
+            File.WriteAllText(Devices, "1\tLamp\tswitch\t3\toff\n");
+            Assert.Throws<InvalidOperationException>(() => TellstickController.TurnOn(3));
+            Assert.Throws<InvalidOperationException>(() => TellstickController.TurnOff(3));
+            Assert.Throws<InvalidOperationException>(() => TellstickController.Dim(1, 100));
+        }
+
+        [Fact]
         public void TellstickLiveLogsInStoresTheTokenAndSwitchesItsDevicesInLaterSessions()
         {
             using (var host = new TellstickHost())
@@ -107,6 +137,45 @@ namespace RemoteServer.Tests
                     Assert.StartsWith("access token ", log[1]);
                     Assert.Equal(new[] { "turnon 1 Lamp on", "dim 2 Hall 127" }, log.Skip(2));
                 }
+            }
+        }
+
+        /// <summary>
+        /// Starts the Live stand-in, points the remote at it and gets an access token from it.
+        /// </summary>
+        private static ConnectionDetails Start(TellstickHost host)
+        {
+            var port = ServerFixture.FreePort();
+            host.Start(port);
+            TellstickLive.Address = "http://127.0.0.1:" + port;
+            var oauth = new Manager { ["consumer_key"] = "key", ["consumer_secret"] = "secret" };
+            oauth.AcquireRequestToken(TellstickLive.Address + "/oauth/requestToken", "POST");
+            oauth.AcquireAccessToken(TellstickLive.Address + "/oauth/accessToken", "POST", null);
+            return new ConnectionDetails("key", "secret", oauth["token"], oauth["token_secret"]);
+        }
+
+        [Fact]
+        public void TellstickLiveSendsNamesWithSpacesAmpersandsAndHashesWhole()
+        {
+            using (var host = new TellstickHost())
+            {
+                var connection = Start(host);
+                TellstickLiveController.Add(1, "Desk & Lamp #2", "arctech", "selflearning-switch", connection);
+                TellstickLiveController.Set(1, "Lamp & Shade #1", "Name", connection);
+                lock (host.Lines)
+                {
+                    Assert.Equal(new[] { "add 4 Desk & Lamp #2 arctech selflearning-switch", "setname 1 Lamp & Shade #1" }, host.Lines.Skip(2));
+                }
+            }
+        }
+
+        [Fact]
+        public void TellstickLiveListsScheduledJobsWithoutAMethodValue()
+        {
+            using (var host = new TellstickHost())
+            {
+                Assert.Equal(new[] { "5 on at 7", "6 dim 128 at 22" }, TellstickLiveController.GetSchedulerJobs(Start(host))
+                    .Select(j => j.id + (j.method == 1 ? " on" : " dim " + j.methodValue) + " at " + j.hour));
             }
         }
     }
