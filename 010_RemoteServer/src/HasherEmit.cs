@@ -60,9 +60,9 @@ namespace RemoteServer
             // value
             MethodInfo has = type.GetMethod("get_HasValue");
             MethodInfo val = type.GetMethod("get_Value");
-            MethodInfo hash = Nullable.GetUnderlyingType(type).GetMethod("GetHashCode", Type.EmptyTypes);
+            MethodInfo hash = val.ReturnType.GetMethod("GetHashCode", Type.EmptyTypes);
             Label noValue = hasher.DefineLabel();
-            LocalBuilder obj = hasher.DeclareLocal(Nullable.GetUnderlyingType(type));
+            LocalBuilder obj = hasher.DeclareLocal(val.ReturnType);
 
             // Nullable is a struct, so its getters need the argument's address rather than its
             // value (a byte operand, as the short form takes).
