@@ -16,33 +16,7 @@ namespace RemoteServer
 	public class CustomRemote : IRemote
 	{
 		private string[] reserved = new string[] { "#set" };
-		private RemoteStateChangedDelegate stateChanged;
-		public event RemoteStateChangedDelegate StateChanged
-		{
-			add
-			{
-				RemoteStateChangedDelegate oldHandler, curHandler;
-				// Lock-free add: retry until the field still holds the delegate read before
-				// combining, so concurrent subscribers are not lost.
-				do
-				{
-					oldHandler = this.stateChanged;
-					RemoteStateChangedDelegate newHandler = (RemoteStateChangedDelegate)System.Delegate.Combine(oldHandler, value);
-					curHandler = System.Threading.Interlocked.CompareExchange(ref this.stateChanged, newHandler, oldHandler);
-				} while (curHandler != oldHandler);
-			}
-			remove
-			{
-				RemoteStateChangedDelegate oldHandler, curHandler;
-				// Same compare-and-swap loop as add, for removal.
-				do
-				{
-					oldHandler = this.stateChanged;
-					RemoteStateChangedDelegate newHandler = (RemoteStateChangedDelegate)System.Delegate.Remove(oldHandler, value);
-					curHandler = System.Threading.Interlocked.CompareExchange(ref this.stateChanged, newHandler, oldHandler);
-				} while (curHandler != oldHandler);
-			}
-		}
+		public event RemoteStateChangedDelegate StateChanged;
 
 		private RemoteAttribute attribute;
 		private rLayout layout;
@@ -652,7 +626,7 @@ namespace RemoteServer
 			layout.Controls = new List<rControl>();
 			layout.Controls.Add(control);
 			
-			var handler = this.stateChanged;
+			var handler = this.StateChanged;
 			if (handler != null)
 			{
 				handler(this, layout);
