@@ -107,13 +107,13 @@ namespace RemoteServer
 				icon = null;
 			}
 			string hidden = xRemote.GetAttribute("Hidden");
-			bool hidden2 = false;
+			bool isHidden = false;
 			if (hidden.ToLower() == "true")
 			{
-				hidden2 = true;
+				isHidden = true;
 			}
 			this.attribute = new RemoteAttribute(xRemote.GetAttribute("Name"), xRemote.GetAttribute("Description"), xRemote.GetAttribute("Author"), icon);
-			this.attribute.Hidden = hidden2;
+			this.attribute.Hidden = isHidden;
 			XmlElement xActions = this.TryGetElement(xRemote, "Actions");
 			this.LoadActions(xActions);
 			XmlElement xLayout = this.TryGetElement(xRemote, "Layout");
@@ -480,9 +480,9 @@ namespace RemoteServer
 			return null;
 		}
 
-		public object OnAction(string action2, rExtras extras)
+		public object OnAction(string actionName, rExtras extras)
 		{
-			string action = action2.ToLower();
+			string action = actionName.ToLower();
 			if (this.actions.ContainsKey(action))
 			{
 				// Extras and any "#set" made during this chain live in a pushed scope, which is
