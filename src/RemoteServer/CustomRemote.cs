@@ -887,9 +887,9 @@ namespace RemoteServer
 			switch (value.ToLower())
 			{
 				case "landscape":
-					return (sbyte)rOrientation.Landscape;
+					return rOrientation.Landscape;
 				case "portrait":
-					return (sbyte)rOrientation.Portrait;
+					return rOrientation.Portrait;
 			}
 			return null;
 		}
@@ -899,11 +899,11 @@ namespace RemoteServer
 			switch (value.ToLower())
 			{
 				case "visible":
-					return (sbyte)rVisiblity.Visible;
+					return rVisiblity.Visible;
 				case "invisible":
-					return (sbyte)rVisiblity.Invisible;
+					return rVisiblity.Invisible;
 				case "gone":
-					return (sbyte)rVisiblity.Gone;
+					return rVisiblity.Gone;
 				
 			}
 			return null;
