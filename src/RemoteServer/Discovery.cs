@@ -18,7 +18,7 @@ namespace RemoteServer
         private IPAddress ip;
         private IPEndPoint ipep;
         private UdpClient udp;
-        private UdpClient udp2;
+        private UdpClient listener;
         private Timer timer;
         private volatile bool active;
 
@@ -37,14 +37,14 @@ namespace RemoteServer
                 ip = IPAddress.Parse(endPoint[0]);
                 ipep = new IPEndPoint(ip, int.Parse(endPoint[1]));
                 udp = new UdpClient(64555);
-                udp2 = new UdpClient(64556);
+                listener = new UdpClient(64556);
                 var first = ip.GetAddressBytes()[0];
                 if (first >= 224 && first <= 239)
                 {
                     // 50 is the multicast time-to-live, limiting how many router hops the beacon may
                     // cross.
                     udp.JoinMulticastGroup(ip, 50);
-                    udp2.JoinMulticastGroup(ip, 50);
+                    listener.JoinMulticastGroup(ip, 50);
                 }
                 active = true;
                 Task.Factory.StartNew(() =>
@@ -54,7 +54,7 @@ namespace RemoteServer
                         // Drains datagrams on 64556 and discards them; the sender's endpoint goes
                         // to a local, so the beacon keeps its destination.
                         var sender = new IPEndPoint(IPAddress.Any, 0);
-                        udp2.Receive(ref sender);
+                        listener.Receive(ref sender);
                     }
                 });
                 Task.Factory.StartNew(() => {
@@ -86,7 +86,7 @@ namespace RemoteServer
                 try
                 {
                     udp.Close();
-                    udp2.Close();
+                    listener.Close();
                 }
                 catch
                 {
