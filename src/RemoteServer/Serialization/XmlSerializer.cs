@@ -44,27 +44,27 @@ namespace RemoteServer.Serialization
 		{
 		}
 
-		void traverser_BeginDeep(string arg1, object arg2)
+		void traverser_BeginDeep(string name, object value)
 		{
-			xml.WriteStartElement(arg1);
+			xml.WriteStartElement(name);
 			// Strings get no type attribute; a null value would throw on GetType.
-			if (!(arg2 is string))
-				xml.WriteAttributeString("type", arg2.GetType().ToString());
+			if (!(value is string))
+				xml.WriteAttributeString("type", value.GetType().ToString());
 		}
 
-		void traverser_EndDeep(string arg1, object arg2)
+		void traverser_EndDeep(string name, object value)
 		{
 			xml.WriteEndElement();
 		}
 
-		void traverser_Value(string arg1, object arg2)
+		void traverser_Value(string name, object value)
 		{
-			xml.WriteStartElement(arg1);
+			xml.WriteStartElement(name);
 
-			if (!(arg2 is string))
-				xml.WriteAttributeString("type", arg2.GetType().ToString());
+			if (!(value is string))
+				xml.WriteAttributeString("type", value.GetType().ToString());
 
-			xml.WriteString(arg2.ToString());
+			xml.WriteString(value.ToString());
 			xml.WriteEndElement();
 		}
 
