@@ -145,12 +145,12 @@ namespace RemoteServer
 		{
 			try
 			{
-				foreach (var files in new DirectoryInfo(LogDirectory).GetFiles())
+				foreach (var file in new DirectoryInfo(LogDirectory).GetFiles())
 				{
 					// Files created more than 7 days before now are deleted, e.g. one created 8
 					// days ago goes.
-					if (files.CreationTime < DateTime.Now.Subtract(new TimeSpan(7, 0, 0, 0)))
-						files.Delete();
+					if (file.CreationTime < DateTime.Now.Subtract(new TimeSpan(7, 0, 0, 0)))
+						file.Delete();
 				}
 			}
 			catch { }
