@@ -225,9 +225,7 @@ namespace RemoteServer
                 Sessions[session].Begin();
             }
 
-            Session sessionObj = Sessions[session];
-
-            return sessionObj.OnRequest(packet);
+            return Sessions[session].OnRequest(packet);
         }
 
         private ConnectionResponse OnHandshake(rPacket packet)

@@ -394,8 +394,7 @@ namespace RemoteServer
 
             // Inherited attributes are not looked at. If there are several, only the first is
             // used.
-            var attribute = attributes.First() as RemoteAttribute;
-            return attribute;
+            return attributes.First() as RemoteAttribute;
         }
 
         /// <summary>
