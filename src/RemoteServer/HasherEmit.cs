@@ -62,7 +62,7 @@ namespace RemoteServer
             MethodInfo val = type.GetMethod("get_Value");
             MethodInfo hash = val.ReturnType.GetMethod("GetHashCode", Type.EmptyTypes);
             Label noValue = hasher.DefineLabel();
-            LocalBuilder obj = hasher.DeclareLocal(val.ReturnType);
+            LocalBuilder value = hasher.DeclareLocal(val.ReturnType);
 
             // Nullable is a struct, so its getters need the argument's address rather than its
             // value (a byte operand, as the short form takes).
@@ -74,7 +74,7 @@ namespace RemoteServer
             hasher.Emit(OpCodes.Call, val);
             hasher.Emit(OpCodes.Stloc_0);
             // GetHashCode of the value's own type, called on the local's address.
-            hasher.Emit(OpCodes.Ldloca, obj);
+            hasher.Emit(OpCodes.Ldloca, value);
             hasher.Emit(OpCodes.Call, hash);
             hasher.Emit(OpCodes.Add);
             hasher.Emit(OpCodes.Ret);
@@ -149,9 +149,9 @@ namespace RemoteServer
             hasher.MarkLabel(notEmpty);
             hasher.Emit(OpCodes.Ret);
 
-            var inter = (Func<rPacket, int>)method.CreateDelegate(typeof(Func<rPacket, int>));
+            var hash = (Func<rPacket, int>)method.CreateDelegate(typeof(Func<rPacket, int>));
             // Called with null as a check that the emitted code runs.
-            inter(null);
+            hash(null);
         }
     }
 }   
