@@ -154,8 +154,8 @@ namespace RemoteServer.Sockets.Raw
             try
             {
                 Socket client = (Socket)state;
-                SocketEx sewo = new SocketEx(client);
-                OnClientAccepted(this, sewo);
+                SocketEx socketEx = new SocketEx(client);
+                OnClientAccepted(this, socketEx);
             }
             catch(Exception ex)
             {
