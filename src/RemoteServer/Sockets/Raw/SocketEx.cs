@@ -136,9 +136,9 @@ namespace RemoteServer.Sockets.Raw
                 }
                 else
                 {
-                    byte[] temp = new byte[size];
-                    Buffer.BlockCopy(state.Buffer, 0, temp, 0, size);
-                    state.Buffer = temp;
+                    byte[] received = new byte[size];
+                    Buffer.BlockCopy(state.Buffer, 0, received, 0, size);
+                    state.Buffer = received;
                     HandleRead(state.Buffer);
                     BeginRead();
                 }
@@ -150,7 +150,7 @@ namespace RemoteServer.Sockets.Raw
             }
         }
 
-        private void HandleRead(Object state)
+        private void HandleRead(byte[] data)
         {
             if (!active)
             {
@@ -158,8 +158,7 @@ namespace RemoteServer.Sockets.Raw
             }
             try
             {
-                byte[] temp = (byte[])state;
-                OnReceived(this, temp);
+                OnReceived(this, data);
             }
             catch(Exception ex)
             {
