@@ -21,17 +21,17 @@ namespace RemoteServer.Objects.Binary
 
         public ReaderElement[] ReadAll()
         {
-            List<ReaderElement> readers = new List<ReaderElement>();
+            List<ReaderElement> elements = new List<ReaderElement>();
             while (true)
             {
-                ReaderElement r = this.Read();
-                if (r == null)
+                ReaderElement element = this.Read();
+                if (element == null)
                 {
                     break;
                 }
-                readers.Add(r);
+                elements.Add(element);
             }
-            return readers.ToArray();
+            return elements.ToArray();
         }
 
         public ReaderElement Read()
