@@ -139,7 +139,7 @@ namespace RemoteServer.Objects.Binary
                 while (true)
                 {
                     b = this.reader.ReadByte();
-                    if (b == (byte)0)
+                    if (b == 0)
                     {
                         break;
                     }
