@@ -104,7 +104,7 @@ namespace RemoteServer.Sockets
                     var client = (UdpClient)ar.AsyncState;
                     // Only an out-parameter placeholder; EndReceive overwrites it with the
                     // sender's address.
-                    var endpoint = new System.Net.IPEndPoint(IPAddress.Any, 9513);
+                    var endpoint = new IPEndPoint(IPAddress.Any, 9513);
                     var receivedBytes = client.EndReceive(ar, ref endpoint);
 
                     if (receivedBytes.Length > 0)
