@@ -29,7 +29,7 @@ namespace RemoteServer.Objects
                 return Convert.ChangeType(e.Value, Nullable.GetUnderlyingType(t) ?? t);
             }
 
-            object v = Activator.CreateInstance(t);
+            object result = Activator.CreateInstance(t);
 
             foreach (ReaderElement child in e.Children)
             {
@@ -53,18 +53,18 @@ namespace RemoteServer.Objects
                     case ReaderTypes.Int:
                     case ReaderTypes.Number:
                         // A JSON number carries no type of its own: it takes the field's (sbyte, int...).
-                        field.SetValue(v, Convert.ChangeType(child.Value, Nullable.GetUnderlyingType(field.FieldType) ?? field.FieldType));
+                        field.SetValue(result, Convert.ChangeType(child.Value, Nullable.GetUnderlyingType(field.FieldType) ?? field.FieldType));
                         break;
 
                     case ReaderTypes.String:
                     case ReaderTypes.Bool:
                     case ReaderTypes.Binary:
                     case ReaderTypes.Byte:
-                        field.SetValue(v, child.Value);
+                        field.SetValue(result, child.Value);
                         break;
 
                     case ReaderTypes.Dictionary:
-                        field.SetValue(v, ConvertElementToObject(child, field.FieldType));
+                        field.SetValue(result, ConvertElementToObject(child, field.FieldType));
                         break;
 
                     case ReaderTypes.Array:
@@ -76,7 +76,7 @@ namespace RemoteServer.Objects
                             {
                                 array.SetValue(this.ConvertElementToObject(child.Children[i], type), i);
                             }
-                            field.SetValue(v, array);
+                            field.SetValue(result, array);
                         }
                         else
                         {
@@ -85,12 +85,12 @@ namespace RemoteServer.Objects
                             {
                                 list.Add(ConvertElementToObject(c, field.FieldType.GetGenericArguments()[0]));
                             }
-                            field.SetValue(v, list);
+                            field.SetValue(result, list);
                         }
                         break;
                 }
             }
-            return v;
+            return result;
         }
     }
 }
