@@ -62,13 +62,13 @@ namespace RemoteServer.Interface.Web
             string[] headerLines = buffer.Split(new string[] { "\r\n" }, System.StringSplitOptions.None);
             WebRequest req = new WebRequest();
             WebSocket.RequestParseState state = WebSocket.RequestParseState.Request;
-            foreach (string it in headerLines)
+            foreach (string line in headerLines)
             {
                 switch (state)
                 {
                     case WebSocket.RequestParseState.Request:
                         // Request
-                        string[] requestSplit = it.Split(new char[] { ' ' });
+                        string[] requestSplit = line.Split(new char[] { ' ' });
                         if (requestSplit.Length < 3)
                         {
                             // Not a whole request line yet: wait for more data.
@@ -110,18 +110,18 @@ namespace RemoteServer.Interface.Web
                         break;
                     case WebSocket.RequestParseState.Headers:
                         // Headers
-                        if (it == "")
+                        if (line == "")
                         {
                             state = WebSocket.RequestParseState.Body;
                         }
                         else
                         {
                             // Split on first ':'; a line without one is no header and is skipped.
-                            int index = it.IndexOf(':');
+                            int index = line.IndexOf(':');
                             if (index > -1)
                             {
-                                string key = it.Substring(0, index).Trim().ToLower();
-                                string value = it.Substring(index + 1).Trim();
+                                string key = line.Substring(0, index).Trim().ToLower();
+                                string value = line.Substring(index + 1).Trim();
                                 req.Headers[key] = value;
                             }
                         }
@@ -130,11 +130,11 @@ namespace RemoteServer.Interface.Web
                         // Body
                         if (String.IsNullOrEmpty(req.Body))
                         {
-                            req.Body += it;
+                            req.Body += line;
                         }
                         else
                         {
-                            req.Body += "\r\n" + it;
+                            req.Body += "\r\n" + line;
                         }
                         break;
                 }
