@@ -21,17 +21,17 @@ namespace RemoteServer.Objects.Binary
 
         public ReaderElement[] ReadAll()
         {
-            List<ReaderElement> readers = new List<ReaderElement>();
+            List<ReaderElement> elements = new List<ReaderElement>();
             while (true)
             {
-                ReaderElement r = this.Read();
-                if (r == null)
+                ReaderElement element = this.Read();
+                if (element == null)
                 {
                     break;
                 }
-                readers.Add(r);
+                elements.Add(element);
             }
-            return readers.ToArray();
+            return elements.ToArray();
         }
 
         public ReaderElement Read()
@@ -139,7 +139,7 @@ namespace RemoteServer.Objects.Binary
                 while (true)
                 {
                     b = this.reader.ReadByte();
-                    if (b == (byte)0)
+                    if (b == 0)
                     {
                         break;
                     }
