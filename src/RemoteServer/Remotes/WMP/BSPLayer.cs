@@ -180,92 +180,92 @@ namespace RemoteServer.Remotes.WMP
 				Default = new rControl
 				{
                     ID = "tabs",
-					Type = (sbyte)rControlType.Tabs,
+					Type = rControlType.Tabs,
 					OnChange = "refresh",
 					Children = new rControl[]
 					{
                         new rControl()
                         {
-                            Type = BSP_Play,
+                            Type = rControlType.Grid,
                             Text = "Player",
 							Children = new rControl[]
 							{
-								new rControl(){ Type = BSP_Pause,
+								new rControl(){ Type = rControlType.Row,
 									Children = new rControl[]
 									{
-                                        new rControl() { Type = BSP_Skins,  Icon = BSP_AStrmVolCyc, OnClick = "volume down"},
-                                        new rControl() { Type = BSP_Skins,  Icon = BSP_SubCorDec, OnClick = "fullscreen"},
-                                        new rControl() { Type = BSP_Skins,  Icon = BSP_Skins, OnClick = "volume up"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.VolumeDown, OnClick = "volume down"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.Fullscreen, OnClick = "fullscreen"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.VolumeUp, OnClick = "volume up"},
 									}
 								},
-								new rControl(){ Type = BSP_Pause,
+								new rControl(){ Type = rControlType.Row,
 									Children = new rControl[]
 									{
-                                        new rControl() { Type = BSP_Skins,  Icon = BSP_FS_Switch, OnClick = "frew"},
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.Back, OnClick = "rew"},
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.Forward, OnClick = "forw"},
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.FastForward, OnClick = "fforw"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.Rewind, OnClick = "frew"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.Back, OnClick = "rew"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.Forward, OnClick = "forw"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.FastForward, OnClick = "fforw"},
 
 									}
 								},
-								new rControl(){ Type = BSP_Pause,
+								new rControl(){ Type = rControlType.Row,
 									Children = new rControl[]
 									{
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.Previous,  OnClick = "previous"},
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.Stop,  OnClick = "stop"},
-                                        new rControl() { Type = BSP_Skins,  Icon = BSP_NextCD,  OnClick = "play pause"},
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.Next,  OnClick = "next"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.Previous,  OnClick = "previous"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.Stop,  OnClick = "stop"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.PlayPause,  OnClick = "play pause"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.Next,  OnClick = "next"},
 									}
 								},
-								new rControl(){ Type = BSP_Pause,
+								new rControl(){ Type = rControlType.Row,
 									Children = new rControl[]
 									{
-                                        new rControl() { Type = BSP_Skins,  Icon = BSP_AspCyc, OnClick = "zoom in"},
-                                        new rControl() { Type = BSP_Skins,  Icon = BSP_Zoom200, OnClick = "zoom normal"},
-                                        new rControl() { Type = BSP_Skins,  Icon = BSP_PlayList,  OnClick = "zoom out"},
+                                        new rControl() { Type = rControlType.Button,  Icon = 33, OnClick = "zoom in"},
+                                        new rControl() { Type = rControlType.Button,  Icon = 39, OnClick = "zoom normal"},
+                                        new rControl() { Type = rControlType.Button,  Icon = 34,  OnClick = "zoom out"},
 									}
 								},
 							}
                         },
                         new rControl()
                         {
-                            Type = BSP_Play,
+                            Type = rControlType.Grid,
                             Text = "DVD",
 							Children = new rControl[]
 							{
-								new rControl(){ Type = BSP_Pause,
+								new rControl(){ Type = rControlType.Row,
 									Children = new rControl[]
 									{
-                                        new rControl() { Type = BSP_Skins,  Icon = BSP_Stop,  OnClick = "up"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.Up,  OnClick = "up"},
 									}
 								},
-								new rControl(){ Type = BSP_Pause,
+								new rControl(){ Type = rControlType.Row,
 									Children = new rControl[]
 									{
-                                        new rControl() { Type = BSP_Skins,  Icon = BSP_EQ,  OnClick = "left"},
-                                        new rControl() { Type = BSP_Skins,  Icon = BSP_OpenAud,  OnClick = "right"},
+                                        new rControl() { Type = rControlType.Button,  Icon = 60,  OnClick = "left"},
+                                        new rControl() { Type = rControlType.Button,  Icon = 61,  OnClick = "right"},
 									}
 								},
-								new rControl(){ Type = BSP_Pause,
+								new rControl(){ Type = rControlType.Row,
 									Children = new rControl[]
 									{
-                                        new rControl() { Type = BSP_Skins,  Icon = BSP_HideCtrl,  OnClick = "down"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.Down,  OnClick = "down"},
 									}
 								},
-								new rControl(){ Type = BSP_Pause,
+								new rControl(){ Type = rControlType.Row,
 									Children = new rControl[]
 									{
-                                        new rControl() { Type = BSP_Skins,  Text = "Sub", OnClick = "sub"},
-                                        new rControl() { Type = BSP_Skins,  Text = "Title", OnClick = "title"},
-                                        new rControl() { Type = BSP_Skins,  Text = "Lang", OnClick = "lang"},
+                                        new rControl() { Type = rControlType.Button,  Text = "Sub", OnClick = "sub"},
+                                        new rControl() { Type = rControlType.Button,  Text = "Title", OnClick = "title"},
+                                        new rControl() { Type = rControlType.Button,  Text = "Lang", OnClick = "lang"},
 									}
 								},
-								new rControl(){ Type = BSP_Pause,
+								new rControl(){ Type = rControlType.Row,
 									Children = new rControl[]
 									{
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.Previous,  OnClick = "previous chapter"},
-                                        new rControl() { Type = BSP_Skins,  Text = "Chapter", OnClick = "chapter"},
-                                        new rControl() { Type = BSP_Skins,  Icon = (sbyte)rIcon.Next,  OnClick = "next chapter"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.Previous,  OnClick = "previous chapter"},
+                                        new rControl() { Type = rControlType.Button,  Text = "Chapter", OnClick = "chapter"},
+                                        new rControl() { Type = rControlType.Button,  Icon = rIcon.Next,  OnClick = "next chapter"},
 									}
 								}
 							}
