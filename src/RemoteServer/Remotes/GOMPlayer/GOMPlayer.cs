@@ -20,7 +20,7 @@ namespace RemoteServer.Remotes.GOMPlayer
         /// Created fresh in OnActivated; GetState and OnPollStatus dereference it, so both rely on
         /// activation having run first.
         /// </summary>
-        private GOMPlayerController winamp;
+        private GOMPlayerController controller;
         /// <summary>
         /// Last info pushed to the device; null means nothing has been pushed since activation.
         /// </summary>
@@ -93,7 +93,7 @@ new rControl { Type = 21, Children = new[] {
 
         public override rLayout GetState()
         {
-            GOMPlayerInfo info = winamp.GetInfo();
+            GOMPlayerInfo info = controller.GetInfo();
 
             rLayout layout = new rLayout();
             layout.Controls = new List<rControl>();
@@ -112,42 +112,42 @@ new rControl { Type = 21, Children = new[] {
                     OnLaunch();
                     break;
                 case "play pause":
-                    winamp.PlayPause();
+                    controller.PlayPause();
                     break;
                 case "stop":
-                    winamp.Stop();
+                    controller.Stop();
                     break;
                 case "volume down":
-                    winamp.VolumeDown();
+                    controller.VolumeDown();
                     break;
                 case "volume up":
-                    winamp.VolumeUp();
+                    controller.VolumeUp();
                     break;
                 case "volume mute":
-                    winamp.VolumeMute();
+                    controller.VolumeMute();
                     break;
                 case "next":
-                    winamp.Next();
+                    controller.Next();
                     break;
                 case "previous":
-                    winamp.Previous();
+                    controller.Previous();
                     break;
                 case "back":
                     // Commands without a named controller method pass their command id straight
                     // through Send.
-                    winamp.Send(32776);
+                    controller.Send(32776);
                     break;
                 case "forward":
-                    winamp.Send(32777);
+                    controller.Send(32777);
                     break;
                 case "fullscreen":
-                    winamp.Send(33108);
+                    controller.Send(33108);
                     break;
                 case "restart":
-                    winamp.Send(32784);
+                    controller.Send(32784);
                     break;
                 case "subs":
-                    winamp.Send(32809);
+                    controller.Send(32809);
                     break;
             }
 
@@ -156,7 +156,7 @@ new rControl { Type = 21, Children = new[] {
 
         public override void OnActivated()
         {
-            winamp = new GOMPlayerController();
+            controller = new GOMPlayerController();
             // Clearing this makes the next poll push state even if the title matches what an
             // earlier activation last saw.
             lastInfo = null;
@@ -166,7 +166,7 @@ new rControl { Type = 21, Children = new[] {
 
         public override void OnPollStatus()
         {
-            var info = winamp.GetInfo();
+            var info = controller.GetInfo();
 
             if (info != null)
             {

@@ -20,7 +20,7 @@ namespace RemoteServer.Remotes.KMPlayer
         /// Created in OnActivated; GetState and OnPollStatus dereference it, so both need
         /// activation to have run first.
         /// </summary>
-        private KMPlayerController winamp;
+        private KMPlayerController controller;
         private KMPlayerInfo lastInfo;
 
         protected void OnLaunch()
@@ -76,7 +76,7 @@ new rControl { Type = 21, Children = new[] {
 
         public override rLayout GetState()
         {
-            KMPlayerInfo info = winamp.GetInfo();
+            KMPlayerInfo info = controller.GetInfo();
 
             rLayout layout = new rLayout();
             layout.Controls = new List<rControl>();
@@ -93,22 +93,22 @@ new rControl { Type = 21, Children = new[] {
                     OnLaunch();
                     break;
                 case "play pause":
-                    winamp.PlayPause();
+                    controller.PlayPause();
                     break;
                 case "stop":
-                    winamp.Stop();
+                    controller.Stop();
                     break;
                 case "volume down":
-                    winamp.VolumeDown();
+                    controller.VolumeDown();
                     break;
                 case "volume up":
-                    winamp.VolumeUp();
+                    controller.VolumeUp();
                     break;
                 case "next":
-                    winamp.Next();
+                    controller.Next();
                     break;
                 case "previous":
-                    winamp.Previous();
+                    controller.Previous();
                     break;
             }
 
@@ -117,7 +117,7 @@ new rControl { Type = 21, Children = new[] {
 
         public override void OnActivated()
         {
-            winamp = new KMPlayerController();
+            controller = new KMPlayerController();
             // Clearing this forces a push on the first poll after activation, even for an
             // unchanged title.
             lastInfo = null;
@@ -127,7 +127,7 @@ new rControl { Type = 21, Children = new[] {
 
         public override void OnPollStatus()
         {
-            var info = winamp.GetInfo();
+            var info = controller.GetInfo();
 
             if (info != null)
             {
