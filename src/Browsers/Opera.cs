@@ -75,47 +75,47 @@ namespace Browsers
 
                 Default = new rControl
                 {
-                    Type = (sbyte)rControlType.Grid,
+                    Type = rControlType.Grid,
                     Children = new[]
                 {
-                    new rControl() { Type = (sbyte)rControlType.Row,
+                    new rControl() { Type = rControlType.Row,
                         Children = new[]
                         {
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.Back, OnClick="back"},
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.CloseTab, OnClick="close tab"},
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.Forward, OnClick="forward"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.Back, OnClick="back"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.CloseTab, OnClick="close tab"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.Forward, OnClick="forward"},
                         }
                     },
-                    new rControl() { Type = (sbyte)rControlType.Row,
+                    new rControl() { Type = rControlType.Row,
                         Children = new[]
                         {
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.PreviousTab, OnClick="previous tab"},
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.NewTab, OnClick="new tab"},
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.NextTab, OnClick="next tab"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.PreviousTab, OnClick="previous tab"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.NewTab, OnClick="new tab"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.NextTab, OnClick="next tab"},
                         }
                     },
-                    new rControl() { Type = (sbyte)rControlType.Row,
+                    new rControl() { Type = rControlType.Row,
                         Children = new[]
                         {
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.WebAddress, OnClick="address"},
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.Home, OnClick="home"},
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.Search, OnClick="search"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.WebAddress, OnClick="address"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.Home, OnClick="home"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.Search, OnClick="search"},
                         }
                     },
-                    new rControl() { Type = (sbyte)rControlType.Row,
+                    new rControl() { Type = rControlType.Row,
                         Children = new[]
                         {
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.ZoomOut, OnClick="zoom out"},
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.ZoomNormal, OnClick="zoom normal"},
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.ZoomIn, OnClick="zoom in"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.ZoomOut, OnClick="zoom out"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.ZoomNormal, OnClick="zoom normal"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.ZoomIn, OnClick="zoom in"},
                         }
                     },
-                    new rControl() { Type = (sbyte)rControlType.Row,
+                    new rControl() { Type = rControlType.Row,
                         Children = new[]
                         {
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.Down, OnClick="scroll down"},
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.Refresh, OnClick="refresh"},
-                            new rControl(){Type= (sbyte)rControlType.Button,  Icon = (sbyte)rIcon.Up, OnClick="scroll up"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.Down, OnClick="scroll down"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.Refresh, OnClick="refresh"},
+                            new rControl(){Type= rControlType.Button,  Icon = rIcon.Up, OnClick="scroll up"},
                         }
                     },
                 }

@@ -38,65 +38,65 @@ namespace RemoteServer.Remotes.WMP
 			// A vertical stack of rows. Each row is a horizontal box of two buttons.
 			layout.Default = new rControl()
 			{
-				Type = (sbyte)rControlType.Column, Children = new rControl[]
+				Type = rControlType.Column, Children = new rControl[]
 				{
 					// Row 1.1
 					new rControl() {
-						Type = (sbyte)rControlType.Row, Children = new rControl[] {
+						Type = rControlType.Row, Children = new rControl[] {
 							// Fullscreen
 							new rControl()
 							{
-								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Fullscreen, OnClick = "fullscreen"
+								Type = rControlType.Button, Icon = rIcon.Fullscreen, OnClick = "fullscreen"
 							},
 							// Volume mute
 							new rControl()
 							{
-								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeMute, OnClick = "volume mute"
+								Type = rControlType.Button, Icon = rIcon.VolumeMute, OnClick = "volume mute"
 							},
 						}
 					},
 					// Row 1.2
 					new rControl() {
-						Type = (sbyte)rControlType.Row, Children = new rControl[] {
+						Type = rControlType.Row, Children = new rControl[] {
 							// Volume down
 							new rControl()
 							{
-								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeDown, OnClick = "volume down"
+								Type = rControlType.Button, Icon = rIcon.VolumeDown, OnClick = "volume down"
 							},
 							// Volume up
 							new rControl()
 							{
-								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeUp, OnClick = "volume up"
+								Type = rControlType.Button, Icon = rIcon.VolumeUp, OnClick = "volume up"
 							},
 						}
 					},
 					// Row 2
 					new rControl() {
-						Type = (sbyte)rControlType.Row, Children = new rControl[] {
+						Type = rControlType.Row, Children = new rControl[] {
 							// Previous
 							new rControl()
 							{
-								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Previous, OnClick = "previous"
+								Type = rControlType.Button, Icon = rIcon.Previous, OnClick = "previous"
 							},
 							// Next
 							new rControl()
 							{
-								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Next, OnClick = "next"
+								Type = rControlType.Button, Icon = rIcon.Next, OnClick = "next"
 							},
 						}
 					},
 					// Row 3
 					new rControl() {
-						Type = (sbyte)rControlType.Row, Children = new rControl[] {
+						Type = rControlType.Row, Children = new rControl[] {
 							// Stop
 							new rControl()
 							{
-								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Stop, OnClick = "stop"
+								Type = rControlType.Button, Icon = rIcon.Stop, OnClick = "stop"
 							},
 							// Play/Pause
 							new rControl()
 							{
-								Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.PlayPause, OnClick = "play/pause"
+								Type = rControlType.Button, Icon = rIcon.PlayPause, OnClick = "play/pause"
 							},
 						}
 					}
