@@ -152,10 +152,10 @@ namespace Browsers
         /// </summary>
         public override object OnAction(string action, rExtras extras)
         {
-            var w = action.ToLower();
+            var name = action.ToLower();
             // Launch is checked before the switch-to step, so starting the browser never waits on
             // a window that may not exist yet.
-            if (w == "launch")
+            if (name == "launch")
             {
                 TaskActions.Start(Path); return null;
             }
@@ -164,7 +164,7 @@ namespace Browsers
             // keys go to the focused window.
             if (SwitchTo) { TaskActions.SwitchToWait("OperaWindowClass", null); }
 
-            switch (w)
+            switch (name)
             {
                 case "back":
                     KeyboardActions.KeyStroke(KeyBack);
