@@ -49,7 +49,7 @@ namespace RemoteServer.Remotes.Explorer
 
     public void NavigateHome()
     {
-      Navigate((string)null, false);
+      Navigate(null, false);
     }
 
     public void NavigateUp()
