@@ -167,9 +167,8 @@ namespace Tasks
             ChangeState();
         }
 
-        private void OnItem(int item)
+        private void OnItem(int index)
         {
-            var index = item;
             // The index must fall within tasks from the last GetState.
             TaskActions.SwitchTo(tasks[index].Handle);
             ChangeState();
@@ -180,9 +179,8 @@ namespace Tasks
         /// </summary>
         private WinTask subTask;
 
-        private void OnItemLong(int item)
+        private void OnItemLong(int index)
         {
-            var index = item;
             subTask = tasks[index];
             var details = new rLayout();
             details.Controls = new List<rControl>();
@@ -205,7 +203,6 @@ namespace Tasks
 
         private void OnDetailsItem(int i)
         {
-            Process process;
             // Any other index does nothing.
             switch (i)
             {
@@ -218,7 +215,7 @@ namespace Tasks
                     break;
                 case 2:
                     // GetProcessById throws ArgumentException if the process is no longer running.
-                    using (process = Process.GetProcessById(subTask.ProcessID))
+                    using (Process process = Process.GetProcessById(subTask.ProcessID))
                     {
                         process.Kill();
                     }
