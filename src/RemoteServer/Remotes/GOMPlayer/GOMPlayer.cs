@@ -47,35 +47,35 @@ namespace RemoteServer.Remotes.GOMPlayer
 
             // The "info" label starts as "[Not Playing]", the same text GetInfo substitutes for an
             // empty window title, so the first real push looks unchanged until a title appears.
-            layout.Default = new rControl { Type = 20, Children = new[] {
-                new rControl { Type = 21, Children = new[] {
-                        new rControl { ID = "info", Type = 4, TextAlign = 17, Text = "[Not Playing]" }
+            layout.Default = new rControl { Type = rControlType.Grid, Children = new[] {
+                new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { ID = "info", Type = rControlType.Label, TextAlign = rTextAlign.Center, Text = "[Not Playing]" }
                     }
                 },
-                new rControl { Type = 21, Children = new[] {
-                        new rControl { Type = 12, Icon = 13, OnClick = "volume down" },
-                        new rControl { Type = 12, Icon = 14, OnClick = "volume mute" },
-                        new rControl { Type = 12, Icon = 12, OnClick = "volume up" },
+                new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { Type = rControlType.Button, Icon = rIcon.VolumeDown, OnClick = "volume down" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.VolumeMute, OnClick = "volume mute" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.VolumeUp, OnClick = "volume up" },
                     }
                 },
-                new rControl { Type = 21, Children = new[] {
-                    new rControl { Type = 12, Text = "-10s", OnClick = "back" },
-                    new rControl { Type = 12, Text = "Subtitles", OnClick = "subs" },
-                    new rControl { Type = 12, Text = "+10s", OnClick = "forward" }
+                new rControl { Type = rControlType.Row, Children = new[] {
+                    new rControl { Type = rControlType.Button, Text = "-10s", OnClick = "back" },
+                    new rControl { Type = rControlType.Button, Text = "Subtitles", OnClick = "subs" },
+                    new rControl { Type = rControlType.Button, Text = "+10s", OnClick = "forward" }
                 }
 },
-                new rControl { Type = 21, Children = new[] {
-                    new rControl { Type = 12, Icon = 8, OnClick = "previous" },
-                    new rControl { Type = 12, Icon = 17, OnClick = "fullscreen" },
-                    new rControl { Type = 12, Icon = 7, OnClick = "next" }
+                new rControl { Type = rControlType.Row, Children = new[] {
+                    new rControl { Type = rControlType.Button, Icon = rIcon.Previous, OnClick = "previous" },
+                    new rControl { Type = rControlType.Button, Icon = rIcon.Fullscreen, OnClick = "fullscreen" },
+                    new rControl { Type = rControlType.Button, Icon = rIcon.Next, OnClick = "next" }
                 }
 }
 
 ,
-new rControl { Type = 21, Children = new[] {
-                    new rControl { Type = 12, Icon = 6, OnClick = "stop" },
-                    new rControl { Type = 12, Icon = 24, OnClick = "restart" },
-                    new rControl { Type = 12, ID="p", Icon = 30, OnClick = "play pause" }
+new rControl { Type = rControlType.Row, Children = new[] {
+                    new rControl { Type = rControlType.Button, Icon = rIcon.Stop, OnClick = "stop" },
+                    new rControl { Type = rControlType.Button, Icon = 24, OnClick = "restart" },
+                    new rControl { Type = rControlType.Button, ID="p", Icon = rIcon.PlayPause, OnClick = "play pause" }
                 }
 }
 
