@@ -40,27 +40,27 @@ namespace RemoteServer.Remotes.KMPlayer
             layout.OnVolumeUp = "volume up";
 
             // The label's starting text equals GetInfo's placeholder for an empty title.
-            layout.Default = new rControl { Type = 20, Children = new[] {
-                new rControl { Type = 21, Children = new[] {
-                        new rControl { ID = "info", Type = 4, TextAlign = 17, Text = "[Not Playing]" }
+            layout.Default = new rControl { Type = rControlType.Grid, Children = new[] {
+                new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { ID = "info", Type = rControlType.Label, TextAlign = rTextAlign.Center, Text = "[Not Playing]" }
                     }
                 },
-                new rControl { Type = 21, Children = new[] {
-                        new rControl { Type = 12, Icon = 13, OnClick = "volume down" },
-                        new rControl { Type = 12, Icon = 14, OnClick = "volume mute" },
-                        new rControl { Type = 12, Icon = 12, OnClick = "volume up" },
+                new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { Type = rControlType.Button, Icon = rIcon.VolumeDown, OnClick = "volume down" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.VolumeMute, OnClick = "volume mute" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.VolumeUp, OnClick = "volume up" },
                     }
                 },
-                new rControl { Type = 21, Children = new[] {
-                    new rControl { Type = 12, Icon = 8, OnClick = "previous" },
-                    new rControl { Type = 12, Icon = 7, OnClick = "next" }
+                new rControl { Type = rControlType.Row, Children = new[] {
+                    new rControl { Type = rControlType.Button, Icon = rIcon.Previous, OnClick = "previous" },
+                    new rControl { Type = rControlType.Button, Icon = rIcon.Next, OnClick = "next" }
                 }
 }
 
 ,
-new rControl { Type = 21, Children = new[] {
-                    new rControl { Type = 12, Icon = 6, OnClick = "stop" },
-                    new rControl { Type = 12, ID="p", Icon = 30, OnClick = "play pause" }
+new rControl { Type = rControlType.Row, Children = new[] {
+                    new rControl { Type = rControlType.Button, Icon = rIcon.Stop, OnClick = "stop" },
+                    new rControl { Type = rControlType.Button, ID="p", Icon = rIcon.PlayPause, OnClick = "play pause" }
                 }
 }
 
