@@ -38,45 +38,45 @@ namespace Browsers
             // that have no button.
             layout.Default = new rControl
             {
-                Type = 20,
+                Type = rControlType.Grid,
                 Children = new[] {
 
-                    new rControl { Type = 21, Weight = 0, Children = new [] {
-                        new rControl { Type = 4, ID="info" }
+                    new rControl { Type = rControlType.Row, Weight = 0, Children = new [] {
+                        new rControl { Type = rControlType.Label, ID="info" }
                     } },
 
-                    new rControl { Type = 21, Children = new[] {
-                        new rControl { Type = 12, Icon = 13, OnClick = "volume down" },
-                        new rControl { Type = 12, Icon = 43, OnClick = "search" },
-                        new rControl { Type = 12, Icon = 12, OnClick = "volume up" },
+                    new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { Type = rControlType.Button, Icon = rIcon.VolumeDown, OnClick = "volume down" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.Search, OnClick = "search" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.VolumeUp, OnClick = "volume up" },
                     }
                     },
 
-                    new rControl { Type = 21, Children = new[] {
-                                        new rControl { Type = 12, Icon = 10, OnClick = "seek backward" },
-                                        new rControl { Type = 12, Icon = 22, OnClick = "up" },
-                                        new rControl { Type = 12, Icon = 9, OnClick = "seek forward" }
+                    new rControl { Type = rControlType.Row, Children = new[] {
+                                        new rControl { Type = rControlType.Button, Icon = rIcon.Rewind, OnClick = "seek backward" },
+                                        new rControl { Type = rControlType.Button, Icon = rIcon.Up, OnClick = "up" },
+                                        new rControl { Type = rControlType.Button, Icon = rIcon.FastForward, OnClick = "seek forward" }
                                     }
                     },
 
-                    new rControl { Type = 21, Children = new[] {
-                        new rControl { Type = 12, Icon = 8, OnClick = "previous" },
-                        new rControl { Type = 12, Icon = 21, OnClick = "select" },
-                        new rControl { Type = 12, Icon = 7, OnClick = "next" }
+                    new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { Type = rControlType.Button, Icon = rIcon.Previous, OnClick = "previous" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.Select, OnClick = "select" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.Next, OnClick = "next" }
                     }
                     },
 
-                    new rControl { Type = 21, Children = new[] {
-                        new rControl { Type = 12, Icon = 47, OnClick = "thumbs down" },
-                        new rControl { Type = 12, Icon = 59, OnClick = "down" },
-                        new rControl { Type = 12, Icon = 46, OnClick = "thumbs up" }
+                    new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { Type = rControlType.Button, Icon = rIcon.ThumbsDown, OnClick = "thumbs down" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.Down, OnClick = "down" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.ThumbsUp, OnClick = "thumbs up" }
                     }
                     },
 
-                    new rControl { Type = 21, Children = new[] {
-                        new rControl { Type = 12, Icon = 62, OnClick = "repeat" },
-                        new rControl { Type = 12, Icon = 30, OnClick = "play pause" },
-                        new rControl { Type = 12, Icon = 63, OnClick = "shuffle" }
+                    new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { Type = rControlType.Button, Icon = rIcon.Repeat, OnClick = "repeat" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.PlayPause, OnClick = "play pause" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.Shuffle, OnClick = "shuffle" }
                     }
                     }
                 
@@ -102,7 +102,7 @@ namespace Browsers
         {
             // Replaces the state with a single notice asking the user to keep the player focused;
             // no controller or last-seen info is set up here.
-            base.ChangeState(new rControl[] { new rControl { Type = 9, Text = "Ensure that Google Music has focus!" } });
+            base.ChangeState(new rControl[] { new rControl { Type = rControlType.Text, Text = "Ensure that Google Music has focus!" } });
         }
 
         public override void OnPollStatus()
