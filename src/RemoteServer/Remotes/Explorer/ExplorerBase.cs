@@ -420,9 +420,9 @@ namespace RemoteServer.Remotes.Explorer
       return list;
     }
 
-    private bool controller_OpenFile(FileInfo arg)
+    private bool controller_OpenFile(FileInfo file)
     {
-      ChangeState(new rC() { Type = rControlType.Text, Text = "Opening " + arg.Name + "..." });
+      ChangeState(new rC() { Type = rControlType.Text, Text = "Opening " + file.Name + "..." });
       return true;
     }
 
