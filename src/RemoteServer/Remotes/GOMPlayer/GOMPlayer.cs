@@ -20,7 +20,7 @@ namespace RemoteServer.Remotes.GOMPlayer
         /// Created fresh in OnActivated; GetState and OnPollStatus dereference it, so both rely on
         /// activation having run first.
         /// </summary>
-        private GOMPlayerController winamp;
+        private GOMPlayerController controller;
         /// <summary>
         /// Last info pushed to the device; null means nothing has been pushed since activation.
         /// </summary>
@@ -47,35 +47,35 @@ namespace RemoteServer.Remotes.GOMPlayer
 
             // The "info" label starts as "[Not Playing]", the same text GetInfo substitutes for an
             // empty window title, so the first real push looks unchanged until a title appears.
-            layout.Default = new rControl { Type = 20, Children = new[] {
-                new rControl { Type = 21, Children = new[] {
-                        new rControl { ID = "info", Type = 4, TextAlign = 17, Text = "[Not Playing]" }
+            layout.Default = new rControl { Type = rControlType.Grid, Children = new[] {
+                new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { ID = "info", Type = rControlType.Label, TextAlign = rTextAlign.Center, Text = "[Not Playing]" }
                     }
                 },
-                new rControl { Type = 21, Children = new[] {
-                        new rControl { Type = 12, Icon = 13, OnClick = "volume down" },
-                        new rControl { Type = 12, Icon = 14, OnClick = "volume mute" },
-                        new rControl { Type = 12, Icon = 12, OnClick = "volume up" },
+                new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { Type = rControlType.Button, Icon = rIcon.VolumeDown, OnClick = "volume down" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.VolumeMute, OnClick = "volume mute" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.VolumeUp, OnClick = "volume up" },
                     }
                 },
-                new rControl { Type = 21, Children = new[] {
-                    new rControl { Type = 12, Text = "-10s", OnClick = "back" },
-                    new rControl { Type = 12, Text = "Subtitles", OnClick = "subs" },
-                    new rControl { Type = 12, Text = "+10s", OnClick = "forward" }
+                new rControl { Type = rControlType.Row, Children = new[] {
+                    new rControl { Type = rControlType.Button, Text = "-10s", OnClick = "back" },
+                    new rControl { Type = rControlType.Button, Text = "Subtitles", OnClick = "subs" },
+                    new rControl { Type = rControlType.Button, Text = "+10s", OnClick = "forward" }
                 }
 },
-                new rControl { Type = 21, Children = new[] {
-                    new rControl { Type = 12, Icon = 8, OnClick = "previous" },
-                    new rControl { Type = 12, Icon = 17, OnClick = "fullscreen" },
-                    new rControl { Type = 12, Icon = 7, OnClick = "next" }
+                new rControl { Type = rControlType.Row, Children = new[] {
+                    new rControl { Type = rControlType.Button, Icon = rIcon.Previous, OnClick = "previous" },
+                    new rControl { Type = rControlType.Button, Icon = rIcon.Fullscreen, OnClick = "fullscreen" },
+                    new rControl { Type = rControlType.Button, Icon = rIcon.Next, OnClick = "next" }
                 }
 }
 
 ,
-new rControl { Type = 21, Children = new[] {
-                    new rControl { Type = 12, Icon = 6, OnClick = "stop" },
-                    new rControl { Type = 12, Icon = 24, OnClick = "restart" },
-                    new rControl { Type = 12, ID="p", Icon = 30, OnClick = "play pause" }
+new rControl { Type = rControlType.Row, Children = new[] {
+                    new rControl { Type = rControlType.Button, Icon = rIcon.Stop, OnClick = "stop" },
+                    new rControl { Type = rControlType.Button, Icon = 24, OnClick = "restart" },
+                    new rControl { Type = rControlType.Button, ID="p", Icon = rIcon.PlayPause, OnClick = "play pause" }
                 }
 }
 
@@ -93,7 +93,7 @@ new rControl { Type = 21, Children = new[] {
 
         public override rLayout GetState()
         {
-            GOMPlayerInfo info = winamp.GetInfo();
+            GOMPlayerInfo info = controller.GetInfo();
 
             rLayout layout = new rLayout();
             layout.Controls = new List<rControl>();
@@ -112,42 +112,42 @@ new rControl { Type = 21, Children = new[] {
                     OnLaunch();
                     break;
                 case "play pause":
-                    winamp.PlayPause();
+                    controller.PlayPause();
                     break;
                 case "stop":
-                    winamp.Stop();
+                    controller.Stop();
                     break;
                 case "volume down":
-                    winamp.VolumeDown();
+                    controller.VolumeDown();
                     break;
                 case "volume up":
-                    winamp.VolumeUp();
+                    controller.VolumeUp();
                     break;
                 case "volume mute":
-                    winamp.VolumeMute();
+                    controller.VolumeMute();
                     break;
                 case "next":
-                    winamp.Next();
+                    controller.Next();
                     break;
                 case "previous":
-                    winamp.Previous();
+                    controller.Previous();
                     break;
                 case "back":
                     // Commands without a named controller method pass their command id straight
                     // through Send.
-                    winamp.Send(32776);
+                    controller.Send(32776);
                     break;
                 case "forward":
-                    winamp.Send(32777);
+                    controller.Send(32777);
                     break;
                 case "fullscreen":
-                    winamp.Send(33108);
+                    controller.Send(33108);
                     break;
                 case "restart":
-                    winamp.Send(32784);
+                    controller.Send(32784);
                     break;
                 case "subs":
-                    winamp.Send(32809);
+                    controller.Send(32809);
                     break;
             }
 
@@ -156,7 +156,7 @@ new rControl { Type = 21, Children = new[] {
 
         public override void OnActivated()
         {
-            winamp = new GOMPlayerController();
+            controller = new GOMPlayerController();
             // Clearing this makes the next poll push state even if the title matches what an
             // earlier activation last saw.
             lastInfo = null;
@@ -166,7 +166,7 @@ new rControl { Type = 21, Children = new[] {
 
         public override void OnPollStatus()
         {
-            var info = winamp.GetInfo();
+            var info = controller.GetInfo();
 
             if (info != null)
             {

@@ -20,7 +20,7 @@ namespace RemoteServer.Remotes.KMPlayer
         /// Created in OnActivated; GetState and OnPollStatus dereference it, so both need
         /// activation to have run first.
         /// </summary>
-        private KMPlayerController winamp;
+        private KMPlayerController controller;
         private KMPlayerInfo lastInfo;
 
         protected void OnLaunch()
@@ -40,27 +40,27 @@ namespace RemoteServer.Remotes.KMPlayer
             layout.OnVolumeUp = "volume up";
 
             // The label's starting text equals GetInfo's placeholder for an empty title.
-            layout.Default = new rControl { Type = 20, Children = new[] {
-                new rControl { Type = 21, Children = new[] {
-                        new rControl { ID = "info", Type = 4, TextAlign = 17, Text = "[Not Playing]" }
+            layout.Default = new rControl { Type = rControlType.Grid, Children = new[] {
+                new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { ID = "info", Type = rControlType.Label, TextAlign = rTextAlign.Center, Text = "[Not Playing]" }
                     }
                 },
-                new rControl { Type = 21, Children = new[] {
-                        new rControl { Type = 12, Icon = 13, OnClick = "volume down" },
-                        new rControl { Type = 12, Icon = 14, OnClick = "volume mute" },
-                        new rControl { Type = 12, Icon = 12, OnClick = "volume up" },
+                new rControl { Type = rControlType.Row, Children = new[] {
+                        new rControl { Type = rControlType.Button, Icon = rIcon.VolumeDown, OnClick = "volume down" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.VolumeMute, OnClick = "volume mute" },
+                        new rControl { Type = rControlType.Button, Icon = rIcon.VolumeUp, OnClick = "volume up" },
                     }
                 },
-                new rControl { Type = 21, Children = new[] {
-                    new rControl { Type = 12, Icon = 8, OnClick = "previous" },
-                    new rControl { Type = 12, Icon = 7, OnClick = "next" }
+                new rControl { Type = rControlType.Row, Children = new[] {
+                    new rControl { Type = rControlType.Button, Icon = rIcon.Previous, OnClick = "previous" },
+                    new rControl { Type = rControlType.Button, Icon = rIcon.Next, OnClick = "next" }
                 }
 }
 
 ,
-new rControl { Type = 21, Children = new[] {
-                    new rControl { Type = 12, Icon = 6, OnClick = "stop" },
-                    new rControl { Type = 12, ID="p", Icon = 30, OnClick = "play pause" }
+new rControl { Type = rControlType.Row, Children = new[] {
+                    new rControl { Type = rControlType.Button, Icon = rIcon.Stop, OnClick = "stop" },
+                    new rControl { Type = rControlType.Button, ID="p", Icon = rIcon.PlayPause, OnClick = "play pause" }
                 }
 }
 
@@ -76,7 +76,7 @@ new rControl { Type = 21, Children = new[] {
 
         public override rLayout GetState()
         {
-            KMPlayerInfo info = winamp.GetInfo();
+            KMPlayerInfo info = controller.GetInfo();
 
             rLayout layout = new rLayout();
             layout.Controls = new List<rControl>();
@@ -93,22 +93,22 @@ new rControl { Type = 21, Children = new[] {
                     OnLaunch();
                     break;
                 case "play pause":
-                    winamp.PlayPause();
+                    controller.PlayPause();
                     break;
                 case "stop":
-                    winamp.Stop();
+                    controller.Stop();
                     break;
                 case "volume down":
-                    winamp.VolumeDown();
+                    controller.VolumeDown();
                     break;
                 case "volume up":
-                    winamp.VolumeUp();
+                    controller.VolumeUp();
                     break;
                 case "next":
-                    winamp.Next();
+                    controller.Next();
                     break;
                 case "previous":
-                    winamp.Previous();
+                    controller.Previous();
                     break;
             }
 
@@ -117,7 +117,7 @@ new rControl { Type = 21, Children = new[] {
 
         public override void OnActivated()
         {
-            winamp = new KMPlayerController();
+            controller = new KMPlayerController();
             // Clearing this forces a push on the first poll after activation, even for an
             // unchanged title.
             lastInfo = null;
@@ -127,7 +127,7 @@ new rControl { Type = 21, Children = new[] {
 
         public override void OnPollStatus()
         {
-            var info = winamp.GetInfo();
+            var info = controller.GetInfo();
 
             if (info != null)
             {
