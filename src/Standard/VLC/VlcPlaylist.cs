@@ -26,7 +26,7 @@ namespace Standard.VLC
             return pl;
         }
 
-        private static void ParsePlaylist(XmlElement element, VlcPlaylist prev)
+        private static void ParsePlaylist(XmlElement element, VlcPlaylist parent)
         {
             XmlNodeList list = element.ChildNodes;
 
@@ -43,7 +43,7 @@ namespace Standard.VLC
                     // Items nest to any depth. Child nodes other than item are neither kept nor
                     // descended into.
                     ParsePlaylist((XmlElement)node, child);
-                    prev.playlist.Add(child);
+                    parent.playlist.Add(child);
                 }
             }
         }
