@@ -113,15 +113,15 @@ namespace Standard.Spotify {
 
             BigInteger radix = new BigInteger((uint)sourceRadix);
             BigInteger number = new BigInteger(0);
-            BigInteger baseTwos = new BigInteger(1);
-            // Walks from the rightmost digit while baseTwos holds radix to the power of the
+            BigInteger placeValue = new BigInteger(1);
+            // Walks from the rightmost digit while placeValue holds radix to the power of the
             // position. An empty source gives 0.
             for (int i = source.Length - 1; i >= 0; i--) {
                 int digit = Digit(source[i], sourceRadix);
                 if (digit == -1)
                     throw new ArgumentException("The character '" + source[i] + "' is not defined for the source radix.", "sourceRadix");
-                number += baseTwos * digit;
-                baseTwos *= radix;
+                number += placeValue * digit;
+                placeValue *= radix;
             }
             return number;
         }
