@@ -111,7 +111,7 @@ namespace Standard.Spotify {
             if (sourceRadix < MIN_RADIX || sourceRadix > MAX_RADIX)
                 throw new ArgumentOutOfRangeException("sourceRadix", "Source radix needs to be in a range from " + MIN_RADIX + " to " + MAX_RADIX);
 
-            BigInteger radix = new BigInteger((uint)sourceRadix);
+            BigInteger radix = new BigInteger(sourceRadix);
             BigInteger number = new BigInteger(0);
             BigInteger placeValue = new BigInteger(1);
             // Walks from the rightmost digit while placeValue holds radix to the power of the
