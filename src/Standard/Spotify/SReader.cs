@@ -26,15 +26,15 @@ namespace Standard.Spotify
                 {
                     // The first chunk is at most 8192 bytes, and Min keeps the short cast in range
                     // for smaller files.
-                    short lng = (short)Math.Min(8192, br.BaseStream.Length);
+                    short chunkLength = (short)Math.Min(8192, br.BaseStream.Length);
                     while (br.BaseStream.Position < br.BaseStream.Length)
                     {
-                        byte[] inArray = br.ReadBytes(lng);
+                        byte[] inArray = br.ReadBytes(chunkLength);
                         ms.Write(inArray, 0, inArray.Length);
                         if (br.BaseStream.Position == br.BaseStream.Length)
                             break;
                         // The next chunk's length is read here and is not copied into ms.
-                        lng = br.ReadInt16();
+                        chunkLength = br.ReadInt16();
                     }
                 }
                 ms.Flush();
