@@ -63,12 +63,12 @@ namespace Standard.Spotify
                 bits.Add(GetBits(b0).Skip(1).Concat(GetBits(b1)).ToArray());
             }
             bits.Reverse();
-            List<bool> f = new List<bool>();
+            List<bool> allBits = new List<bool>();
             foreach (bool[] b in bits)
-                f.AddRange(b);
+                allBits.AddRange(b);
             long ret = 0;
-            for (int i = 0; i < f.Count; i++)
-                ret += (long)Math.Pow(2, i) * Convert.ToInt16(f[f.Count - i - 1]);
+            for (int i = 0; i < allBits.Count; i++)
+                ret += (long)Math.Pow(2, i) * Convert.ToInt16(allBits[allBits.Count - i - 1]);
             return ret;
         }
         /// <summary>
