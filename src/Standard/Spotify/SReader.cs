@@ -85,8 +85,7 @@ namespace Standard.Spotify
         }
         public static string GetUri(byte[] ba)
         {
-            string bh = BytesToHex(ba);
-            return ToBase62(bh);
+            return ToBase62(BytesToHex(ba));
         }
 
         private static string BytesToString(byte[] buf)
