@@ -162,7 +162,7 @@ namespace Standard.Spotify
             while (true)
             {
                 byte b = br.ReadByte();
-                ret |= (ulong)((ulong)(b & 0x7f) << shift);
+                ret |= (ulong)(b & 0x7f) << shift;
                 if ((b & 0x80) == 0)
                     break;
                 shift += 7;
