@@ -362,8 +362,7 @@ namespace Standard.Plex
 
         public string send(string controller, string action)
         {
-            string target = url(controller, action);
-            return send(target);
+            return send(url(controller, action));
         }
 
         /// <summary>
