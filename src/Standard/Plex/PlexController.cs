@@ -489,9 +489,9 @@ namespace Standard.Plex
                         }
 
                         // Add to menu
-                        string t = name + "\n" + host;
+                        string text = name + "\n" + host;
                         // Name above host, e.g. "Den\nden-pc".
-                        players.Add(new rControl { Type = rControlType.ListItem, Text = t });
+                        players.Add(new rControl { Type = rControlType.ListItem, Text = text });
                         Players.Add(host);
                         Names.Add(name);
                     }
