@@ -908,11 +908,10 @@ namespace Standard.Spotify
 				using (MemoryStream outputStream = new MemoryStream())
 				{
 					bitmap.Save(outputStream, System.Drawing.Imaging.ImageFormat.Jpeg);
-					byte[] outStream = outputStream.ToArray();
 					return new rControl
 					{
 						ID = "coverart",
-						Image = outStream
+						Image = outputStream.ToArray()
 					};
 				}
 			}
