@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using RemoteServer.Extensibility;
 using RemoteServer.Extensibility.Actions;
-using rControl = RemoteServer.Extensibility.rControl;
 
 namespace Standard.Spotify
 {
