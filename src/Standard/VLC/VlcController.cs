@@ -49,7 +49,7 @@ namespace Standard.VLC
 
         private string baseUrl;
         private string password;
-        private string last;
+        private string lastXml;
         private int unmuted = 256;
 
         public VlcStatus Status { get; private set; }
@@ -105,8 +105,8 @@ namespace Standard.VLC
         public bool Update()
         {
             string xml = this.Send(null, null, null);
-            bool changed = xml != this.last;
-            this.last = xml;
+            bool changed = xml != this.lastXml;
+            this.lastXml = xml;
             if (xml == null)
             {
                 this.Status = null;
