@@ -362,8 +362,7 @@ namespace Standard.Plex
 
         public string send(string controller, string action)
         {
-            string target = url(controller, action);
-            return send(target);
+            return send(url(controller, action));
         }
 
         /// <summary>
@@ -490,9 +489,9 @@ namespace Standard.Plex
                         }
 
                         // Add to menu
-                        string t = name + "\n" + host;
+                        string text = name + "\n" + host;
                         // Name above host, e.g. "Den\nden-pc".
-                        players.Add(new rControl { Type = rControlType.ListItem, Text = t });
+                        players.Add(new rControl { Type = rControlType.ListItem, Text = text });
                         Players.Add(host);
                         Names.Add(name);
                     }

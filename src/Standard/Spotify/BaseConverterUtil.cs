@@ -111,17 +111,17 @@ namespace Standard.Spotify {
             if (sourceRadix < MIN_RADIX || sourceRadix > MAX_RADIX)
                 throw new ArgumentOutOfRangeException("sourceRadix", "Source radix needs to be in a range from " + MIN_RADIX + " to " + MAX_RADIX);
 
-            BigInteger radix = new BigInteger((uint)sourceRadix);
+            BigInteger radix = new BigInteger(sourceRadix);
             BigInteger number = new BigInteger(0);
-            BigInteger baseTwos = new BigInteger(1);
-            // Walks from the rightmost digit while baseTwos holds radix to the power of the
+            BigInteger placeValue = new BigInteger(1);
+            // Walks from the rightmost digit while placeValue holds radix to the power of the
             // position. An empty source gives 0.
             for (int i = source.Length - 1; i >= 0; i--) {
                 int digit = Digit(source[i], sourceRadix);
                 if (digit == -1)
                     throw new ArgumentException("The character '" + source[i] + "' is not defined for the source radix.", "sourceRadix");
-                number += baseTwos * digit;
-                baseTwos *= radix;
+                number += placeValue * digit;
+                placeValue *= radix;
             }
             return number;
         }

@@ -26,15 +26,15 @@ namespace Standard.Spotify
                 {
                     // The first chunk is at most 8192 bytes, and Min keeps the short cast in range
                     // for smaller files.
-                    short lng = (short)Math.Min(8192, br.BaseStream.Length);
+                    short chunkLength = (short)Math.Min(8192, br.BaseStream.Length);
                     while (br.BaseStream.Position < br.BaseStream.Length)
                     {
-                        byte[] inArray = br.ReadBytes(lng);
+                        byte[] inArray = br.ReadBytes(chunkLength);
                         ms.Write(inArray, 0, inArray.Length);
                         if (br.BaseStream.Position == br.BaseStream.Length)
                             break;
                         // The next chunk's length is read here and is not copied into ms.
-                        lng = br.ReadInt16();
+                        chunkLength = br.ReadInt16();
                     }
                 }
                 ms.Flush();
@@ -63,12 +63,12 @@ namespace Standard.Spotify
                 bits.Add(GetBits(b0).Skip(1).Concat(GetBits(b1)).ToArray());
             }
             bits.Reverse();
-            List<bool> f = new List<bool>();
+            List<bool> allBits = new List<bool>();
             foreach (bool[] b in bits)
-                f.AddRange(b);
+                allBits.AddRange(b);
             long ret = 0;
-            for (int i = 0; i < f.Count; i++)
-                ret += (long)Math.Pow(2, i) * Convert.ToInt16(f[f.Count - i - 1]);
+            for (int i = 0; i < allBits.Count; i++)
+                ret += (long)Math.Pow(2, i) * Convert.ToInt16(allBits[allBits.Count - i - 1]);
             return ret;
         }
         /// <summary>
@@ -85,8 +85,7 @@ namespace Standard.Spotify
         }
         public static string GetUri(byte[] ba)
         {
-            string bh = BytesToHex(ba);
-            return ToBase62(bh);
+            return ToBase62(BytesToHex(ba));
         }
 
         private static string BytesToString(byte[] buf)

@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using RemoteServer.Extensibility;
 using RemoteServer.Extensibility.Actions;
-using rControl = RemoteServer.Extensibility.rControl;
 
 namespace Standard.Spotify
 {
@@ -908,11 +907,10 @@ namespace Standard.Spotify
 				using (MemoryStream outputStream = new MemoryStream())
 				{
 					bitmap.Save(outputStream, System.Drawing.Imaging.ImageFormat.Jpeg);
-					byte[] outStream = outputStream.ToArray();
 					return new rControl
 					{
 						ID = "coverart",
-						Image = outStream
+						Image = outputStream.ToArray()
 					};
 				}
 			}
