@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RemoteServer.Extensibility;
 using RemoteServer.Extensibility.Actions;
-using ppt = Microsoft.Office.Interop.PowerPoint;
 using Microsoft.Office.Interop.PowerPoint;
 
 namespace PowerPoint
@@ -282,7 +281,7 @@ namespace PowerPoint
         {
             int m = (int)ts.TotalMinutes;
             // Only the seconds component is used; TotalSeconds would repeat the minutes.
-            int s = (int)ts.Seconds;
+            int s = ts.Seconds;
             return string.Format("{0}:{1}", (m < 10 ? "0" : "") + m, (s < 10 ? "0" : "") + s);
         }
 

@@ -308,7 +308,7 @@ namespace Microsoft.Office.Interop.PowerPoint
 	/// written as these integers.
 	/// </summary>
 	[TypeIdentifier("91493440-5a91-11cf-8700-00aa0060263b", "Microsoft.Office.Interop.PowerPoint.PpSlideShowState")]
-	public enum PpSlideShowState : int
+	public enum PpSlideShowState
 	{
 		ppSlideShowRunning = 1,
 		ppSlideShowPaused = 2,
