@@ -59,21 +59,21 @@ namespace RemoteServer.Remotes.MediaMonkey
                 Default = new rControl()
                 {
                     ID = "tabs",
-                    Type = (sbyte)rControlType.Tabs,
+                    Type = rControlType.Tabs,
                     OnChange = "refresh",
 
                     Children = new rControl[]
                     {
                         new rControl() // Main Tab
                         {
-                            Type = (sbyte)rControlType.Tab,
+                            Type = rControlType.Tab,
                             Text = "Player",
                             Children = new rControl[]                   
                             {
 
                                 new rControl() // Player
                                 {
-                                    Type = (sbyte)rControlType.Row,
+                                    Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new rControl[]
                                     {                                    
@@ -83,10 +83,10 @@ namespace RemoteServer.Remotes.MediaMonkey
                                             // label. The single space gives the label some text
                                             // before the first state arrives.
                                             ID = "info",
-                                            Type = (sbyte)rControlType.Label,
+                                            Type = rControlType.Label,
                                             Text = " ",
 
-                                            TextAlign = (sbyte)rTextAlign.Center,
+                                            TextAlign = rTextAlign.Center,
 
                                             OnClick = "connect"
                                         }
@@ -95,14 +95,14 @@ namespace RemoteServer.Remotes.MediaMonkey
 
                                 new rControl() // Volume
                                 {
-                                    Type = (sbyte)rControlType.Row,
+                                    Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new rControl[]
                                     {
                                         new rControl() // Volume
                                         {
                                             ID = "vol",
-                                            Type = (sbyte)rControlType.Slider,
+                                            Type = rControlType.Slider,
                                             Text = "Volume",
 
                                             ProgressMax = 100,
@@ -114,7 +114,7 @@ namespace RemoteServer.Remotes.MediaMonkey
 
                                 new rControl() // Position
                                 {
-                                    Type = (sbyte)rControlType.Row,
+                                    Type = rControlType.Row,
                                     Weight = 0,
                                     Children = new rControl[]
                                     {
@@ -124,7 +124,7 @@ namespace RemoteServer.Remotes.MediaMonkey
                                             // the finger is released, not on every step of the
                                             // drag.
                                             ID = "pos",
-                                            Type = (sbyte)rControlType.Slider,
+                                            Type = rControlType.Slider,
                                             Text = "Position",
 
                                             ProgressMax = 100,
@@ -137,26 +137,26 @@ namespace RemoteServer.Remotes.MediaMonkey
 
                                 new rControl() // Buttons
                                 { 
-                                    Type = (sbyte)rControlType.Row,
+                                    Type = rControlType.Row,
                                     Children = new rControl[]
                                     {
                                         new rControl()
                                         {
-                                            Type = (sbyte)rControlType.Button,
-                                            Icon = (sbyte)rIcon.Previous,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Previous,
                                             OnClick = "previous"
                                         },
                                         new rControl()
                                         {
                                             ID = "p",
-                                            Type = (sbyte)rControlType.Button,
-                                            Icon = (sbyte)rIcon.Play,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Play,
                                             OnClick = "play/pause"
                                         },
                                         new rControl()
                                         {
-                                            Type = (sbyte)rControlType.Button,
-                                            Icon = (sbyte)rIcon.Next,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Next,
                                             OnClick = "next"
                                         }
                                     }
@@ -164,25 +164,25 @@ namespace RemoteServer.Remotes.MediaMonkey
 
                                 new rControl() // Buttons
                                 { 
-                                    Type = (sbyte)rControlType.Row,
+                                    Type = rControlType.Row,
                                     Children = new rControl[]
                                     {
                                         new rControl()
                                         {
-                                            Type = (sbyte)rControlType.Button,
-                                            Icon = (sbyte)rIcon.ThumbsDown,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.ThumbsDown,
                                             OnClick = "rate down"
                                         },
                                         new rControl()
                                         {
-                                            Type = (sbyte)rControlType.Button,
-                                            Icon = (sbyte)rIcon.Stop,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.Stop,
                                             OnClick = "stop"
                                         },
                                         new rControl()
                                         {
-                                            Type = (sbyte)rControlType.Button,
-                                            Icon = (sbyte)rIcon.ThumbsUp,
+                                            Type = rControlType.Button,
+                                            Icon = rIcon.ThumbsUp,
                                             OnClick = "rate up"
                                         }
                                     }
@@ -192,7 +192,7 @@ namespace RemoteServer.Remotes.MediaMonkey
 
                         new rControl() // Tracks Tab
                         {
-                            Type = (sbyte)rControlType.Tab,
+                            Type = rControlType.Tab,
                             Text = "Tracks",
 
                             Children = new rControl[]
@@ -203,13 +203,13 @@ namespace RemoteServer.Remotes.MediaMonkey
                                     // children whenever the song index changes and on the tabs'
                                     // "refresh" event.
                                     ID = "tracks",
-                                    Type = (sbyte)rControlType.List,
+                                    Type = rControlType.List,
                                     OnItem = "track",
                                     Children = new rControl[]
                                     {
                                         new rControl()
                                         {
-                                            Type = (sbyte)rControlType.ListItem,
+                                            Type = rControlType.ListItem,
                                             Text = "Loading"
                                         }
                                     }
@@ -278,7 +278,7 @@ namespace RemoteServer.Remotes.MediaMonkey
                     l.Controls.Add(new rControl()
                     {
                         ID = "p",
-                        Icon = (sbyte)(playing ? rIcon.Pause : rIcon.Play),
+                        Icon = playing ? rIcon.Pause : rIcon.Play,
                     });
 
                 // The track list is resent only when Set on the current song index returns true,
@@ -313,7 +313,7 @@ namespace RemoteServer.Remotes.MediaMonkey
                 l.Controls.Add(new rControl()
                 {
                     ID = "p",
-                    Icon = (sbyte)rIcon.Play,
+                    Icon = rIcon.Play,
                 });
 
                 l.Controls.Add(new rControl()
@@ -338,7 +338,7 @@ namespace RemoteServer.Remotes.MediaMonkey
 
                 list.Add(new rControl()
                 {
-                    Type = (sbyte)rControlType.ListItem,
+                    Type = rControlType.ListItem,
                     Text = (playing ? "> " : "") + item.Title + "\n" + item.ArtistName
                 });
             }
@@ -475,7 +475,7 @@ namespace RemoteServer.Remotes.MediaMonkey
                 var l = new rControl()
                 {
                     ID = "playlist",
-                    Type = (sbyte)rControlType.Popup,
+                    Type = rControlType.Popup,
                     Title = "Current Playlist",
 
                     OnItem = "playlist_item",
@@ -486,7 +486,7 @@ namespace RemoteServer.Remotes.MediaMonkey
                 {
                     list.Add(new rControl()
                     {
-                        Type = (sbyte)rControlType.ListItem,
+                        Type = rControlType.ListItem,
                         Text = cp[i].Title
                     });
                 }
@@ -498,7 +498,7 @@ namespace RemoteServer.Remotes.MediaMonkey
             {
                 return new rControl()
                 {
-                    Type = (sbyte)rControlType.Alert,
+                    Type = rControlType.Alert,
                     Text = "Playlist is empty..."
                 };
             }
@@ -511,7 +511,7 @@ namespace RemoteServer.Remotes.MediaMonkey
             var l = new rControl()
             {
                 ID = "playlistselect",
-                Type = (sbyte)rControlType.Popup,
+                Type = rControlType.Popup,
                 Title = "Playlists",
 
                 OnItem = "playlists_item",
@@ -527,7 +527,7 @@ namespace RemoteServer.Remotes.MediaMonkey
 
                 list.Add(new rControl()
                 {
-                    Type = (sbyte)rControlType.ListItem,
+                    Type = rControlType.ListItem,
                     Text = n
                 });
             }
@@ -541,7 +541,7 @@ namespace RemoteServer.Remotes.MediaMonkey
             var l = new rControl()
             {
                 ID = "rating",
-                Type = (sbyte)rControlType.Popup,
+                Type = rControlType.Popup,
                 Title = "Rating",
 
                 OnItem = "rate_item",
@@ -553,7 +553,7 @@ namespace RemoteServer.Remotes.MediaMonkey
             {
                 list.Add(new rControl()
                 {
-                    Type = (sbyte)rControlType.ListItem,
+                    Type = rControlType.ListItem,
                     Text = "Rating:" + i
                 });
             }
