@@ -92,46 +92,46 @@ namespace RemoteServer.Remotes.XBMC
                 OnVolumeDown = "volume down",
                 OnVolumeUp = "volume up",
 
-                Default = new rControl() { Type = (sbyte)rControlType.Tabs,
+                Default = new rControl() { Type = rControlType.Tabs,
                     Children = new rControl[]{
 
-                        new rControl(){Type = (sbyte)rControlType.Tab, 
+                        new rControl(){Type = rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeDown, OnClick = "volume down"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeMute, OnClick = "volume mute"},    
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.VolumeUp, OnClick = "volume up"},
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.VolumeDown, OnClick = "volume down"},
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.VolumeMute, OnClick = "volume mute"},    
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.VolumeUp, OnClick = "volume up"},
                             }
                         },
 
-                        new rControl(){Type = (sbyte)rControlType.Tab, 
+                        new rControl(){Type = rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Stop, OnClick = "stop"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Up, OnClick = "up"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.PlayPause, OnClick = "play/pause"}
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.Stop, OnClick = "stop"},
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.Up, OnClick = "up"},
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.PlayPause, OnClick = "play/pause"}
                             }
                         },
 
-                        new rControl(){Type = (sbyte)rControlType.Tab, 
+                        new rControl(){Type = rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Left, OnClick = "left"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Select, OnClick = "select"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Right, OnClick = "right"}
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.Left, OnClick = "left"},
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.Select, OnClick = "select"},
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.Right, OnClick = "right"}
                             }
                         },
 
-                        new rControl(){Type = (sbyte)rControlType.Tab, 
+                        new rControl(){Type = rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Previous, OnClick = "previous"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Down, OnClick = "down"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Next, OnClick = "next"},
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.Previous, OnClick = "previous"},
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.Down, OnClick = "down"},
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.Next, OnClick = "next"},
                             }
                         },
 
-                        new rControl(){Type = (sbyte)rControlType.Tab, 
+                        new rControl(){Type = rControlType.Tab, 
                             Children = new rControl[]{
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Rewind, OnClick = "rewind"},
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.Back, OnClick = "back"},    
-                                new rControl(){Type = (sbyte)rControlType.Button, Icon = (sbyte)rIcon.FastForward, OnClick = "fast forward"},
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.Rewind, OnClick = "rewind"},
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.Back, OnClick = "back"},    
+                                new rControl(){Type = rControlType.Button, Icon = rIcon.FastForward, OnClick = "fast forward"},
                             }
                         },
 
