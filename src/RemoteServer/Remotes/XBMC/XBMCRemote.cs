@@ -33,32 +33,32 @@ namespace RemoteServer.Remotes.XBMC
             // Actions list uses title-cased strings. Both kinds reach OnAction unchanged.
             var layout = new RemoteServer.Extensibility.rLayout
             {
-                OnLaunch = (RemoteServer.Extensibility.rAction)"launch",
-                OnPause = (RemoteServer.Extensibility.rAction)"pause",
-                OnResume = (RemoteServer.Extensibility.rAction)"play",
-                OnVolumeDown = (RemoteServer.Extensibility.rAction)"volume down",
-                OnVolumeUp = (RemoteServer.Extensibility.rAction)"volume up",
+                OnLaunch = "launch",
+                OnPause = "pause",
+                OnResume = "play",
+                OnVolumeDown = "volume down",
+                OnVolumeUp = "volume up",
                 Actions = new List<Extensibility.rAction>()
                 {
-                    (RemoteServer.Extensibility.rAction)"Launch",
-                    (RemoteServer.Extensibility.rAction)"Play",
-                    (RemoteServer.Extensibility.rAction)"Pause",
-                    (RemoteServer.Extensibility.rAction)"Play/Pause",
-                    (RemoteServer.Extensibility.rAction)"Play Pause",
-                    (RemoteServer.Extensibility.rAction)"Volume Up",
-                    (RemoteServer.Extensibility.rAction)"Volume Down",
-                    (RemoteServer.Extensibility.rAction)"Volume Mute",
-                    (RemoteServer.Extensibility.rAction)"Up",
-                    (RemoteServer.Extensibility.rAction)"Left",
-                    (RemoteServer.Extensibility.rAction)"Down",
-                    (RemoteServer.Extensibility.rAction)"Right",
-                    (RemoteServer.Extensibility.rAction)"Select",
-                    (RemoteServer.Extensibility.rAction)"Stop",
-                    (RemoteServer.Extensibility.rAction)"Previous",
-                    (RemoteServer.Extensibility.rAction)"Next",
-                    (RemoteServer.Extensibility.rAction)"Rewind",
-                    (RemoteServer.Extensibility.rAction)"Fast Forward",
-                    (RemoteServer.Extensibility.rAction)"Back"
+                    "Launch",
+                    "Play",
+                    "Pause",
+                    "Play/Pause",
+                    "Play Pause",
+                    "Volume Up",
+                    "Volume Down",
+                    "Volume Mute",
+                    "Up",
+                    "Left",
+                    "Down",
+                    "Right",
+                    "Select",
+                    "Stop",
+                    "Previous",
+                    "Next",
+                    "Rewind",
+                    "Fast Forward",
+                    "Back"
                 },
                 Default = new RemoteServer.Extensibility.rControl
                 {
@@ -82,7 +82,7 @@ namespace RemoteServer.Remotes.XBMC
                                     ID = "tit",
                                     Type = RemoteServer.Extensibility.rControlType.Text,
                                     TextAlign = RemoteServer.Extensibility.rTextAlign.Center,
-                                    OnClick = (RemoteServer.Extensibility.rAction)"playlist",
+                                    OnClick = "playlist",
                                     Text = "Not currently playing"
                                 }
                             }
@@ -104,9 +104,9 @@ namespace RemoteServer.Remotes.XBMC
                                     ProgressMax = 100,
                                     Progress = 0,
                                     Text = "Position",
-                                    OnStart = (RemoteServer.Extensibility.rAction)"pos_start",
-                                    OnProgress = (RemoteServer.Extensibility.rAction)"pos_prog",
-                                    OnStop = (RemoteServer.Extensibility.rAction)"pos_stop"
+                                    OnStart = "pos_start",
+                                    OnProgress = "pos_prog",
+                                    OnStop = "pos_stop"
                                 }
                             }
                         },
@@ -126,8 +126,8 @@ namespace RemoteServer.Remotes.XBMC
                                     ProgressMax = 100,
                                     Progress = 0,
                                     Text = "Volume",
-                                    OnStart = (RemoteServer.Extensibility.rAction)"vol_start",
-                                    OnStop = (RemoteServer.Extensibility.rAction)"vol_stop"
+                                    OnStart = "vol_start",
+                                    OnStop = "vol_stop"
                                 }
                             }
                         },
@@ -159,19 +159,19 @@ namespace RemoteServer.Remotes.XBMC
                                     // the navigation grid.
                                     Type = RemoteServer.Extensibility.rControlType.Button,
                                     Icon = RemoteServer.Extensibility.rIcon.Stop,
-                                    OnClick = (RemoteServer.Extensibility.rAction)"stop"
+                                    OnClick = "stop"
                                 },
                                 new RemoteServer.Extensibility.rControl
                                 {
                                     Type = RemoteServer.Extensibility.rControlType.Button,
                                     Icon = RemoteServer.Extensibility.rIcon.Up,
-                                    OnClick = (RemoteServer.Extensibility.rAction)"up"
+                                    OnClick = "up"
                                 },
                                 new RemoteServer.Extensibility.rControl
                                 {
                                     Type = RemoteServer.Extensibility.rControlType.Button,
                                     Icon = RemoteServer.Extensibility.rIcon.Play,
-                                    OnClick = (RemoteServer.Extensibility.rAction)"play/pause"
+                                    OnClick = "play/pause"
                                 }
                             }
                         },
@@ -184,19 +184,19 @@ namespace RemoteServer.Remotes.XBMC
                                 {
                                     Type = RemoteServer.Extensibility.rControlType.Button,
                                     Icon = RemoteServer.Extensibility.rIcon.Left,
-                                    OnClick = (RemoteServer.Extensibility.rAction)"left"
+                                    OnClick = "left"
                                 },
                                 new RemoteServer.Extensibility.rControl
                                 {
                                     Type = RemoteServer.Extensibility.rControlType.Button,
                                     Icon = RemoteServer.Extensibility.rIcon.Select,
-                                    OnClick = (RemoteServer.Extensibility.rAction)"select"
+                                    OnClick = "select"
                                 },
                                 new RemoteServer.Extensibility.rControl
                                 {
                                     Type = RemoteServer.Extensibility.rControlType.Button,
                                     Icon = RemoteServer.Extensibility.rIcon.Right,
-                                    OnClick = (RemoteServer.Extensibility.rAction)"right"
+                                    OnClick = "right"
                                 }
                             }
                         },
@@ -209,19 +209,19 @@ namespace RemoteServer.Remotes.XBMC
                                 {
                                     Type = RemoteServer.Extensibility.rControlType.Button,
                                     Icon = RemoteServer.Extensibility.rIcon.Previous,
-                                    OnClick = (RemoteServer.Extensibility.rAction)"previous"
+                                    OnClick = "previous"
                                 },
                                 new RemoteServer.Extensibility.rControl
                                 {
                                     Type = RemoteServer.Extensibility.rControlType.Button,
                                     Icon = RemoteServer.Extensibility.rIcon.Down,
-                                    OnClick = (RemoteServer.Extensibility.rAction)"down"
+                                    OnClick = "down"
                                 },
                                 new RemoteServer.Extensibility.rControl
                                 {
                                     Type = RemoteServer.Extensibility.rControlType.Button,
                                     Icon = RemoteServer.Extensibility.rIcon.Next,
-                                    OnClick = (RemoteServer.Extensibility.rAction)"next"
+                                    OnClick = "next"
                                 }
                             }
                         },
@@ -234,19 +234,19 @@ namespace RemoteServer.Remotes.XBMC
                                 {
                                     Type = RemoteServer.Extensibility.rControlType.Button,
                                     Icon = RemoteServer.Extensibility.rIcon.Rewind,
-                                    OnClick = (RemoteServer.Extensibility.rAction)"rewind"
+                                    OnClick = "rewind"
                                 },
                                 new RemoteServer.Extensibility.rControl
                                 {
                                     Type = RemoteServer.Extensibility.rControlType.Button,
                                     Icon = RemoteServer.Extensibility.rIcon.Back,
-                                    OnClick = (RemoteServer.Extensibility.rAction)"back"
+                                    OnClick = "back"
                                 },
                                 new RemoteServer.Extensibility.rControl
                                 {
                                     Type = RemoteServer.Extensibility.rControlType.Button,
                                     Icon = RemoteServer.Extensibility.rIcon.FastForward,
-                                    OnClick = (RemoteServer.Extensibility.rAction)"fast forward"
+                                    OnClick = "fast forward"
                                 }
                             }
                         }
