@@ -368,7 +368,7 @@ namespace RemoteServer.Remotes.XBMC
                     {
                         // The tapped row index becomes the media type: 0 is Video and 1 is Music,
                         // matching the order of MediaTypes.
-                        Mediatype = Convert.ToInt32(extras.GetInt("item", 0));
+                        Mediatype = extras.GetInt("item", 0);
                     }
 
                     else
@@ -376,11 +376,11 @@ namespace RemoteServer.Remotes.XBMC
                         switch (Mediatype)
                         {
                             case 0:
-                                OnUpdateVideos((int)extras.GetInt("item", 0));
+                                OnUpdateVideos(extras.GetInt("item", 0));
                                 break;
 
                             case 1:
-                                OnUpdateMusic((int)extras.GetInt("item", 0));
+                                OnUpdateMusic(extras.GetInt("item", 0));
                                 break;
                         }
 
@@ -439,7 +439,7 @@ namespace RemoteServer.Remotes.XBMC
                 // The tapped row index becomes the video category, matching the order of
                 // VideoTypes: 0 is Movies and 1 is TV Shows. Case 2, music videos, has no row in
                 // VideoTypes, so a tap never selects it.
-                type = Convert.ToInt32(Item);
+                type = Item;
             }
 
             else
@@ -448,13 +448,13 @@ namespace RemoteServer.Remotes.XBMC
                 // to season to episode.
                 if (type == 0)
                 {
-                    Xbmc.Control.PlayMovie(ListMovies()[Convert.ToInt32(Item)]._id,version);
+                    Xbmc.Control.PlayMovie(ListMovies()[Item]._id,version);
                     
                 }
 
                 else if (type == 2)
                 {
-                    Xbmc.Control.PlayMovie(ListMusicVideos()[Convert.ToInt32(Item)]._id,version);
+                    Xbmc.Control.PlayMovie(ListMusicVideos()[Item]._id,version);
                 }
                 else
                 {
@@ -462,7 +462,7 @@ namespace RemoteServer.Remotes.XBMC
                     {
                         // The show's library id is stored, not its row index, because ListSeason
                         // and ListEpisode query by that id.
-                        currentShow = ListTVShows()[Convert.ToInt32(Item)]._id;
+                        currentShow = ListTVShows()[Item]._id;
 
                     }
 
@@ -474,12 +474,12 @@ namespace RemoteServer.Remotes.XBMC
                             // For seasons the stored value is the season number taken from the
                             // tapped row, which is what ListEpisode and PlayEpisode expect; the
                             // tapped index itself is not kept.
-                            currentSeason = ListSeason()[Convert.ToInt32(Item)]._Season;
+                            currentSeason = ListSeason()[Item]._Season;
                         }
 
                         else
                         {
-                            int id = (int)ListEpisode()[Convert.ToInt32(Item)]._id;
+                            int id = ListEpisode()[Item]._id;
                             Xbmc.Control.PlayEpisode(currentShow.Value, currentSeason.Value, id,version);
 
 
@@ -494,20 +494,20 @@ namespace RemoteServer.Remotes.XBMC
             {
                 // The index follows the order of MusicTypes: 0 is Artist, 1 is Album and 2 is
                 // Genres.
-                musictype = Convert.ToInt32(Item);
+                musictype = Item;
             }
 
             else
             {
                 if (currentMusic == null)
                 {
-                    currentMusic = Convert.ToInt32(Item);
+                    currentMusic = Item;
                 }
                 else
                 {
                     // ShowSongs is the list cached by the last GetState, so the tapped index
                     // matches the rows the user actually saw rather than a fresh query.
-                    Xbmc.Control.PlaySong(ShowSongs[Convert.ToInt32(Item)]._id,version);
+                    Xbmc.Control.PlaySong(ShowSongs[Item]._id,version);
                 }
             }
         }
