@@ -82,9 +82,9 @@ namespace XBMC
                 }
 
                 // "playlist" asks for the playlist dialog once, with the next state.
-                if (!isPlayer)
+                if (!playlistShown)
                 {
-                    isPlayer = true;
+                    playlistShown = true;
                     var items = new List<RemoteServer.Extensibility.rControl>();
                     foreach (XbmcJson.PlaylistItem item in xc.Playlist ?? new XbmcJson.PlaylistItem[0])
                     {
@@ -166,7 +166,7 @@ namespace XBMC
                     xc.Key(char.ToUpper(action[0]) + action.Substring(1).ToLower());
                     break;
                 case "playlist":
-                    isPlayer = false;
+                    playlistShown = false;
                     break;
                 case "pos_start":
                     changingPos = true;
@@ -217,7 +217,7 @@ namespace XBMC
         }
 
         double time;
-        private bool isPlayer = true;
+        private bool playlistShown = true;
         int version;
         bool playing;
         
