@@ -118,8 +118,8 @@ namespace RemoteServer.Remotes.iTunes
         rControl GetTracks() {
             List<rControl> tracks = new List<rControl>();
             foreach (IITTrack current in controller.GetTracks()) {
-                bool ct = controller.IsCurrentTrack(current);
-                tracks.Add(new rControl() { Type = rControlType.ListItem, Text = (ct ? "> " : "") + current.Name + "\n" + current.Artist });
+                bool isCurrent = controller.IsCurrentTrack(current);
+                tracks.Add(new rControl() { Type = rControlType.ListItem, Text = (isCurrent ? "> " : "") + current.Name + "\n" + current.Artist });
             }
             return new rControl() { ID = "tracks", Children = tracks.ToArray() };
         }
@@ -131,8 +131,8 @@ namespace RemoteServer.Remotes.iTunes
         rControl GetPlaylists() {
             List<rControl> playlists = new List<rControl>();
             foreach (IITPlaylist current in controller.GetPlaylists()) {
-                bool ct = controller.IsCurrentPlaylist(current);
-                playlists.Add(new rControl() { Type = rControlType.ListItem, Text = (ct ? "> " : "") + current.Name + "\nTracks: " + current.Tracks.Count });
+                bool isCurrent = controller.IsCurrentPlaylist(current);
+                playlists.Add(new rControl() { Type = rControlType.ListItem, Text = (isCurrent ? "> " : "") + current.Name + "\nTracks: " + current.Tracks.Count });
             }
             return new rControl() { ID = "playlists", Children = playlists.ToArray() };
         }
