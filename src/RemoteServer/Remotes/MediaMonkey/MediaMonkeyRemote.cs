@@ -334,12 +334,12 @@ namespace RemoteServer.Remotes.MediaMonkey
                 var item = sdb.Player.CurrentPlaylist[i];
                 // The entry whose SongID matches the current song is prefixed with "> " to mark it
                 // as playing.
-                bool playing = item.SongID == sdb.Player.CurrentSong.SongID;
+                bool isCurrent = item.SongID == sdb.Player.CurrentSong.SongID;
 
                 list.Add(new rControl()
                 {
                     Type = rControlType.ListItem,
-                    Text = (playing ? "> " : "") + item.Title + "\n" + item.ArtistName
+                    Text = (isCurrent ? "> " : "") + item.Title + "\n" + item.ArtistName
                 });
             }
 
