@@ -161,8 +161,8 @@ namespace RemoteServer.Remotes.XBMC
         {
             if (type == null)
             {
-                foreach (String type in VideoTypes)
-                    items.Add(new rControl { Type = rControlType.Label, Text = type });
+                foreach (String video in VideoTypes)
+                    items.Add(new rControl { Type = rControlType.Label, Text = video });
             }
             else
             {
@@ -224,8 +224,8 @@ namespace RemoteServer.Remotes.XBMC
         {
             if (musictype == null)
             {
-                foreach (String type in MusicTypes)
-                    items.Add(new rControl { Type = rControlType.Label, Text = type });
+                foreach (String music in MusicTypes)
+                    items.Add(new rControl { Type = rControlType.Label, Text = music });
             }
             else
             {
