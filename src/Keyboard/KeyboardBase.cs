@@ -77,7 +77,7 @@ namespace Keyboard
             };
             layout.Default = new rControl()
             {
-                Type = (sbyte)rControlType.Grid,
+                Type = rControlType.Grid,
                 Children = new rControl[]
                 {
                     new rControl()
@@ -85,7 +85,7 @@ namespace Keyboard
                         // Each grid's ID and Text equals its layout name, so tab names come from
                         // the strings passed to GetKeyboardGridLayout.
                         ID = "tabs",
-                        Type = (sbyte)rControlType.Tabs,
+                        Type = rControlType.Tabs,
                         Children = gridLayouts.Select(e => e.Layout).ToArray(),
                         OnChange = "refresh"
                     }

@@ -18,7 +18,7 @@ namespace Keyboard
             {
                 var row = new rControl()
                 {
-                    Type = (sbyte)rControlType.Row
+                    Type = rControlType.Row
                 };
 
                 List<rControl> columns = new List<rControl>();
@@ -27,7 +27,7 @@ namespace Keyboard
                     string keyString = keys[y][x];
                     rControl key = new rControl()
                     {
-                        Type = (sbyte)rControlType.Button,
+                        Type = rControlType.Button,
                         ID = keyString,
                         OnClick = keyString
                     };
@@ -37,19 +37,19 @@ namespace Keyboard
                     switch(keys[y][x])
                     {
                         case "{BACK}":
-                            key.Icon = (sbyte)rIcon.Backspace;
+                            key.Icon = rIcon.Backspace;
                             break;
                         case "{UP}":
-                            key.Icon = (sbyte)rIcon.DPad_Up;
+                            key.Icon = rIcon.DPad_Up;
                             break;
                         case "{DOWN}":
-                            key.Icon = (sbyte)rIcon.DPad_Down;
+                            key.Icon = rIcon.DPad_Down;
                             break;
                         case "{LEFT}":
-                            key.Icon = (sbyte)rIcon.DPad_Left;
+                            key.Icon = rIcon.DPad_Left;
                             break;
                         case "{RIGHT}":
-                            key.Icon = (sbyte)rIcon.DPad_Right;
+                            key.Icon = rIcon.DPad_Right;
                             break;
                         case "{AT}":
                             key.Text = "@";
@@ -87,8 +87,7 @@ namespace Keyboard
                         default:
                             // The default label strips markers. Examples: "{NUMPAD7}" becomes "7",
                             // "VK_A" becomes "A", "{F1}" becomes "F1", and "Ü" is unchanged.
-                            string keyDefaultString = keys[y][x].Replace("NUMPAD", "").Replace("}", "").Replace("{", "").Replace("VK_", "");
-                            key.Text = keyDefaultString;
+                            key.Text = keys[y][x].Replace("NUMPAD", "").Replace("}", "").Replace("{", "").Replace("VK_", "");
                             break;
                     }
                     
@@ -100,10 +99,10 @@ namespace Keyboard
 
             rControl grid = new rControl()
             {
-                Type = (sbyte)rControlType.Grid,
+                Type = rControlType.Grid,
                 ID = id,
                 Children = rows.ToArray(),
-                Visibility = (sbyte)rVisiblity.Visible,
+                Visibility = rVisiblity.Visible,
                 Text = id
             };
             return new KeyboardLayout(grid, id);
@@ -147,8 +146,7 @@ namespace Keyboard
                 // "VK_A" parses only if VKC has a member named exactly VK_A; "{F1}" is read as
                 // VK_F1. Enum.Parse is case-sensitive here, and any failure yields null.
                 string keyString = key.Replace("{", "VK_").Replace("}", "");
-                var returnKey = Enum.Parse(typeof(VKC), keyString);
-                return (VKC)returnKey;
+                return (VKC)Enum.Parse(typeof(VKC), keyString);
             }
             catch
             {
@@ -165,15 +163,15 @@ namespace Keyboard
             switch(key)
             {
                 case "{BACK}":
-                    return (sbyte)rIcon.Backspace;
+                    return rIcon.Backspace;
                 case "{UP}":
-                    return (sbyte)rIcon.DPad_Up;
+                    return rIcon.DPad_Up;
                 case "{DOWN}":
-                    return (sbyte)rIcon.DPad_Down;
+                    return rIcon.DPad_Down;
                 case "{LEFT}":
-                    return (sbyte)rIcon.DPad_Left;
+                    return rIcon.DPad_Left;
                 case "{RIGHT}":
-                    return (sbyte)rIcon.DPad_Right;
+                    return rIcon.DPad_Right;
             }
 
             return null;
