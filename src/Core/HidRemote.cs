@@ -22,7 +22,7 @@ namespace Core
 
             l.Error = "Core HID service.";
             l.Actions = new List<rAction>();
-            l.Actions.AddRange(new rAction[]{ (rAction)"Joystick", (rAction)"Throttle" });
+            l.Actions.AddRange(new rAction[]{ "Joystick", "Throttle" });
 
             return l;
         }

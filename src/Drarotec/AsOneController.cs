@@ -244,7 +244,7 @@ namespace Drarotec
 
                     switch (frame.Command)
                     {
-                        case (byte)0x16:
+                        case 0x16:
                             // Learned data is whatever the length leaves after the five framing
                             // bytes; a length of 12 gives 7 bytes.
                             Feedback feedback = new Feedback
@@ -254,10 +254,10 @@ namespace Drarotec
                             frame.Payload = feedback;
                             OnLearnComplete(feedback);
                             break;
-                        case (byte)0x26:
+                        case 0x26:
                             OnLearnRelease();
                             break;
-                        case (byte)0x88:
+                        case 0x88:
                             // The information payload read here is 6 + 1 + 2 + 1 = 10 bytes.
                             Info information = new Info
                             {
@@ -269,7 +269,7 @@ namespace Drarotec
                             frame.Payload = information;
                             OnInformation(information);
                             break;
-                        case (byte)0x92:
+                        case 0x92:
                             frame.Error = true;
                             break;
                     }
@@ -336,8 +336,8 @@ namespace Drarotec
                 byte[] cmd_length_bytes = System.BitConverter.GetBytes(cmd_length);
 
                 bw.Write((byte)0xB0); //Head
-                bw.Write((byte) cmd_length_bytes[0]); //Length - Little Endian
-                bw.Write((byte) cmd_length_bytes[1]);
+                bw.Write(cmd_length_bytes[0]); //Length - Little Endian
+                bw.Write(cmd_length_bytes[1]);
                 bw.Write((byte)0x06); //PC
                 bw.Write((byte)0x03); //Learning Data
                 bw.Write((byte)0x00); //XX Flag for more data to follow
