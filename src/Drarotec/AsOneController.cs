@@ -92,7 +92,7 @@ namespace Drarotec
         /// <summary>
         /// Standard Bluetooth Serial Port Profile UUID.
         /// </summary>
-        private Guid GUID = Guid.Parse("00001101-0000-1000-8000-00805f9b34fb");
+        private Guid GUID = BluetoothService.SerialPort;
 
         public static AsOneController Instance
         {
