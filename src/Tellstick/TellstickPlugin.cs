@@ -33,14 +33,14 @@ namespace Tellstick
                 var row = this.Build();
 
                 row.Actions = new List<rAction>();
-                row.Actions.Add((rAction)"All On");
-                row.Actions.Add((rAction)"All Off");
-                row.Actions.Add((rAction)"Turn On");
-                row.Actions.Add((rAction)"Turn Off");
-                row.Actions.Add((rAction)"Dim");
+                row.Actions.Add("All On");
+                row.Actions.Add("All Off");
+                row.Actions.Add("Turn On");
+                row.Actions.Add("Turn Off");
+                row.Actions.Add("Dim");
                 foreach (var action in this.actions)
                 {
-                    row.Actions.Add((rAction)action);
+                    row.Actions.Add(action);
                 }
 
                 return row;
@@ -62,43 +62,41 @@ namespace Tellstick
         {
             var row = new rControl
             {
-            Type = (sbyte)rControlType.Row, // Row
+            Type = rControlType.Row, // Row
             Weight = 0, // Not nessesary to have a weight
             Children = new[]
                                    {
                                        new rControl
                                            {
-                                           Type = (sbyte)rControlType.Grid,
+                                           Type = rControlType.Grid,
                                            Weight = 0,
                                            Children = new[]
                                                           {
                                                               new rControl
                                                                   {
-                                                                  Type = (sbyte)rControlType.Row,
+                                                                  Type = rControlType.Row,
                                                                   Weight = 0,
                                                                   Children = new[]
                                                                   {
                                                                       new rControl
                                                                           {
-                                                                              Type = (sbyte)rControlType.Button,
+                                                                              Type = rControlType.Button,
                                                                               Text
                                                                                   =
                                                                                   "All On",
                                                                               OnClick
                                                                                   =
-                                                                                  (rAction)
                                                                                   "all on",
                                                                                   Color = "green"
                                                                           },
                                                                       new rControl
                                                                           {
-                                                                              Type = (sbyte)rControlType.Button,
+                                                                              Type = rControlType.Button,
                                                                               Text
                                                                                   =
                                                                                   "All Off",
                                                                               OnClick
                                                                                   =
-                                                                                  (rAction)
                                                                                   "all off",
                                                                                   Color = "red"
                                                                           }
@@ -124,8 +122,8 @@ namespace Tellstick
 
             return new rLayout() { Default = new rControl()
             {
-                Type = (sbyte)rControlType.Grid, // Grid
-                Scroll = (sbyte)rScroll.Vertical,
+                Type = rControlType.Grid, // Grid
+                Scroll = rScroll.Vertical,
                 Children = rows.ToArray()
             }};
         }
@@ -141,7 +139,7 @@ namespace Tellstick
             {
                 var rowDim = new rControl
                                  {
-                                     Type = (sbyte)rControlType.Row,
+                                     Type = rControlType.Row,
                                      Weight = 0,
                                      Children = new[]
                                                     {
@@ -149,7 +147,6 @@ namespace Tellstick
                                                         {
                                                             Type
                                                                 = 
-                                                                (sbyte)
                                                                 rControlType
                                                                 .Slider,
                                                             Text
@@ -189,17 +186,17 @@ namespace Tellstick
                 {
                     var rowTurn = new rControl
                                       {
-                                          Type = (sbyte)rControlType.Row,
+                                          Type = rControlType.Row,
                                           Weight = 0,
                                           Children = new[]
                                                          {
                                                              new rControl
                                                              {
-                                                                 Type = (sbyte)rControlType.Label, Text = device.Name, Weight = 3
+                                                                 Type = rControlType.Label, Text = device.Name, Weight = 3
                                                              },
                                                              new rControl
                                                                  {
-                                                                     Type = (sbyte)rControlType.Button,
+                                                                     Type = rControlType.Button,
                                                                      Text = "On",
                                                                      OnClick =
                                                                          new rAction("turn on").Put
@@ -207,7 +204,7 @@ namespace Tellstick
                                                                  },
                                                              new rControl
                                                                  {
-                                                                     Type = (sbyte)rControlType.Button,
+                                                                     Type = rControlType.Button,
                                                                      Text = "Off",
                                                                      OnClick =
                                                                          new rAction("turn off").Put
@@ -301,7 +298,7 @@ namespace Tellstick
                             if (int.TryParse(commands[1], out level))
                             {
                                 // convert percentage to device value
-                                double value = (double)((double)level / 100.0) * 255.0;
+                                double value = level / 100.0 * 255.0;
                                 TellstickController.Dim(deviceID, (int)value);
                             }
                         }
