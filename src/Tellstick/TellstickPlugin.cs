@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using RemoteServer.Extensibility;
 namespace Tellstick
 {
     using System;
