@@ -131,7 +131,7 @@ namespace Tellstick
         /// off gets a label with buttons. A device that meets neither condition is left out of the
         /// layout and has no actions.
         /// </summary>
-        private void GetGridLayout(List<rControl> Remotedevices, TellstickDevice device)
+        private void GetGridLayout(List<rControl> rows, TellstickDevice device)
         {
             if (device.DimEnabled)
             {
@@ -170,7 +170,7 @@ namespace Tellstick
                                                     }
                                  };
 
-                Remotedevices.Add(rowDim);
+                rows.Add(rowDim);
 
                 // These strings are handled by DeviceAction, which splits them into the verb, the
                 // level and the device name, spaces in the name kept.
@@ -214,7 +214,7 @@ namespace Tellstick
                     this.actions.Add("Turn On " + device.Name);
                     this.actions.Add("Turn Off " + device.Name);
 
-                    Remotedevices.Add(rowTurn);
+                    rows.Add(rowTurn);
                 }
         }
 
