@@ -318,7 +318,7 @@ namespace Tellstick
 		}
 
 
-		private void GetDeviceGridLayout(List<rControl> Remotedevices, TellStickLiveDevice device)
+		private void GetDeviceGridLayout(List<rControl> controls, TellStickLiveDevice device)
 		{
 			// Matched by exact value, so any other method combination gets no row. 19 is
 			// TURNON|TURNOFF|DIM (1+2+16) from TellstickController's flags.
@@ -346,7 +346,7 @@ namespace Tellstick
                 actions.Add("Dim Off " + device.name);
                 actions.Add("Dim On " + device.name);
                 actions.Add("Dim 50 " + device.name);
-                Remotedevices.Add(dim);
+                controls.Add(dim);
             
 			}
 			else if (device.methods == 3 || device.methods == 35)
@@ -365,13 +365,13 @@ namespace Tellstick
                     };
                 actions.Add("Turn On " + device.name);
                 actions.Add("Turn Off " + device.name);
-                Remotedevices.Add(row1);
+                controls.Add(row1);
 			}
 		}
 
-		private void GetSensorGridLayout(List<rControl> Remotedevices, TellStickLiveSensor sensor)
+		private void GetSensorGridLayout(List<rControl> controls, TellStickLiveSensor sensor)
 		{
-            Remotedevices.Add(
+            controls.Add(
                 new rControl()
                 {
                     Type = rControlType.Row,
@@ -397,7 +397,7 @@ namespace Tellstick
                         new rControl() { ID = data.name + (sensor.id), Type = rControlType.Label, Text = "--", Width = 2, Color = rColor.yellow},
                     }
                 };
-                Remotedevices.Add(row2);
+                controls.Add(row2);
             }
 		}
 
@@ -460,19 +460,19 @@ namespace Tellstick
         { 
             // The limit of 3 keeps spaces inside the device name, e.g. "Turn On Living room lamp"
             // gives "Turn", "On", "Living room lamp".
-            string[] When = action.Split(new char[] { ' ' }, 3);
+            string[] words = action.Split(new char[] { ' ' }, 3);
 
-            if (When.Length == 3)
+            if (words.Length == 3)
             {
-                var id = GetDeviceId(When[2]);
-                if (When[0] == "Turn")
+                var id = GetDeviceId(words[2]);
+                if (words[0] == "Turn")
                 {
-                    if (When[1].ToLower() == "on")
+                    if (words[1].ToLower() == "on")
                     {
 
                         TellstickLiveController.Action(id, "TurnOn", cd);
                     }
-                    else if (When[1].ToLower() == "off")
+                    else if (words[1].ToLower() == "off")
                     {
                         TellstickLiveController.Action(id, "TurnOff", cd);
                     }
@@ -482,16 +482,16 @@ namespace Tellstick
                 {
                     // "On" and "Off" do not parse as integers, so they never reach the percentage
                     // branch below.
-                    if (When[1].ToLower() == "on")
+                    if (words[1].ToLower() == "on")
                     {
                         TellstickLiveController.Dim(id, 255, cd);
                     }
-                    if (When[1].ToLower() == "off")
+                    if (words[1].ToLower() == "off")
                     {
                         TellstickLiveController.Dim(id, 0, cd);
                     }
                     var dimLevel = 0;
-                    if (Int32.TryParse(When[1], out dimLevel))
+                    if (Int32.TryParse(words[1], out dimLevel))
                     {
                         // The level is a percentage scaled to 0..255, e.g. "Dim 50 Lamp" gives 0.5
                         // * 255 = 127.5, truncated to 127.
