@@ -224,8 +224,7 @@ namespace Tellstick
 			{
 				// Sensors are fetched again on each poll, so readings track the service rather
 				// than the list cached at layout time.
-				List<TellStickLiveSensor> sensors = new List<TellStickLiveSensor>();
-                sensors = TellstickLiveController.GetSensors(cd);
+				List<TellStickLiveSensor> sensors = TellstickLiveController.GetSensors(cd);
 				rLayout state = new rLayout();
 				state.Controls = new List<rControl>();
 				foreach (TellStickLiveSensor sensor in sensors)
@@ -276,7 +275,7 @@ namespace Tellstick
 
 				ChangeState(new rControl[] { new rControl() { Type = rControlType.Label, Text = "Please login on your computer..." } });
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				ChangeState(new rControl[] { new rControl() { Type = rControlType.Label, Text = "Could not login. Try again..." } });
 			}
@@ -305,7 +304,7 @@ namespace Tellstick
 					ChangeState(new rControl[] { new rControl() { Type = rControlType.Label, Text = "Login complete. Reload remote..." } });
 
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
 					ChangeState(new rControl[] { new rControl() { Type = rControlType.Label, Text = "Could not login. Try again..." } });
 				}
@@ -495,8 +494,8 @@ namespace Tellstick
                     {
                         // The level is a percentage scaled to 0..255, e.g. "Dim 50 Lamp" gives 0.5
                         // * 255 = 127.5, truncated to 127.
-                        double dimPercentage = (double)(dimLevel / 100d);
-                        double newDimLevel = (double)255 * dimPercentage;
+                        double dimPercentage = dimLevel / 100d;
+                        double newDimLevel = 255 * dimPercentage;
                         TellstickLiveController.Dim(id, (int)newDimLevel, cd);
                     }
                 }
