@@ -269,7 +269,7 @@ namespace Tellstick
 				string url = Address + "/oauth/authorize?oauth_token=" + oauth["token"];
 
 
-				// Opening a URL through Process.Start launches the default browser on the server
+				// Launching the URL opens the default browser on the server
 				// machine, not on the phone.
 				RemoteServer.Extensibility.Actions.TaskActions.Launch(url);
 
