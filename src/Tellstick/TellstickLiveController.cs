@@ -32,9 +32,9 @@ namespace Tellstick
         /// Action is placed directly into the URL path, so it must name an endpoint such as
         /// "TurnOff" or "turnOn". Dim relies on this for its zero level.
         /// </summary>
-        public static string Action(int id, string Action, ConnectionDetails connection)
+        public static string Action(int id, string action, ConnectionDetails connection)
         {
-            return SendCommand(TellstickLive.Address + "/xml/device/" + Action + "?id=" + id, connection);
+            return SendCommand(TellstickLive.Address + "/xml/device/" + action + "?id=" + id, connection);
         }
 
         public static string Add(int clientID, string name, string protocol, string model, ConnectionDetails connection)
@@ -296,8 +296,7 @@ namespace Tellstick
 
         public static string SchedulerRemoveJob(string id, ConnectionDetails connection)
         {
-            var strSchedulerJobRemoveResponse = SendCommand(TellstickLive.Address + "/xml/scheduler/removeJob?id=" + id, connection);
-            return strSchedulerJobRemoveResponse;
+            return SendCommand(TellstickLive.Address + "/xml/scheduler/removeJob?id=" + id, connection);
         }
 
         /// <summary>
@@ -306,13 +305,12 @@ namespace Tellstick
         /// </summary>
         public static string SchedulerSetJob(string id, string deviceid, string method, string methodvalue, string type, string hour, string minute, string offset, string randominterval, string retries, string retryinterval, string weekdays, ConnectionDetails connection)
         {
-            var strSchedulerSetJobResponse =
+            return
                 SendCommand(
                     String.Format(
                         TellstickLive.Address + "/xml/scheduler/setJob?id={0}&deviceId={1}&method={2}&methodValue={3}&type={4}&hour={5}&minute={6}&offset={7}&randomInterval={8}&retries={9}&retryInterval={10}&weekdays={11}",
                         id, deviceid, method, methodvalue, type, hour, minute, offset, randominterval, retries,
                         retryinterval, weekdays), connection);
-            return strSchedulerSetJobResponse;
         }
 
         #endregion
@@ -332,8 +330,7 @@ namespace Tellstick
         /// </summary>
         public static void TurnAll(bool on, ConnectionDetails connection)
         {
-            var devices = new List<TellStickLiveDevice>();
-            devices = TellstickLiveController.GetDevices(connection);
+            var devices = TellstickLiveController.GetDevices(connection);
             foreach (TellStickLiveDevice device in devices)
             {
                 if (on)
