@@ -717,15 +717,13 @@ namespace Tellstick
             }
 
             #region Signing
-            string uri = url;
-
             // The header is generated for the full URL including its query, so the signed
             // parameters match what is sent. The method passed here must stay "GET" to agree with
             // request.Method.
-            string header = oauth.GenerateAuthzHeader(uri, "GET");
+            string header = oauth.GenerateAuthzHeader(url, "GET");
             #endregion
 
-            var request = (HttpWebRequest)WebRequest.Create(uri);
+            var request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "GET";
             request.PreAuthenticate = true;
             request.AllowWriteStreamBuffering = true;
