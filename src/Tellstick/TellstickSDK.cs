@@ -133,8 +133,6 @@ namespace Tellstick
         /// <param name="on"></param>
         public static void TurnAll(bool on)
         {
-            var devices = new List<TellstickDevice>();
-
             // The count is read once, and each index is mapped to a device ID before use, because
             // indexes and IDs differ.
             for (int i = 0, l = tdGetNumberOfDevices(); i < l; i++)
@@ -170,9 +168,9 @@ namespace Tellstick
                     // those same flags below.
                     int Ability = tdMethods(id, 19);
 
-                    bool TurnOnEnabled = ((Ability & TELLSTICK_TURNON) > 0) ? true : false;
-                    bool TurnOffEnabled = ((Ability & TELLSTICK_TURNOFF) > 0) ? true : false;
-                    bool DimEnabled = ((Ability & TELLSTICK_DIM) > 0) ? true : false;
+                    bool TurnOnEnabled = (Ability & TELLSTICK_TURNON) > 0;
+                    bool TurnOffEnabled = (Ability & TELLSTICK_TURNOFF) > 0;
+                    bool DimEnabled = (Ability & TELLSTICK_DIM) > 0;
 
                     devices.Add(new TellstickDevice
                     {
@@ -183,9 +181,9 @@ namespace Tellstick
 
                         TurnOffEnabled = TurnOffEnabled,
                         DimEnabled = DimEnabled
-                    }); ;
+                    });
                 }
-                catch { } ;
+                catch { }
             }
             return devices;
         }
