@@ -228,11 +228,11 @@ namespace RemoteServer.Extensibility.Actions.HID {
                 header.ReportLength = 0;
             }
 
-            var ms = new List<byte>();
-            ms.AddRange(Native.RawSerialize(header));
+            var packet = new List<byte>();
+            packet.AddRange(Native.RawSerialize(header));
 
             if (report != null) {
-                ms.AddRange(Native.RawSerialize(report));
+                packet.AddRange(Native.RawSerialize(report));
             }
 
             // The packet is handed over with a fixed output length of 65 bytes whatever its real
@@ -241,7 +241,7 @@ namespace RemoteServer.Extensibility.Actions.HID {
 
             // Reports always go to the first interface handle. When Connect has not succeeded,
             // that handle is IntPtr.Zero.
-            return Native.HidOutput(true, this.cHandle, ms.ToArray(), outputLength);
+            return Native.HidOutput(true, this.cHandle, packet.ToArray(), outputLength);
         }
 
     }
