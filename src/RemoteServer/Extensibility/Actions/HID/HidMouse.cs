@@ -136,7 +136,7 @@ namespace RemoteServer.Extensibility.Actions.HID {
         }
 
         private float Normalize(int v, int min, int max) {
-            return (float)(v - min) / (float)(max - min);
+            return (float)(v - min) / (max - min);
         }
     }
 
