@@ -289,8 +289,8 @@ namespace RemoteServer.Extensibility.Actions.HID {
             for (code = ((int)c).ToString(); code.Length < 4; code = "0" + code)
                 ;
 
-            foreach (char c1 in code) {
-                switch (c1) {
+            foreach (char digit in code) {
+                switch (digit) {
                     case '0':
                         this.Press(HidKeyboardCode.Keypad0);
                         break;
