@@ -224,8 +224,7 @@ namespace Tellstick
 			{
 				// Sensors are fetched again on each poll, so readings track the service rather
 				// than the list cached at layout time.
-				List<TellStickLiveSensor> sensors = new List<TellStickLiveSensor>();
-                sensors = TellstickLiveController.GetSensors(cd);
+				List<TellStickLiveSensor> sensors = TellstickLiveController.GetSensors(cd);
 				rLayout state = new rLayout();
 				state.Controls = new List<rControl>();
 				foreach (TellStickLiveSensor sensor in sensors)
@@ -270,13 +269,13 @@ namespace Tellstick
 				string url = Address + "/oauth/authorize?oauth_token=" + oauth["token"];
 
 
-				// Opening a URL through Process.Start launches the default browser on the server
+				// Launching the URL opens the default browser on the server
 				// machine, not on the phone.
 				RemoteServer.Extensibility.Actions.TaskActions.Launch(url);
 
 				ChangeState(new rControl[] { new rControl() { Type = rControlType.Label, Text = "Please login on your computer..." } });
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				ChangeState(new rControl[] { new rControl() { Type = rControlType.Label, Text = "Could not login. Try again..." } });
 			}
@@ -305,7 +304,7 @@ namespace Tellstick
 					ChangeState(new rControl[] { new rControl() { Type = rControlType.Label, Text = "Login complete. Reload remote..." } });
 
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
 					ChangeState(new rControl[] { new rControl() { Type = rControlType.Label, Text = "Could not login. Try again..." } });
 				}
@@ -318,7 +317,7 @@ namespace Tellstick
 		}
 
 
-		private void GetDeviceGridLayout(List<rControl> Remotedevices, TellStickLiveDevice device)
+		private void GetDeviceGridLayout(List<rControl> controls, TellStickLiveDevice device)
 		{
 			// Matched by exact value, so any other method combination gets no row. 19 is
 			// TURNON|TURNOFF|DIM (1+2+16) from TellstickController's flags.
@@ -346,7 +345,7 @@ namespace Tellstick
                 actions.Add("Dim Off " + device.name);
                 actions.Add("Dim On " + device.name);
                 actions.Add("Dim 50 " + device.name);
-                Remotedevices.Add(dim);
+                controls.Add(dim);
             
 			}
 			else if (device.methods == 3 || device.methods == 35)
@@ -365,13 +364,13 @@ namespace Tellstick
                     };
                 actions.Add("Turn On " + device.name);
                 actions.Add("Turn Off " + device.name);
-                Remotedevices.Add(row1);
+                controls.Add(row1);
 			}
 		}
 
-		private void GetSensorGridLayout(List<rControl> Remotedevices, TellStickLiveSensor sensor)
+		private void GetSensorGridLayout(List<rControl> controls, TellStickLiveSensor sensor)
 		{
-            Remotedevices.Add(
+            controls.Add(
                 new rControl()
                 {
                     Type = rControlType.Row,
@@ -397,7 +396,7 @@ namespace Tellstick
                         new rControl() { ID = data.name + (sensor.id), Type = rControlType.Label, Text = "--", Width = 2, Color = rColor.yellow},
                     }
                 };
-                Remotedevices.Add(row2);
+                controls.Add(row2);
             }
 		}
 
@@ -460,19 +459,19 @@ namespace Tellstick
         { 
             // The limit of 3 keeps spaces inside the device name, e.g. "Turn On Living room lamp"
             // gives "Turn", "On", "Living room lamp".
-            string[] When = action.Split(new char[] { ' ' }, 3);
+            string[] words = action.Split(new char[] { ' ' }, 3);
 
-            if (When.Length == 3)
+            if (words.Length == 3)
             {
-                var id = GetDeviceId(When[2]);
-                if (When[0] == "Turn")
+                var id = GetDeviceId(words[2]);
+                if (words[0] == "Turn")
                 {
-                    if (When[1].ToLower() == "on")
+                    if (words[1].ToLower() == "on")
                     {
 
                         TellstickLiveController.Action(id, "TurnOn", cd);
                     }
-                    else if (When[1].ToLower() == "off")
+                    else if (words[1].ToLower() == "off")
                     {
                         TellstickLiveController.Action(id, "TurnOff", cd);
                     }
@@ -482,21 +481,21 @@ namespace Tellstick
                 {
                     // "On" and "Off" do not parse as integers, so they never reach the percentage
                     // branch below.
-                    if (When[1].ToLower() == "on")
+                    if (words[1].ToLower() == "on")
                     {
                         TellstickLiveController.Dim(id, 255, cd);
                     }
-                    if (When[1].ToLower() == "off")
+                    if (words[1].ToLower() == "off")
                     {
                         TellstickLiveController.Dim(id, 0, cd);
                     }
                     var dimLevel = 0;
-                    if (Int32.TryParse(When[1], out dimLevel))
+                    if (Int32.TryParse(words[1], out dimLevel))
                     {
                         // The level is a percentage scaled to 0..255, e.g. "Dim 50 Lamp" gives 0.5
                         // * 255 = 127.5, truncated to 127.
-                        double dimPercentage = (double)(dimLevel / 100d);
-                        double newDimLevel = (double)255 * dimPercentage;
+                        double dimPercentage = dimLevel / 100d;
+                        double newDimLevel = 255 * dimPercentage;
                         TellstickLiveController.Dim(id, (int)newDimLevel, cd);
                     }
                 }

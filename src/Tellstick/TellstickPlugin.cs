@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using RemoteServer.Extensibility;
 namespace Tellstick
 {
     using System;
@@ -33,14 +31,14 @@ namespace Tellstick
                 var row = this.Build();
 
                 row.Actions = new List<rAction>();
-                row.Actions.Add((rAction)"All On");
-                row.Actions.Add((rAction)"All Off");
-                row.Actions.Add((rAction)"Turn On");
-                row.Actions.Add((rAction)"Turn Off");
-                row.Actions.Add((rAction)"Dim");
+                row.Actions.Add("All On");
+                row.Actions.Add("All Off");
+                row.Actions.Add("Turn On");
+                row.Actions.Add("Turn Off");
+                row.Actions.Add("Dim");
                 foreach (var action in this.actions)
                 {
-                    row.Actions.Add((rAction)action);
+                    row.Actions.Add(action);
                 }
 
                 return row;
@@ -62,43 +60,41 @@ namespace Tellstick
         {
             var row = new rControl
             {
-            Type = (sbyte)rControlType.Row, // Row
+            Type = rControlType.Row, // Row
             Weight = 0, // Not nessesary to have a weight
             Children = new[]
                                    {
                                        new rControl
                                            {
-                                           Type = (sbyte)rControlType.Grid,
+                                           Type = rControlType.Grid,
                                            Weight = 0,
                                            Children = new[]
                                                           {
                                                               new rControl
                                                                   {
-                                                                  Type = (sbyte)rControlType.Row,
+                                                                  Type = rControlType.Row,
                                                                   Weight = 0,
                                                                   Children = new[]
                                                                   {
                                                                       new rControl
                                                                           {
-                                                                              Type = (sbyte)rControlType.Button,
+                                                                              Type = rControlType.Button,
                                                                               Text
                                                                                   =
                                                                                   "All On",
                                                                               OnClick
                                                                                   =
-                                                                                  (rAction)
                                                                                   "all on",
                                                                                   Color = "green"
                                                                           },
                                                                       new rControl
                                                                           {
-                                                                              Type = (sbyte)rControlType.Button,
+                                                                              Type = rControlType.Button,
                                                                               Text
                                                                                   =
                                                                                   "All Off",
                                                                               OnClick
                                                                                   =
-                                                                                  (rAction)
                                                                                   "all off",
                                                                                   Color = "red"
                                                                           }
@@ -124,8 +120,8 @@ namespace Tellstick
 
             return new rLayout() { Default = new rControl()
             {
-                Type = (sbyte)rControlType.Grid, // Grid
-                Scroll = (sbyte)rScroll.Vertical,
+                Type = rControlType.Grid, // Grid
+                Scroll = rScroll.Vertical,
                 Children = rows.ToArray()
             }};
         }
@@ -135,13 +131,13 @@ namespace Tellstick
         /// off gets a label with buttons. A device that meets neither condition is left out of the
         /// layout and has no actions.
         /// </summary>
-        private void GetGridLayout(List<rControl> Remotedevices, TellstickDevice device)
+        private void GetGridLayout(List<rControl> rows, TellstickDevice device)
         {
             if (device.DimEnabled)
             {
                 var rowDim = new rControl
                                  {
-                                     Type = (sbyte)rControlType.Row,
+                                     Type = rControlType.Row,
                                      Weight = 0,
                                      Children = new[]
                                                     {
@@ -149,7 +145,6 @@ namespace Tellstick
                                                         {
                                                             Type
                                                                 = 
-                                                                (sbyte)
                                                                 rControlType
                                                                 .Slider,
                                                             Text
@@ -175,7 +170,7 @@ namespace Tellstick
                                                     }
                                  };
 
-                Remotedevices.Add(rowDim);
+                rows.Add(rowDim);
 
                 // These strings are handled by DeviceAction, which splits them into the verb, the
                 // level and the device name, spaces in the name kept.
@@ -189,17 +184,17 @@ namespace Tellstick
                 {
                     var rowTurn = new rControl
                                       {
-                                          Type = (sbyte)rControlType.Row,
+                                          Type = rControlType.Row,
                                           Weight = 0,
                                           Children = new[]
                                                          {
                                                              new rControl
                                                              {
-                                                                 Type = (sbyte)rControlType.Label, Text = device.Name, Weight = 3
+                                                                 Type = rControlType.Label, Text = device.Name, Weight = 3
                                                              },
                                                              new rControl
                                                                  {
-                                                                     Type = (sbyte)rControlType.Button,
+                                                                     Type = rControlType.Button,
                                                                      Text = "On",
                                                                      OnClick =
                                                                          new rAction("turn on").Put
@@ -207,7 +202,7 @@ namespace Tellstick
                                                                  },
                                                              new rControl
                                                                  {
-                                                                     Type = (sbyte)rControlType.Button,
+                                                                     Type = rControlType.Button,
                                                                      Text = "Off",
                                                                      OnClick =
                                                                          new rAction("turn off").Put
@@ -219,7 +214,7 @@ namespace Tellstick
                     this.actions.Add("Turn On " + device.Name);
                     this.actions.Add("Turn Off " + device.Name);
 
-                    Remotedevices.Add(rowTurn);
+                    rows.Add(rowTurn);
                 }
         }
 
@@ -301,7 +296,7 @@ namespace Tellstick
                             if (int.TryParse(commands[1], out level))
                             {
                                 // convert percentage to device value
-                                double value = (double)((double)level / 100.0) * 255.0;
+                                double value = level / 100.0 * 255.0;
                                 TellstickController.Dim(deviceID, (int)value);
                             }
                         }
