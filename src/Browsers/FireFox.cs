@@ -44,105 +44,105 @@ namespace Browsers {
       // Five columns of three buttons. The layout is the same as the other browser remotes apart
       // from the colour.
       ret.Default = new rControl() {
-        Type = (SByte)rControlType.Row,
+        Type = rControlType.Row,
         Children = new rControl[] {
           new rControl() {
-            Type = (SByte)rControlType.Column,
+            Type = rControlType.Column,
             Children = new rControl[] {
               new rControl() {
                 // Each OnClick value is a lower-case action name that OnAction's switch matches.
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.Back,
+                Type = rControlType.Button,
+                Icon = rIcon.Back,
                 OnClick = "back"
               },
               new rControl() {
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.CloseTab,
+                Type = rControlType.Button,
+                Icon = rIcon.CloseTab,
                 OnClick = "close tab"
               },
               new rControl() {
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.Forward,
+                Type = rControlType.Button,
+                Icon = rIcon.Forward,
                 OnClick = "forward"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.Column,
+            Type = rControlType.Column,
             Children = new rControl[] {
               new rControl() {
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.NextTab,
+                Type = rControlType.Button,
+                Icon = rIcon.NextTab,
                 OnClick = "next tab"
               },
               new rControl() {
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.NewTab,
+                Type = rControlType.Button,
+                Icon = rIcon.NewTab,
                 OnClick = "new tab"
               },
               new rControl() {
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.PreviousTab,
+                Type = rControlType.Button,
+                Icon = rIcon.PreviousTab,
                 OnClick = "previous tab"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.Column,
+            Type = rControlType.Column,
             Children = new rControl[] {
               new rControl() {
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.WebAddress,
+                Type = rControlType.Button,
+                Icon = rIcon.WebAddress,
                 OnClick = "address"
               },
               new rControl() {
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.Home,
+                Type = rControlType.Button,
+                Icon = rIcon.Home,
                 OnClick = "home"
               },
               new rControl() {
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.Search,
+                Type = rControlType.Button,
+                Icon = rIcon.Search,
                 OnClick = "search"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.Column,
+            Type = rControlType.Column,
             Children = new rControl[] {
               new rControl() {
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.ZoomOut,
+                Type = rControlType.Button,
+                Icon = rIcon.ZoomOut,
                 OnClick = "zoom out"
               },
               new rControl() {
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.ZoomNormal,
+                Type = rControlType.Button,
+                Icon = rIcon.ZoomNormal,
                 OnClick = "zoom normal"
               },
               new rControl() {
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.ZoomIn,
+                Type = rControlType.Button,
+                Icon = rIcon.ZoomIn,
                 OnClick = "zoom in"
               }
             }
           },
           new rControl() {
-            Type = (SByte)rControlType.Column,
+            Type = rControlType.Column,
             Children = new rControl[] {
               new rControl() {
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.Down,
+                Type = rControlType.Button,
+                Icon = rIcon.Down,
                 OnClick = "scroll down"
               },
               new rControl() {
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.Refresh,
+                Type = rControlType.Button,
+                Icon = rIcon.Refresh,
                 OnClick = "refresh"
               },
               new rControl() {
-                Type = (SByte)rControlType.Button,
-                Icon = (SByte)rIcon.Up,
+                Type = rControlType.Button,
+                Icon = rIcon.Up,
                 OnClick = "scroll up"
               }
             }
