@@ -37,16 +37,16 @@ namespace Browsers {
     public static bool SwitchTo = false;
 
     public override rLayout GetLayout() {
-      rLayout ret = new rLayout();
+      rLayout layout = new rLayout();
 
       // The remote's volume keys are routed to scrolling, so a page can be scrolled without
       // touching the grid.
-      ret.OnLaunch = "launch";
-      ret.OnVolumeDown = "scroll down";
-      ret.OnVolumeUp = "scroll up";
+      layout.OnLaunch = "launch";
+      layout.OnVolumeDown = "scroll down";
+      layout.OnVolumeUp = "scroll up";
 
       // A horizontal row of five vertical columns, each holding three buttons.
-      ret.Default = new rControl() {
+      layout.Default = new rControl() {
         Type = rControlType.Row,
         Children = new rControl[] {
           new rControl() {
@@ -159,25 +159,25 @@ namespace Browsers {
       };
 
       // The same fifteen actions as the buttons, in title case, plus Launch, which has no button.
-      ret.Actions = new List<rAction>();
-      ret.Actions.Add("Back");
-      ret.Actions.Add("Close Tab");
-      ret.Actions.Add("Forward");
-      ret.Actions.Add("Next Tab");
-      ret.Actions.Add("Previous Tab");
-      ret.Actions.Add("New Tab");
-      ret.Actions.Add("Address");
-      ret.Actions.Add("Home");
-      ret.Actions.Add("Search");
-      ret.Actions.Add("Zoom In");
-      ret.Actions.Add("Zoom Out");
-      ret.Actions.Add("Zoom Normal");
-      ret.Actions.Add("Scroll Down");
-      ret.Actions.Add("Scroll Up");
-      ret.Actions.Add("Refresh");
-      ret.Actions.Add("Launch");
+      layout.Actions = new List<rAction>();
+      layout.Actions.Add("Back");
+      layout.Actions.Add("Close Tab");
+      layout.Actions.Add("Forward");
+      layout.Actions.Add("Next Tab");
+      layout.Actions.Add("Previous Tab");
+      layout.Actions.Add("New Tab");
+      layout.Actions.Add("Address");
+      layout.Actions.Add("Home");
+      layout.Actions.Add("Search");
+      layout.Actions.Add("Zoom In");
+      layout.Actions.Add("Zoom Out");
+      layout.Actions.Add("Zoom Normal");
+      layout.Actions.Add("Scroll Down");
+      layout.Actions.Add("Scroll Up");
+      layout.Actions.Add("Refresh");
+      layout.Actions.Add("Launch");
 
-      return ret;
+      return layout;
     }
 
     public override object OnAction(string action, rExtras extras) {

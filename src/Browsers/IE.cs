@@ -61,16 +61,16 @@ namespace Browsers {
     public static bool SwitchTo = false;
 
     public override rLayout GetLayout() {
-      rLayout ret = new rLayout();
+      rLayout layout = new rLayout();
 
-      ret.OnLaunch = "launch";
-      ret.OnVolumeDown = "scroll down";
-      ret.OnVolumeUp = "scroll up";
+      layout.OnLaunch = "launch";
+      layout.OnVolumeDown = "scroll down";
+      layout.OnVolumeUp = "scroll up";
       // Tints this remote blue.
-      ret.Color = "blue";
+      layout.Color = "blue";
 
       // Five columns of three buttons, the same arrangement as the other browser remotes.
-      ret.Default = new rControl() {
+      layout.Default = new rControl() {
         Type = rControlType.Row,
         Children = new rControl[] {
           new rControl() {
@@ -178,25 +178,25 @@ namespace Browsers {
       };
 
       // Title-case names. OnAction lowercases them to match the cases below. Launch has no button.
-      ret.Actions = new List<rAction>();
-      ret.Actions.Add("Back");
-      ret.Actions.Add("Close Tab");
-      ret.Actions.Add("Forward");
-      ret.Actions.Add("Next Tab");
-      ret.Actions.Add("Previous Tab");
-      ret.Actions.Add("New Tab");
-      ret.Actions.Add("Address");
-      ret.Actions.Add("Home");
-      ret.Actions.Add("Search");
-      ret.Actions.Add("Zoom In");
-      ret.Actions.Add("Zoom Out");
-      ret.Actions.Add("Zoom Normal");
-      ret.Actions.Add("Scroll Down");
-      ret.Actions.Add("Scroll Up");
-      ret.Actions.Add("Refresh");
-      ret.Actions.Add("Launch");
+      layout.Actions = new List<rAction>();
+      layout.Actions.Add("Back");
+      layout.Actions.Add("Close Tab");
+      layout.Actions.Add("Forward");
+      layout.Actions.Add("Next Tab");
+      layout.Actions.Add("Previous Tab");
+      layout.Actions.Add("New Tab");
+      layout.Actions.Add("Address");
+      layout.Actions.Add("Home");
+      layout.Actions.Add("Search");
+      layout.Actions.Add("Zoom In");
+      layout.Actions.Add("Zoom Out");
+      layout.Actions.Add("Zoom Normal");
+      layout.Actions.Add("Scroll Down");
+      layout.Actions.Add("Scroll Up");
+      layout.Actions.Add("Refresh");
+      layout.Actions.Add("Launch");
 
-      return ret;
+      return layout;
     }
 
     /// <summary>
